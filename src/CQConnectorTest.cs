@@ -1,0 +1,47 @@
+using IKVM.Attributes;
+using ikvm.@internal;
+using java.io;
+using java.lang;
+using java.util;
+using java.util.concurrent.locks;
+using org.apache.http.annotation;
+using org.json.simple;
+using System;
+using System.Runtime.CompilerServices;
+using Class = java.lang.Class;
+
+/// <summary>
+/// Console entry point that only builds connection arguments and a connector instance; any
+/// exception is caught and its stack trace printed to standard output.
+/// </summary>
+public class CQConnectorTest
+{
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	public CQConnectorTest()
+	{
+	}
+
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	[LineNumberTable(new byte[] { 159, 140, 130, 191, 17, 254, 80, 3, 98, 145 })]
+	public static void main(string[] args)
+	{
+		try
+		{
+			// Order is server name, repository URL, user, password and workspace name.
+			string[] connectorArgs = new string[]
+			{
+				"aemserver",
+				"http://cq-author.example:4502/crx/server",
+				"admin",
+				"<password>",
+				"crx.default",
+			};
+			CQConnectorInterface cqConnectorInterface = new CQConnectorInterface();
+			
+		}
+		catch (System.Exception ex)
+		{
+			java.lang.System.@out.println(java.lang.Throwable.instancehelper_getStackTrace(ex));
+		}
+	}
+}
