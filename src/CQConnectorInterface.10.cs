@@ -10,6 +10,34 @@ using System.Text;
 
 public partial class CQConnectorInterface : java.lang.Object
 {
+    internal static string FM_DEPENDENTS, CONTENT_METADATA_JSON, NT_FILE, NT_FOLDER, NT_UNSTRUCTURED, NT_VERSIONHISTORY,
+        SLING_ORDERED_FOLDER, SLING_FOLDER, MIX_VERSIONABLE, MIX_LOCKABLE, DAM_ASSET, JCR_CONTENT, JCR_CREATED,
+        JCR_LASTMODIFIED, JCR_PRIMARY_TYPE, COMMON_EVERYONE_FOLDER, USER_AREA_FOLDER, COMMON_PREFERENCE_FILE,
+        SLING_REOURCE_TYPE, JCR_VERSION_STORAGE, JCR_VERSION_HISTORY, JCR_BASE_VERSION, JCR_VERSION_LABELS,
+        JCR_VERSION_ROOT, JCR_UUID;
+    internal static int m_prefix;
+    internal static java.util.HashMap m_SearchFileTypeFmDocumentsMap, m_SearchFileTypeImagesMap, m_SearchFileTypeMultimediaMap,
+        m_SearchFileTypeDocumentsMap, m_SearchFileTypeOthersMap, m_SearchTagBusinessMap, m_SearchTagIndustryMap,
+        m_SearchTagLifeStyleMap, m_SearchTagNatureMap, m_SearchTagVectorsMap, m_SearchTagOtherMap;
+    internal static java.util.concurrent.ConcurrentHashMap m_SessionUserPrefNodeMap, m_markNodePathMap, m_propertyMap,
+        m_nodePathMapCheckCylicDependancy, m_nodePathMapCheckCylicDependancyDep;
+    internal static int MYTHREADS;
+    internal static CQExecutorService m_executor;
+    internal static string m_uploadMainNodePath;
+    internal static ConcurrentHashSet m_nodePathMap, m_newNodePathSet;
+    internal static bool m_RepositoryIsCQ;
+    internal static int m_iAllowedChar;
+    internal static string m_allowedChars;
+    internal static org.w3c.dom.Document m_document;
+    internal static org.w3c.dom.Element m_element;
+    internal static string m_missingFileMessage;
+    private bool m_ShowDamFilesOnly;
+    private string[] m_DamFolders;
+    private bool m_SortChildren;
+    private java.io.File m_currentDir;
+    private string m_server;
+    private javax.jcr.Repository m_rep;
+
     static CQConnectorInterface()
     {
         FM_DEPENDENTS = "fmDependents";

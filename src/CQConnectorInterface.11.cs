@@ -15,7 +15,7 @@ using IKVM.Attributes;
 
 public partial class CQConnectorInterface
 {
-	internal partial class i : CQTask
+	internal partial class FileUploadWrapperTask : CQTask
 	{
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		[LineNumberTable(new byte[] { 157, 4, 98, 107, 136, 120, 127, 17, 127, 12,
@@ -29,12 +29,12 @@ public partial class CQConnectorInterface
 			try
 			{
 				CQConnectorUtil.WriteStringToLog("{uploadAllNodes}:RunInternal");
-				// Starts from the parent node path held in bc and walks upward when the file lives
+				// Starts from the parent node path held in parentPath and walks upward when the file lives
 				// above the main file's folder.
-				string curParentNodePath = bc;
-				// Only the main file matches bd; dependent files are placed relative to it,
+				string curParentNodePath = parentPath;
+				// Only the main file matches localBasePath; dependent files are placed relative to it,
 				// case-insensitively.
-				bool isMainNode = java.lang.String.instancehelper_equalsIgnoreCase(bd, fileNode.getFile());
+				bool isMainNode = java.lang.String.instancehelper_equalsIgnoreCase(localBasePath, fileNode.getFile());
 				CQConnectorUtil.WriteStringToLog($"{{uploadAllNodes}}:curParentNodePath {curParentNodePath} isMainNode {(isMainNode ? "true" : "false")}");
 				// Escapes "%" before "+" so the later URL decode restores the original path;
 				// reversing the order would double-escape the "+" replacement.
@@ -45,12 +45,12 @@ public partial class CQConnectorInterface
 					string relPath = "../";
 					// A null or empty relative path means the dependent cannot be placed, so it is
 					// recorded as missing.
-					string relNodePath = CQConnectorUtil.getRelativePath(localFilePath, bd, "\\");
+					string relNodePath = CQConnectorUtil.getRelativePath(localFilePath, localBasePath, "\\");
 					CQConnectorUtil.WriteStringToLog($"{{uploadAllNodes}}:relNodePath {relNodePath}");
 
 					if (relNodePath == null || java.lang.String.instancehelper_isEmpty(relNodePath))
 					{
-						CQConnectorInterface.AddToMissingFileWrapper(localFilePath, be);
+						AddToMissingFileWrapper(localFilePath, baseFilePath);
 						return;
 					}
 					// Repository paths use "/", while the local relative path uses "\".
@@ -75,30 +75,30 @@ public partial class CQConnectorInterface
 						// Strips the file name, keeping the folder; "/a/sub/x.doc" gives "/a/sub".
 						curParentNodePath = java.lang.String.instancehelper_substring(allNodePath, 0, java.lang.String.instancehelper_lastIndexOf(allNodePath, 47));
 						CQConnectorUtil.WriteStringToLog("CHECKING: " + curParentNodePath);
-						// bf caches folders already ensured, so each folder is created or checked
+						// uploadedPaths caches folders already ensured, so each folder is created or checked
 						// at most once per set.
-						if (!bf.contains(curParentNodePath))
+						if (!uploadedPaths.contains(curParentNodePath))
 						{
 							// A null result leaves the path null, which sends the file to the
 							// missing list below.
-							curParentNodePath = CQConnectorInterface.EnsureExist(bg, bh.isDamAsset(), curParentNodePath);
+							curParentNodePath = CQConnectorInterface.EnsureExist(session, this.parentNode.isDamAsset(), curParentNodePath);
 							if (curParentNodePath != null)
 							{
 								CQConnectorUtil.WriteStringToLog("ADDING: " + curParentNodePath);
-								bf.add(curParentNodePath);
+								uploadedPaths.add(curParentNodePath);
 							}
 						}
 					}
 				}
 				if (curParentNodePath == null || java.lang.String.instancehelper_isEmpty(curParentNodePath))
 				{
-					CQConnectorInterface.AddToMissingFileWrapper(localFilePath, be);
+					AddToMissingFileWrapper(localFilePath, baseFilePath);
 					return;
 				}
 
 				// Reuses the existing parent node when the folder did not change instead of
 				// building a new one.
-				CQNode parentNode = java.lang.String.instancehelper_equals(curParentNodePath, bc) ? bh : new CQNode(bg, null, curParentNodePath, bi);
+				CQNode parentNode = java.lang.String.instancehelper_equals(curParentNodePath, parentPath) ? this.parentNode : new CQNode(session, null, curParentNodePath, userId);
 				// File name is everything after the last "\" (character 92).
 				string fileName = java.lang.String.instancehelper_substring(localFilePath, java.lang.String.instancehelper_lastIndexOf(localFilePath, 92) + 1);
 				string[] dependents = (string[])(global::System.Object[])fileNode.getDependents().toArray(new string[fileNode.getDependents().size()]);
@@ -113,17 +113,17 @@ public partial class CQConnectorInterface
 				localFilePath = global::java.net.URLDecoder.decode(localFilePath, "UTF-8");
 				string currentNodePathInCQ = parentNode.getPath() + "/" + fileName;
 				CQConnectorUtil.WriteStringToLog("currentNodePathInCQ: " + currentNodePathInCQ);
-				CQNode currentNode = new CQNode(bg, null, currentNodePathInCQ, parentNode.getUserID());
+				CQNode currentNode = new CQNode(session, null, currentNodePathInCQ, parentNode.getUserID());
 				// A node checked out by someone else is not overwritten; it is reported with the
 				// locked message instead.
 				if (currentNode.exists() && currentNode.isCheckedOut() && !currentNode.isCheckedOutByCurrentUser())
 				{
-					CQConnectorInterface.AddToMissingFileWrapper(currentNodePathInCQ + CQConnectorUtil.GetNodeIsLockedMessage(), be);
+					AddToMissingFileWrapper(currentNodePathInCQ + CQConnectorUtil.GetNodeIsLockedMessage(), baseFilePath);
 					return;
 				}
 				
 				CQConnectorUtil.WriteStringToLog("  {UploadAllNodes} Upload file", localFilePath);
-				int pushSuccess = CQConnectorInterface.uploadSingleNode(bg, parentNode, localFilePath, fileName, dependents, bi, isMainNode, be) ? 1 : 0;
+				int pushSuccess = CQConnectorInterface.uploadSingleNode(session, parentNode, localFilePath, fileName, dependents, userId, isMainNode, baseFilePath) ? 1 : 0;
 				CQConnectorUtil.WriteStringToLog("  {UploadAllNodes} Upload file", localFilePath, true);
 				// Only a successful upload of the main file passes its repository path on to r.
 				if (pushSuccess != 0 && isMainNode)
@@ -140,7 +140,7 @@ public partial class CQConnectorInterface
 			}
 		}
 
-		static i()
+		static FileUploadWrapperTask()
 		{
 			CQTask.bx();
 		}

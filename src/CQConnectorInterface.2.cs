@@ -261,7 +261,7 @@ public partial class CQConnectorInterface : java.lang.Object
 			}
 			else
 			{
-				ExecuteTask(new CQConnectorInterface.UploadNodeTask(this, file, parentCMSPath, first, baseFilePath, resetUploadRootRefCount, session, parentNode, userId));
+				ExecuteTask(new CQConnectorInterface.FileUploadWrapperTask(this, file, session, parentCMSPath, first, resetUploadRootRefCount, userId, parentNode, baseFilePath));
 			}
 		}
 	}

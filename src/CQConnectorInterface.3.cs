@@ -353,7 +353,7 @@ public partial class CQConnectorInterface : java.lang.Object
 		while (it.hasNext())
 		{
 			string nodePath = (string) it.next();
-			ExecuteTask(new CQAddVersionToNodeTask(this, nodePath, cmsSession, versionLabel, ignoreLockTokensInt == 1));
+			ExecuteTask(new AddVersionLabelTask(this, nodePath, cmsSession, versionLabel, ignoreLockTokensInt == 1));
 		}
 		exitExecutor();
 	}

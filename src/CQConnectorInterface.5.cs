@@ -90,7 +90,7 @@ public partial class CQConnectorInterface : Object
     /// Uploads and checks in one node. The order is: get the lock token, set dependents, unlock,
     /// then check in. Every failure returns false instead of throwing.
     /// </summary>
-    private static bool updateContentOfNode(string cmsSession, CQNode cmsObjectNode, string localFilePath, string nodePath, string versionLabel, string[] dependency, List lockTokenInfos, bool ignoreLockTokens)
+    internal static bool updateContentOfNode(string cmsSession, CQNode cmsObjectNode, string localFilePath, string nodePath, string versionLabel, string[] dependency, List lockTokenInfos, bool ignoreLockTokens)
     {
         // When ignoreTokens is true, token lookup is skipped and lockToken stays null.
         bool ignoreTokens = ignoreLockTokens;

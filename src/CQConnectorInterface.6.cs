@@ -396,7 +396,7 @@ public partial class CQConnectorInterface : java.lang.Object
 				while (iterator.hasNext())
 				{
 					string strNodePath = (string)iterator.next();
-					ExecuteTask(new DeleteNodePathTask(this, strNodePath, cmsSession, cmsNodePath, atomicBoolean));
+					ExecuteTask(new DeleteNodeTask(this, strNodePath, cmsSession, cmsNodePath, atomicBoolean));
 				}
 				exitExecutor();
 			}

@@ -165,7 +165,7 @@ public partial class CQConnectorInterface : java.lang.Object
             CQConnectorUtil.WriteStringToLog(new java.lang.StringBuilder().append("LockNode :: Customisation")
                 .append(cmsSession).append(" ").append(nodePath).toString());
             string userId = MyHttpClient.GetUserID(cmsSession);
-            bool ignoreLockToken = CQConnectorInterface.CQShouldIgnoreLockTokens(cmsSession, nodePath);
+            bool ignoreLockToken = CQShouldIgnoreLockTokens(cmsSession, nodePath);
             string text = CQConnectorInterface.lockNode(cmsSession, nodePath, userId, ignoreLockToken);
             CQConnectorUtil.WriteStringToLog(new java.lang.StringBuilder().append("LockNode :: lockToken ")
                 .append(text).toString());
@@ -178,8 +178,8 @@ public partial class CQConnectorInterface : java.lang.Object
                 {
                     // The token is kept and written out for this user so that UnlockNode can find
                     // it again through getLockTokenInfo.
-                    CQConnectorInterface.appendLockToken(nodePath, text, userId, nodePath);
-                    CQConnectorInterface.WriteTokenInfo(cmsSession, userId);
+                    appendLockToken(nodePath, text, userId, nodePath);
+                    WriteTokenInfo(cmsSession, userId);
                 }
 
                 return true;
@@ -210,7 +210,7 @@ public partial class CQConnectorInterface : java.lang.Object
             CQConnectorUtil.WriteStringToLog(new java.lang.StringBuilder().append("UnlockNode :: nodePath ")
                 .append(nodePath).toString());
             string userId = MyHttpClient.GetUserID(cmsSession);
-            bool flag = CQConnectorInterface.CQShouldIgnoreLockTokens(cmsSession, nodePath);
+            bool flag = CQShouldIgnoreLockTokens(cmsSession, nodePath);
             // When lock tokens are ignored, an empty list stands in for the stored tokens. This
             // keeps the logging call below from dealing with a missing list.
             object obj = flag ? new java.util.ArrayList() : CQConnectorInterface.getLockTokenInfo(cmsSession, userId);
@@ -237,7 +237,7 @@ public partial class CQConnectorInterface : java.lang.Object
                     CQConnectorUtil.WriteStringToLog(new java.lang.StringBuilder()
                         .append("UnlockNode :: makeLocalFileReadOnly ")
                         .append(m_currentDir).append(nodePath).toString());
-                    CQConnectorInterface.RemoveToken(cmsSession, userId);
+                    RemoveToken(cmsSession, userId);
                     return true;
                 }
             }
@@ -277,7 +277,7 @@ public partial class CQConnectorInterface : java.lang.Object
 
     public virtual string CQGetReviewComments(string cmsSession, string filePath)
     {
-        string cmsFilePathFromFilePath = CQConnectorInterface.getCmsFilePathFromFilePath(cmsSession, filePath);
+        string cmsFilePathFromFilePath = getCmsFilePathFromFilePath(cmsSession, filePath);
         // An empty repository path means the local file has no repository counterpart, so no
         // request is sent. The method returns an empty string.
         if (cmsFilePathFromFilePath.Length != 0)
@@ -290,7 +290,7 @@ public partial class CQConnectorInterface : java.lang.Object
 
     public virtual bool CQStartReviewComments(string cmsSession, string filePath)
     {
-        string cmsFilePathFromFilePath = CQConnectorInterface.getCmsFilePathFromFilePath(cmsSession, filePath);
+        string cmsFilePathFromFilePath = getCmsFilePathFromFilePath(cmsSession, filePath);
         // Same guard as above; a file that does not map to a repository path gives false.
         if (cmsFilePathFromFilePath.Length != 0)
         {
@@ -302,7 +302,7 @@ public partial class CQConnectorInterface : java.lang.Object
 
     public virtual bool CQAddReviewComment(string cmsSession, string filePath, string comment)
     {
-        string cmsFilePathFromFilePath = CQConnectorInterface.getCmsFilePathFromFilePath(cmsSession, filePath);
+        string cmsFilePathFromFilePath = getCmsFilePathFromFilePath(cmsSession, filePath);
         if (cmsFilePathFromFilePath.Length != 0)
         {
             return MyHttpClient.AddReviewComment(cmsSession, cmsFilePathFromFilePath, comment);
@@ -313,7 +313,7 @@ public partial class CQConnectorInterface : java.lang.Object
 
     public virtual bool CQAddReviewReply(string cmsSession, string filePath, string commentId, string reply)
     {
-        string cmsFilePathFromFilePath = CQConnectorInterface.getCmsFilePathFromFilePath(cmsSession, filePath);
+        string cmsFilePathFromFilePath = getCmsFilePathFromFilePath(cmsSession, filePath);
         if (cmsFilePathFromFilePath.Length != 0)
         {
             return MyHttpClient.AddReviewReply(cmsSession, cmsFilePathFromFilePath, commentId, reply);
@@ -329,7 +329,7 @@ public partial class CQConnectorInterface : java.lang.Object
 
     public virtual int CQIsUnderReview(string cmsSession, string filePath)
     {
-        string cmsFilePathFromFilePath = CQConnectorInterface.getCmsFilePathFromFilePath(cmsSession, filePath);
+        string cmsFilePathFromFilePath = getCmsFilePathFromFilePath(cmsSession, filePath);
         // A file that does not map to a repository path gives 0 without contacting the server.
         if (cmsFilePathFromFilePath.Length != 0)
         {
@@ -341,7 +341,7 @@ public partial class CQConnectorInterface : java.lang.Object
 
     public virtual bool CQCommentStatusChange(string cmsSession, string filePath, string commentId, string status)
     {
-        string cmsFilePathFromFilePath = CQConnectorInterface.getCmsFilePathFromFilePath(cmsSession, filePath);
+        string cmsFilePathFromFilePath = getCmsFilePathFromFilePath(cmsSession, filePath);
         if (cmsFilePathFromFilePath.Length != 0)
         {
             return MyHttpClient.CommentStatusChange(cmsSession, cmsFilePathFromFilePath, commentId, status);

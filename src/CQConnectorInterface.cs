@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using com.garneria.cqconnectorinterface;
 
 using java.util;
 using java.io;

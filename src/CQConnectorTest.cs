@@ -21,6 +21,14 @@ public class CQConnectorTest
 	{
 	}
 
+	/// <summary>
+	/// The C# entry point hands on to the Java-style main.
+	/// </summary>
+	public static void Main(string[] args)
+	{
+		main(args);
+	}
+
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	[LineNumberTable(new byte[] { 159, 140, 130, 191, 17, 254, 80, 3, 98, 145 })]
 	public static void main(string[] args)
@@ -36,8 +44,14 @@ public class CQConnectorTest
 				"<password>",
 				"crx.default",
 			};
+			// An argument replaces the value at its position, so a run can point at another server.
+			for (int i = 0; i < args.Length && i < connectorArgs.Length; i++)
+			{
+				connectorArgs[i] = args[i];
+			}
 			CQConnectorInterface cqConnectorInterface = new CQConnectorInterface();
-			
+			bool connected = cqConnectorInterface.CreateCRXSession(connectorArgs[0], connectorArgs[1], connectorArgs[2], connectorArgs[3], connectorArgs[4], "", false, false, false);
+			java.lang.System.@out.println(connected ? "Connection succeeded" : "Connection failed: " + cqConnectorInterface.GetErrorMessage());
 		}
 		catch (System.Exception ex)
 		{

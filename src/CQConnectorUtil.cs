@@ -206,6 +206,10 @@ public class CQConnectorUtil : Object
 		}));
 	}
 
+	/// <summary>
+	/// Used as the user area whenever createCRXApplicationDir gets an empty userArea and
+	/// SetUserArea has not replaced it.
+	/// </summary>
 	private static string userAreaDir = System.Environment.GetEnvironmentVariable("APPDATA") + "\\Adobe\\FrameMaker\\CQ";
 
 	public static Stack dateStack = new Stack();
@@ -320,8 +324,13 @@ public class CQConnectorUtil : Object
 		CQConnectorUtil.WriteStringToLogImpl(message, nodePath, end, true);
 	}
 
+	/// <summary>
+	/// Writes the trace through the start path, so a time is pushed that no end call pops.
+	/// ClearLogStack empties the stack.
+	/// </summary>
 	public static void WriteStackToLog(Exception t)
 	{
+		// exception tracker record
 		CQConnectorUtil.WriteStackToLog(t, "");
 	}
 

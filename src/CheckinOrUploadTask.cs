@@ -95,7 +95,7 @@ public class CheckinOrUploadTask : CQTask
                     // entry and sets no error message.
                     try
                     {
-                        CQConnectorInterface.ExecuteCheckin(this.cmsSession, checkinNode, localFilePath, checkinNode.getPath(), this.versionLabel, selectedDependentNodeNames, this.lockTokenInfos, this.ignoreLockTokens);
+                        CQConnectorInterface.updateContentOfNode(this.cmsSession, checkinNode, localFilePath, checkinNode.getPath(), this.versionLabel, selectedDependentNodeNames, this.lockTokenInfos, this.ignoreLockTokens);
                     }catch(Exception checkinEx)
                     {
                         CQConnectorUtil.WriteStackToLog(checkinEx);

@@ -167,7 +167,7 @@ public partial class MyHttpClient : java.lang.Object
                         jsonstring = EntityUtils.toString(entityresponse, "UTF-8");
                         // The type token keeps the list's element type, which erasure would
                         // otherwise lose, so Gson builds typed elements.
-                        java.lang.reflect.Type type = new MyHttpClient.SearchResultsTypeToken().getType();
+                        java.lang.reflect.Type type = new MyHttpClient.StringListTypeToken().getType();
                         results = (List) gson.fromJson(jsonstring, type);
                         // Gson returns null for an empty body. This fallback keeps the result
                         // non-null, as it also is after a bad status or a logged exception.
@@ -224,7 +224,7 @@ public partial class MyHttpClient : java.lang.Object
                     {
                         Gson gson = new Gson();
                         string jsonstring = EntityUtils.toString(entityresponse, "UTF-8");
-                        java.lang.reflect.Type type = new MyHttpClient.ReviewStatusTypeToken().getType();
+                        java.lang.reflect.Type type = new MyHttpClient.LongListTypeToken().getType();
                         results = (List) gson.fromJson(jsonstring, type);
                         // Only the first element is read, narrowed from long to int. An empty
                         // array makes get(0) throw; that is logged and leaves 0 as the result. A

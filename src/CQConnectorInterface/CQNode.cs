@@ -7,8 +7,6 @@ using javax.jcr;
 using org.apache.commons.io;
 using org.json.simple;
 using org.json.simple.parser;
-namespace CQConnectorInterface
-{
 	public class CQNode : Object
 	{
 		private Node node;
@@ -608,4 +606,3 @@ namespace CQConnectorInterface
 			return versionHistory;
 		}
 	}
-}

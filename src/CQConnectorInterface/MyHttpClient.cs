@@ -13,8 +13,6 @@ using org.apache.commons.httpclient.util;
 using com.google.gson.reflect;
 using java.io;
 using java.net;
-namespace CQConnectorInterface
-{
     public partial class MyHttpClient : java.lang.Object
     {
         static MyHttpClient()
@@ -264,4 +262,3 @@ namespace CQConnectorInterface
             InputStream getInputStream();
         }
     }
-}

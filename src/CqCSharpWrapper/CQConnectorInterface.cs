@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using MelmeZaPC.CQ.Logger;
-using MelmeZaPC.CQ.Properties;
 using org.apache.jackrabbit.commons.query;
 using System.Security.Policy;
 using System.Collections.Concurrent;
@@ -10,8 +8,6 @@ using System.Security.Principal;
 using org.apache.jackrabbit.jcr2dav;
 using System.Threading;
 
-namespace CqCSharpWrapper 
-{
   using java.io;
   using java.net;
   using java.security;
@@ -28,7 +24,6 @@ namespace CqCSharpWrapper
   using javax.jcr.@lock;
   using System.Linq;
   using org.apache.jackrabbit.webdav.version;
-  using MelmeZaPC.CQ.JSONUtils;
 
   public partial class CQConnectorInterface : java.lang.Object
   {             
@@ -539,4 +534,3 @@ namespace CqCSharpWrapper
       return "/:/";			
     }
   }
-}

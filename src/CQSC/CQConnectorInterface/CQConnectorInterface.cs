@@ -9,8 +9,6 @@ using org.json.simple;
 using org.json.simple.parser;
 using org.w3c.dom;
 
-namespace CQSC.CQConnectorInterface
-{
     public partial class CQConnectorInterface : java.lang.Object
     {
         /// <summary>
@@ -428,4 +426,3 @@ namespace CQSC.CQConnectorInterface
             return path;
         }
     }
-}

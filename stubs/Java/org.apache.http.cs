@@ -1,0 +1,969 @@
+// Stand-in for Apache HttpClient 4.x / HttpCore 4.x / httpmime (org.apache.http.*) on System.Net.Http: only the members
+// the connector calls. Requests really go out: preemptive Basic auth from the context's AuthCache and credentials,
+// custom verbs from getMethod(), the proxy of the request's RequestConfig (none = direct, never the system proxy),
+// gzip/deflate decompressed, redirects as HttpClient 4.x does them (301/302/307/308 for GET/HEAD, 303 for any method),
+// every status returned as a response, failures thrown as Java IOExceptions. Response bodies are read completely, so
+// the pooled connection is free again as soon as execute returns.
+using System.Collections.Generic;
+using System.Net.Http;
+using System.Text;
+using org.apache.http.auth;
+using org.apache.http.client;
+using org.apache.http.client.config;
+using org.apache.http.client.methods;
+using org.apache.http.client.protocol;
+using org.apache.http.entity;
+using org.apache.http.message;
+
+namespace org.apache.http
+{
+    public interface HttpMessage
+    {
+        Header getFirstHeader(string name);
+    }
+
+    public interface HttpRequest : HttpMessage { }
+
+    public interface HttpResponse : HttpMessage
+    {
+        StatusLine getStatusLine();
+        HttpEntity getEntity();
+    }
+
+    public interface StatusLine
+    {
+        int getStatusCode();
+        string getReasonPhrase();
+    }
+
+    public interface HttpEntity
+    {
+        java.io.InputStream getContent();
+    }
+
+    public interface Header
+    {
+        string getValue();
+    }
+
+    public interface NameValuePair
+    {
+        string getName();
+        string getValue();
+    }
+
+    public sealed class HttpHost : java.lang.Object
+    {
+        readonly string hostname;
+        readonly int port;
+        internal readonly string scheme;
+
+        public HttpHost(string hostname, int port, string scheme)
+        {
+            if (hostname == null) throw new java.lang.IllegalArgumentException("Host name may not be null");
+            if (hostname.Length == 0 || hostname.Trim().Length != hostname.Length || hostname.IndexOf(' ') >= 0)
+                throw new java.lang.IllegalArgumentException("Host name may not be blank or contain blanks");
+            this.hostname = hostname;
+            this.port = port;
+            this.scheme = scheme != null ? scheme.ToLowerInvariant() : "http";
+        }
+
+        public string getHostName() => hostname;
+        public int getPort() => port;
+        public string toURI() => scheme + "://" + hostname + (port != -1 ? ":" + port : "");
+        public override string toString() => toURI();
+        public override bool equals(object obj) => obj is HttpHost h && h.Key == Key;
+        public override int hashCode() => Key.GetHashCode();
+
+        internal int EffectivePort => port > 0 ? port : scheme == "https" ? 443 : 80;
+        internal string Key => scheme + "://" + hostname.ToLowerInvariant() + ":" + EffectivePort;
+    }
+
+    public class NoHttpResponseException : java.io.IOException
+    {
+        public NoHttpResponseException(string message) : base(message) { }
+    }
+
+    internal sealed class BasicHeader : java.lang.Object, Header
+    {
+        internal readonly string name, value;
+        internal BasicHeader(string name, string value) { this.name = name; this.value = value; }
+        public string getValue() => value;
+        public override string toString() => name + ": " + value;
+    }
+
+    internal sealed class BasicStatusLine : java.lang.Object, StatusLine
+    {
+        readonly string version, reason;
+        readonly int code;
+        internal BasicStatusLine(string version, int code, string reason) { this.version = version; this.code = code; this.reason = reason; }
+        public int getStatusCode() => code;
+        public string getReasonPhrase() => reason;
+        public override string toString() => version + " " + code + (reason != null ? " " + reason : "");
+    }
+
+    // The response as CloseableHttpClient.execute returns it; its entity holds the whole (decompressed) body.
+    internal sealed class BasicHttpResponse : AbstractHttpMessage, CloseableHttpResponse
+    {
+        readonly StatusLine status;
+        readonly HttpEntity entity;
+        internal BasicHttpResponse(StatusLine status, HttpEntity entity) { this.status = status; this.entity = entity; }
+        public StatusLine getStatusLine() => status;
+        public HttpEntity getEntity() => entity;
+        public override string toString() =>
+            "HttpResponseProxy{" + status + " [" + string.Join(", ", headers) + "]" + (entity != null ? " ResponseEntityProxy{" + entity + "}" : "") + "}";
+    }
+
+    internal sealed class BytesInputStream : java.io.InputStream
+    {
+        readonly byte[] data;
+        int pos;
+        internal BytesInputStream(byte[] data) { this.data = data; }
+        public override int read() => pos < data.Length ? data[pos++] : -1;
+        public override int read(byte[] b, int off, int len)
+        {
+            if (b == null) throw new java.lang.NullPointerException();
+            if (off < 0 || len < 0 || len > b.Length - off) throw new java.lang.IndexOutOfBoundsException();
+            if (len == 0) return 0;
+            if (pos >= data.Length) return -1;
+            int n = System.Math.Min(len, data.Length - pos);
+            System.Array.Copy(data, pos, b, off, n);
+            pos += n;
+            return n;
+        }
+    }
+
+    internal static class Charsets
+    {
+        // Java's Charset.forName; unknown names are an UnsupportedCharsetException (an IllegalArgumentException).
+        internal static Encoding Get(string name)
+        {
+            if (name == null) throw new java.lang.IllegalArgumentException("Null charset name");
+            try
+            {
+                Encoding e = Encoding.GetEncoding(name);
+                return e is UTF8Encoding ? new UTF8Encoding(false) : e;
+            }
+            catch (System.ArgumentException) { throw new java.lang.IllegalArgumentException(name); }
+        }
+
+        internal static string JavaName(Encoding e) => e.WebName.ToUpperInvariant();
+
+        // The charset parameter of a Content-Type value, or null.
+        internal static string CharsetOf(string contentType)
+        {
+            if (contentType == null) return null;
+            foreach (string part in contentType.Split(';'))
+            {
+                string p = part.Trim();
+                if (p.StartsWith("charset=", System.StringComparison.OrdinalIgnoreCase)) return p.Substring(8).Trim().Trim('"');
+            }
+            return null;
+        }
+    }
+}
+
+namespace org.apache.http.annotation { public static class __NamespacePlaceholder { } }
+namespace org.apache.http.impl.cookie { public static class __NamespacePlaceholder { } }
+
+namespace org.apache.http.protocol
+{
+    public interface HttpContext { }
+}
+
+namespace org.apache.http.conn
+{
+    public interface HttpClientConnectionManager { }
+
+    public class HttpHostConnectException : java.net.ConnectException
+    {
+        public HttpHostConnectException(string message) : base(message) { }
+    }
+}
+
+namespace org.apache.http.auth
+{
+    public interface Credentials { }
+
+    public interface AuthScheme { }
+
+    public class AuthScope : java.lang.Object
+    {
+        internal readonly string host;
+        internal readonly int port;
+
+        public AuthScope(string host, int port)
+        {
+            this.host = host?.ToLowerInvariant();
+            this.port = port < 0 ? -1 : port;
+        }
+
+        // HttpClient's AuthScope.match: -1 = no match, higher = more specific.
+        internal int Match(string h, int p)
+        {
+            int score = 0;
+            if (host != null) { if (host != h.ToLowerInvariant()) return -1; score += 4; }
+            if (port >= 0) { if (port != p) return -1; score += 2; }
+            return score;
+        }
+
+        public override string toString() => (host ?? "<any host>") + ":" + (port < 0 ? "<any port>" : port.ToString());
+    }
+
+    public class UsernamePasswordCredentials : java.lang.Object, Credentials
+    {
+        readonly string userName;
+        internal readonly string password;
+
+        public UsernamePasswordCredentials(string userName, string password)
+        {
+            this.userName = userName ?? throw new java.lang.IllegalArgumentException("Username may not be null");
+            this.password = password;
+        }
+
+        public string getUserName() => userName;
+        public override string toString() => "[principal: " + userName + "]";
+    }
+}
+
+namespace org.apache.http.impl.auth
+{
+    public class BasicScheme : java.lang.Object, AuthScheme
+    {
+        public BasicScheme() { }
+    }
+}
+
+namespace org.apache.http.message
+{
+    public class BasicNameValuePair : java.lang.Object, NameValuePair
+    {
+        readonly string name, value;
+
+        public BasicNameValuePair(string name, string value)
+        {
+            this.name = name ?? throw new java.lang.IllegalArgumentException("Name may not be null");
+            this.value = value;
+        }
+
+        public string getName() => name;
+        public string getValue() => value;
+        public override string toString() => value == null ? name : name + "=" + value;
+    }
+
+    public abstract class AbstractHttpMessage : java.lang.Object, HttpMessage
+    {
+        internal readonly List<BasicHeader> headers = new List<BasicHeader>();
+
+        protected AbstractHttpMessage() { }
+
+        public virtual void addHeader(string name, string value)
+        {
+            if (name == null) throw new java.lang.IllegalArgumentException("Header name may not be null");
+            lock (headers) headers.Add(new BasicHeader(name, value));
+        }
+
+        public virtual Header getFirstHeader(string name)
+        {
+            lock (headers)
+                foreach (BasicHeader h in headers)
+                    if (string.Equals(h.name, name, System.StringComparison.OrdinalIgnoreCase)) return h;
+            return null;
+        }
+    }
+}
+
+namespace org.apache.http.client
+{
+    public interface HttpClient
+    {
+        HttpResponse execute(HttpHost target, HttpRequest request, org.apache.http.protocol.HttpContext context);
+    }
+
+    public interface CredentialsProvider
+    {
+        void setCredentials(AuthScope authscope, Credentials credentials);
+    }
+
+    public interface AuthCache
+    {
+        void put(HttpHost host, AuthScheme authScheme);
+    }
+
+    public class ClientProtocolException : java.io.IOException
+    {
+        public ClientProtocolException(string message) : base(message) { }
+        public ClientProtocolException(string message, System.Exception cause) : base(message, cause) { }
+    }
+}
+
+namespace org.apache.http.client.config
+{
+    public class RequestConfig : java.lang.Object
+    {
+        internal readonly HttpHost proxy;
+        RequestConfig(HttpHost proxy) { this.proxy = proxy; }
+
+        public static Builder custom() => new Builder();
+
+        public class Builder
+        {
+            HttpHost proxy;
+            internal Builder() { }
+            public virtual Builder setProxy(HttpHost proxy) { this.proxy = proxy; return this; }
+            public virtual RequestConfig build() => new RequestConfig(proxy);
+        }
+    }
+}
+
+namespace org.apache.http.client.protocol
+{
+    public class HttpClientContext : java.lang.Object, org.apache.http.protocol.HttpContext
+    {
+        internal CredentialsProvider credentialsProvider;
+        internal AuthCache authCache;
+
+        public HttpClientContext() { }
+        public static HttpClientContext create() => new HttpClientContext();
+        public virtual void setCredentialsProvider(CredentialsProvider credentialsProvider) { this.credentialsProvider = credentialsProvider; }
+        public virtual void setAuthCache(AuthCache authCache) { this.authCache = authCache; }
+    }
+}
+
+namespace org.apache.http.client.methods
+{
+    public interface CloseableHttpResponse : HttpResponse { }
+
+    public abstract class HttpRequestBase : AbstractHttpMessage, HttpRequest
+    {
+        internal RequestConfig config;
+        internal java.net.URI uri;
+
+        public abstract string getMethod();
+        public virtual void setConfig(RequestConfig config) { this.config = config; }
+        public virtual void setURI(java.net.URI uri) { this.uri = uri; }
+        public override string toString() => getMethod() + " " + uri + " HTTP/1.1";
+    }
+
+    public abstract class HttpEntityEnclosingRequestBase : HttpRequestBase
+    {
+        internal HttpEntity entity;
+
+        public HttpEntityEnclosingRequestBase() { }
+        public virtual void setEntity(HttpEntity entity) { this.entity = entity; }
+
+        public virtual bool expectContinue()
+        {
+            Header expect = getFirstHeader("Expect");
+            return expect != null && string.Equals(expect.getValue(), "100-continue", System.StringComparison.OrdinalIgnoreCase);
+        }
+    }
+
+    public class HttpGet : HttpRequestBase
+    {
+        public HttpGet(string uri) { setURI(java.net.URI.create(uri)); }
+        public override string getMethod() => "GET";
+    }
+
+    public class HttpDelete : HttpRequestBase
+    {
+        public HttpDelete(string uri) { setURI(java.net.URI.create(uri)); }
+        public override string getMethod() => "DELETE";
+    }
+
+    public class HttpPost : HttpEntityEnclosingRequestBase
+    {
+        public HttpPost(string uri) { setURI(java.net.URI.create(uri)); }
+        public override string getMethod() => "POST";
+    }
+
+    public class HttpPut : HttpEntityEnclosingRequestBase
+    {
+        public HttpPut(string uri) { setURI(java.net.URI.create(uri)); }
+        public override string getMethod() => "PUT";
+    }
+}
+
+namespace org.apache.http.entity
+{
+    public abstract class AbstractHttpEntity : java.lang.Object, HttpEntity
+    {
+        internal string contentType;
+
+        protected AbstractHttpEntity() { }
+
+        public virtual void setContentType(string ctString) { contentType = ctString; }
+        public abstract java.io.InputStream getContent();
+
+        internal abstract long Length { get; }
+        internal abstract HttpContent ToContent();
+
+        public override string toString()
+        {
+            var sb = new StringBuilder("[");
+            if (contentType != null) sb.Append("Content-Type: ").Append(contentType).Append(',');
+            if (Length >= 0) sb.Append("Content-Length: ").Append(Length).Append(',');
+            return sb.Append("Chunked: false]").ToString();
+        }
+    }
+
+    public class StringEntity : AbstractHttpEntity
+    {
+        internal readonly byte[] content;
+
+        // StringEntity(text, charset): text/plain in that charset.
+        public StringEntity(string @string, string charset) : this(@string, "text/plain", Charsets.Get(charset)) { }
+
+        // mimeType with the charset (ISO-8859-1 for the bytes and no charset parameter when enc is null).
+        internal StringEntity(string text, string mimeType, Encoding enc)
+        {
+            if (text == null) throw new java.lang.IllegalArgumentException("Source string may not be null");
+            content = (enc ?? Encoding.Latin1).GetBytes(text);
+            contentType = enc == null ? mimeType : mimeType + "; charset=" + Charsets.JavaName(enc);
+        }
+
+        public override java.io.InputStream getContent() => new BytesInputStream(content);
+        internal override long Length => content.Length;
+        internal override HttpContent ToContent() => new ByteArrayContent(content);
+    }
+
+    public class FileEntity : AbstractHttpEntity
+    {
+        readonly java.io.File file;
+
+        public FileEntity(java.io.File file) { this.file = file ?? throw new java.lang.IllegalArgumentException("File may not be null"); }
+
+        public override java.io.InputStream getContent() => new java.io.FileInputStream(file);
+        internal override long Length => System.IO.File.Exists(file.FsPath) ? new System.IO.FileInfo(file.FsPath).Length : 0;
+
+        // The file is opened when the request is sent; a missing file is a java.io.FileNotFoundException.
+        internal override HttpContent ToContent()
+        {
+            try { return new StreamContent(new System.IO.FileStream(file.FsPath, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite)); }
+            catch (System.Exception e) when (e is System.IO.IOException || e is System.UnauthorizedAccessException) { throw java.io.IOException.From(e, file.getPath()); }
+        }
+    }
+
+    // The entity of a received response: the whole body, already decompressed.
+    internal sealed class ResponseEntity : AbstractHttpEntity
+    {
+        internal readonly byte[] data;
+        internal ResponseEntity(byte[] data, string contentType) { this.data = data; this.contentType = contentType; }
+        public override java.io.InputStream getContent() => new BytesInputStream(data);
+        internal override long Length => data.Length;
+        internal override HttpContent ToContent() => new ByteArrayContent(data);
+    }
+}
+
+namespace org.apache.http.entity.mime.content
+{
+    public interface ContentBody { }
+
+    public class FileBody : java.lang.Object, ContentBody
+    {
+        internal readonly java.io.File file;
+
+        public FileBody(java.io.File file) { this.file = file ?? throw new java.lang.IllegalArgumentException("File may not be null"); }
+
+        public virtual string getFilename() => file.getName();
+    }
+
+    public class StringBody : java.lang.Object, ContentBody
+    {
+        internal readonly byte[] content;
+
+        // httpmime 4.x: text/plain in US-ASCII (other characters become '?').
+        public StringBody(string text)
+        {
+            if (text == null) throw new java.lang.IllegalArgumentException("Text may not be null");
+            content = Encoding.ASCII.GetBytes(text);
+        }
+    }
+}
+
+namespace org.apache.http.entity.mime
+{
+    using org.apache.http.entity.mime.content;
+
+    // multipart/form-data in httpmime's STRICT mode: every part carries Content-Disposition, Content-Type and
+    // Content-Transfer-Encoding; files are streamed when the request is sent.
+    public class MultipartEntity : java.lang.Object, HttpEntity
+    {
+        const string BoundaryChars = "-_1234567890abcdefghijklmnopqrstuvwxyzABCDEFGHIJKLMNOPQRSTUVWXYZ";
+        readonly List<KeyValuePair<string, ContentBody>> parts = new List<KeyValuePair<string, ContentBody>>();
+        internal readonly string boundary;
+
+        public MultipartEntity()
+        {
+            var rnd = new System.Random();
+            var sb = new StringBuilder();
+            for (int i = 0, n = rnd.Next(30, 41); i < n; i++) sb.Append(BoundaryChars[rnd.Next(BoundaryChars.Length)]);
+            boundary = sb.ToString();
+        }
+
+        public virtual void addPart(string name, ContentBody contentBody)
+        {
+            if (name == null) throw new java.lang.IllegalArgumentException("Name may not be null");
+            if (contentBody == null) throw new java.lang.IllegalArgumentException("Body may not be null");
+            parts.Add(new KeyValuePair<string, ContentBody>(name, contentBody));
+        }
+
+        public virtual java.io.InputStream getContent() =>
+            throw new java.lang.UnsupportedOperationException("Multipart form entity does not implement #getContent()");
+
+        internal HttpContent ToContent()
+        {
+            var segments = new List<object>();
+            foreach (var p in parts)
+            {
+                var head = new StringBuilder("--").Append(boundary).Append("\r\n");
+                if (p.Value is FileBody fb)
+                {
+                    head.Append("Content-Disposition: form-data; name=\"").Append(p.Key).Append("\"; filename=\"").Append(fb.getFilename()).Append("\"\r\n")
+                        .Append("Content-Type: application/octet-stream\r\nContent-Transfer-Encoding: binary\r\n\r\n");
+                    segments.Add(Encoding.ASCII.GetBytes(head.ToString()));
+                    try { segments.Add(new System.IO.FileStream(fb.file.FsPath, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite)); }
+                    catch (System.Exception e) when (e is System.IO.IOException || e is System.UnauthorizedAccessException)
+                    {
+                        foreach (object s in segments) (s as System.IDisposable)?.Dispose();
+                        throw java.io.IOException.From(e, fb.file.getPath());
+                    }
+                }
+                else
+                {
+                    head.Append("Content-Disposition: form-data; name=\"").Append(p.Key).Append("\"\r\n")
+                        .Append("Content-Type: text/plain; charset=US-ASCII\r\nContent-Transfer-Encoding: 8bit\r\n\r\n");
+                    segments.Add(Encoding.ASCII.GetBytes(head.ToString()));
+                    segments.Add(((StringBody)p.Value).content);
+                }
+                segments.Add(Encoding.ASCII.GetBytes("\r\n"));
+            }
+            segments.Add(Encoding.ASCII.GetBytes("--" + boundary + "--\r\n"));
+            var content = new SegmentsContent(segments);
+            content.Headers.TryAddWithoutValidation("Content-Type", "multipart/form-data; boundary=" + boundary);
+            return content;
+        }
+
+        public override string toString() => "[Content-Type: multipart/form-data; boundary=" + boundary + ",Chunked: false]";
+
+        sealed class SegmentsContent : HttpContent
+        {
+            readonly List<object> segments;
+            internal SegmentsContent(List<object> segments) { this.segments = segments; }
+
+            protected override void SerializeToStream(System.IO.Stream stream, System.Net.TransportContext context, System.Threading.CancellationToken cancellationToken)
+            {
+                foreach (object s in segments)
+                {
+                    if (s is byte[] b) stream.Write(b, 0, b.Length);
+                    else { var f = (System.IO.Stream)s; f.Position = 0; f.CopyTo(stream); }
+                }
+            }
+
+            protected override async System.Threading.Tasks.Task SerializeToStreamAsync(System.IO.Stream stream, System.Net.TransportContext context)
+            {
+                foreach (object s in segments)
+                {
+                    if (s is byte[] b) await stream.WriteAsync(b, 0, b.Length).ConfigureAwait(false);
+                    else { var f = (System.IO.Stream)s; f.Position = 0; await f.CopyToAsync(stream).ConfigureAwait(false); }
+                }
+            }
+
+            protected override bool TryComputeLength(out long length)
+            {
+                length = 0;
+                foreach (object s in segments) length += s is byte[] b ? b.Length : ((System.IO.Stream)s).Length;
+                return true;
+            }
+
+            protected override void Dispose(bool disposing)
+            {
+                if (disposing) foreach (object s in segments) (s as System.IDisposable)?.Dispose();
+                base.Dispose(disposing);
+            }
+        }
+    }
+}
+
+namespace org.apache.http.client.entity
+{
+    public class UrlEncodedFormEntity : StringEntity
+    {
+        // application/x-www-form-urlencoded; without a charset the fields are encoded in ISO-8859-1 and no
+        // charset parameter is sent.
+        public UrlEncodedFormEntity(java.util.List parameters, string charset)
+            : base(utils.URLEncodedUtils.format(parameters, charset ?? "ISO-8859-1"), "application/x-www-form-urlencoded", charset == null ? null : Charsets.Get(charset)) { }
+
+        public UrlEncodedFormEntity(java.util.List parameters) : this(parameters, null) { }
+    }
+}
+
+namespace org.apache.http.client.utils
+{
+    public static class URLEncodedUtils
+    {
+        // name=value pairs joined by '&'; form encoding: alphanumerics and "_-.*" kept, space as '+', the rest %XX of the
+        // charset's bytes; a null value gives the bare name.
+        public static string format(java.util.List parameters, string charset)
+        {
+            Encoding enc = charset == null ? new UTF8Encoding(false) : Charsets.Get(charset);
+            var sb = new StringBuilder();
+            foreach (object o in parameters)
+            {
+                var pair = (NameValuePair)o;
+                if (sb.Length > 0) sb.Append('&');
+                Encode(sb, pair.getName(), enc);
+                if (pair.getValue() != null) { sb.Append('='); Encode(sb, pair.getValue(), enc); }
+            }
+            return sb.ToString();
+        }
+
+        static void Encode(StringBuilder sb, string s, Encoding enc)
+        {
+            foreach (byte b in enc.GetBytes(s))
+            {
+                if ((b >= 'a' && b <= 'z') || (b >= 'A' && b <= 'Z') || (b >= '0' && b <= '9') || b == '_' || b == '-' || b == '.' || b == '*') sb.Append((char)b);
+                else if (b == ' ') sb.Append('+');
+                else sb.Append('%').Append(b.ToString("X2"));
+            }
+        }
+    }
+}
+
+namespace org.apache.http.util
+{
+    public static class EntityUtils
+    {
+        // The body decoded with the entity's declared charset, else defaultCharset, else ISO-8859-1.
+        public static string toString(HttpEntity entity, string defaultCharset)
+        {
+            if (entity == null) throw new java.lang.IllegalArgumentException("Entity may not be null");
+            Encoding def = defaultCharset == null ? null : Charsets.Get(defaultCharset);
+            java.io.InputStream input = entity.getContent();
+            if (input == null) return null;
+            Encoding enc = null;
+            string declared = Charsets.CharsetOf((entity as AbstractHttpEntity)?.contentType);
+            if (declared != null)
+            {
+                try { enc = Charsets.Get(declared); }
+                catch (java.lang.IllegalArgumentException) { if (def == null) throw new java.io.UnsupportedEncodingException(declared); }
+            }
+            enc = enc ?? def ?? Encoding.Latin1;
+            byte[] bytes;
+            if (entity is ResponseEntity r) bytes = r.data;
+            else
+            {
+                var ms = new System.IO.MemoryStream();
+                byte[] buf = new byte[4096];
+                int n;
+                while ((n = input.read(buf, 0, buf.Length)) != -1) ms.Write(buf, 0, n);
+                input.close();
+                bytes = ms.ToArray();
+            }
+            return enc.GetString(bytes);
+        }
+
+        // Releases the entity's content; the bodies here are already fully read, so there is nothing left to free.
+        public static void consume(HttpEntity entity) { }
+    }
+}
+
+namespace org.apache.http.impl.conn
+{
+    public class PoolingHttpClientConnectionManager : java.lang.Object, org.apache.http.conn.HttpClientConnectionManager
+    {
+        internal int maxTotal = 20, defaultMaxPerRoute = 2;
+
+        public PoolingHttpClientConnectionManager() { }
+        public virtual void setMaxTotal(int max) { if (max <= 0) throw new java.lang.IllegalArgumentException("Max value may not be negative or zero"); maxTotal = max; }
+        public virtual void setDefaultMaxPerRoute(int max) { if (max <= 0) throw new java.lang.IllegalArgumentException("Default max per route may not be negative or zero"); defaultMaxPerRoute = max; }
+    }
+}
+
+namespace org.apache.http.impl.client
+{
+    using org.apache.http.impl.auth;
+    using org.apache.http.impl.conn;
+
+    public class BasicCredentialsProvider : java.lang.Object, CredentialsProvider
+    {
+        readonly List<KeyValuePair<AuthScope, Credentials>> entries = new List<KeyValuePair<AuthScope, Credentials>>();
+
+        public BasicCredentialsProvider() { }
+
+        public virtual void setCredentials(AuthScope authscope, Credentials credentials)
+        {
+            if (authscope == null) throw new java.lang.IllegalArgumentException("Authentication scope may not be null");
+            lock (entries)
+            {
+                entries.RemoveAll(e => e.Key.host == authscope.host && e.Key.port == authscope.port);
+                entries.Add(new KeyValuePair<AuthScope, Credentials>(authscope, credentials));
+            }
+        }
+
+        // The credentials of the most specific scope that matches host:port.
+        internal Credentials Find(string host, int port)
+        {
+            Credentials best = null;
+            int bestScore = -1;
+            lock (entries)
+                foreach (var e in entries)
+                {
+                    int s = e.Key.Match(host, port);
+                    if (s > bestScore) { bestScore = s; best = e.Value; }
+                }
+            return best;
+        }
+    }
+
+    public class BasicAuthCache : java.lang.Object, AuthCache
+    {
+        readonly Dictionary<string, AuthScheme> map = new Dictionary<string, AuthScheme>();
+
+        public BasicAuthCache() { }
+
+        public virtual void put(HttpHost host, AuthScheme authScheme)
+        {
+            if (host == null) throw new java.lang.IllegalArgumentException("HTTP host may not be null");
+            if (authScheme == null) return;
+            lock (map) map[host.Key] = authScheme;
+        }
+
+        internal AuthScheme Get(string hostKey) { lock (map) return map.TryGetValue(hostKey, out AuthScheme s) ? s : null; }
+    }
+
+    public static class HttpClients
+    {
+        public static HttpClientBuilder custom() => new HttpClientBuilder();
+    }
+
+    public class HttpClientBuilder : java.lang.Object
+    {
+        org.apache.http.conn.HttpClientConnectionManager connManager;
+
+        internal HttpClientBuilder() { }
+
+        public virtual HttpClientBuilder setConnectionManager(org.apache.http.conn.HttpClientConnectionManager connManager) { this.connManager = connManager; return this; }
+
+        public virtual CloseableHttpClient build()
+        {
+            var pool = connManager as PoolingHttpClientConnectionManager ?? new PoolingHttpClientConnectionManager();
+            return new CloseableHttpClient(System.Math.Min(pool.maxTotal, pool.defaultMaxPerRoute));
+        }
+    }
+
+    public class CloseableHttpClient : java.lang.Object, org.apache.http.client.HttpClient
+    {
+        static readonly HashSet<string> ContentHeaders = new HashSet<string>(System.StringComparer.OrdinalIgnoreCase)
+        {
+            "Content-Type", "Content-Encoding", "Content-Language", "Content-Location", "Content-MD5", "Content-Range",
+            "Content-Disposition", "Expires", "Last-Modified", "Allow"
+        };
+
+        readonly int maxPerRoute;
+        readonly System.Net.CookieContainer cookies = new System.Net.CookieContainer();
+        readonly Dictionary<string, HttpMessageInvoker> invokers = new Dictionary<string, HttpMessageInvoker>();
+
+        internal CloseableHttpClient(int maxPerRoute) { this.maxPerRoute = maxPerRoute; }
+
+        // One handler (connection pool) per route kind: direct, or through a given proxy.
+        HttpMessageInvoker Invoker(HttpHost proxy)
+        {
+            string key = proxy == null ? "" : proxy.toURI();
+            lock (invokers)
+            {
+                if (invokers.TryGetValue(key, out HttpMessageInvoker inv)) return inv;
+                var handler = new SocketsHttpHandler
+                {
+                    AllowAutoRedirect = false,
+                    AutomaticDecompression = System.Net.DecompressionMethods.GZip | System.Net.DecompressionMethods.Deflate,
+                    MaxConnectionsPerServer = maxPerRoute,
+                    UseCookies = true,
+                    CookieContainer = cookies,
+                    UseProxy = proxy != null,
+                    Proxy = proxy == null ? null : new System.Net.WebProxy(proxy.scheme + "://" + proxy.getHostName() + ":" + proxy.EffectivePort)
+                };
+                inv = new HttpMessageInvoker(handler);
+                invokers[key] = inv;
+                return inv;
+            }
+        }
+
+        HttpResponse org.apache.http.client.HttpClient.execute(HttpHost target, HttpRequest request, org.apache.http.protocol.HttpContext context) => execute(target, request, context);
+
+        public virtual CloseableHttpResponse execute(HttpHost target, HttpRequest request, org.apache.http.protocol.HttpContext context)
+        {
+            if (request == null) throw new java.lang.IllegalArgumentException("HTTP request may not be null");
+            var req = request as HttpRequestBase ?? throw new ClientProtocolException("Unsupported request type " + request.GetType());
+            string method = req.getMethod();
+            System.Uri uri = RequestUri(target, req);
+            var ctx = context as HttpClientContext;
+            HttpMessageInvoker invoker = Invoker(req.config?.proxy);
+            HttpEntity entity = (req as HttpEntityEnclosingRequestBase)?.entity;
+            bool enclosing = req is HttpEntityEnclosingRequestBase;
+            var visited = new HashSet<string> { uri.AbsoluteUri };
+            try
+            {
+                for (int redirects = 0; ; redirects++)
+                {
+                    HttpResponseMessage resp;
+                    using (HttpRequestMessage msg = Build(method, uri, req, enclosing ? entity : null, enclosing, ctx))
+                        resp = invoker.Send(msg, System.Threading.CancellationToken.None);
+                    using (resp)
+                    {
+                        int code = (int)resp.StatusCode;
+                        System.Uri location = resp.Headers.Location;
+                        bool getOrHead = method == "GET" || method == "HEAD";
+                        bool redirect = location != null && (code == 303 || ((code == 301 || code == 302 || code == 307 || code == 308) && getOrHead));
+                        if (!redirect) return Convert(resp, method);
+                        if (redirects >= 50) throw new ClientProtocolException("Maximum redirects (50) exceeded");
+                        if (!location.IsAbsoluteUri) location = new System.Uri(uri, location);
+                        if (!visited.Add(location.AbsoluteUri)) throw new ClientProtocolException("Circular redirect to '" + location + "'");
+                        uri = location;
+                        if (method != "HEAD") method = "GET";
+                        enclosing = false;
+                    }
+                }
+            }
+            catch (System.Exception e) when (e is HttpRequestException || e is System.IO.IOException || e is System.Net.Sockets.SocketException
+                || e is System.OperationCanceledException || e is System.TimeoutException || e is System.UriFormatException
+                || e is System.InvalidOperationException || e is System.NotSupportedException || e is System.FormatException
+                || e is System.UnauthorizedAccessException)
+            {
+                throw Translate(e, uri);
+            }
+        }
+
+        // The route goes to target (when given) with the path and query of the request's URI.
+        static System.Uri RequestUri(HttpHost target, HttpRequestBase req)
+        {
+            java.net.URI u = req.uri;
+            string s;
+            if (u == null) s = "/";
+            else if (!u.isAbsolute() || target != null) s = (u.getRawPath() is string p && p.Length > 0 ? p : "/") + (u.getRawQuery() != null ? "?" + u.getRawQuery() : "");
+            else s = u.toString();
+            if (target != null) s = target.toURI() + s;
+            if (!System.Uri.TryCreate(s, System.UriKind.Absolute, out System.Uri result) || (result.Scheme != "http" && result.Scheme != "https"))
+                throw new ClientProtocolException("URI does not specify a valid host name: " + s);
+            return result;
+        }
+
+        HttpRequestMessage Build(string method, System.Uri uri, HttpRequestBase req, HttpEntity entity, bool enclosing, HttpClientContext ctx)
+        {
+            var msg = new HttpRequestMessage(new HttpMethod(method), uri) { Version = System.Net.HttpVersion.Version11 };
+            if (enclosing)
+            {
+                msg.Content = entity == null ? new ByteArrayContent(System.Array.Empty<byte>())
+                    : entity is AbstractHttpEntity ae ? ae.ToContent()
+                    : entity is org.apache.http.entity.mime.MultipartEntity me ? me.ToContent()
+                    : new ByteArrayContent(ReadAll(entity.getContent()));
+                if (entity is AbstractHttpEntity typed && typed.contentType != null) msg.Content.Headers.TryAddWithoutValidation("Content-Type", typed.contentType);
+            }
+            // Headers added to the request: content headers go onto the content (a Content-Type added here wins over the
+            // entity's own, as in HttpClient); Content-Length and Transfer-Encoding are the transport's business.
+            bool auth = false, agent = false, ownType = false;
+            lock (req.headers)
+                foreach (BasicHeader h in req.headers)
+                {
+                    if (string.Equals(h.name, "Content-Length", System.StringComparison.OrdinalIgnoreCase) || string.Equals(h.name, "Transfer-Encoding", System.StringComparison.OrdinalIgnoreCase)) continue;
+                    if (ContentHeaders.Contains(h.name))
+                    {
+                        if (msg.Content == null) continue;
+                        if (!ownType && string.Equals(h.name, "Content-Type", System.StringComparison.OrdinalIgnoreCase)) { msg.Content.Headers.Remove("Content-Type"); ownType = true; }
+                        msg.Content.Headers.TryAddWithoutValidation(h.name, h.value);
+                        continue;
+                    }
+                    auth |= string.Equals(h.name, "Authorization", System.StringComparison.OrdinalIgnoreCase);
+                    agent |= string.Equals(h.name, "User-Agent", System.StringComparison.OrdinalIgnoreCase);
+                    msg.Headers.TryAddWithoutValidation(h.name, h.value);
+                }
+            if (!agent) msg.Headers.TryAddWithoutValidation("User-Agent", "Apache-HttpClient/4.5 (Java)");
+            if (!auth && ctx != null) AddPreemptiveAuth(msg, uri, ctx);
+            return msg;
+        }
+
+        // Basic credentials are sent up front when the context's AuthCache holds a scheme for the host being addressed
+        // and its credentials provider has credentials for it (ASCII, as HttpClient's BasicScheme encodes them).
+        static void AddPreemptiveAuth(HttpRequestMessage msg, System.Uri uri, HttpClientContext ctx)
+        {
+            var host = new HttpHost(uri.Host, uri.Port, uri.Scheme);
+            if (!(ctx.authCache is BasicAuthCache cache) || !(cache.Get(host.Key) is BasicScheme)) return;
+            if (!(ctx.credentialsProvider is BasicCredentialsProvider provider)) return;
+            if (!(provider.Find(uri.Host, uri.Port) is UsernamePasswordCredentials creds)) return;
+            string token = System.Convert.ToBase64String(Encoding.ASCII.GetBytes(creds.getUserName() + ":" + (creds.password ?? "null")));
+            msg.Headers.TryAddWithoutValidation("Authorization", "Basic " + token);
+        }
+
+        static CloseableHttpResponse Convert(HttpResponseMessage resp, string method)
+        {
+            int code = (int)resp.StatusCode;
+            HttpEntity entity = null;
+            if (method != "HEAD" && code >= 200 && code != 204 && code != 205 && code != 304)
+            {
+                var ms = new System.IO.MemoryStream();
+                using (System.IO.Stream body = resp.Content.ReadAsStream()) body.CopyTo(ms);
+                string type = resp.Content.Headers.NonValidated.TryGetValues("Content-Type", out var tv) ? string.Join(", ", tv) : null;
+                entity = new ResponseEntity(ms.ToArray(), type);
+            }
+            var status = new BasicStatusLine("HTTP/" + resp.Version.Major + "." + resp.Version.Minor, code, resp.ReasonPhrase ?? "");
+            var result = new BasicHttpResponse(status, entity);
+            foreach (var h in resp.Headers.NonValidated) foreach (string v in h.Value) result.addHeader(h.Key, v);
+            foreach (var h in resp.Content.Headers.NonValidated) foreach (string v in h.Value) result.addHeader(h.Key, v);
+            return result;
+        }
+
+        static byte[] ReadAll(java.io.InputStream input)
+        {
+            var ms = new System.IO.MemoryStream();
+            byte[] buf = new byte[4096];
+            int n;
+            while ((n = input.read(buf, 0, buf.Length)) != -1) ms.Write(buf, 0, n);
+            input.close();
+            return ms.ToArray();
+        }
+
+        // .NET transport failures as the Java exceptions HttpClient 4.x throws.
+        static System.Exception Translate(System.Exception e, System.Uri uri)
+        {
+            string hostPort = uri.Host + ":" + uri.Port;
+            System.Net.Sockets.SocketException se = null;
+            for (System.Exception x = e; x != null && se == null; x = x.InnerException) se = x as System.Net.Sockets.SocketException;
+            if (e is HttpRequestException hre)
+            {
+                switch (hre.HttpRequestError)
+                {
+                    case HttpRequestError.NameResolutionError: return new java.net.UnknownHostException(uri.Host + ": " + (se?.Message ?? hre.Message));
+                    case HttpRequestError.ConnectionError: return new org.apache.http.conn.HttpHostConnectException("Connect to " + hostPort + " failed: " + (se?.Message ?? hre.Message));
+                    case HttpRequestError.ResponseEnded: return new NoHttpResponseException(hostPort + " failed to respond");
+                    case HttpRequestError.InvalidResponse:
+                    case HttpRequestError.ProxyTunnelError:
+                    case HttpRequestError.UserAuthenticationError:
+                    case HttpRequestError.ConfigurationLimitExceeded:
+                        return new ClientProtocolException(hre.Message, e);
+                }
+            }
+            if (se != null)
+            {
+                switch (se.SocketErrorCode)
+                {
+                    case System.Net.Sockets.SocketError.HostNotFound:
+                    case System.Net.Sockets.SocketError.NoData:
+                    case System.Net.Sockets.SocketError.TryAgain:
+                        return new java.net.UnknownHostException(uri.Host + ": " + se.Message);
+                    case System.Net.Sockets.SocketError.ConnectionRefused:
+                    case System.Net.Sockets.SocketError.HostUnreachable:
+                    case System.Net.Sockets.SocketError.NetworkUnreachable:
+                        return new org.apache.http.conn.HttpHostConnectException("Connect to " + hostPort + " failed: " + se.Message);
+                    case System.Net.Sockets.SocketError.TimedOut:
+                        return new java.net.SocketTimeoutException(se.Message);
+                    default:
+                        return new java.net.SocketException(se.Message);
+                }
+            }
+            if (e is System.OperationCanceledException || e is System.TimeoutException) return new java.net.SocketTimeoutException("Read timed out");
+            if (e is System.UriFormatException || e is System.InvalidOperationException || e is System.NotSupportedException || e is System.FormatException)
+                return new ClientProtocolException(e.Message, e);
+            return new java.io.IOException(e.Message, e);
+        }
+    }
+}
