@@ -35,7 +35,7 @@ using org.w3c.dom;
                 doc.setStrictErrorChecking(false);
                 String userID = MyHttpClient.GetUserID(cmsSession);
                 JSONParser parser = new JSONParser();
-                Object obj = parser.parse(result);
+                Object obj = result == null ? null : parser.parse(result);
                 if (obj != null)
                 {
                     JSONObject jsonObject = (JSONObject) obj;
@@ -64,6 +64,7 @@ using org.w3c.dom;
                 else
                 {
                     CQConnectorUtil.WriteStringToLog("GetChildrenNode GetMetaDataInfoAsString result empty and object null");
+                    SetErrorMessage("(" + parentNodePath + " could not be read from the server)");
                 }
             }
             catch (Exception ex)

@@ -1,0 +1,102 @@
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using Xunit;
+
+/// <summary>Session, browsing and node information as the host calls them.</summary>
+public class SessionBrowseTests
+{
+    // Uploads text files into a server folder; the connector wants Windows-style local paths.
+    static void Put(Cq cq, string folder, params string[] names) =>
+        Assert.NotNull(cq.Upload(folder, names.Select(n => cq.Local + "\\" + Path.GetFileName(cq.LocalFile(n, "<topic id=\"t\"/>"))).ToArray()));
+
+    static XElement[] Listing(Cq cq, string folder) =>
+        XDocument.Load(Cq.OnDisk(cq.Connector.GetChildrenNode(cq.Session, folder))).Root.Elements("node").ToArray();
+
+    [Fact]
+    public void SessionLogsInRefreshesAndLogsOut()
+    {
+        using var cq = new Cq();
+        var c = cq.Connector;
+        Assert.True(Directory.Exists(cq.WorkingDir));
+        Assert.False(c.CreateCRXSession("bad", cq.Url, "admin", "wrong", "crx.default", cq.UserArea, false, false, false));
+        Assert.True(c.CheckIfServerIsRunning(cq.Url));
+        Assert.Equal("http://127.0.0.1:" + cq.Server.Port, c.CQGetServerURL(cq.Session));
+        Assert.Equal(cq.WorkingDir, Cq.OnDisk(c.GetCQApplicationDataDir(cq.Session)));
+        Assert.True(c.CRXNodeRefresh(cq.Session, "/content/dam"));
+        Assert.False(c.CRXNodeRefresh(cq.Session, "/content/dam/none"));
+        Assert.True(c.CRXSessionRefresh(cq.Session));
+        c.CRXSessionLogout(cq.Session);
+        Assert.False(c.CRXIsNode(cq.Session, "/content/dam"));
+    }
+
+    [Fact]
+    public void BrowseListsChildrenSortedAndTyped()
+    {
+        using var cq = new Cq();
+        Assert.Equal("/content/dam/m", cq.Connector.CRXAddFolder(cq.Session, "/content/dam", "m", false));
+        Put(cq, "/content/dam", "z.dita", "B.txt");
+        cq.Connector.SetSortChildren(true);
+        var nodes = Listing(cq, "/content/dam");
+        Assert.Equal(new[] { "B.txt|File|txt|False|Latest", "m|Folder|General|True|", "z.dita|File|dita|False|Latest" },
+            nodes.Select(n => string.Join("|", (string)n.Attribute("name"), (string)n.Attribute("type"), (string)n.Attribute("filetype"),
+                (string)n.Attribute("iscontainer"), (string)n.Attribute("version"))));
+        Assert.Equal("/content/dam/z.dita", (string)nodes[2].Attribute("serverpath"));
+        Assert.Equal("/:/", cq.Connector.GetRootNode(cq.Session));
+    }
+
+    [Fact]
+    public void NodeInformationShowsPropertiesAndAssetMetadata()
+    {
+        using var cq = new Cq();
+        Put(cq, "/content/dam", "a.dita");
+        string props = File.ReadAllText(Cq.OnDisk(cq.Connector.CRXNodeShowProperties(cq.Session, "/content/dam/a.dita")));
+        Assert.Contains("\"jcr:primaryType\":\"dam:Asset\"", props);
+        Assert.Contains((string)cq.Server.GetProperty("/content/dam/a.dita", "jcr:uuid"), props);
+        string meta = File.ReadAllText(Cq.OnDisk(cq.Connector.CRXNodeShowMetadata(cq.Session, "/content/dam/a.dita")));
+        Assert.Contains("\"dc:title\":\"a.dita\"", meta);
+        Assert.Null(cq.Connector.CRXNodeShowMetadata(cq.Session, "/content/none.dita"));
+    }
+
+    // Root children: content (sling:OrderedFolder), home (rep:AuthorizableFolder), jcr:system (rep:system).
+    [Theory]
+    [InlineData(false, null, "content:Folder home:Folder jcr:system:General")]
+    [InlineData(true, null, "content:Folder")]
+    [InlineData(true, "/var", "")]
+    public void ListingTypesNodesAndKeepsOnlyDamContentWhenAsked(bool damOnly, string damFolders, string expected)
+    {
+        using var cq = new Cq();
+        cq.Connector.SetSortChildren(true);
+        cq.Connector.SetShowDamFilesOnly(damOnly, damFolders);
+        Assert.Equal(expected, string.Join(" ", Listing(cq, "/").Select(n => n.Attribute("name").Value + ":" + n.Attribute("type").Value)));
+    }
+
+    [Fact]
+    public void MissingPathGivesNullWithReason()
+    {
+        using var cq = new Cq();
+        Assert.Null(cq.Connector.GetChildrenNode(cq.Session, "/content/none"));
+        Assert.Contains("/content/none", cq.Connector.GetErrorMessage());
+        Assert.False(cq.Connector.CRXIsNode(cq.Session, "/content/none"));
+        Assert.False(cq.Connector.PathExist(cq.Session, "/content/none"));
+        Assert.True(cq.Connector.PathExist(cq.Session, "/content/dam"));
+    }
+
+    [Fact]
+    public void NodeQueriesTellDamTypeParentAndWhoHoldsTheLock()
+    {
+        using var cq = new Cq();
+        var c = cq.Connector;
+        Put(cq, "/content/dam", "a.dita");
+        Assert.True(cq.Login("bob" + cq.Session, "bob"));
+        Assert.True(c.LockNode("bob" + cq.Session, "/content/dam/a.dita"));
+        Assert.True(c.IsNodeIsCheckedOut(cq.Session, "/content/dam/a.dita"));
+        Assert.False(c.IsNodeIsCheckedOutByCurrentUser(cq.Session, "/content/dam/a.dita"));
+        var node = Listing(cq, "/content/dam").Single(n => (string)n.Attribute("name") == "a.dita");
+        Assert.Equal("True|False", node.Attribute("ischeckedout").Value + "|" + node.Attribute("isCheckedOutByCurrentUser").Value);
+        Assert.True(c.CRXIsNodeDamAsset(cq.Session, "/content/dam/a.dita"));
+        Assert.False(c.CRXIsNodeDamAsset(cq.Session, "/home"));
+        Assert.True(c.CQNodeSupportsDamAsset(cq.Session, "/content/dam"));
+        Assert.Equal("/content/dam", c.CQGetParentNode(cq.Session, "/content/dam/a.dita"));
+    }
+}
