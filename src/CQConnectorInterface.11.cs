@@ -487,6 +487,7 @@ public partial class CQConnectorInterface
 			if (MyHttpClient.GetNodeContent(cmsSession, nodePath, filePath))
 			{
 				java.io.File downloadFile2 = new java.io.File(filePath);
+				CQConnectorInterface.p().SetTaskStatus(true);
 				// Read-only is applied only after a successful download, so a failed download
 				// never changes an existing file.
 				if (readOnly)
