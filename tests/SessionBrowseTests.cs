@@ -20,6 +20,8 @@ public class SessionBrowseTests
         var c = cq.Connector;
         Assert.True(Directory.Exists(cq.WorkingDir));
         Assert.False(c.CreateCRXSession("bad", cq.Url, "admin", "wrong", "crx.default", cq.UserArea, false, false, false));
+        c.SetupProxySettings("", "", null); // no proxy: requests still go straight to the server
+        Assert.True(cq.Login("p" + cq.Session, "bob"));
         Assert.True(c.CheckIfServerIsRunning(cq.Url));
         Assert.Equal("http://127.0.0.1:" + cq.Server.Port, c.CQGetServerURL(cq.Session));
         Assert.Equal(cq.WorkingDir, Cq.OnDisk(c.GetCQApplicationDataDir(cq.Session)));
