@@ -518,7 +518,7 @@ public sealed class CQServer : IDisposable
 
     static string Str(object v) => v is DateTime d ? Ecma(d) : Convert.ToString(v, CultureInfo.InvariantCulture);
 
-    // ---- J.2: /bin/querybuilder.json (path, type, mainasset, fulltext, [N_]group with p.or, property values, daterange, paging)
+    // ---- J.2: /bin/querybuilder.json (path, type, mainasset, fulltext, nodename, [N_]group with p.or, property values, daterange, paging)
     Resp Query(Req r)
     {
         var ps = new Dictionary<string, string>();
@@ -553,7 +553,8 @@ public sealed class CQServer : IDisposable
                 "fulltext" => v == "" ? null : FullText(n, v),
                 "group" => Eval(sub, n),
                 "property" => PropMatch(n, v, sub),
-                "daterange" => DateMatch(n, v, sub),
+                "daterange" => DateMatch(n, sub.GetValueOrDefault("property") ?? "", sub),
+                "nodename" => v == "" ? null : Regex.IsMatch(n.Name, "^" + Regex.Escape(v).Replace("\\*", ".*").Replace("\\?", ".") + "$"),
                 _ => null
             };
             if (b != null) res.Add(b.Value);
