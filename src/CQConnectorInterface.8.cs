@@ -65,19 +65,28 @@ public partial class CQConnectorInterface
 
 	public virtual bool CRXCopyNode(string cmsSession, string srcPath, string destPath, bool toMove)
 	{
+		// The server saves the copy or move in the same request; it gives back its reason when it
+		// refuses, which becomes the error message.
+		string refusal = null;
 		try
 		{
 			if (toMove)
 			{
 				CQConnectorUtil.WriteStringToLog("{MoveNode}", srcPath);
+				refusal = MyHttpClient.CopyNode(cmsSession, srcPath, destPath, true);
 				CQConnectorUtil.WriteStringToLog("{MoveNode}", srcPath, true);
 				CQConnectorUtil.WriteStringToLog("{MoveNode} Session save");
 				CQConnectorUtil.WriteStringToLog("{MoveNode} Session save", true);
-				return true;
+				if (refusal != null)
+				{
+					SetErrorMessage(refusal);
+				}
+				return refusal == null;
 			}
 			try
 			{
 				CQConnectorUtil.WriteStringToLog("{CopyNode}", srcPath);
+				refusal = MyHttpClient.CopyNode(cmsSession, srcPath, destPath, false);
 				CQConnectorUtil.WriteStringToLog("{CopyNode}", srcPath, true);
 			}
 			catch (System.Exception ex)
@@ -93,7 +102,11 @@ public partial class CQConnectorInterface
 			}
 			CQConnectorUtil.WriteStringToLog("{CopyNode} Session save");
 			CQConnectorUtil.WriteStringToLog("{CopyNode} Session save", true);
-			return true;
+			if (refusal != null)
+			{
+				SetErrorMessage(refusal);
+			}
+			return refusal == null;
 		}
 		catch (System.Exception ex)
 		{

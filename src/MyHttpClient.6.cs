@@ -167,6 +167,47 @@ public partial class MyHttpClient
         return false;
     }
 
+    // #HttpClient.4.5.4
+    // Copies the node to destPath, or moves it there when toMove, through the Sling POST servlet.
+    // Returns null when the server did it, else the reason it gave.
+    public static String CopyNode(String cmsSession, String srcPath, String destPath, Boolean toMove)
+    {
+        try
+        {
+            var httpclient = ((HttpRequestInfo)m_SessionHttpClientMap.get(cmsSession)).getClient();
+            var targetHost = ((HttpRequestInfo)m_SessionHttpClientMap.get(cmsSession)).getTargetHost();
+            String uri = URIUtil.encodeQuery(targetHost.toURI() + srcPath);
+            var httpPost = new HttpPost(uri.Replace("+", "%2b"));
+            ArrayList nvps = new ArrayList();
+            nvps.add(new BasicNameValuePair("_charset_", "utf-8"));
+            nvps.add(new BasicNameValuePair(":operation", toMove ? "move" : "copy"));
+            nvps.add(new BasicNameValuePair(":dest", destPath));
+            httpPost.setEntity(new UrlEncodedFormEntity(nvps, "UTF-8"));
+            CQConnectorUtil.WriteStringToLog("{CopyNode} HttpPost uri " + uri + " :dest " + destPath);
+
+            RequestConfig @params = ((HttpRequestInfo)m_SessionHttpClientMap.get(cmsSession)).getRequestConfig();
+            if (@params != null)
+            {
+                httpPost.setConfig(@params);
+            }
+
+            HttpResponse response = httpclient.execute(targetHost, httpPost, ((HttpRequestInfo)m_SessionHttpClientMap.get(cmsSession)).getContext());
+            int statusCode = response.getStatusLine().getStatusCode();
+            String answer = EntityUtils.toString(response.getEntity(), "UTF-8");
+            CQConnectorUtil.WriteStringToLog("HTTP COPY Response status is: " + statusCode + " " + answer, srcPath);
+            if (statusCode >= 200 && statusCode < 400)
+            {
+                return null;
+            }
+            return response.getStatusLine().getReasonPhrase() + ": " + answer;
+        }
+        catch (System.Exception e)
+        {
+            CQConnectorUtil.WriteStackToLog(e, srcPath);
+            return e.Message;
+        }
+    }
+
     public static void WriteToFile(javaio.InputStream instream, String fileName)
     {
         try

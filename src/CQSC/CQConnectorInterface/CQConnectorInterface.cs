@@ -262,7 +262,7 @@ using org.w3c.dom;
                 printStringPropertyMap(m_propertyMap);
                 if (m_uploadMainNodePath != null)
                 {
-                    return m_uploadMainNodePath;
+                    return uploadMainNodePath;
                 }
             }
             catch (Exception ex)
