@@ -377,16 +377,18 @@ public partial class CQConnectorInterface : java.lang.Object
 			{
 				atomicBoolean.@set(false);
 				SetErrorMessage("Check permissions, and lock status.");
+				exitExecutor();
 			}
 			else
 			{
 				removeFilesFromCQ(cmsSession, cQNode, num != 0, atomicBoolean);
+				// The dependents are checked by tasks, so the flag is read once they have ended.
+				exitExecutor();
 				if (!atomicBoolean.@get())
 				{
 					SetErrorMessage("Check file permissions, and lock status.");
 				}
 			}
-			exitExecutor();
 			// The collected node paths are deleted in a second executor pass, and only if the
 			// first pass left the flag true. Each task can still set it to false.
 			if (atomicBoolean.@get())
