@@ -36,9 +36,12 @@ public partial class CQConnectorInterface
 				// case-insensitively.
 				bool isMainNode = java.lang.String.instancehelper_equalsIgnoreCase(localBasePath, fileNode.getFile());
 				CQConnectorUtil.WriteStringToLog($"{{uploadAllNodes}}:curParentNodePath {curParentNodePath} isMainNode {(isMainNode ? "true" : "false")}");
-				// Escapes "%" before "+" so the later URL decode restores the original path;
+				// Escapes "%" before "+" so the URL decode restores the original path;
 				// reversing the order would double-escape the "+" replacement.
 				string localFilePath = java.lang.String.instancehelper_replaceAll(java.lang.String.instancehelper_replaceAll(fileNode.getFile(), "%", "%25"), "\\+", "%2b");
+				// Decoding here undoes the escaping, before the node name, its folder and the
+				// missing-file entries are taken from the path, so they keep the real name.
+				localFilePath = global::java.net.URLDecoder.decode(localFilePath, "UTF-8");
 				CQConnectorUtil.WriteStringToLog($"{{uploadAllNodes}}:localFilePath {localFilePath}");
 				if (!isMainNode)
 				{
@@ -109,8 +112,6 @@ public partial class CQConnectorInterface
 					CQConnectorUtil.WriteStringToLog("dependents list: " + dependentsString);
 					CQConnectorUtil.WriteStringToLog("local file path: " + localFilePath);
 				}
-				// Decoding here undoes the escaping above, so the upload uses the real local path.
-				localFilePath = global::java.net.URLDecoder.decode(localFilePath, "UTF-8");
 				string currentNodePathInCQ = parentNode.getPath() + "/" + fileName;
 				CQConnectorUtil.WriteStringToLog("currentNodePathInCQ: " + currentNodePathInCQ);
 				CQNode currentNode = new CQNode(session, null, currentNodePathInCQ, parentNode.getUserID());

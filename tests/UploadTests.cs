@@ -87,6 +87,14 @@ public class UploadTests
     }
 
     [Fact]
+    public void FileNameWithPercentOrPlusIsKeptAsWritten()
+    {
+        using var cq = new Cq();
+        Assert.Equal("/content/dam/a+b%20c.dita", cq.Upload("/content/dam", Win(cq, "a+b%20c.dita", "x")));
+        Assert.Equal("x", cq.Text("/content/dam/a+b%20c.dita"));
+    }
+
+    [Fact]
     public void FileOutsideTheMainFilesFolderIsPlacedByItsRelativePath()
     {
         using var cq = new Cq();
