@@ -324,11 +324,13 @@ public partial class CQConnectorInterface : java.lang.Object
     }
 
     /// <summary>
-    /// Records the node in the show-dependents cycle map and queues a task for each dependent.
+    /// Records the node in the show-dependents cycle map and as processed, so that it is not listed
+    /// among its own dependents, and queues a task for each dependent.
     /// </summary>
     private void getDependencyData(CQNode node, string cmsSession, org.w3c.dom.Document doc, bool allDependents, ConcurrentHashSet elements)
     {
         m_nodePathMapCheckCylicDependancyDep.putIfAbsent(node.getPath(), java.lang.Integer.valueOf(1));
+        fileAlreadyProcessed(node.getPath());
         java.util.Iterator it = node.getFmDependents().iterator();
         while (it.hasNext())
         {

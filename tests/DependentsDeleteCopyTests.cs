@@ -41,11 +41,11 @@ public class DependentsDeleteCopyTests
     }
 
     [Fact]
-    public void AllDependentsFollowDotDotPathsAndStopAtTheCycle()
+    public void AllDependentsFollowDotDotPathsAndStopAtTheCycleWithoutTheStartNode()
     {
         using var cq = Docs(packages: false);
         var shown = Shown(cq, Deep, true);
-        Assert.Equal(new[] { "deep.dita", "gone.dita", "guide.ditamap", "intro.dita" }, shown.Select(n => n.Name));
+        Assert.Equal(new[] { "gone.dita", "guide.ditamap", "intro.dita" }, shown.Select(n => n.Name));
         Assert.Contains(("guide.ditamap", Guide), shown);
     }
 
