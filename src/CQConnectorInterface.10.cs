@@ -201,10 +201,10 @@ public partial class CQConnectorInterface : java.lang.Object
                 : base("CQUploadTask")
         {
             // The dependency array is logged through the Java toString of the array object, which
-            // shows its identity rather than its contents.
+            // shows its identity rather than its contents, or "null" for the upload of a check-in.
             global::CQConnectorUtil.WriteStringToLog
                 (new java.lang.StringBuilder().append("  {CQUploadTask} parentNode  nodeName localFilePath dependency baseFilePath ")
-                                .append((object)parentNode).append(nodeName).append(localFilePath).append(java.lang.Object.instancehelper_toString((object)dependency)).append(baseFilePath).toString());
+                                .append((object)parentNode).append(nodeName).append(localFilePath).append((object)dependency).append(baseFilePath).toString());
             this.session = session;
             this.parentNode = parentNode;
             this.nodeName = nodeName;

@@ -407,13 +407,14 @@ public partial class CQConnectorInterface
 				if (dependents != null)
 				{
 					// Parent keeps its trailing "/": "/a/b/x.doc" gives "/a/b/", and a dependent
-					// "y.doc" becomes "/a/b/y.doc".
+					// "y.doc" becomes "/a/b/y.doc". Dependents from the dependency API are already
+					// absolute and are taken as they are.
 					string parent = java.lang.String.instancehelper_substring(curNodePath, 0, java.lang.String.instancehelper_lastIndexOf(curNodePath, "/") + 1);
 					global::java.util.Iterator dependentsIterator = dependents.iterator();
 					string userId = node.getUserID();
 					while (dependentsIterator.hasNext())
 					{
-						string dependentNodePath = parent + (string)dependentsIterator.next();
+						string dependentNodePath = (node.isusedApiForDependats() ? "" : parent) + (string)dependentsIterator.next();
 						CQNode dependentNode = new CQNode(cmsSession, null, dependentNodePath, userId);
 						CQConnectorUtil.WriteStringToLog("  {downloadNodeAndDependents} Get Path", dependentNodePath);
 						// Uses the repository's own path when the node exists; otherwise the
