@@ -232,12 +232,13 @@ public partial class CQConnectorInterface : java.lang.Object
 
     /// <summary>
     /// Queues the checkout of the node (its dependents follow from the task) and returns its local
-    /// path. A node already handled in this operation is not queued again.
+    /// path. A local file already checked out in this operation is not queued again, which ends a
+    /// cycle of dependents.
     /// </summary>
     private string checkoutFiles(string cmsSession, CQNode rootNode, string nodePath, bool curDirIsViewOnly, string userId, bool checkoutWithDependents, bool ignoreLockTokens, bool downloadContent)
     {
         string filePath = (m_currentDir + nodePath).Replace('/', '\\');
-        if (!fileAlreadyProcessed(nodePath))
+        if (!fileAlreadyProcessed(filePath))
         {
             ExecuteTask(new CQCheckoutTask(this, cmsSession, rootNode, rootNode.isDamAsset(), filePath, curDirIsViewOnly, downloadContent, checkoutWithDependents, ignoreLockTokens));
         }
@@ -268,31 +269,28 @@ public partial class CQConnectorInterface : java.lang.Object
 
     /// <summary>
     /// Cancels the checkout of the node, then of its dependents held by the user when
-    /// revertAllFile is set. Dependents are followed only from a node that was released, so a
-    /// cycle ends.
+    /// revertAllFile is set. Gives true when the user held the node and it was released;
+    /// dependents are followed only from a released node, so a cycle ends.
     /// </summary>
     private bool cancelCheckoutFiles(string cmsSession, CQNode node, string nodePath, string userId, bool revertAllFile, bool revertUnchangedFile, java.util.List tokens, bool ignoreLockTokens)
     {
-        if (!node.exists())
+        if (!node.exists() || !node.isCheckedOutByCurrentUser())
         {
             return false;
         }
         executeCancelCheckout(cmsSession, node, nodePath, revertUnchangedFile, userId, tokens, ignoreLockTokens);
-        if (revertAllFile && !new CQNode(cmsSession, null, nodePath, userId).isCheckedOutByCurrentUser())
+        bool released = !new CQNode(cmsSession, null, nodePath, userId).isCheckedOutByCurrentUser();
+        if (revertAllFile && released)
         {
             string parentFolder = nodePath.Substring(0, nodePath.LastIndexOf('/') + 1);
             java.util.Iterator it = node.getFmDependents().iterator();
             while (it.hasNext())
             {
                 string dependentPath = relativizeNodePath(parentFolder, (string)it.next());
-                CQNode dependentNode = new CQNode(cmsSession, null, dependentPath, userId);
-                if (dependentNode.isCheckedOutByCurrentUser())
-                {
-                    cancelCheckoutFiles(cmsSession, dependentNode, dependentPath, userId, revertAllFile, revertUnchangedFile, tokens, ignoreLockTokens);
-                }
+                cancelCheckoutFiles(cmsSession, new CQNode(cmsSession, null, dependentPath, userId), dependentPath, userId, revertAllFile, revertUnchangedFile, tokens, ignoreLockTokens);
             }
         }
-        return true;
+        return released;
     }
 
     /// <summary>

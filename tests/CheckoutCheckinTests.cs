@@ -48,6 +48,17 @@ public class CheckoutCheckinTests
         Assert.Equal(new[] { Guide, Intro }, listed.Select(n => (string)n.Attribute("serverpath")).OrderBy(p => p));
     }
 
+    [Fact]
+    public void NodeOpenedReadOnlyIsStillCheckedOutAfterwards()
+    {
+        using var cq = new Cq();
+        UploadMap(cq);
+        Assert.NotNull(cq.Connector.CRXNodeOpenReadOnly(cq.Session, Guide, false));
+        Assert.NotNull(cq.Connector.CRXNodeCheckout(cq.Session, Guide, false, true));
+        Assert.Equal("admin", cq.Server.GetLockOwner(Guide));
+        Assert.False(new FileInfo(Disk(cq, Guide)).IsReadOnly);
+    }
+
     [Theory]
     [InlineData(true)]
     [InlineData(false)]
@@ -131,6 +142,7 @@ public class CheckoutCheckinTests
         Assert.True(cq.Connector.LockNode(b1, Guide));
         Assert.Null(cq.Connector.CRXNodeCheckout(cq.Session, Guide, true, false));
         Assert.Contains("checked out by other user: " + Guide, cq.Connector.GetMissingFileAlert());
+        Assert.False(cq.Connector.CRXNodeCancelCheckout(cq.Session, Guide, true, false));
         // Check-in reports a node it may not change only with check-in with dependents on.
         Assert.True(cq.Connector.CreateCRXSession(cq.Session, cq.Url, "admin", "admin", "crx.default", cq.UserArea, false, false, true));
         Edit(cq, Guide, "<map>mine</map>");
