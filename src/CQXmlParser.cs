@@ -1,5 +1,4 @@
 using System;
-using System.Globalization;
 using System.IO;
 using System.Xml;
 
@@ -65,8 +64,7 @@ public static class CQXmlParser
 
     /// <summary>
     /// Reads the answer of /crx/packmgr/service.jsp?cmd=ls and returns the version of the
-    /// installed custom package (CUSTOM_PACKAGE_NAME), or null when it is not listed or was never
-    /// unpacked. Of several installed versions the most recently unpacked one counts.
+    /// installed (unpacked) custom package, CUSTOM_PACKAGE_NAME, or null when it is not listed.
     /// </summary>
     public static string GetVersionFromCQPackageList(string responseBody)
     {
@@ -79,33 +77,14 @@ public static class CQXmlParser
         {
             doc.Load(reader);
         }
-        string version = null;
-        DateTimeOffset latest = DateTimeOffset.MinValue;
         foreach (XmlElement package in doc.SelectNodes("//packages/package"))
         {
-            if (ChildText(package, "name") != CUSTOM_PACKAGE_NAME)
+            if (ChildText(package, "name") == CUSTOM_PACKAGE_NAME && !string.IsNullOrEmpty(ChildText(package, "lastUnpacked")))
             {
-                continue;
-            }
-            string unpacked = ChildText(package, "lastUnpacked");
-            string packageVersion = ChildText(package, "version");
-            if (string.IsNullOrEmpty(unpacked) || string.IsNullOrEmpty(packageVersion))
-            {
-                continue;
-            }
-            DateTimeOffset when;
-            if (!DateTimeOffset.TryParse(unpacked, CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal, out when))
-            {
-                when = DateTimeOffset.MinValue;
-            }
-            // Later entries win ties, so unreadable dates fall back to listing order.
-            if (version == null || when >= latest)
-            {
-                version = packageVersion;
-                latest = when;
+                return ChildText(package, "version");
             }
         }
-        return version;
+        return null;
     }
 
     private static java.util.ArrayList ReadFiles(XmlElement parent, string xmlFileName)
