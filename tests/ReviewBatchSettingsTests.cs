@@ -159,23 +159,6 @@ public class ReviewBatchSettingsTests
         finally { cq.Connector.SetExplicitLockUnlockMenus(false); }
     }
 
-    [Fact]
-    public void InvalidNameIsReportedForItsLocalFile()
-    {
-        using var cq = new Cq();
-        string bad = cq.Local + "\\" + Path.GetFileName(cq.LocalFile("b d.dita", "<topic id=\"b\"/>"));
-        cq.Connector.SetAllowedChar(2, "_");
-        cq.Connector.SetNodeNameHasInvalidCharsMsg("Bad name:");
-        try
-        {
-            cq.Upload("/content/dam", bad);
-            Assert.False(cq.Connector.GetNodeInternalErrorStatus(bad));
-            Assert.False(cq.Connector.GetNodeInternalErrorStatus());
-            Assert.Equal("Bad name: b d.dita", cq.Connector.GetErrorMessage(bad));
-        }
-        finally { cq.Connector.SetAllowedChar(0, ""); }
-    }
-
     [Theory]
     [InlineData(true)]
     [InlineData(false)]

@@ -74,10 +74,12 @@ public class UploadTests
         using var cq = new Cq();
         string bad = Win(cq, "bad name.dita");
         cq.Connector.SetAllowedChar(2, "_");
+        cq.Connector.SetNodeNameHasInvalidCharsMsg("Bad name:");
         try
         {
             Assert.Equal("/content/dam/ok_1.dita", cq.Upload("/content/dam", Win(cq, "ok_1.dita"), bad));
             Assert.False(cq.Connector.GetNodeInternalErrorStatus(bad));
+            Assert.Equal("Bad name: bad name.dita", cq.Connector.GetErrorMessage(bad));
             Assert.False(cq.Server.Exists("/content/dam/bad name.dita"));
         }
         finally
