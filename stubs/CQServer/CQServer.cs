@@ -418,7 +418,7 @@ public sealed class CQServer : IDisposable
     // ---- H/I/J.1/K.1: /bin/publishlistener
     Resp Publish(Req r)
     {
-        if (r.Form.Count == 0) return Ok("{\"status\":\"ok\",\"package\":\"fmdita-publishlistener\",\"version\":\"1.0.0\"}");
+        if (r.Form.Count == 0) return Ok("{" + string.Join(",", Prop("status", "ok"), Prop("package", Packages[0]), Prop("version", PackageVersion)) + "}");
         var op = r["operation"] ?? r[":operation"];
         if (op == "visit") return Visit(r);
         if (op == "SEARCH_EX") return SearchEx(r);
@@ -597,14 +597,17 @@ public sealed class CQServer : IDisposable
             && (hi == null || (sub.GetValueOrDefault("upperOperation") == "<=" ? t <= hi : t < hi));
     }
 
-    // ---- K.2
+    // ---- K.2: the two server packages, as installed when the switch leaves them in
+    static readonly string[] Packages = { "fmdita-publishlistener", "fmdita-versioncontrol" };
+    const string PackageVersion = "1.0.0";
+
     Resp PackageList(Req r)
     {
         if (r["cmd"] != "ls") return R(400, "unsupported cmd");
-        var pk = packages ? new[] { "fmdita-publishlistener", "fmdita-versioncontrol" } : [];
+        var pk = packages ? Packages : [];
         var now = Ecma(DateTime.UtcNow);
         return new(200, $"<?xml version=\"1.0\" encoding=\"utf-8\"?><crx version=\"1.4.1\" user=\"{r.User}\" workspace=\"{Workspace}\"><request><param name=\"cmd\" value=\"ls\"/></request><response><data><packages>"
-            + string.Concat(pk.Select(p => $"<package><group>fmdita</group><name>{p}</name><version>1.0.0</version><downloadName>{p}-1.0.0.zip</downloadName><created>{now}</created><createdBy>admin</createdBy><lastUnpacked>{now}</lastUnpacked><lastUnpackedBy>admin</lastUnpackedBy></package>"))
+            + string.Concat(pk.Select(p => $"<package><group>fmdita</group><name>{p}</name><version>{PackageVersion}</version><downloadName>{p}-{PackageVersion}.zip</downloadName><created>{now}</created><createdBy>admin</createdBy><lastUnpacked>{now}</lastUnpacked><lastUnpackedBy>admin</lastUnpackedBy></package>"))
             + "</packages></data><status code=\"200\">ok</status></response></crx>", "text/xml; charset=utf-8");
     }
 }

@@ -142,7 +142,6 @@ namespace java.io
 
         public bool exists() => IO.File.Exists(FsPath) || IO.Directory.Exists(FsPath);
         public bool isFile() => IO.File.Exists(FsPath);
-        public bool isDirectory() => IO.Directory.Exists(FsPath);
 
         public long lastModified()
         {

@@ -10,9 +10,7 @@ namespace java.text
 {
     public class ParseException : java.lang.Exception
     {
-        private readonly int errorOffset;
-        public ParseException(string s, int errorOffset) : base(s) { this.errorOffset = errorOffset; }
-        public int getErrorOffset() => errorOffset;
+        public ParseException(string s, int errorOffset) : base(s) { }
     }
 
     public abstract class DateFormat : java.lang.Object
