@@ -232,13 +232,13 @@ public partial class CQConnectorInterface : java.lang.Object
 
     /// <summary>
     /// Queues the checkout of the node (its dependents follow from the task) and returns its local
-    /// path. A local file already checked out in this operation is not queued again, which ends a
-    /// cycle of dependents.
+    /// path. A local file already reached in this checkout is not queued again, which ends a cycle
+    /// of dependents; the keys are local paths, so they never stand for a download's node paths.
     /// </summary>
     private string checkoutFiles(string cmsSession, CQNode rootNode, string nodePath, bool curDirIsViewOnly, string userId, bool checkoutWithDependents, bool ignoreLockTokens, bool downloadContent)
     {
         string filePath = (m_currentDir + nodePath).Replace('/', '\\');
-        if (!fileAlreadyProcessed(filePath))
+        if (m_nodePathMapCheckCylicDependancy.putIfAbsent(filePath, java.lang.Integer.valueOf(1)) == null)
         {
             ExecuteTask(new CQCheckoutTask(this, cmsSession, rootNode, rootNode.isDamAsset(), filePath, curDirIsViewOnly, downloadContent, checkoutWithDependents, ignoreLockTokens));
         }

@@ -159,6 +159,7 @@ public partial class CQConnectorInterface
 		// Resets per-operation state before the working directory and executor are set up for this
 		// pass.
 		ClearOperationState(false);
+		ClearCyclicDependancyMap();
 		m_currentDir = CQConnectorUtil.getWorkingApplicationDir(cmsSession);
 		CQConnectorUtil.WriteStringToLog("{CQCheckoutAndDownloadAllNodes} getWorkingApplicationDir " + m_currentDir);
 		try

@@ -178,6 +178,7 @@ public partial class CQConnectorInterface : java.lang.Object
                 {
                     // The token is kept and written out for this user so that UnlockNode can find
                     // it again through getLockTokenInfo.
+                    CQNodeToken.ClearNodeTokenList();
                     appendLockToken(nodePath, text, userId, nodePath);
                     WriteTokenInfo(cmsSession, userId);
                 }
@@ -231,6 +232,7 @@ public partial class CQConnectorInterface : java.lang.Object
                     // The token is recorded with 0 as its last value only after a successful
                     // unlock. Then the local copy is made read-only, and the stored token is
                     // removed for this user.
+                    CQNodeToken.ClearNodeTokenList();
                     CQNodeToken.GetNodeTokenList().add(new CQNodeToken(nodePath, text, userId, 0L));
                     CQConnectorUtil.makeLocalFileReadOnly(new java.lang.StringBuilder().append(m_currentDir)
                         .append(nodePath).toString());

@@ -336,7 +336,7 @@ public class CQConnectorUtil : Object
 
 	public static void WriteStackToLog(string message)
 	{
-		CQConnectorUtil.WriteStringToLogStack(CQConnectorUtil.filenameToUse, message);
+		CQConnectorUtil.WriteStringToLogStack(message, CQConnectorUtil.filenameToUse);
 	}
 
 	public static void WriteStackToLog(Exception t, string nodePath)

@@ -59,6 +59,20 @@ public class CheckoutCheckinTests
         Assert.False(new FileInfo(Disk(cq, Guide)).IsReadOnly);
     }
 
+    [Fact]
+    public void ASecondCheckoutLocksWhatTheFirstLeftOrReleased()
+    {
+        using var cq = new Cq();
+        UploadMap(cq);
+        Assert.NotNull(cq.Connector.CRXNodeCheckout(cq.Session, Guide, false, true));
+        Assert.Null(cq.Server.GetLockOwner(Intro));
+        Assert.NotNull(cq.Connector.CRXNodeCheckout(cq.Session, Guide, true, true));
+        Assert.Equal("admin", cq.Server.GetLockOwner(Intro));
+        Assert.True(cq.Connector.UnlockNode(cq.Session, Intro));
+        Assert.NotNull(cq.Connector.CRXNodeCheckout(cq.Session, Intro, false, true));
+        Assert.Equal("admin", cq.Server.GetLockOwner(Intro));
+    }
+
     [Theory]
     [InlineData(true)]
     [InlineData(false)]
@@ -110,6 +124,22 @@ public class CheckoutCheckinTests
         Assert.True(cq.Connector.UnlockNode(cq.Session, Guide));
         Assert.Null(cq.Server.GetLockOwner(Guide));
         Assert.DoesNotContain(Guide + "::", Tokens());
+    }
+
+    [Fact]
+    public void EachLockOrUnlockKeepsOrRemovesOnlyItsOwnToken()
+    {
+        using var cq = new Cq(packages: false);
+        UploadMap(cq);
+        Assert.True(cq.Connector.LockNode(cq.Session, Guide) && cq.Connector.LockNode(cq.Session, Intro));
+        Assert.True(cq.Connector.UnlockNode(cq.Session, Guide));
+        Assert.True(cq.Connector.UnlockNode(cq.Session, Intro));
+        Assert.Null(cq.Server.GetLockOwner(Intro));
+        string b1 = "b" + cq.Session;
+        Assert.True(cq.Login(b1, "bob"));
+        Assert.True(cq.Connector.LockNode(cq.Session, Guide) && cq.Connector.LockNode(b1, Intro));
+        Assert.False(cq.Connector.UnlockNode(b1, Guide));
+        Assert.Equal("admin", cq.Server.GetLockOwner(Guide));
     }
 
     [Fact]

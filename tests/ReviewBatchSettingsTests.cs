@@ -172,7 +172,11 @@ public class ReviewBatchSettingsTests
             Assert.True(c.CreateCRXSession("log" + cq.Session, cq.Url, "admin", "admin", "crx.default", cq.UserArea, true, false, false));
             c.SetLogging(logging);
             c.PathExist(cq.Session, marker);
-            Assert.Equal(logging, Directory.GetFiles(dir).Any(f => File.ReadAllText(f).Contains(marker)));
+            // Worker threads log each upload task while the calling thread logs too; no entry is lost.
+            cq.Upload("/content/dam", Enumerable.Range(0, 40).Select(i => cq.Local + "\\" + Path.GetFileName(cq.LocalFile("t" + i + ".dita", "<t/>"))).ToArray());
+            string log = string.Concat(Directory.GetFiles(dir).Select(File.ReadAllText));
+            Assert.Equal(logging, log.Contains(marker));
+            Assert.Equal(logging ? 40 : 0, log.Split("{RunInternal} CQUploadTask").Length - 1);
         }
         finally { c.SetLogging(true); CQConnectorUtil.SetDebugLogOnOrOff(false); Directory.Delete(dir, true); }
     }

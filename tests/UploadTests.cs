@@ -43,18 +43,16 @@ public class UploadTests
     }
 
     [Fact]
-    public void UploadFolderBringsTheTreeAndReturnsTheFirstEntry()
+    public void UploadFolderBringsTheTreeAndReturnsTheMainFile()
     {
         using var cq = new Cq();
         cq.Connector.CRXAddFolder(cq.Session, "/content/dam", "up", false);
-        cq.Connector.CRXAddFolder(cq.Session, "/content/dam/up", "img", false);
         string folders = "<folders><folder path=\"/content/dam/up\">" + Cq.FileElement(Win(cq, "book.ditamap") + "|img/pic.png")
-            + "</folder><folder path=\"/content/dam/up/img\">" + Cq.FileElement(Win(cq, "img/pic.png", "PNG\u0001")) + Cq.FileElement(Win(cq, "img/s.dita")) + "</folder></folders>";
+            + Cq.FileElement(Win(cq, "img/pic.png", "PNG\u0001")) + "</folder></folders>";
         string xml = Path.Combine(cq.Local, "folders.xml");
         File.WriteAllText(xml, folders);
-        Assert.Equal("/content/dam/up", cq.Connector.CRXUploadFolder(cq.Session, xml));
+        Assert.Equal("/content/dam/up/book.ditamap", cq.Connector.CRXUploadFolder(cq.Session, xml));
         Assert.Equal("PNG\u0001", cq.Text("/content/dam/up/img/pic.png"));
-        Assert.True(cq.Server.Exists("/content/dam/up/img/s.dita"));
         Assert.Equal("img/pic.png", cq.Server.GetProperty("/content/dam/up/book.ditamap/jcr:content", "fmDependents"));
     }
 

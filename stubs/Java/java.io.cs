@@ -527,20 +527,26 @@ namespace java.io
         public abstract void close();
     }
 
+    /// <summary>
+    /// Opened for appending, each flush lands at the end of the file as it stands then, so writers
+    /// that have the same file open at once lose none of each other's text (Java's append mode).
+    /// </summary>
     public class FileWriter : Writer
     {
-        private readonly IO.StreamWriter writer;
+        private static readonly object appendLock = new object();
+        private readonly global::System.Text.StringBuilder pending = new global::System.Text.StringBuilder();
+        private readonly string path;
         private readonly string name;
 
         public FileWriter(File file, bool append)
         {
             if (file == null) throw new NullPointerException();
             name = file.getPath();
+            path = file.FsPath;
             try
             {
-                if (IO.Directory.Exists(file.FsPath)) throw new FileNotFoundException(name + " (Is a directory)");
-                var fs = new IO.FileStream(file.FsPath, append ? IO.FileMode.Append : IO.FileMode.Create, IO.FileAccess.Write, IO.FileShare.ReadWrite | IO.FileShare.Delete);
-                writer = new IO.StreamWriter(fs, new global::System.Text.UTF8Encoding(false));
+                if (IO.Directory.Exists(path)) throw new FileNotFoundException(name + " (Is a directory)");
+                new IO.FileStream(path, append ? IO.FileMode.Append : IO.FileMode.Create, IO.FileAccess.Write, IO.FileShare.ReadWrite | IO.FileShare.Delete).Dispose();
             }
             catch (global::System.Exception e) { throw IOException.From(e, name); }
         }
@@ -548,20 +554,25 @@ namespace java.io
         public override void write(string str)
         {
             if (str == null) throw new NullPointerException();
-            try { writer.Write(str); }
-            catch (global::System.Exception e) { throw IOException.From(e, name); }
+            pending.Append(str);
         }
 
         public override void flush()
         {
-            try { writer.Flush(); }
+            try
+            {
+                lock (appendLock)
+                {
+                    IO.File.AppendAllText(path, pending.ToString(), new global::System.Text.UTF8Encoding(false));
+                }
+                pending.Clear();
+            }
             catch (global::System.Exception e) { throw IOException.From(e, name); }
         }
 
         public override void close()
         {
-            try { writer.Dispose(); }
-            catch (global::System.Exception e) { throw IOException.From(e, name); }
+            flush();
         }
     }
 

@@ -263,7 +263,7 @@ using org.w3c.dom;
                 printStringPropertyMap(m_propertyMap);
                 if (m_uploadMainNodePath != null)
                 {
-                    return uploadMainNodePath;
+                    return m_uploadMainNodePath;
                 }
             }
             catch (Exception ex)
@@ -363,6 +363,7 @@ using org.w3c.dom;
             CQConnectorUtil.WriteStringToLog("{NodeCheckout} clearing operation state");
             CQConnectorUtil.WriteStringToLog("{NodeCheckout} clearing operation state");
             ClearOperationState(!downloadcontent);
+            ClearCyclicDependancyMap();
             m_currentDir = CQConnectorUtil.getWorkingApplicationDir(cmsSession);
             CQConnectorUtil.WriteStringToLog("{NodeCheckout} appdir " + m_currentDir);
             String path = null;
