@@ -80,18 +80,12 @@ public partial class CQConnectorInterface : java.lang.Object
 
     /// <summary>
     /// Reads the file-type and tag sections of the preference file into the search maps and writes
-    /// the preference document to appDataPrefFile. A missing file gives false.
+    /// the preference document to appDataPrefFile. A file that cannot be read throws to the caller.
     /// </summary>
     private bool readPreference(string prefFileName, string appDataPrefFile)
     {
-        java.io.File prefFile = new java.io.File(prefFileName);
-        if (!prefFile.exists())
-        {
-            SetErrorMessage("Preference file not found: " + prefFileName);
-            return false;
-        }
         javax.xml.parsers.DocumentBuilder docBuilder = javax.xml.parsers.DocumentBuilderFactory.newInstance().newDocumentBuilder();
-        org.w3c.dom.Document doc = docBuilder.parse(prefFile);
+        org.w3c.dom.Document doc = docBuilder.parse(new java.io.File(prefFileName));
         m_document = docBuilder.newDocument();
         m_element = m_document.createElement("Preferences");
         m_document.appendChild(m_element);

@@ -77,31 +77,29 @@ public partial class CQConnectorInterface
 				CQConnectorUtil.WriteStringToLog("{MoveNode}", srcPath, true);
 				CQConnectorUtil.WriteStringToLog("{MoveNode} Session save");
 				CQConnectorUtil.WriteStringToLog("{MoveNode} Session save", true);
-				if (refusal != null)
-				{
-					SetErrorMessage(refusal);
-				}
-				return refusal == null;
 			}
-			try
+			else
 			{
-				CQConnectorUtil.WriteStringToLog("{CopyNode}", srcPath);
-				refusal = MyHttpClient.CopyNode(cmsSession, srcPath, destPath, false);
-				CQConnectorUtil.WriteStringToLog("{CopyNode}", srcPath, true);
-			}
-			catch (System.Exception ex)
-			{
-				Exception mapped = ByteCodeHelper.MapException<Exception>(ex, ByteCodeHelper.MapFlags.None);
-				if (mapped == null)
+				try
 				{
-					throw;
+					CQConnectorUtil.WriteStringToLog("{CopyNode}", srcPath);
+					refusal = MyHttpClient.CopyNode(cmsSession, srcPath, destPath, false);
+					CQConnectorUtil.WriteStringToLog("{CopyNode}", srcPath, true);
 				}
-				CQConnectorUtil.WriteStackToLog(mapped, srcPath);
-				CQConnectorUtil.WriteStringToLog("{CopyNode}", srcPath);
-				CQConnectorUtil.WriteStringToLog("{CopyNode}", srcPath, true);
+				catch (System.Exception ex)
+				{
+					Exception mapped = ByteCodeHelper.MapException<Exception>(ex, ByteCodeHelper.MapFlags.None);
+					if (mapped == null)
+					{
+						throw;
+					}
+					CQConnectorUtil.WriteStackToLog(mapped, srcPath);
+					CQConnectorUtil.WriteStringToLog("{CopyNode}", srcPath);
+					CQConnectorUtil.WriteStringToLog("{CopyNode}", srcPath, true);
+				}
+				CQConnectorUtil.WriteStringToLog("{CopyNode} Session save");
+				CQConnectorUtil.WriteStringToLog("{CopyNode} Session save", true);
 			}
-			CQConnectorUtil.WriteStringToLog("{CopyNode} Session save");
-			CQConnectorUtil.WriteStringToLog("{CopyNode} Session save", true);
 			if (refusal != null)
 			{
 				SetErrorMessage(refusal);

@@ -11,8 +11,9 @@ using System.Runtime.CompilerServices;
 using Class = java.lang.Class;
 
 /// <summary>
-/// Console entry point that only builds connection arguments and a connector instance; any
-/// exception is caught and its stack trace printed to standard output.
+/// Console entry point that builds the connection arguments (each given argument replaces the
+/// default at its position), logs in through a connector and prints whether the connection
+/// succeeded; any exception is caught and its stack trace printed to standard output.
 /// </summary>
 public class CQConnectorTest
 {

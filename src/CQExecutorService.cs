@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.Text;
 using System.Threading;
 
 /// <summary>
@@ -36,7 +35,7 @@ public class CQExecutorService : java.lang.Object
         lock (m_poolLock)
         {
             old = m_pool;
-            m_pool = new Pool(Math.Max(1, CQConnectorInterface.MYTHREADS));
+            m_pool = new Pool(CQConnectorInterface.MYTHREADS);
         }
         if (old != null)
         {
@@ -45,21 +44,13 @@ public class CQExecutorService : java.lang.Object
     }
 
     /// <summary>
-    /// Queues the task on the current pool. With no pool open (before initCQExecutor or after
-    /// shutdown) the task runs at once on the calling thread, so its work is done and the running
-    /// counter raised by Prerun still comes back down.
+    /// Queues the task on the current pool.
     /// </summary>
     public virtual void execute(CQTask task)
     {
-        Pool pool;
         lock (m_poolLock)
         {
-            pool = m_pool;
-        }
-        if (pool == null || !pool.execute(task))
-        {
-            CQConnectorUtil.WriteStringToLog("{CQExecutorService} no open pool, running the task on the calling thread");
-            task.run();
+            m_pool.execute(task);
         }
     }
 
@@ -235,15 +226,10 @@ public class CQExecutorService : java.lang.Object
     }
 
     /// <summary>
-    /// Adds a message to the operation's task messages. Null or empty messages carry nothing
-    /// and are left out.
+    /// Adds a message to the operation's task messages.
     /// </summary>
     public virtual void AddTaskMessage(string errMsg)
     {
-        if (string.IsNullOrEmpty(errMsg))
-        {
-            return;
-        }
         lock (m_stateLock)
         {
             m_taskMessages.Add(errMsg);
@@ -255,10 +241,6 @@ public class CQExecutorService : java.lang.Object
     /// </summary>
     public virtual void AddTaskMessage(string errMsg, string nodeLocalPath)
     {
-        if (string.IsNullOrEmpty(errMsg))
-        {
-            return;
-        }
         lock (m_stateLock)
         {
             m_taskMessages.Add(errMsg);
@@ -362,24 +344,10 @@ public class CQExecutorService : java.lang.Object
         return entries;
     }
 
-    // Entries normally carry their own "\n"; one is added only where it is missing, so the result
-    // always has one entry per line.
+    // Entries carry their own "\n".
     private static string JoinLines(List<string> entries)
     {
-        if (entries == null)
-        {
-            return "";
-        }
-        StringBuilder sb = new StringBuilder();
-        foreach (string entry in entries)
-        {
-            sb.Append(entry);
-            if (entry == null || !entry.EndsWith("\n", StringComparison.Ordinal))
-            {
-                sb.Append('\n');
-            }
-        }
-        return sb.ToString();
+        return entries == null ? "" : string.Concat(entries);
     }
 
     /// <summary>
@@ -399,15 +367,11 @@ public class CQExecutorService : java.lang.Object
             this.size = size;
         }
 
-        // False when the pool is already shut down.
-        internal bool execute(CQTask task)
+        // A pool already shut down refuses the task (queue.Add throws).
+        internal void execute(CQTask task)
         {
             lock (this)
             {
-                if (closed)
-                {
-                    return false;
-                }
                 queue.Add(task);
                 if (workers.Count < size)
                 {
@@ -417,7 +381,6 @@ public class CQExecutorService : java.lang.Object
                     workers.Add(worker);
                     worker.Start();
                 }
-                return true;
             }
         }
 

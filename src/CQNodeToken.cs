@@ -35,7 +35,7 @@ public class CQNodeToken : java.lang.Object
         this.nodePath = nodePath;
         this.lockToken = lockToken;
         this.filePath = filePath;
-        this.fileModTime = filePath == null ? 0L : new java.io.File(filePath).lastModified();
+        this.fileModTime = new java.io.File(filePath).lastModified();
     }
 
     public virtual string getNodePath()

@@ -55,10 +55,6 @@ public static class CQXmlParser
     /// </summary>
     public static string GetVersionFromCQPackageList(string responseBody)
     {
-        if (string.IsNullOrEmpty(responseBody))
-        {
-            return null;
-        }
         XmlDocument doc = new XmlDocument();
         doc.LoadXml(responseBody);
         foreach (XmlElement package in doc.SelectNodes("//packages/package"))

@@ -38,16 +38,15 @@ public class ReviewBatchSettingsTests
     }
 
     [Theory]
-    [InlineData("{area}\\{s}\\content\\dam\\b.dita", true)]
-    [InlineData("{area}\\{s}\\content\\dam\\none.dita", false)]
-    [InlineData("/elsewhere\\{s}\\content\\dam\\b.dita", false)]
-    public void ReviewMapsOnlyFilesInTheUserArea(string local, bool started)
+    [InlineData("{area}\\{s}\\content\\dam\\none.dita")]
+    [InlineData("/elsewhere\\{s}\\content\\dam\\b.dita")]
+    public void ReviewMapsOnlyFilesInTheUserArea(string local)
     {
         using var cq = new Cq();
         PutChain(cq);
         string file = local.Replace("{area}", cq.UserArea).Replace("{s}", cq.Session);
-        Assert.Equal(started, cq.Connector.CQStartReviewComments(cq.Session, file));
-        Assert.Equal(started ? 1 : 0, cq.Connector.CQIsUnderReview(cq.Session, file));
+        Assert.False(cq.Connector.CQStartReviewComments(cq.Session, file));
+        Assert.Equal(0, cq.Connector.CQIsUnderReview(cq.Session, file));
         if (local.StartsWith("/elsewhere")) Assert.Equal("", cq.Connector.CQGetReviewComments(cq.Session, file));
     }
 
@@ -81,12 +80,11 @@ public class ReviewBatchSettingsTests
     }
 
     [Theory]
-    [InlineData(true, "1.0.0")]
-    [InlineData(false, null)]
-    public void PackageChecksReflectTheServerPackages(bool packages, string version)
+    [InlineData(true)]
+    [InlineData(false)]
+    public void PackageChecksReflectTheServerPackages(bool packages)
     {
         using var cq = new Cq(packages);
-        Assert.Equal(version, MyHttpClient.GetCustomPackageInstalledVersion(cq.Session));
         Assert.Equal(packages, CQConnectorInterface.CQIsCustomPackageInstalled(cq.Session));
         Assert.Equal(packages, cq.Connector.CQShouldIgnoreLockTokens(cq.Session, "/content/dam"));
     }

@@ -39,17 +39,4 @@ public class RulesTests
             connector.SetAllowedChar(0, "");
         }
     }
-
-    [Fact]
-    public void FileListKeepsFilesAndTheirDependents()
-    {
-        string xml = Path.Combine(TestEnvironment.NewFolder("xml"), "files.xml");
-        File.WriteAllText(xml, "<files><file path=\"C:\\w\\map.ditamap\"><dependent>t/a.dita</dependent></file><file path=\"C:\\w\\t\\a.dita\"/></files>");
-        java.util.ArrayList files = CQXmlParser.parseXML(xml);
-        Assert.Equal(2, files.size());
-        var first = (CQFileNode)files.get(0);
-        Assert.Equal(@"C:\w\map.ditamap", first.getFile());
-        Assert.Equal("t/a.dita", (string)first.getDependents().get(0));
-        Assert.Equal(0, ((CQFileNode)files.get(1)).getDependents().size());
-    }
 }

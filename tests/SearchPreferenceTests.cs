@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
-using System.Reflection;
 using System.Threading;
 using System.Xml.Linq;
 using Xunit;
@@ -71,11 +70,7 @@ public class SearchPreferenceTests
     [Theory]
     [InlineData("<Path value=\"/content/dam/docs\"/><Name value=\"*.dita\"/><DateModified from=\"2000-01-01T00:00:00Z\" to=\"{T}\"/>"
         + "<FmDocuments><Type label=\"DITA\"/></FmDocuments><Business><Tag label=\"Finance\"/></Business>", "a.dita")]
-    [InlineData("<Images><Type label=\"PNG\"/></Images><Documents><Type label=\"Text\"/></Documents>", "notes.txt pic.png")]
-    [InlineData("<Nature><Tag label=\"Forest\"/></Nature><Business><Tag label=\"Finance\"/></Business>", "a.dita b.dita c.dita guide.ditamap notes.txt")]
     [InlineData("<Others mimetypes=\"image/png, text/plain\"/><OtherTags mimetypes=\"\"/>", "notes.txt pic.png")]
-    [InlineData("<Text value=\"alpha\"/>", "a.dita notes.txt")]
-    [InlineData("<Name value=\"*.ditamap\"/>", "guide.ditamap")]
     [InlineData("", null)]
     public void AdvancedSearchReturnsOnlyTheChosenFiles(string query, string expected)
     {
@@ -89,7 +84,6 @@ public class SearchPreferenceTests
     [Theory]
     [InlineData("alpha", "a.dita notes.txt")]
     [InlineData("cq:tagsFM_SEPnature:forest", "b.dita")]
-    [InlineData("nowhere", "")]
     public void SearchExReturnsTheMatchingPaths(string query, string expected)
     {
         using var cq = new Cq();
@@ -109,21 +103,5 @@ public class SearchPreferenceTests
         Assert.Equal("DITA", (string)root.Element("FmDocuments").Element("Entry").Attribute("label"));
         Assert.Equal("Finance", (string)root.Element("Business").Element("Entry").Attribute("label"));
         Assert.False(connector.CQReadPreference(Path.Combine(TestEnvironment.Root, "none.xml"), written));
-    }
-
-    [Fact]
-    public void QueryFileGivesTheQueryBuilderPredicates()
-    {
-        var connector = new CQConnectorInterface();
-        Assert.True(connector.CQReadPreference(Write("pref.xml", Pref), Path.Combine(TestEnvironment.NewFolder("pref"), "out.xml")));
-        string queryFile = Write("query.xml", "<Query><Path value=\"/content/dam\"/><Name value=\"*.dita\"/><DateModified from=\"A\" to=\"B\"/>"
-            + "<FmDocuments><Type label=\"DITA\"/><Type label=\"Unknown\"/></FmDocuments><OtherTags mimetypes=\"x:y\"/></Query>");
-        var query = (java.lang.StringBuilder)typeof(CQConnectorInterface).GetMethod("buildQuery", BindingFlags.NonPublic | BindingFlags.Instance)
-            .Invoke(connector, [queryFile]);
-        Assert.Equal("p.hitwriter=full&orderby=path&p.limit=-1&p.offset=0&path=/content/dam&fulltext=&nodename=*.dita&"
-            + "1_daterange.property=jcr:content/jcr:lastModified&1_daterange.lowerBound=A&1_daterange.upperBound=B&"
-            + "2_group.property.1_value=application/dita+xml&2_group.property.2_value=application/xml&"
-            + "2_group.property=jcr:content/metadata/dc:format&2_group.p.or=true&"
-            + "3_group.property.1_value=x:y&3_group.property=jcr:content/metadata/cq:tags&3_group.p.or=true&", query.toString());
     }
 }

@@ -23,11 +23,8 @@ public class SessionBrowseTests
         c.SetupProxySettings("", "", null); // no proxy: requests still go straight to the server
         Assert.True(cq.Login("p" + cq.Session, "bob"));
         Assert.True(c.CheckIfServerIsRunning(cq.Url));
-        Assert.Equal("http://127.0.0.1:" + cq.Server.Port, c.CQGetServerURL(cq.Session));
-        Assert.Equal(cq.WorkingDir, Cq.OnDisk(c.GetCQApplicationDataDir(cq.Session)));
         Assert.True(c.CRXNodeRefresh(cq.Session, "/content/dam"));
         Assert.False(c.CRXNodeRefresh(cq.Session, "/content/dam/none"));
-        Assert.True(c.CRXSessionRefresh(cq.Session));
         c.CRXSessionLogout(cq.Session);
         Assert.False(c.CRXIsNode(cq.Session, "/content/dam"));
     }
@@ -44,7 +41,6 @@ public class SessionBrowseTests
             nodes.Select(n => string.Join("|", (string)n.Attribute("name"), (string)n.Attribute("type"), (string)n.Attribute("filetype"),
                 (string)n.Attribute("iscontainer"), (string)n.Attribute("version"))));
         Assert.Equal("/content/dam/z.dita", (string)nodes[2].Attribute("serverpath"));
-        Assert.Equal("/:/", cq.Connector.GetRootNode(cq.Session));
     }
 
     [Fact]

@@ -1,5 +1,6 @@
 // Stand-in for the CQ author server (Sling/CRX with the two server packages), for running the connector without one.
-// Routes and answers exactly the requests described in /work/shared/SERVER.md; every answer is computed from the Repo.
+// Answers the requests the connector sends (login, node JSON, Sling posts, WebDAV, locks, versions, queries, the packages'
+// endpoints and package list); every answer is computed from the Repo.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -26,7 +27,7 @@ public sealed class CQServer : IDisposable
     sealed class Review { public int Status; public List<Comment> Comments = new(); }
     sealed class Comment { public string Id, Text, Author, Created, Status = "open"; public List<string[]> Replies = new(); }
 
-    public string Workspace { get; set; } = "crx.default";
+    public string Workspace { get; } = "crx.default";
     public int Port => host.Port;
 
     /// <param name="users">user id -> password (default admin/admin)</param>
@@ -50,16 +51,6 @@ public sealed class CQServer : IDisposable
     public string GetLockOwner(string path) { lock (sync) return repo.Find(path) is { Lock: not null } n ? n.S("jcr:lockOwner") : null; }
     public string[] GetVersionNames(string path)
     { lock (sync) return repo.Find(path) is { } n && repo.History(n) is { } h ? Repo.Versions(h).Skip(1).Select(v => v.Name).ToArray() : []; }
-    /// <summary>label -> version name for the node's version history.</summary>
-    public Dictionary<string, string> GetVersionLabels(string path)
-    {
-        lock (sync)
-        {
-            var h = repo.Find(path) is { } n ? repo.History(n) : null;
-            return h == null ? new() : h.Kid("jcr:versionLabels").P.Skip(1)
-                .ToDictionary(p => p.Key, p => Repo.Versions(h).FirstOrDefault(v => v.S("jcr:uuid") == (string)p.Value)?.Name);
-        }
-    }
 
     void Seed()
     {
@@ -418,7 +409,7 @@ public sealed class CQServer : IDisposable
     // ---- H/I/J.1/K.1: /bin/publishlistener
     Resp Publish(Req r)
     {
-        if (r.Form.Count == 0) return Ok("{" + string.Join(",", Prop("status", "ok"), Prop("package", Packages[0]), Prop("version", PackageVersion)) + "}");
+        if (r.Form.Count == 0) return Ok("{" + string.Join(",", Prop("status", "ok"), Prop("package", Package), Prop("version", PackageVersion)) + "}");
         var op = r["operation"] ?? r[":operation"];
         if (op == "visit") return Visit(r);
         if (op == "SEARCH_EX") return SearchEx(r);
@@ -528,7 +519,7 @@ public sealed class CQServer : IDisposable
         var all = repo.Root.All().Where(n => (typed || !n.InContent) && Eval(ps, n) != false).OrderBy(n => n.Path, StringComparer.Ordinal).ToList();
         int off = int.TryParse(ps.GetValueOrDefault("p.offset"), out var o) ? o : 0, lim = int.TryParse(ps.GetValueOrDefault("p.limit"), out var l) ? l : 10;
         var page = all.Skip(off).Take(lim < 0 ? int.MaxValue : lim).ToList();
-        var sb = new StringBuilder($"{{\"success\":true,\"results\":{page.Count},\"total\":{all.Count},\"more\":{(off + page.Count < all.Count ? "true" : "false")},\"offset\":{off},\"hits\":[");
+        var sb = new StringBuilder($"{{\"total\":{all.Count},\"hits\":[");
         foreach (var n in page)
         {
             if (sb[^1] != '[') sb.Append(',');
@@ -547,7 +538,7 @@ public sealed class CQServer : IDisposable
             var sub = ps.Where(k => k.Key.StartsWith(head + ".")).ToDictionary(k => k.Key[(head.Length + 1)..], k => k.Value);
             bool? b = Regex.Replace(head, @"^\d+_", "") switch
             {
-                "path" => v == "" ? null : n.Path.StartsWith(v.TrimEnd('/') + "/") || (sub.GetValueOrDefault("self") == "true" && n.Path == v),
+                "path" => v == "" ? null : n.Path.StartsWith(v.TrimEnd('/') + "/"),
                 "type" => v == "" ? null : v == "nt:base" || n.Type == v,
                 "mainasset" => v != "true" ? null : n.Type == "dam:Asset" && !n.Up().Any(a => a.Type == "dam:Asset"),
                 "fulltext" => v == "" ? null : FullText(n, v),
@@ -562,15 +553,8 @@ public sealed class CQServer : IDisposable
         return res.Count == 0 ? null : ps.GetValueOrDefault("p.or") == "true" ? res.Contains(true) : !res.Contains(false);
     }
 
-    static bool FullText(Node n, string q)
-    {
-        var text = Repo.Text(n);
-        var groups = new List<List<string>> { new() };
-        foreach (Match m in Regex.Matches(q, "-?\"[^\"]*\"|\\S+"))
-            if (m.Value == "OR") groups.Add([]); else groups[^1].Add(m.Value);
-        return groups.Any(g => g.Count > 0 && g.All(t => t.StartsWith('-') && t.Length > 1
-            ? !text.Contains(t[1..].Trim('"'), StringComparison.OrdinalIgnoreCase) : text.Contains(t.Trim('"'), StringComparison.OrdinalIgnoreCase)));
-    }
+    static bool FullText(Node n, string q) =>
+        q.Split(' ', StringSplitOptions.RemoveEmptyEntries).All(t => Repo.Text(n).Contains(t, StringComparison.OrdinalIgnoreCase));
 
     object PropAt(Node n, string rel)
     {
@@ -593,18 +577,17 @@ public sealed class CQServer : IDisposable
         DateTime? lo = Bound(sub.GetValueOrDefault("lowerBound")), hi = Bound(sub.GetValueOrDefault("upperBound"));
         if (rel == "" || (lo == null && hi == null)) return null;
         if (PropAt(n, rel) is not DateTime t) return false;
-        return (lo == null || (sub.GetValueOrDefault("lowerOperation") == ">=" ? t >= lo : t > lo))
-            && (hi == null || (sub.GetValueOrDefault("upperOperation") == "<=" ? t <= hi : t < hi));
+        return (lo == null || t > lo) && (hi == null || t < hi);
     }
 
-    // ---- K.2: the two server packages, as installed when the switch leaves them in
-    static readonly string[] Packages = { "fmdita-publishlistener", "fmdita-versioncontrol" };
+    // ---- K.2: the package list, holding the custom package when the switch leaves the packages in
+    const string Package = "fmdita-publishlistener";
     const string PackageVersion = "1.0.0";
 
     Resp PackageList(Req r)
     {
         if (r["cmd"] != "ls") return R(400, "unsupported cmd");
-        var pk = packages ? Packages : [];
+        string[] pk = packages ? [Package] : [];
         var now = Ecma(DateTime.UtcNow);
         return new(200, $"<?xml version=\"1.0\" encoding=\"utf-8\"?><crx version=\"1.4.1\" user=\"{r.User}\" workspace=\"{Workspace}\"><request><param name=\"cmd\" value=\"ls\"/></request><response><data><packages>"
             + string.Concat(pk.Select(p => $"<package><group>fmdita</group><name>{p}</name><version>{PackageVersion}</version><downloadName>{p}-{PackageVersion}.zip</downloadName><created>{now}</created><createdBy>admin</createdBy><lastUnpacked>{now}</lastUnpacked><lastUnpackedBy>admin</lastUnpackedBy></package>"))

@@ -20,7 +20,6 @@ public sealed class Req
     public List<KeyValuePair<string, string>> Form = new(); // query string first, then form body
     public Dictionary<string, byte[]> Files = new();
     public string this[string name] => Form.FirstOrDefault(p => p.Key == name).Value;
-    public bool Has(string name) => Form.Any(p => p.Key == name);
 }
 
 public sealed class Resp

@@ -149,7 +149,7 @@ internal sealed class Repo
         if (!n.Is("mix:versionable")) n.P["jcr:mixinTypes"] = n.Mixins.Append("mix:versionable").ToArray();
         var u = n.S("jcr:uuid") ?? (string)(n.P["jcr:uuid"] = NewId());
         var h = Ensure($"/jcr:system/jcr:versionStorage/{u[..2]}/{u[2..4]}/{u[4..6]}", user, _ => "rep:versionStorage").Add(u, "nt:versionHistory");
-        h.P["jcr:uuid"] = NewId(); h.P["jcr:versionableUuid"] = u;
+        h.P["jcr:uuid"] = NewId();
         var root = h.Add("jcr:rootVersion", "nt:version");
         root.P["jcr:uuid"] = NewId(); root.P["jcr:created"] = DateTime.UtcNow;
         var f = root.Add("jcr:frozenNode", "nt:frozenNode");
@@ -178,11 +178,7 @@ internal sealed class Repo
         var v = h.Add(name, "nt:version");
         v.P["jcr:uuid"] = NewId(); v.P["jcr:created"] = DateTime.UtcNow; v.P["jcr:createdBy"] = user;
         v.P["cq:versionComment"] = comment ?? "";
-        if (b != null)
-        {
-            v.P["jcr:predecessors"] = new[] { b.S("jcr:uuid") };
-            b.P["jcr:successors"] = (b.P.GetValueOrDefault("jcr:successors") as string[] ?? []).Append(v.S("jcr:uuid")).ToArray();
-        }
+        if (b != null) v.P["jcr:predecessors"] = new[] { b.S("jcr:uuid") };
         Copy(n, v, "jcr:frozenNode", true, user);
         n.P["jcr:baseVersion"] = v.S("jcr:uuid");
         n.P["jcr:predecessors"] = new[] { v.S("jcr:uuid") };
@@ -195,7 +191,7 @@ internal sealed class Repo
         var c = parent.Add(name, freeze ? "nt:frozenNode" : s.Type);
         if (freeze)
         {
-            c.P["jcr:frozenPrimaryType"] = s.Type; c.P["jcr:frozenMixinTypes"] = s.Mixins; c.P["jcr:uuid"] = NewId();
+            c.P["jcr:frozenPrimaryType"] = s.Type; c.P["jcr:uuid"] = NewId();
             if (s.S("jcr:uuid") is { } u) c.P["jcr:frozenUuid"] = u;
         }
         foreach (var p in s.P)

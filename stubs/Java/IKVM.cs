@@ -7,8 +7,6 @@ namespace IKVM.Runtime
         public enum MapFlags
         {
             None = 0,
-            NoRemapping = 1,
-            Unused = 2,
         }
 
         // IKVM's exception mapping: the exception itself if it is a T; .NET failures that Java code meets as Java
@@ -38,21 +36,10 @@ namespace IKVM.Attributes
     [global::System.Flags]
     public enum Modifiers : ushort
     {
-        Public = 0x0001,
         Private = 0x0002,
-        Protected = 0x0004,
         Static = 0x0008,
         Final = 0x0010,
-        Synchronized = 0x0020,
-        Volatile = 0x0040,
-        Transient = 0x0080,
-        Native = 0x0100,
-        Interface = 0x0200,
-        Abstract = 0x0400,
-        Strictfp = 0x0800,
         Synthetic = 0x1000,
-        Annotation = 0x2000,
-        Enum = 0x4000,
     }
 
     [global::System.AttributeUsage(global::System.AttributeTargets.All, AllowMultiple = false)]
@@ -64,15 +51,13 @@ namespace IKVM.Attributes
     [global::System.AttributeUsage(global::System.AttributeTargets.All, AllowMultiple = false)]
     public sealed class ModifiersAttribute : global::System.Attribute
     {
-        public ModifiersAttribute(Modifiers modifiers) { Modifiers = modifiers; }
-        public Modifiers Modifiers { get; }
+        public ModifiersAttribute(Modifiers modifiers) { }
     }
 
     [global::System.AttributeUsage(global::System.AttributeTargets.All, AllowMultiple = false)]
     public sealed class SignatureAttribute : global::System.Attribute
     {
-        public SignatureAttribute(string signature) { Signature = signature; }
-        public string Signature { get; }
+        public SignatureAttribute(string signature) { }
     }
 
     [global::System.AttributeUsage(global::System.AttributeTargets.All, AllowMultiple = false)]

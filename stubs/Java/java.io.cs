@@ -52,12 +52,6 @@ namespace java.io
         }
     }
 
-    public class InterruptedIOException : IOException
-    {
-        public InterruptedIOException() { }
-        public InterruptedIOException(string message) : base(message) { }
-    }
-
     public class File : java.lang.Object
     {
         private readonly string path;

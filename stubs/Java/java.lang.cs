@@ -159,13 +159,6 @@ namespace java.lang
         protected Exception(SerializationInfo info, StreamingContext context) : base(info, context) { }
     }
 
-    public class Error : Throwable
-    {
-        public Error() { }
-        public Error(string message) : base(message) { }
-        public Error(string message, global::System.Exception cause) : base(message, cause) { }
-    }
-
     public class RuntimeException : Exception
     {
         public RuntimeException() { }
@@ -187,13 +180,6 @@ namespace java.lang
         public IllegalArgumentException(string message) : base(message) { }
         public IllegalArgumentException(string message, global::System.Exception cause) : base(message, cause) { }
         public IllegalArgumentException(global::System.Exception cause) : base(cause) { }
-    }
-
-    public class IllegalStateException : RuntimeException
-    {
-        public IllegalStateException() { }
-        public IllegalStateException(string message) : base(message) { }
-        public IllegalStateException(string message, global::System.Exception cause) : base(message, cause) { }
     }
 
     public class NumberFormatException : IllegalArgumentException
@@ -576,7 +562,6 @@ namespace java.lang
     public static class System
     {
         public static readonly java.io.PrintStream @out = new java.io.PrintStream(global::System.Console.Out);
-        public static readonly java.io.PrintStream err = new java.io.PrintStream(global::System.Console.Error);
         private static readonly global::System.Collections.Concurrent.ConcurrentDictionary<string, string> props = new();
 
         public static long currentTimeMillis() => global::System.DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();

@@ -17,30 +17,6 @@ namespace java.net
         public URISyntaxException(string input, string reason) : this(input, reason, -1) { }
     }
 
-    public class UnknownHostException : java.io.IOException
-    {
-        public UnknownHostException() { }
-        public UnknownHostException(string message) : base(message) { }
-    }
-
-    public class SocketException : java.io.IOException
-    {
-        public SocketException() { }
-        public SocketException(string message) : base(message) { }
-    }
-
-    public class ConnectException : SocketException
-    {
-        public ConnectException() { }
-        public ConnectException(string message) : base(message) { }
-    }
-
-    public class SocketTimeoutException : java.io.InterruptedIOException
-    {
-        public SocketTimeoutException() { }
-        public SocketTimeoutException(string message) : base(message) { }
-    }
-
     // Splits scheme://authority/path?query#fragment (RFC 2396 shape).
     internal struct UriParts
     {

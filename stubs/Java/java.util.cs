@@ -535,12 +535,6 @@ namespace java.util
     {
         public EmptyStackException() { }
     }
-
-    public class ConcurrentModificationException : RuntimeException
-    {
-        public ConcurrentModificationException() { }
-        public ConcurrentModificationException(string message) : base(message) { }
-    }
 }
 
 namespace java.util.concurrent
@@ -589,9 +583,7 @@ namespace java.util.concurrent
 
     public sealed class TimeUnit : java.lang.Object
     {
-        public static readonly TimeUnit MILLISECONDS = new TimeUnit("MILLISECONDS", 1L);
         public static readonly TimeUnit SECONDS = new TimeUnit("SECONDS", 1000L);
-        public static readonly TimeUnit MINUTES = new TimeUnit("MINUTES", 60000L);
         private readonly string name;
         private readonly long millis;
         private TimeUnit(string name, long millis) { this.name = name; this.millis = millis; }

@@ -1,8 +1,7 @@
 // Stand-in for Apache HttpClient 4.x / HttpCore 4.x / httpmime (org.apache.http.*) on System.Net.Http: only the members
 // the connector calls. Requests really go out: preemptive Basic auth from the context's AuthCache and credentials,
 // custom verbs from getMethod(), the proxy of the request's RequestConfig (none = direct, never the system proxy),
-// gzip/deflate decompressed, redirects as HttpClient 4.x does them (301/302/307/308 for GET/HEAD, 303 for any method),
-// every status returned as a response, failures thrown as Java IOExceptions. Response bodies are read completely, so
+// sent once, every status returned as a response, failures thrown as Java IOExceptions. Response bodies are read completely, so
 // the pooled connection is free again as soon as execute returns.
 using System.Collections.Generic;
 using System.Net.Http;
@@ -77,11 +76,6 @@ namespace org.apache.http
 
         internal int EffectivePort => port > 0 ? port : scheme == "https" ? 443 : 80;
         internal string Key => scheme + "://" + hostname.ToLowerInvariant() + ":" + EffectivePort;
-    }
-
-    public class NoHttpResponseException : java.io.IOException
-    {
-        public NoHttpResponseException(string message) : base(message) { }
     }
 
     internal sealed class BasicHeader : java.lang.Object, Header
@@ -174,11 +168,6 @@ namespace org.apache.http.protocol
 namespace org.apache.http.conn
 {
     public interface HttpClientConnectionManager { }
-
-    public class HttpHostConnectException : java.net.ConnectException
-    {
-        public HttpHostConnectException(string message) : base(message) { }
-    }
 }
 
 namespace org.apache.http.auth
@@ -288,12 +277,6 @@ namespace org.apache.http.client
     public interface AuthCache
     {
         void put(HttpHost host, AuthScheme authScheme);
-    }
-
-    public class ClientProtocolException : java.io.IOException
-    {
-        public ClientProtocolException(string message) : base(message) { }
-        public ClientProtocolException(string message, System.Exception cause) : base(message, cause) { }
     }
 }
 
@@ -776,7 +759,6 @@ namespace org.apache.http.impl.client
                 var handler = new SocketsHttpHandler
                 {
                     AllowAutoRedirect = false,
-                    AutomaticDecompression = System.Net.DecompressionMethods.GZip | System.Net.DecompressionMethods.Deflate,
                     MaxConnectionsPerServer = maxPerRoute,
                     UseCookies = true,
                     CookieContainer = cookies,
@@ -793,44 +775,18 @@ namespace org.apache.http.impl.client
 
         public virtual CloseableHttpResponse execute(HttpHost target, HttpRequest request, org.apache.http.protocol.HttpContext context)
         {
-            if (request == null) throw new java.lang.IllegalArgumentException("HTTP request may not be null");
-            var req = request as HttpRequestBase ?? throw new ClientProtocolException("Unsupported request type " + request.GetType());
-            string method = req.getMethod();
+            var req = (HttpRequestBase)request;
             System.Uri uri = RequestUri(target, req);
-            var ctx = context as HttpClientContext;
-            HttpMessageInvoker invoker = Invoker(req.config?.proxy);
             HttpEntity entity = (req as HttpEntityEnclosingRequestBase)?.entity;
-            bool enclosing = req is HttpEntityEnclosingRequestBase;
-            var visited = new HashSet<string> { uri.AbsoluteUri };
             try
             {
-                for (int redirects = 0; ; redirects++)
-                {
-                    HttpResponseMessage resp;
-                    using (HttpRequestMessage msg = Build(method, uri, req, enclosing ? entity : null, enclosing, ctx))
-                        resp = invoker.Send(msg, System.Threading.CancellationToken.None);
-                    using (resp)
-                    {
-                        int code = (int)resp.StatusCode;
-                        System.Uri location = resp.Headers.Location;
-                        bool getOrHead = method == "GET" || method == "HEAD";
-                        bool redirect = location != null && (code == 303 || ((code == 301 || code == 302 || code == 307 || code == 308) && getOrHead));
-                        if (!redirect) return Convert(resp, method);
-                        if (redirects >= 50) throw new ClientProtocolException("Maximum redirects (50) exceeded");
-                        if (!location.IsAbsoluteUri) location = new System.Uri(uri, location);
-                        if (!visited.Add(location.AbsoluteUri)) throw new ClientProtocolException("Circular redirect to '" + location + "'");
-                        uri = location;
-                        if (method != "HEAD") method = "GET";
-                        enclosing = false;
-                    }
-                }
+                using (HttpRequestMessage msg = Build(req.getMethod(), uri, req, entity, req is HttpEntityEnclosingRequestBase, context as HttpClientContext))
+                using (HttpResponseMessage resp = Invoker(req.config?.proxy).Send(msg, System.Threading.CancellationToken.None))
+                    return Convert(resp, req.getMethod());
             }
-            catch (System.Exception e) when (e is HttpRequestException || e is System.IO.IOException || e is System.Net.Sockets.SocketException
-                || e is System.OperationCanceledException || e is System.TimeoutException || e is System.UriFormatException
-                || e is System.InvalidOperationException || e is System.NotSupportedException || e is System.FormatException
-                || e is System.UnauthorizedAccessException)
+            catch (System.Exception e) when (!(e is java.lang.Exception))
             {
-                throw Translate(e, uri);
+                throw new java.io.IOException(e.Message, e);
             }
         }
 
@@ -844,7 +800,7 @@ namespace org.apache.http.impl.client
             else s = u.toString();
             if (target != null) s = target.toURI() + s;
             if (!System.Uri.TryCreate(s, System.UriKind.Absolute, out System.Uri result) || (result.Scheme != "http" && result.Scheme != "https"))
-                throw new ClientProtocolException("URI does not specify a valid host name: " + s);
+                throw new java.io.IOException("URI does not specify a valid host name: " + s);
             return result;
         }
 
@@ -861,7 +817,7 @@ namespace org.apache.http.impl.client
             }
             // Headers added to the request: content headers go onto the content (a Content-Type added here wins over the
             // entity's own, as in HttpClient); Content-Length and Transfer-Encoding are the transport's business.
-            bool auth = false, agent = false, ownType = false;
+            bool auth = false, ownType = false;
             lock (req.headers)
                 foreach (BasicHeader h in req.headers)
                 {
@@ -874,10 +830,8 @@ namespace org.apache.http.impl.client
                         continue;
                     }
                     auth |= string.Equals(h.name, "Authorization", System.StringComparison.OrdinalIgnoreCase);
-                    agent |= string.Equals(h.name, "User-Agent", System.StringComparison.OrdinalIgnoreCase);
                     msg.Headers.TryAddWithoutValidation(h.name, h.value);
                 }
-            if (!agent) msg.Headers.TryAddWithoutValidation("User-Agent", "Apache-HttpClient/4.5 (Java)");
             if (!auth && ctx != null) AddPreemptiveAuth(msg, uri, ctx);
             return msg;
         }
@@ -920,50 +874,6 @@ namespace org.apache.http.impl.client
             while ((n = input.read(buf, 0, buf.Length)) != -1) ms.Write(buf, 0, n);
             input.close();
             return ms.ToArray();
-        }
-
-        // .NET transport failures as the Java exceptions HttpClient 4.x throws.
-        static System.Exception Translate(System.Exception e, System.Uri uri)
-        {
-            string hostPort = uri.Host + ":" + uri.Port;
-            System.Net.Sockets.SocketException se = null;
-            for (System.Exception x = e; x != null && se == null; x = x.InnerException) se = x as System.Net.Sockets.SocketException;
-            if (e is HttpRequestException hre)
-            {
-                switch (hre.HttpRequestError)
-                {
-                    case HttpRequestError.NameResolutionError: return new java.net.UnknownHostException(uri.Host + ": " + (se?.Message ?? hre.Message));
-                    case HttpRequestError.ConnectionError: return new org.apache.http.conn.HttpHostConnectException("Connect to " + hostPort + " failed: " + (se?.Message ?? hre.Message));
-                    case HttpRequestError.ResponseEnded: return new NoHttpResponseException(hostPort + " failed to respond");
-                    case HttpRequestError.InvalidResponse:
-                    case HttpRequestError.ProxyTunnelError:
-                    case HttpRequestError.UserAuthenticationError:
-                    case HttpRequestError.ConfigurationLimitExceeded:
-                        return new ClientProtocolException(hre.Message, e);
-                }
-            }
-            if (se != null)
-            {
-                switch (se.SocketErrorCode)
-                {
-                    case System.Net.Sockets.SocketError.HostNotFound:
-                    case System.Net.Sockets.SocketError.NoData:
-                    case System.Net.Sockets.SocketError.TryAgain:
-                        return new java.net.UnknownHostException(uri.Host + ": " + se.Message);
-                    case System.Net.Sockets.SocketError.ConnectionRefused:
-                    case System.Net.Sockets.SocketError.HostUnreachable:
-                    case System.Net.Sockets.SocketError.NetworkUnreachable:
-                        return new org.apache.http.conn.HttpHostConnectException("Connect to " + hostPort + " failed: " + se.Message);
-                    case System.Net.Sockets.SocketError.TimedOut:
-                        return new java.net.SocketTimeoutException(se.Message);
-                    default:
-                        return new java.net.SocketException(se.Message);
-                }
-            }
-            if (e is System.OperationCanceledException || e is System.TimeoutException) return new java.net.SocketTimeoutException("Read timed out");
-            if (e is System.UriFormatException || e is System.InvalidOperationException || e is System.NotSupportedException || e is System.FormatException)
-                return new ClientProtocolException(e.Message, e);
-            return new java.io.IOException(e.Message, e);
         }
     }
 }
