@@ -2,7 +2,8 @@
 /// A lock token taken or released during the current operation: the node path, the token, and
 /// the local file with its modification time. The static list collects the tokens of the
 /// operation; WriteTokenInfo and RemoveToken merge it into, or remove it from, the user's stored
-/// "nodePath::lockToken::modTime" entries, and ClearOperationState empties it.
+/// "nodePath::lockToken::modTime" entries. ClearOperationState empties it, and so do LockNode and
+/// UnlockNode before they add the one token they write or remove.
 /// </summary>
 public class CQNodeToken : java.lang.Object
 {
