@@ -127,8 +127,8 @@ public partial class CQConnectorInterface : java.lang.Object
     }
 
     /// <summary>
-    /// Resolves a dependent name, which may hold "./" and "../", against its parent folder.
-    /// An absolute dependent is returned as it is.
+    /// Resolves a dependent name, which may hold "./" and "../", against its parent folder, as
+    /// CQNode normalises its paths. An absolute dependent is returned as it is.
     /// </summary>
     internal static string relativizeNodePath(string baseFolder, string dependent)
     {
@@ -136,28 +136,7 @@ public partial class CQConnectorInterface : java.lang.Object
         {
             return dependent;
         }
-        java.util.LinkedList parts = new java.util.LinkedList();
-        foreach (string part in (baseFolder + dependent).Split('/'))
-        {
-            if (part == "..")
-            {
-                if (!parts.isEmpty())
-                {
-                    parts.removeLast();
-                }
-            }
-            else if (part.Length != 0 && part != ".")
-            {
-                parts.add(part);
-            }
-        }
-        java.lang.StringBuilder path = new java.lang.StringBuilder();
-        java.util.Iterator it = parts.iterator();
-        while (it.hasNext())
-        {
-            path.append("/").append((string)it.next());
-        }
-        return path.toString();
+        return org.apache.commons.io.FilenameUtils.normalize(baseFolder + dependent).Replace('\\', '/');
     }
 
     /// <summary>

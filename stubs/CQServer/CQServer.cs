@@ -7,7 +7,6 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Security;
 using System.Text;
 using System.Text.Json;
 using System.Text.RegularExpressions;
@@ -92,15 +91,10 @@ public sealed class CQServer : IDisposable
         string p = r.Path, m = r.Method;
         if (p.StartsWith("/crx/server"))
         {
-            if (m == "REPORT" && p.TrimEnd('/') == "/crx/server")
-                return new(200, "<dcr:repositorydescriptors-report xmlns:dcr=\"http://www.day.com/jcr/webdav/1.0\">" + string.Concat(
-                    new[] { ("jcr.specification.version", "2.0"), ("jcr.repository.name", "CRX"), ("option.locking.supported", "true"),
-                            ("option.versioning.supported", "true") }.Select(d => $"<dcr:descriptor><dcr:descriptorkey>{d.Item1}</dcr:descriptorkey><dcr:descriptorvalue type=\"String\">{d.Item2}</dcr:descriptorvalue></dcr:descriptor>"))
-                    + "</dcr:repositorydescriptors-report>", "text/xml; charset=utf-8");
             var pre = "/crx/server/" + Workspace + "/jcr:root";
             if (p != pre && !p.StartsWith(pre + "/")) return R(404);
             p = p.Length == pre.Length ? "/" : p[pre.Length..];
-            return m switch { "LOCK" => Lock(r, p), "UNLOCK" => Unlock(r, p), "LABEL" => Label(r, p), _ => R(405) };
+            return m == "LOCK" ? Lock(r, p) : Unlock(r, p);
         }
         if (!packages && p is "/bin/publishlistener" or "/bin/referencelistener" or "/bin/fmdita/versioncontrol") return R(404);
         switch (p)
@@ -110,7 +104,6 @@ public sealed class CQServer : IDisposable
             case "/bin/referencelistener": return m == "POST" ? CheckIn(r) : R(405);
             case "/bin/fmdita/versioncontrol": return VersionControl(r);
             case "/bin/querybuilder.json": return Query(r);
-            case "/crx/packmgr/service.jsp": return PackageList(r);
         }
         return m switch
         {
@@ -126,9 +119,9 @@ public sealed class CQServer : IDisposable
         var list = (repo.Find("/home")?.All() ?? []).Where(n => n.Type is "rep:User" or "rep:Group")
             .Where(n => n.S("rep:authorizableId").Contains(f, StringComparison.OrdinalIgnoreCase) || n.S("rep:principalName").Contains(f, StringComparison.OrdinalIgnoreCase))
             .OrderBy(n => n.S("rep:authorizableId") == f ? 0 : 1).ThenBy(n => n.S("rep:authorizableId"), StringComparer.Ordinal)
-            .Select(n => "{" + string.Join(",", Prop("type", n.Type == "rep:User" ? "user" : "group"), Prop("id", n.S("rep:authorizableId")),
-                Prop("principal", n.S("rep:principalName")), Prop("name", n.S("rep:authorizableId")), Prop("home", n.Path)) + "}").ToList();
-        return Ok("{\"authorizables\":[" + string.Join(",", list) + "],\"total\":" + list.Count + "}");
+            .Select(n => "{" + string.Join(",", Prop("type", n.Type == "rep:User" ? "user" : "group"),
+                Prop("principal", n.S("rep:principalName")), Prop("home", n.Path)) + "}").ToList();
+        return Ok("{\"authorizables\":[" + string.Join(",", list) + "]}");
     }
 
     // ---- B: Sling GET (node/property JSON, .version.json, file download)
@@ -161,7 +154,7 @@ public sealed class CQServer : IDisposable
         var sel = rest.Length > 5 ? rest[1..^5] : "";
         if (prop != null) return Ok("{" + Prop(prop, n.P[prop]) + "}");
         if (sel == "version") return VersionList(n);
-        int depth = sel is "" ? 0 : sel is "infinity" or "-1" ? -1 : int.TryParse(sel, out var dd) && dd >= 0 ? dd : -2;
+        int depth = sel is "" ? 0 : sel is "infinity" ? -1 : int.TryParse(sel, out var dd) && dd >= 0 ? dd : -2;
         if (depth == -2) return R(404, "unsupported selector");
         var sb = new StringBuilder();
         Json.Node(sb, n, depth);
@@ -176,20 +169,17 @@ public sealed class CQServer : IDisposable
             var id = v.S("jcr:uuid");
             var asset = v.Kid("jcr:frozenNode")?.S("jcr:frozenPrimaryType") == "dam:Asset";
             return "{" + string.Join(",", Prop("version", v.Name), Prop("id", id), Prop("comment", v.S("cq:versionComment") ?? ""),
-                Prop("created", v.P["jcr:created"]), Prop("createdBy", v.S("jcr:createdBy")),
-                Q("labels") + ":" + Arr(h.Kid("jcr:versionLabels").P.Skip(1).Where(l => (string)l.Value == id).Select(l => l.Key)),
-                Prop("path", v.Path), Prop("renditionsPath", v.Path + "/jcr:frozenNode" + (asset ? "/jcr:content/renditions" : ""))) + "}";
+                Prop("renditionsPath", v.Path + "/jcr:frozenNode" + (asset ? "/jcr:content/renditions" : ""))) + "}";
         });
         return Ok("{\"versions\":[" + string.Join(",", items) + "]}");
     }
 
-    // ---- C: Sling POST (modify, copy/move) and raw label body
+    // ---- C: Sling POST (modify, copy/move)
     Resp Post(Req r, string path)
     {
         var op = r[":operation"];
         if (op is "copy" or "move") return CopyMove(r, path, op == "move");
         if (op != null) return R(400, "unsupported operation");
-        if (r.Body.Length > 0 && !r.ContentType.Contains("form", StringComparison.OrdinalIgnoreCase)) return RawLabels(r, path);
         return Modify(r, Repo.Normalize(path));
     }
 
@@ -247,76 +237,23 @@ public sealed class CQServer : IDisposable
             s.Name = Repo.NameOf(dest); s.Parent = parent; parent.K[s.Name] = s;
         }
         else repo.Copy(s, parent, Repo.NameOf(dest), false, r.User);
-        var resp = R(old == null ? 201 : 200, dest);
-        resp.Headers["Location"] = dest;
-        return resp;
+        return R(old == null ? 201 : 200, dest);
     }
 
-    // C.7: raw JSON {"label":"<version name or uuid>"} posted to a history or its jcr:versionLabels node.
-    Resp RawLabels(Req r, string path)
-    {
-        var n = repo.Find(path);
-        if (n == null) return R(404);
-        var h = n.Type == "nt:versionLabels" ? n.Parent : n.Type == "nt:versionHistory" ? n : null;
-        if (h == null) return R(200);
-        try
-        {
-            foreach (var e in JsonDocument.Parse(r.Body).RootElement.EnumerateObject())
-            {
-                var v = Repo.Versions(h).FirstOrDefault(x => x.Name == e.Value.ToString() || x.S("jcr:uuid") == e.Value.ToString());
-                if (v == null) return R(409, "unknown version");
-                h.Kid("jcr:versionLabels").P[e.Name] = v.S("jcr:uuid");
-            }
-        }
-        catch (Exception ex) when (ex is JsonException or InvalidOperationException) { return R(400, "bad label body"); }
-        return R(200);
-    }
-
-    // ---- D/E: PUT file (or JSON import), referencelistener check-in, DELETE
+    // ---- D/E: PUT file, referencelistener check-in, DELETE
     Resp Put(Req r, string path)
     {
-        if (path.EndsWith(".json"))
-        {
-            var bare = path[..^5];
-            if (bare.EndsWith(".infinity")) bare = bare[..^9];
-            if (repo.Find(bare) is { IsFile: false } t)
-            {
-                if (Repo.LockedByOther(t, r.User)) return R(423, "locked");
-                try { Import(t, JsonDocument.Parse(r.Body).RootElement); return R(200, bare); }
-                catch (Exception ex) when (ex is JsonException or InvalidOperationException) { }
-            }
-        }
         int code = repo.WriteFile(path, r.Body, r.User, out var n);
         if (code == 200 && !packages && n.Is("mix:versionable")) repo.CreateVersion(n, "", r.User);
         return R(code, path);
     }
 
-    static void Import(Node n, JsonElement e)
-    {
-        foreach (var p in e.EnumerateObject())
-        {
-            if (Repo.Protected.Contains(p.Name) || p.Name.StartsWith(':')) continue;
-            var v = p.Value;
-            if (v.ValueKind == JsonValueKind.Object)
-                Import(n.Kid(p.Name) ?? n.Add(p.Name, v.TryGetProperty("jcr:primaryType", out var t) ? t.GetString() : "nt:unstructured"), v);
-            else n.P[p.Name] = v.ValueKind switch
-            {
-                JsonValueKind.Array => v.EnumerateArray().Select(x => x.ToString()).ToArray(),
-                JsonValueKind.True or JsonValueKind.False => v.GetBoolean(),
-                JsonValueKind.Number => v.TryGetInt64(out var l) ? (object)l : v.GetDouble(),
-                _ => v.ToString()
-            };
-        }
-    }
-
     Resp CheckIn(Req r)
     {
         var path = r["path"];
-        if (r["operation"] != "postdita" || string.IsNullOrEmpty(path) || path.Contains('?') || !r.Files.TryGetValue("file", out var data))
-            return R(400, "operation=postdita, path and file required");
-        int code = repo.WriteFile(path, data, r.User, out var n);
+        int code = repo.WriteFile(path, r.Files["file"], r.User, out var n);
         if (code >= 300) return R(code, path);
-        var ver = r["createrev"] == "true" ? repo.CreateVersion(n, r["comment"], r.User).Name : "";
+        var ver = repo.CreateVersion(n, r["comment"], r.User).Name;
         return Ok("{" + string.Join(",", Prop("status", "success"), Prop("path", n.Path), Prop("version", ver)) + "}");
     }
 
@@ -336,12 +273,8 @@ public sealed class CQServer : IDisposable
         var n = repo.Find(path);
         if (n == null) return R(404);
         if (n.Lock != null) return R(423, "locked");
-        var owner = Regex.Match(Encoding.UTF8.GetString(r.Body), @"<(?:\w+:)?owner>(.*?)</", RegexOptions.Singleline).Groups[1].Value.Trim();
-        Repo.SetLock(n, owner == "" ? r.User : owner);
-        var resp = new Resp(200, "<?xml version=\"1.0\" encoding=\"utf-8\"?><D:prop xmlns:D=\"DAV:\"><D:lockdiscovery><D:activelock>" +
-            "<D:locktype><D:write/></D:locktype><D:lockscope><D:exclusive/></D:lockscope><D:depth>0</D:depth>" +
-            $"<D:owner>{SecurityElement.Escape(n.S("jcr:lockOwner"))}</D:owner><D:timeout>Infinite</D:timeout>" +
-            $"<D:locktoken><D:href>{n.Lock}</D:href></D:locktoken></D:activelock></D:lockdiscovery></D:prop>", "text/xml; charset=utf-8");
+        Repo.SetLock(n, r.User);
+        var resp = R(200);
         resp.Headers["Lock-Token"] = "<" + n.Lock + ">";
         return resp;
     }
@@ -360,20 +293,9 @@ public sealed class CQServer : IDisposable
     {
         var n = repo.Find(path);
         if (n == null) return R(404);
-        var m = Regex.Match(Encoding.UTF8.GetString(r.Body), @"<(?:\w+:)?(set|add|remove)>\s*<(?:\w+:)?label-name>(.*?)</", RegexOptions.Singleline);
-        if (!m.Success) return R(400, "bad label body");
-        var v = n.Type == "nt:version" ? n : repo.BaseVersion(n);
-        return v == null ? R(409, "not versionable") : SetLabel(v, WebUtility.HtmlDecode(m.Groups[2].Value.Trim()), m.Groups[1].Value);
-    }
-
-    static Resp SetLabel(Node v, string label, string op = "set")
-    {
-        var labels = v.Parent.Kid("jcr:versionLabels").P;
-        var id = v.S("jcr:uuid");
-        if (label == "" || label == "jcr:primaryType") return R(400, "bad label");
-        if (op == "remove") return labels.Remove(label) ? R(200) : R(409, "no such label");
-        if (op == "add" && labels.TryGetValue(label, out var cur) && (string)cur != id) return R(409, "label exists");
-        labels[label] = id;
+        var m = Regex.Match(Encoding.UTF8.GetString(r.Body), @"<(?:\w+:)?set>\s*<(?:\w+:)?label-name>(.*?)</", RegexOptions.Singleline);
+        if (!m.Success || n.Type != "nt:version") return R(400, "bad label request");
+        n.Parent.Kid("jcr:versionLabels").P[WebUtility.HtmlDecode(m.Groups[1].Value.Trim())] = n.S("jcr:uuid");
         return R(200);
     }
 
@@ -385,8 +307,8 @@ public sealed class CQServer : IDisposable
         switch (r["operation"])
         {
             case "lockstatus":
-                return Ok(n == null ? "{\"status\":\"error\",\"message\":\"No such node\"}" : "{" + string.Join(",", Prop("status", owner == "" ? "unlocked" : "locked"),
-                    Prop("owner", owner), Prop("currentuser", r.User), Prop("isOwner", owner == r.User ? "yes" : "no")) + "}");
+                return Ok(n == null ? "{\"status\":\"error\"}" : "{" + string.Join(",", Prop("status", owner == "" ? "unlocked" : "locked"),
+                    Prop("owner", owner), Prop("currentuser", r.User)) + "}");
             case "lockfile":
                 if (string.IsNullOrEmpty(fp)) return R(400, "filePath required");
                 if (n == null) return R(404);
@@ -398,10 +320,6 @@ public sealed class CQServer : IDisposable
                 if (owner != "" && owner != r.User) return R(423, "locked by " + owner);
                 if (owner != "") Repo.Unlock(n);
                 return Ok("{\"status\":\"unlocked\"}");
-            case "setVersionLabel":
-                if (string.IsNullOrEmpty(fp) || string.IsNullOrEmpty(r["label"])) return R(400, "filePath and label required");
-                if (n == null) return R(404);
-                return repo.BaseVersion(n) is { } v ? SetLabel(v, r["label"]) : R(409, "not versionable");
         }
         return R(400, "unknown operation");
     }
@@ -409,7 +327,7 @@ public sealed class CQServer : IDisposable
     // ---- H/I/J.1/K.1: /bin/publishlistener
     Resp Publish(Req r)
     {
-        if (r.Form.Count == 0) return Ok("{" + string.Join(",", Prop("status", "ok"), Prop("package", Package), Prop("version", PackageVersion)) + "}");
+        if (r.Form.Count == 0) return R(200);
         var op = r["operation"] ?? r[":operation"];
         if (op == "visit") return Visit(r);
         if (op == "SEARCH_EX") return SearchEx(r);
@@ -450,9 +368,7 @@ public sealed class CQServer : IDisposable
 
     Resp Visit(Req r)
     {
-        var tr = r["traverse"];
-        bool bfs = "bfs".Equals(tr, StringComparison.OrdinalIgnoreCase);
-        if (r["visitor"] != "path" || !(bfs || tr == "DIRECTNONKEYEDREFS")) return R(400, "bad visitor/traverse");
+        bool bfs = r["traverse"] == "bfs";
         var root = string.IsNullOrEmpty(r["root"]) ? null : repo.Find(r["root"]);
         if (root == null) return R(404, "no such root");
         List<string> paths = [root.Path], missing = [];
@@ -503,30 +419,21 @@ public sealed class CQServer : IDisposable
         var hits = root.All().Skip(1).Where(n => n.IsFile && !n.InContent).Where(n => !string.IsNullOrEmpty(an)
             ? new[] { n, n.Kid("jcr:content"), n.Kid("jcr:content")?.Kid("metadata") }.Any(x => x?.P.GetValueOrDefault(an) is { } v
                 && (v as string[] ?? [Str(v)]).Any(s => s.Equals(av, StringComparison.OrdinalIgnoreCase)))
-            : text.Split(' ', StringSplitOptions.RemoveEmptyEntries).All(t => Repo.Text(n).Contains(t, StringComparison.OrdinalIgnoreCase)));
+            : FullText(n, text));
         return Ok(Arr(hits.Select(n => n.Path).OrderBy(p => p, StringComparer.Ordinal)));
     }
 
     static string Str(object v) => v is DateTime d ? Ecma(d) : Convert.ToString(v, CultureInfo.InvariantCulture);
 
-    // ---- J.2: /bin/querybuilder.json (path, type, mainasset, fulltext, nodename, [N_]group with p.or, property values, daterange, paging)
+    // ---- J.2: /bin/querybuilder.json (path, type, mainasset, fulltext, nodename, [N_]group with p.or, property values,
+    // daterange); the connector asks for every hit (p.limit=-1) and reads each one's jcr:path
     Resp Query(Req r)
     {
         var ps = new Dictionary<string, string>();
         foreach (var kv in r.Form) ps.TryAdd(kv.Key, kv.Value);
-        if (ps.Count == 0) return R(400, "no predicates");
         bool typed = !string.IsNullOrEmpty(ps.GetValueOrDefault("type"));
-        var all = repo.Root.All().Where(n => (typed || !n.InContent) && Eval(ps, n) != false).OrderBy(n => n.Path, StringComparer.Ordinal).ToList();
-        int off = int.TryParse(ps.GetValueOrDefault("p.offset"), out var o) ? o : 0, lim = int.TryParse(ps.GetValueOrDefault("p.limit"), out var l) ? l : 10;
-        var page = all.Skip(off).Take(lim < 0 ? int.MaxValue : lim).ToList();
-        var sb = new StringBuilder($"{{\"total\":{all.Count},\"hits\":[");
-        foreach (var n in page)
-        {
-            if (sb[^1] != '[') sb.Append(',');
-            if (ps.GetValueOrDefault("p.hitwriter") == "full") Json.Node(sb, n, 0, n.Path);
-            else sb.Append("{" + Prop("path", n.Path) + "," + Prop("name", n.Name) + "}");
-        }
-        return Ok(sb.Append("]}").ToString());
+        var hits = repo.Root.All().Where(n => (typed || !n.InContent) && Eval(ps, n) != false).Select(n => n.Path).OrderBy(p => p, StringComparer.Ordinal).ToList();
+        return Ok("{\"total\":" + hits.Count + ",\"hits\":[" + string.Join(",", hits.Select(p => "{" + Prop("jcr:path", p) + "}")) + "]}");
     }
 
     bool? Eval(Dictionary<string, string> ps, Node n)
@@ -539,7 +446,7 @@ public sealed class CQServer : IDisposable
             bool? b = Regex.Replace(head, @"^\d+_", "") switch
             {
                 "path" => v == "" ? null : n.Path.StartsWith(v.TrimEnd('/') + "/"),
-                "type" => v == "" ? null : v == "nt:base" || n.Type == v,
+                "type" => v == "" ? null : n.Type == v,
                 "mainasset" => v != "true" ? null : n.Type == "dam:Asset" && !n.Up().Any(a => a.Type == "dam:Asset"),
                 "fulltext" => v == "" ? null : FullText(n, v),
                 "group" => Eval(sub, n),
@@ -578,19 +485,5 @@ public sealed class CQServer : IDisposable
         if (rel == "" || (lo == null && hi == null)) return null;
         if (PropAt(n, rel) is not DateTime t) return false;
         return (lo == null || t > lo) && (hi == null || t < hi);
-    }
-
-    // ---- K.2: the package list, holding the custom package when the switch leaves the packages in
-    const string Package = "fmdita-publishlistener";
-    const string PackageVersion = "1.0.0";
-
-    Resp PackageList(Req r)
-    {
-        if (r["cmd"] != "ls") return R(400, "unsupported cmd");
-        string[] pk = packages ? [Package] : [];
-        var now = Ecma(DateTime.UtcNow);
-        return new(200, $"<?xml version=\"1.0\" encoding=\"utf-8\"?><crx version=\"1.4.1\" user=\"{r.User}\" workspace=\"{Workspace}\"><request><param name=\"cmd\" value=\"ls\"/></request><response><data><packages>"
-            + string.Concat(pk.Select(p => $"<package><group>fmdita</group><name>{p}</name><version>{PackageVersion}</version><downloadName>{p}-{PackageVersion}.zip</downloadName><created>{now}</created><createdBy>admin</createdBy><lastUnpacked>{now}</lastUnpacked><lastUnpackedBy>admin</lastUnpackedBy></package>"))
-            + "</packages></data><status code=\"200\">ok</status></response></crx>", "text/xml; charset=utf-8");
     }
 }

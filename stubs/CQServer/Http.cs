@@ -82,15 +82,12 @@ internal sealed class HttpHost
                     int i = h.IndexOf(':');
                     if (i > 0) r.Headers[h[..i].Trim()] = h[(i + 1)..].Trim();
                 }
-                if (r.Headers.TryGetValue("Expect", out var ex) && ex.Equals("100-continue", StringComparison.OrdinalIgnoreCase))
-                { ns.Write(Encoding.ASCII.GetBytes("HTTP/1.1 100 Continue\r\n\r\n")); }
-                r.Body = ReadBody(s, r.Headers);
+                r.Body = r.Headers.TryGetValue("Content-Length", out var cl) ? ReadExact(s, int.Parse(cl)) : [];
                 Resp resp;
                 try { Parse(r, parts[1]); resp = handler(r); }
                 catch (Exception e) { resp = new Resp(500, "{\"status\":\"error\",\"message\":" + Json.Q(e.Message) + "}"); }
                 r.Headers.TryGetValue("Connection", out var conn);
-                bool keep = parts[2] == "HTTP/1.1" ? !"close".Equals(conn, StringComparison.OrdinalIgnoreCase)
-                                                   : "keep-alive".Equals(conn, StringComparison.OrdinalIgnoreCase);
+                bool keep = !"close".Equals(conn, StringComparison.OrdinalIgnoreCase);
                 var sb = new StringBuilder($"HTTP/1.1 {resp.Code} {Reason(resp.Code)}\r\n");
                 if (resp.Type != null) sb.Append($"Content-Type: {resp.Type}\r\n");
                 foreach (var h in resp.Headers) sb.Append($"{h.Key}: {h.Value}\r\n");
@@ -119,22 +116,6 @@ internal sealed class HttpHost
             if (ch != '\r') b.Add((byte)ch);
         }
         return Encoding.UTF8.GetString(b.ToArray());
-    }
-
-    static byte[] ReadBody(Stream s, Dictionary<string, string> h)
-    {
-        if (h.TryGetValue("Transfer-Encoding", out var te) && te.Contains("chunked", StringComparison.OrdinalIgnoreCase))
-        {
-            var ms = new MemoryStream();
-            while (true)
-            {
-                int n = Convert.ToInt32(ReadLine(s).Split(';')[0].Trim(), 16);
-                if (n == 0) { while (!string.IsNullOrEmpty(ReadLine(s))) { } return ms.ToArray(); }
-                ms.Write(ReadExact(s, n));
-                ReadLine(s);
-            }
-        }
-        return h.TryGetValue("Content-Length", out var cl) ? ReadExact(s, int.Parse(cl)) : [];
     }
 
     static byte[] ReadExact(Stream s, int n)

@@ -2,7 +2,6 @@
 // Usage: CQServer [--port N] [--user name:password]... [--no-packages]   (defaults: 4502, admin:admin, packages on)
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Threading;
 
 namespace CQStandIn;
@@ -24,10 +23,7 @@ public static class Program
         }
         using var server = new CQServer(port, users.Count > 0 ? users : null, packages).Start();
         Console.WriteLine($"CQ stand-in listening on http://127.0.0.1:{server.Port}/ (packages {(packages ? "on" : "off")})");
-        bool devNull = false;
-        try { devNull = File.ResolveLinkTarget("/proc/self/fd/0", false)?.FullName == "/dev/null"; } catch (Exception) { }
-        if (devNull) Thread.Sleep(Timeout.Infinite); // started in the background: run until killed
-        while (Console.In.ReadLine() != null) { } // otherwise also stop when stdin is closed
+        Thread.Sleep(Timeout.Infinite); // runs until killed (Ctrl-C)
         return 0;
     }
 }

@@ -56,18 +56,14 @@ internal static class Json
         byte[] b => Q(":" + k) + ":" + b.Length,
         string[] a => Q(k) + ":" + Arr(a),
         bool b => Q(k) + ":" + (b ? "true" : "false"),
-        long or int => Q(k) + ":" + v,
-        double d => Q(k) + ":" + d.ToString("R", CultureInfo.InvariantCulture),
         DateTime d => Q(k) + ":" + Q(Ecma(d)),
         _ => Q(k) + ":" + Q(v?.ToString())
     };
 
     // Sling JSON rendering; depth < 0 = infinity. jcr:isCheckedOut is computed: versionable node => true while locked.
-    public static void Node(StringBuilder sb, Node n, int depth, string path = null)
+    public static void Node(StringBuilder sb, Node n, int depth)
     {
-        var items = new List<string>();
-        if (path != null) items.Add(Q("jcr:path") + ":" + Q(path));
-        items.AddRange(n.P.Select(p => Prop(p.Key, p.Value)));
+        var items = n.P.Select(p => Prop(p.Key, p.Value)).ToList();
         if (n.Is("mix:versionable")) items.Add(Prop("jcr:isCheckedOut", n.Lock != null));
         sb.Append('{').AppendJoin(',', items);
         if (depth != 0)
@@ -85,7 +81,7 @@ internal sealed class Repo
 {
     public readonly Node Root = new() { Name = "" };
     public static readonly HashSet<string> Protected = ["jcr:primaryType", "jcr:uuid", "jcr:versionHistory", "jcr:baseVersion",
-        "jcr:predecessors", "jcr:lockOwner", "jcr:lockIsDeep", "jcr:isCheckedOut"];
+        "jcr:predecessors", "jcr:lockOwner"];
     static readonly Dictionary<string, string> Mimes = new()
     {
         ["dita"] = "application/xml", ["ditamap"] = "application/xml", ["bookmap"] = "application/xml", ["ditaval"] = "application/xml",
@@ -129,26 +125,27 @@ internal sealed class Repo
 
     public static void SetLock(Node n, string owner)
     {
-        if (!n.Is("mix:lockable")) n.P["jcr:mixinTypes"] = n.Mixins.Append("mix:lockable").ToArray();
         n.Lock = "opaquelocktoken:" + NewId();
-        n.P["jcr:lockOwner"] = owner; n.P["jcr:lockIsDeep"] = false;
+        n.P["jcr:lockOwner"] = owner;
     }
 
-    public static void Unlock(Node n) { n.Lock = null; n.P.Remove("jcr:lockOwner"); n.P.Remove("jcr:lockIsDeep"); }
+    public static void Unlock(Node n) { n.Lock = null; n.P.Remove("jcr:lockOwner"); }
 
     // ---- versions: history at /jcr:system/jcr:versionStorage/ab/cd/ef/<uuid>; labels are properties of jcr:versionLabels
     public Node History(Node n)
     {
         var u = n.S("jcr:uuid");
-        return n.S("jcr:versionHistory") == null || u == null ? null : Find($"/jcr:system/jcr:versionStorage/{u[..2]}/{u[2..4]}/{u[4..6]}/{u}");
+        return n.S("jcr:versionHistory") == null || u == null ? null : Find(StoragePath(u) + "/" + u);
     }
+
+    static string StoragePath(string u) => $"/jcr:system/jcr:versionStorage/{u[..2]}/{u[2..4]}/{u[4..6]}";
 
     public void InitVersioning(Node n, string user)
     {
         if (History(n) != null) return;
         if (!n.Is("mix:versionable")) n.P["jcr:mixinTypes"] = n.Mixins.Append("mix:versionable").ToArray();
         var u = n.S("jcr:uuid") ?? (string)(n.P["jcr:uuid"] = NewId());
-        var h = Ensure($"/jcr:system/jcr:versionStorage/{u[..2]}/{u[2..4]}/{u[4..6]}", user, _ => "rep:versionStorage").Add(u, "nt:versionHistory");
+        var h = Ensure(StoragePath(u), user, _ => "rep:versionStorage").Add(u, "nt:versionHistory");
         h.P["jcr:uuid"] = NewId();
         var root = h.Add("jcr:rootVersion", "nt:version");
         root.P["jcr:uuid"] = NewId(); root.P["jcr:created"] = DateTime.UtcNow;

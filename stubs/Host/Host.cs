@@ -17,7 +17,7 @@ public static class Host
         foreach (string line in lines)
         {
             List<string> words = Split(line);
-            if (words.Count == 0 || words[0].StartsWith("#")) continue;
+            if (words.Count == 0) continue;
             Console.WriteLine("> " + line);
             try
             {
@@ -51,8 +51,6 @@ public static class Host
     static object Convert(string text, Type type)
     {
         if (text == "null") return null;
-        if (type == typeof(string)) return text;
-        if (type == typeof(bool)) return bool.Parse(text);
         return System.Convert.ChangeType(text, type, System.Globalization.CultureInfo.InvariantCulture);
     }
 
@@ -60,7 +58,6 @@ public static class Host
     {
         if (result == null) return "null";
         if (result is bool b) return b ? "true" : "false";
-        if (result is string[] array) return "[" + string.Join(", ", array) + "]";
         if (result is System.Collections.IEnumerable list && !(result is string))
             return "[" + string.Join(", ", list.Cast<object>()) + "]";
         return result.ToString();
