@@ -46,7 +46,7 @@ namespace org.apache.jackrabbit.jcr2dav
         // status or a connection failure is a RepositoryException. Without a repository URI the factory returns null.
         public virtual javax.jcr.Repository getRepository(java.util.Map parameters)
         {
-            object uriValue = parameters?.get(PARAM_REPOSITORY_URI);
+            object uriValue = parameters.get(PARAM_REPOSITORY_URI);
             if (uriValue == null) return null;
             string uri = uriValue.ToString();
             if (!uri.EndsWith("/")) uri += "/";
@@ -63,7 +63,7 @@ namespace org.apache.jackrabbit.jcr2dav
             {
                 using (HttpResponseMessage resp = probe.Send(req)) status = resp.StatusCode;
             }
-            catch (System.Exception e) when (e is HttpRequestException || e is System.IO.IOException || e is System.Threading.Tasks.TaskCanceledException)
+            catch (System.Exception e) when (e is HttpRequestException || e is System.IO.IOException)
             {
                 throw new javax.jcr.RepositoryException(e.Message, e);
             }
@@ -78,5 +78,4 @@ namespace org.apache.jackrabbit.jcr2dav
 
 namespace org.apache.jackrabbit.commons.query { public static class __NamespacePlaceholder { } }
 namespace org.apache.jackrabbit.webdav.client.methods { public static class __NamespacePlaceholder { } }
-namespace org.apache.jackrabbit.webdav.version { public static class __NamespacePlaceholder { } }
 namespace org.apache.jackrabbit.webdav.version.report { public static class __NamespacePlaceholder { } }

@@ -1,14 +1,6 @@
-// Stand-in for Apache Commons HttpClient 3.x (org.apache.commons.httpclient: URIUtil, URIException) and Apache Commons IO
+// Stand-in for Apache Commons HttpClient 3.x (org.apache.commons.httpclient: URIUtil) and Apache Commons IO
 // 2.x (org.apache.commons.io: FilenameUtils, FileUtils, IOUtils): only the members the connector calls.
 using System.Text;
-
-namespace org.apache.commons.httpclient
-{
-    public class URIException : java.io.IOException
-    {
-        public URIException(string message) : base(message) { }
-    }
-}
 
 namespace org.apache.commons.httpclient.util
 {
@@ -23,14 +15,10 @@ namespace org.apache.commons.httpclient.util
         // Percent-encodes (uppercase hex, bytes of the charset) every character not allowed in a query; '+' stays.
         public static string encodeQuery(string unescaped, string charset)
         {
-            if (unescaped == null) throw new java.lang.IllegalArgumentException("data may not be null");
-            Encoding enc;
-            try { enc = Encoding.GetEncoding(charset ?? "UTF-8"); }
-            catch (System.ArgumentException) { throw new URIException("Unsupported encoding: " + charset); }
             var sb = new StringBuilder(unescaped.Length);
-            foreach (byte b in enc.GetBytes(unescaped))
+            foreach (byte b in java.io.UnsupportedEncodingException.Lookup(charset).GetBytes(unescaped))
             {
-                if (b < 128 && Allowed(b)) sb.Append((char)b);
+                if (Allowed(b)) sb.Append((char)b);
                 else sb.Append('%').Append(b.ToString("X2"));
             }
             return sb.ToString();
@@ -55,7 +43,7 @@ namespace org.apache.commons.io
             if (filename == null) return null;
             int ext = filename.LastIndexOf('.');
             int sep = System.Math.Max(filename.LastIndexOf('/'), filename.LastIndexOf('\\'));
-            return sep > ext ? "" : filename.Substring(ext + 1);
+            return ext < 0 || sep > ext ? "" : filename.Substring(ext + 1);
         }
 
         static int GetPrefixLength(string filename)
@@ -157,7 +145,6 @@ namespace org.apache.commons.io
     {
         public static void forceDelete(java.io.File file)
         {
-            if (file == null) throw new java.lang.NullPointerException();
             string fs = file.FsPath;
             if (System.IO.Directory.Exists(fs))
             {
@@ -207,8 +194,7 @@ namespace org.apache.commons.io
 
         public static string toString(java.io.InputStream input, string encoding)
         {
-            if (input == null) throw new java.lang.NullPointerException();
-            Encoding enc = encoding == null ? new UTF8Encoding(false) : java.io.UnsupportedEncodingException.Lookup(encoding);
+            Encoding enc = java.io.UnsupportedEncodingException.Lookup(encoding);
             var bytes = new System.IO.MemoryStream();
             byte[] buf = new byte[4096];
             int n;

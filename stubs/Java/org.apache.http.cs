@@ -64,15 +64,12 @@ namespace org.apache.http
                 throw new java.lang.IllegalArgumentException("Host name may not be blank or contain blanks");
             this.hostname = hostname;
             this.port = port;
-            this.scheme = scheme != null ? scheme.ToLowerInvariant() : "http";
+            this.scheme = scheme;
         }
 
         public string getHostName() => hostname;
         public int getPort() => port;
         public string toURI() => scheme + "://" + hostname + (port != -1 ? ":" + port : "");
-        public override string toString() => toURI();
-        public override bool equals(object obj) => obj is HttpHost h && h.Key == Key;
-        public override int hashCode() => Key.GetHashCode();
 
         internal int EffectivePort => port > 0 ? port : scheme == "https" ? 443 : 80;
         internal string Key => scheme + "://" + hostname.ToLowerInvariant() + ":" + EffectivePort;
@@ -96,8 +93,8 @@ namespace org.apache.http
         public override string toString() => version + " " + code + (reason != null ? " " + reason : "");
     }
 
-    // The response as CloseableHttpClient.execute returns it; its entity holds the whole (decompressed) body.
-    internal sealed class BasicHttpResponse : AbstractHttpMessage, CloseableHttpResponse
+    // The response as CloseableHttpClient.execute returns it; its entity holds the whole body.
+    internal sealed class BasicHttpResponse : AbstractHttpMessage, HttpResponse
     {
         readonly StatusLine status;
         readonly HttpEntity entity;
@@ -116,9 +113,6 @@ namespace org.apache.http
         public override int read() => pos < data.Length ? data[pos++] : -1;
         public override int read(byte[] b, int off, int len)
         {
-            if (b == null) throw new java.lang.NullPointerException();
-            if (off < 0 || len < 0 || len > b.Length - off) throw new java.lang.IndexOutOfBoundsException();
-            if (len == 0) return 0;
             if (pos >= data.Length) return -1;
             int n = System.Math.Min(len, data.Length - pos);
             System.Array.Copy(data, pos, b, off, n);
@@ -132,13 +126,8 @@ namespace org.apache.http
         // Java's Charset.forName; unknown names are an UnsupportedCharsetException (an IllegalArgumentException).
         internal static Encoding Get(string name)
         {
-            if (name == null) throw new java.lang.IllegalArgumentException("Null charset name");
-            try
-            {
-                Encoding e = Encoding.GetEncoding(name);
-                return e is UTF8Encoding ? new UTF8Encoding(false) : e;
-            }
-            catch (System.ArgumentException) { throw new java.lang.IllegalArgumentException(name); }
+            try { return java.io.UnsupportedEncodingException.Lookup(name); }
+            catch (java.io.UnsupportedEncodingException) { throw new java.lang.IllegalArgumentException(name); }
         }
 
         internal static string JavaName(Encoding e) => e.WebName.ToUpperInvariant();
@@ -165,11 +154,6 @@ namespace org.apache.http.protocol
     public interface HttpContext { }
 }
 
-namespace org.apache.http.conn
-{
-    public interface HttpClientConnectionManager { }
-}
-
 namespace org.apache.http.auth
 {
     public interface Credentials { }
@@ -183,7 +167,7 @@ namespace org.apache.http.auth
 
         public AuthScope(string host, int port)
         {
-            this.host = host?.ToLowerInvariant();
+            this.host = host.ToLowerInvariant();
             this.port = port < 0 ? -1 : port;
         }
 
@@ -191,12 +175,12 @@ namespace org.apache.http.auth
         internal int Match(string h, int p)
         {
             int score = 0;
-            if (host != null) { if (host != h.ToLowerInvariant()) return -1; score += 4; }
+            if (host != h.ToLowerInvariant()) return -1;
+            score += 4;
             if (port >= 0) { if (port != p) return -1; score += 2; }
             return score;
         }
 
-        public override string toString() => (host ?? "<any host>") + ":" + (port < 0 ? "<any port>" : port.ToString());
     }
 
     public class UsernamePasswordCredentials : java.lang.Object, Credentials
@@ -211,7 +195,6 @@ namespace org.apache.http.auth
         }
 
         public string getUserName() => userName;
-        public override string toString() => "[principal: " + userName + "]";
     }
 }
 
@@ -237,7 +220,6 @@ namespace org.apache.http.message
 
         public string getName() => name;
         public string getValue() => value;
-        public override string toString() => value == null ? name : name + "=" + value;
     }
 
     public abstract class AbstractHttpMessage : java.lang.Object, HttpMessage
@@ -248,15 +230,13 @@ namespace org.apache.http.message
 
         public virtual void addHeader(string name, string value)
         {
-            if (name == null) throw new java.lang.IllegalArgumentException("Header name may not be null");
-            lock (headers) headers.Add(new BasicHeader(name, value));
+            headers.Add(new BasicHeader(name, value));
         }
 
         public virtual Header getFirstHeader(string name)
         {
-            lock (headers)
-                foreach (BasicHeader h in headers)
-                    if (string.Equals(h.name, name, System.StringComparison.OrdinalIgnoreCase)) return h;
+            foreach (BasicHeader h in headers)
+                if (string.Equals(h.name, name, System.StringComparison.OrdinalIgnoreCase)) return h;
             return null;
         }
     }
@@ -306,7 +286,7 @@ namespace org.apache.http.client.protocol
         internal CredentialsProvider credentialsProvider;
         internal AuthCache authCache;
 
-        public HttpClientContext() { }
+        HttpClientContext() { }
         public static HttpClientContext create() => new HttpClientContext();
         public virtual void setCredentialsProvider(CredentialsProvider credentialsProvider) { this.credentialsProvider = credentialsProvider; }
         public virtual void setAuthCache(AuthCache authCache) { this.authCache = authCache; }
@@ -315,8 +295,6 @@ namespace org.apache.http.client.protocol
 
 namespace org.apache.http.client.methods
 {
-    public interface CloseableHttpResponse : HttpResponse { }
-
     public abstract class HttpRequestBase : AbstractHttpMessage, HttpRequest
     {
         internal RequestConfig config;
@@ -325,7 +303,6 @@ namespace org.apache.http.client.methods
         public abstract string getMethod();
         public virtual void setConfig(RequestConfig config) { this.config = config; }
         public virtual void setURI(java.net.URI uri) { this.uri = uri; }
-        public override string toString() => getMethod() + " " + uri + " HTTP/1.1";
     }
 
     public abstract class HttpEntityEnclosingRequestBase : HttpRequestBase
@@ -378,16 +355,7 @@ namespace org.apache.http.entity
         public virtual void setContentType(string ctString) { contentType = ctString; }
         public abstract java.io.InputStream getContent();
 
-        internal abstract long Length { get; }
         internal abstract HttpContent ToContent();
-
-        public override string toString()
-        {
-            var sb = new StringBuilder("[");
-            if (contentType != null) sb.Append("Content-Type: ").Append(contentType).Append(',');
-            if (Length >= 0) sb.Append("Content-Length: ").Append(Length).Append(',');
-            return sb.Append("Chunked: false]").ToString();
-        }
     }
 
     public class StringEntity : AbstractHttpEntity
@@ -406,7 +374,6 @@ namespace org.apache.http.entity
         }
 
         public override java.io.InputStream getContent() => new BytesInputStream(content);
-        internal override long Length => content.Length;
         internal override HttpContent ToContent() => new ByteArrayContent(content);
     }
 
@@ -414,10 +381,9 @@ namespace org.apache.http.entity
     {
         readonly java.io.File file;
 
-        public FileEntity(java.io.File file) { this.file = file ?? throw new java.lang.IllegalArgumentException("File may not be null"); }
+        public FileEntity(java.io.File file) { this.file = file; }
 
         public override java.io.InputStream getContent() => new java.io.FileInputStream(file);
-        internal override long Length => System.IO.File.Exists(file.FsPath) ? new System.IO.FileInfo(file.FsPath).Length : 0;
 
         // The file is opened when the request is sent; a missing file is a java.io.FileNotFoundException.
         internal override HttpContent ToContent()
@@ -427,14 +393,16 @@ namespace org.apache.http.entity
         }
     }
 
-    // The entity of a received response: the whole body, already decompressed.
+    // The entity of a received response: the whole body.
     internal sealed class ResponseEntity : AbstractHttpEntity
     {
         internal readonly byte[] data;
         internal ResponseEntity(byte[] data, string contentType) { this.data = data; this.contentType = contentType; }
         public override java.io.InputStream getContent() => new BytesInputStream(data);
-        internal override long Length => data.Length;
         internal override HttpContent ToContent() => new ByteArrayContent(data);
+
+        public override string toString() =>
+            "[" + (contentType != null ? "Content-Type: " + contentType + "," : "") + "Content-Length: " + data.Length + ",Chunked: false]";
     }
 }
 
@@ -446,7 +414,7 @@ namespace org.apache.http.entity.mime.content
     {
         internal readonly java.io.File file;
 
-        public FileBody(java.io.File file) { this.file = file ?? throw new java.lang.IllegalArgumentException("File may not be null"); }
+        public FileBody(java.io.File file) { this.file = file; }
 
         public virtual string getFilename() => file.getName();
     }
@@ -458,7 +426,6 @@ namespace org.apache.http.entity.mime.content
         // httpmime 4.x: text/plain in US-ASCII (other characters become '?').
         public StringBody(string text)
         {
-            if (text == null) throw new java.lang.IllegalArgumentException("Text may not be null");
             content = Encoding.ASCII.GetBytes(text);
         }
     }
@@ -486,8 +453,6 @@ namespace org.apache.http.entity.mime
 
         public virtual void addPart(string name, ContentBody contentBody)
         {
-            if (name == null) throw new java.lang.IllegalArgumentException("Name may not be null");
-            if (contentBody == null) throw new java.lang.IllegalArgumentException("Body may not be null");
             parts.Add(new KeyValuePair<string, ContentBody>(name, contentBody));
         }
 
@@ -527,7 +492,6 @@ namespace org.apache.http.entity.mime
             return content;
         }
 
-        public override string toString() => "[Content-Type: multipart/form-data; boundary=" + boundary + ",Chunked: false]";
 
         sealed class SegmentsContent : HttpContent
         {
@@ -589,7 +553,7 @@ namespace org.apache.http.client.utils
         // charset's bytes; a null value gives the bare name.
         public static string format(java.util.List parameters, string charset)
         {
-            Encoding enc = charset == null ? new UTF8Encoding(false) : Charsets.Get(charset);
+            Encoding enc = Charsets.Get(charset);
             var sb = new StringBuilder();
             foreach (object o in parameters)
             {
@@ -617,33 +581,19 @@ namespace org.apache.http.util
 {
     public static class EntityUtils
     {
-        // The body decoded with the entity's declared charset, else defaultCharset, else ISO-8859-1.
+        // The body of a response decoded with its declared charset, else (also for a charset unknown here) defaultCharset.
         public static string toString(HttpEntity entity, string defaultCharset)
         {
             if (entity == null) throw new java.lang.IllegalArgumentException("Entity may not be null");
-            Encoding def = defaultCharset == null ? null : Charsets.Get(defaultCharset);
-            java.io.InputStream input = entity.getContent();
-            if (input == null) return null;
-            Encoding enc = null;
-            string declared = Charsets.CharsetOf((entity as AbstractHttpEntity)?.contentType);
+            var response = (ResponseEntity)entity;
+            Encoding enc = Charsets.Get(defaultCharset);
+            string declared = Charsets.CharsetOf(response.contentType);
             if (declared != null)
             {
                 try { enc = Charsets.Get(declared); }
-                catch (java.lang.IllegalArgumentException) { if (def == null) throw new java.io.UnsupportedEncodingException(declared); }
+                catch (java.lang.IllegalArgumentException) { }
             }
-            enc = enc ?? def ?? Encoding.Latin1;
-            byte[] bytes;
-            if (entity is ResponseEntity r) bytes = r.data;
-            else
-            {
-                var ms = new System.IO.MemoryStream();
-                byte[] buf = new byte[4096];
-                int n;
-                while ((n = input.read(buf, 0, buf.Length)) != -1) ms.Write(buf, 0, n);
-                input.close();
-                bytes = ms.ToArray();
-            }
-            return enc.GetString(bytes);
+            return enc.GetString(response.data);
         }
 
         // Releases the entity's content; the bodies here are already fully read, so there is nothing left to free.
@@ -653,13 +603,13 @@ namespace org.apache.http.util
 
 namespace org.apache.http.impl.conn
 {
-    public class PoolingHttpClientConnectionManager : java.lang.Object, org.apache.http.conn.HttpClientConnectionManager
+    public class PoolingHttpClientConnectionManager : java.lang.Object
     {
-        internal int maxTotal = 20, defaultMaxPerRoute = 2;
+        internal int maxTotal, defaultMaxPerRoute;
 
         public PoolingHttpClientConnectionManager() { }
-        public virtual void setMaxTotal(int max) { if (max <= 0) throw new java.lang.IllegalArgumentException("Max value may not be negative or zero"); maxTotal = max; }
-        public virtual void setDefaultMaxPerRoute(int max) { if (max <= 0) throw new java.lang.IllegalArgumentException("Default max per route may not be negative or zero"); defaultMaxPerRoute = max; }
+        public virtual void setMaxTotal(int max) { maxTotal = max; }
+        public virtual void setDefaultMaxPerRoute(int max) { defaultMaxPerRoute = max; }
     }
 }
 
@@ -722,27 +672,17 @@ namespace org.apache.http.impl.client
 
     public class HttpClientBuilder : java.lang.Object
     {
-        org.apache.http.conn.HttpClientConnectionManager connManager;
+        PoolingHttpClientConnectionManager connManager;
 
         internal HttpClientBuilder() { }
 
-        public virtual HttpClientBuilder setConnectionManager(org.apache.http.conn.HttpClientConnectionManager connManager) { this.connManager = connManager; return this; }
+        public virtual HttpClientBuilder setConnectionManager(PoolingHttpClientConnectionManager connManager) { this.connManager = connManager; return this; }
 
-        public virtual CloseableHttpClient build()
-        {
-            var pool = connManager as PoolingHttpClientConnectionManager ?? new PoolingHttpClientConnectionManager();
-            return new CloseableHttpClient(System.Math.Min(pool.maxTotal, pool.defaultMaxPerRoute));
-        }
+        public virtual CloseableHttpClient build() => new CloseableHttpClient(System.Math.Min(connManager.maxTotal, connManager.defaultMaxPerRoute));
     }
 
     public class CloseableHttpClient : java.lang.Object, org.apache.http.client.HttpClient
     {
-        static readonly HashSet<string> ContentHeaders = new HashSet<string>(System.StringComparer.OrdinalIgnoreCase)
-        {
-            "Content-Type", "Content-Encoding", "Content-Language", "Content-Location", "Content-MD5", "Content-Range",
-            "Content-Disposition", "Expires", "Last-Modified", "Allow"
-        };
-
         readonly int maxPerRoute;
         readonly System.Net.CookieContainer cookies = new System.Net.CookieContainer();
         readonly Dictionary<string, HttpMessageInvoker> invokers = new Dictionary<string, HttpMessageInvoker>();
@@ -771,18 +711,16 @@ namespace org.apache.http.impl.client
             }
         }
 
-        HttpResponse org.apache.http.client.HttpClient.execute(HttpHost target, HttpRequest request, org.apache.http.protocol.HttpContext context) => execute(target, request, context);
-
-        public virtual CloseableHttpResponse execute(HttpHost target, HttpRequest request, org.apache.http.protocol.HttpContext context)
+        public virtual HttpResponse execute(HttpHost target, HttpRequest request, org.apache.http.protocol.HttpContext context)
         {
             var req = (HttpRequestBase)request;
             System.Uri uri = RequestUri(target, req);
             HttpEntity entity = (req as HttpEntityEnclosingRequestBase)?.entity;
             try
             {
-                using (HttpRequestMessage msg = Build(req.getMethod(), uri, req, entity, req is HttpEntityEnclosingRequestBase, context as HttpClientContext))
+                using (HttpRequestMessage msg = Build(req.getMethod(), uri, req, entity, req is HttpEntityEnclosingRequestBase, (HttpClientContext)context))
                 using (HttpResponseMessage resp = Invoker(req.config?.proxy).Send(msg, System.Threading.CancellationToken.None))
-                    return Convert(resp, req.getMethod());
+                    return Convert(resp);
             }
             catch (System.Exception e) when (!(e is java.lang.Exception))
             {
@@ -790,15 +728,11 @@ namespace org.apache.http.impl.client
             }
         }
 
-        // The route goes to target (when given) with the path and query of the request's URI.
+        // The route goes to target with the path and query of the request's URI.
         static System.Uri RequestUri(HttpHost target, HttpRequestBase req)
         {
             java.net.URI u = req.uri;
-            string s;
-            if (u == null) s = "/";
-            else if (!u.isAbsolute() || target != null) s = (u.getRawPath() is string p && p.Length > 0 ? p : "/") + (u.getRawQuery() != null ? "?" + u.getRawQuery() : "");
-            else s = u.toString();
-            if (target != null) s = target.toURI() + s;
+            string s = target.toURI() + (u.getRawPath() is string p && p.Length > 0 ? p : "/") + (u.getRawQuery() != null ? "?" + u.getRawQuery() : "");
             if (!System.Uri.TryCreate(s, System.UriKind.Absolute, out System.Uri result) || (result.Scheme != "http" && result.Scheme != "https"))
                 throw new java.io.IOException("URI does not specify a valid host name: " + s);
             return result;
@@ -811,28 +745,20 @@ namespace org.apache.http.impl.client
             {
                 msg.Content = entity == null ? new ByteArrayContent(System.Array.Empty<byte>())
                     : entity is AbstractHttpEntity ae ? ae.ToContent()
-                    : entity is org.apache.http.entity.mime.MultipartEntity me ? me.ToContent()
-                    : new ByteArrayContent(ReadAll(entity.getContent()));
+                    : ((org.apache.http.entity.mime.MultipartEntity)entity).ToContent();
                 if (entity is AbstractHttpEntity typed && typed.contentType != null) msg.Content.Headers.TryAddWithoutValidation("Content-Type", typed.contentType);
             }
-            // Headers added to the request: content headers go onto the content (a Content-Type added here wins over the
-            // entity's own, as in HttpClient); Content-Length and Transfer-Encoding are the transport's business.
-            bool auth = false, ownType = false;
-            lock (req.headers)
-                foreach (BasicHeader h in req.headers)
+            // Headers added to the request; a Content-Type added here replaces the entity's own, as in HttpClient.
+            foreach (BasicHeader h in req.headers)
+            {
+                if (string.Equals(h.name, "Content-Type", System.StringComparison.OrdinalIgnoreCase))
                 {
-                    if (string.Equals(h.name, "Content-Length", System.StringComparison.OrdinalIgnoreCase) || string.Equals(h.name, "Transfer-Encoding", System.StringComparison.OrdinalIgnoreCase)) continue;
-                    if (ContentHeaders.Contains(h.name))
-                    {
-                        if (msg.Content == null) continue;
-                        if (!ownType && string.Equals(h.name, "Content-Type", System.StringComparison.OrdinalIgnoreCase)) { msg.Content.Headers.Remove("Content-Type"); ownType = true; }
-                        msg.Content.Headers.TryAddWithoutValidation(h.name, h.value);
-                        continue;
-                    }
-                    auth |= string.Equals(h.name, "Authorization", System.StringComparison.OrdinalIgnoreCase);
-                    msg.Headers.TryAddWithoutValidation(h.name, h.value);
+                    msg.Content.Headers.Remove("Content-Type");
+                    msg.Content.Headers.TryAddWithoutValidation(h.name, h.value);
                 }
-            if (!auth && ctx != null) AddPreemptiveAuth(msg, uri, ctx);
+                else msg.Headers.TryAddWithoutValidation(h.name, h.value);
+            }
+            AddPreemptiveAuth(msg, uri, ctx);
             return msg;
         }
 
@@ -848,11 +774,11 @@ namespace org.apache.http.impl.client
             msg.Headers.TryAddWithoutValidation("Authorization", "Basic " + token);
         }
 
-        static CloseableHttpResponse Convert(HttpResponseMessage resp, string method)
+        static HttpResponse Convert(HttpResponseMessage resp)
         {
             int code = (int)resp.StatusCode;
             HttpEntity entity = null;
-            if (method != "HEAD" && code >= 200 && code != 204 && code != 205 && code != 304)
+            if (code >= 200 && code != 204 && code != 205 && code != 304)
             {
                 var ms = new System.IO.MemoryStream();
                 using (System.IO.Stream body = resp.Content.ReadAsStream()) body.CopyTo(ms);
@@ -864,16 +790,6 @@ namespace org.apache.http.impl.client
             foreach (var h in resp.Headers.NonValidated) foreach (string v in h.Value) result.addHeader(h.Key, v);
             foreach (var h in resp.Content.Headers.NonValidated) foreach (string v in h.Value) result.addHeader(h.Key, v);
             return result;
-        }
-
-        static byte[] ReadAll(java.io.InputStream input)
-        {
-            var ms = new System.IO.MemoryStream();
-            byte[] buf = new byte[4096];
-            int n;
-            while ((n = input.read(buf, 0, buf.Length)) != -1) ms.Write(buf, 0, n);
-            input.close();
-            return ms.ToArray();
         }
     }
 }
