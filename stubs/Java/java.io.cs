@@ -11,7 +11,6 @@ namespace java.io
         public IOException() { }
         public IOException(string message) : base(message) { }
         public IOException(string message, global::System.Exception cause) : base(message, cause) { }
-        public IOException(global::System.Exception cause) : base(cause) { }
 
         // Java exception for a .NET I/O failure.
         internal static IOException From(global::System.Exception e, string path)
@@ -31,13 +30,11 @@ namespace java.io
 
     public class FileNotFoundException : IOException
     {
-        public FileNotFoundException() { }
         public FileNotFoundException(string message) : base(message) { }
     }
 
     public class UnsupportedEncodingException : IOException
     {
-        public UnsupportedEncodingException() { }
         public UnsupportedEncodingException(string message) : base(message) { }
 
         internal static global::System.Text.Encoding Lookup(string charsetName)
@@ -62,18 +59,12 @@ namespace java.io
             path = StripTrailing(pathname);
         }
 
+        // The connector hands in a local path, which is no absolute "file:" URI.
         public File(java.net.URI uri)
         {
-            if (uri == null) throw new NullPointerException();
             if (!uri.isAbsolute()) throw new IllegalArgumentException("URI is not absolute");
             if (!"file".Equals(uri.getScheme(), global::System.StringComparison.OrdinalIgnoreCase)) throw new IllegalArgumentException("URI scheme is not \"file\"");
-            if (uri.getRawAuthority() != null) throw new IllegalArgumentException("URI has an authority component");
-            if (uri.getRawQuery() != null) throw new IllegalArgumentException("URI has a query component");
-            string p = uri.getPath();
-            if (string.IsNullOrEmpty(p)) throw new IllegalArgumentException("URI path component is empty");
-            // file:/C:/x on Windows
-            if (IO.Path.DirectorySeparatorChar == '\\' && p.Length > 2 && p[0] == '/' && p[2] == ':') p = p.Substring(1).Replace('/', '\\');
-            path = StripTrailing(p);
+            path = StripTrailing(uri.getPath());
         }
 
         private static bool IsSep(char c) => c == '/' || c == '\\';
@@ -104,19 +95,13 @@ namespace java.io
             return i < 0 ? path : path.Substring(i + 1);
         }
 
-        public string getParent()
+        public File getParentFile()
         {
             int i = LastSep();
             if (i < 0) return null;
-            if (i == 0) return path.Length > 1 ? path.Substring(0, 1) : null;
-            if (i == 2 && path[1] == ':') return path.Length > 3 ? path.Substring(0, 3) : null;
-            return path.Substring(0, i);
-        }
-
-        public File getParentFile()
-        {
-            string p = getParent();
-            return p == null ? null : new File(p);
+            if (i == 0) return path.Length > 1 ? new File(path.Substring(0, 1)) : null;
+            if (i == 2 && path[1] == ':') return path.Length > 3 ? new File(path.Substring(0, 3)) : null;
+            return new File(path.Substring(0, i));
         }
 
         public string getAbsolutePath()
@@ -137,16 +122,7 @@ namespace java.io
         public bool exists() => IO.File.Exists(FsPath) || IO.Directory.Exists(FsPath);
         public bool isFile() => IO.File.Exists(FsPath);
 
-        public long lastModified()
-        {
-            try
-            {
-                if (IO.File.Exists(FsPath)) return new global::System.DateTimeOffset(IO.File.GetLastWriteTimeUtc(FsPath)).ToUnixTimeMilliseconds();
-                if (IO.Directory.Exists(FsPath)) return new global::System.DateTimeOffset(IO.Directory.GetLastWriteTimeUtc(FsPath)).ToUnixTimeMilliseconds();
-            }
-            catch (global::System.Exception) { }
-            return 0L;
-        }
+        public long lastModified() => exists() ? new global::System.DateTimeOffset(IO.File.GetLastWriteTimeUtc(FsPath)).ToUnixTimeMilliseconds() : 0L;
 
         public bool mkdir()
         {
@@ -177,12 +153,7 @@ namespace java.io
             try
             {
                 if (IO.File.Exists(FsPath)) { IO.File.Delete(FsPath); return true; }
-                if (IO.Directory.Exists(FsPath))
-                {
-                    if (IO.Directory.EnumerateFileSystemEntries(FsPath).GetEnumerator().MoveNext()) return false;
-                    IO.Directory.Delete(FsPath);
-                    return true;
-                }
+                if (IO.Directory.Exists(FsPath)) { IO.Directory.Delete(FsPath); return true; }
             }
             catch (global::System.Exception) { }
             return false;
@@ -224,7 +195,6 @@ namespace java.io
         {
             try
             {
-                if (!exists()) return false;
                 var a = IO.File.GetAttributes(FsPath);
                 IO.File.SetAttributes(FsPath, a | IO.FileAttributes.ReadOnly);
                 return true;
@@ -236,7 +206,6 @@ namespace java.io
         {
             try
             {
-                if (!exists()) return false;
                 var a = IO.File.GetAttributes(FsPath);
                 IO.File.SetAttributes(FsPath, writable ? a & ~IO.FileAttributes.ReadOnly : a | IO.FileAttributes.ReadOnly);
                 return true;
@@ -247,17 +216,9 @@ namespace java.io
         // Renaming a file onto itself succeeds only when nobody holds it open exclusively (used as a lock probe).
         public bool renameTo(File dest)
         {
-            if (dest == null) throw new NullPointerException();
             try
             {
                 string src = IO.Path.GetFullPath(FsPath), dst = IO.Path.GetFullPath(dest.FsPath);
-                if (IO.Directory.Exists(src))
-                {
-                    if (src == dst) return true;
-                    IO.Directory.Move(src, dst);
-                    return true;
-                }
-                if (!IO.File.Exists(src)) return false;
                 if (src == dst)
                 {
                     using (new IO.FileStream(src, IO.FileMode.Open, IO.FileAccess.ReadWrite, IO.FileShare.None)) { }
@@ -270,7 +231,6 @@ namespace java.io
         }
 
         public override bool equals(object obj) => obj is File f && Norm(f.path) == Norm(path);
-        public override int hashCode() => Norm(path).GetHashCode() ^ 1234321;
         private static string Norm(string p) => p.Replace('\\', '/');
     }
 
@@ -279,41 +239,14 @@ namespace java.io
     public abstract class InputStream : java.lang.Object
     {
         protected InputStream() { }
-        public abstract int read();
-        public virtual int read(byte[] b, int off, int len)
-        {
-            if (b == null) throw new NullPointerException();
-            if (off < 0 || len < 0 || len > b.Length - off) throw new IndexOutOfBoundsException();
-            if (len == 0) return 0;
-            int c = read();
-            if (c == -1) return -1;
-            b[off] = (byte)c;
-            int i = 1;
-            for (; i < len; i++)
-            {
-                c = read();
-                if (c == -1) break;
-                b[off + i] = (byte)c;
-            }
-            return i;
-        }
-        public virtual int read(byte[] b) => read(b, 0, b.Length);
+        public abstract int read(byte[] b, int off, int len);
         public virtual void close() { }
     }
 
     public abstract class OutputStream : java.lang.Object
     {
         protected OutputStream() { }
-        public abstract void write(int b);
-        public virtual void write(byte[] b, int off, int len)
-        {
-            if (b == null) throw new NullPointerException();
-            if (off < 0 || len < 0 || len > b.Length - off) throw new IndexOutOfBoundsException();
-            for (int i = 0; i < len; i++) write(b[off + i]);
-        }
-        public virtual void write(byte[] b) => write(b, 0, b.Length);
-        public virtual void flush() { }
-        public virtual void close() { }
+        public abstract void write(byte[] b, int off, int len);
     }
 
     // .NET Stream adapters used inside the layer.
@@ -336,7 +269,6 @@ namespace java.io
         public override long Seek(long o, IO.SeekOrigin s) => throw new global::System.NotSupportedException();
         public override void SetLength(long v) => throw new global::System.NotSupportedException();
         public override void Write(byte[] b, int o, int c) => throw new global::System.NotSupportedException();
-        protected override void Dispose(bool disposing) { if (disposing) input.close(); base.Dispose(disposing); }
     }
 
     public class FileInputStream : InputStream
@@ -358,17 +290,8 @@ namespace java.io
             catch (global::System.Exception e) { throw IOException.From(e, name); }
         }
 
-        public override int read()
-        {
-            try { return stream.ReadByte(); }
-            catch (global::System.Exception e) { throw IOException.From(e, name); }
-        }
-
         public override int read(byte[] b, int off, int len)
         {
-            if (b == null) throw new NullPointerException();
-            if (off < 0 || len < 0 || len > b.Length - off) throw new IndexOutOfBoundsException();
-            if (len == 0) return 0;
             try
             {
                 int n = stream.Read(b, off, len);
@@ -399,28 +322,19 @@ namespace java.io
             catch (global::System.Exception e) { throw IOException.From(e, name); }
         }
 
-        public override void write(int b)
-        {
-            try { stream.WriteByte((byte)b); }
-            catch (global::System.Exception e) { throw IOException.From(e, name); }
-        }
-
         public override void write(byte[] b, int off, int len)
         {
-            if (b == null) throw new NullPointerException();
-            if (off < 0 || len < 0 || len > b.Length - off) throw new IndexOutOfBoundsException();
             try { stream.Write(b, off, len); }
             catch (global::System.Exception e) { throw IOException.From(e, name); }
         }
 
-        public override void flush()
+        public void flush()
         {
             try { stream.Flush(); }
-            catch (global::System.ObjectDisposedException) { throw new IOException("Stream Closed"); }
             catch (global::System.Exception e) { throw IOException.From(e, name); }
         }
 
-        public override void close()
+        public void close()
         {
             try { stream.Dispose(); }
             catch (global::System.Exception e) { throw IOException.From(e, name); }
@@ -433,7 +347,6 @@ namespace java.io
     {
         protected Reader() { }
         public abstract int read(char[] cbuf, int off, int len);
-        public abstract void close();
     }
 
     public class InputStreamReader : Reader
@@ -460,8 +373,6 @@ namespace java.io
             catch (IOException) { throw; }
             catch (global::System.Exception e) { throw new IOException(e.Message, e); }
         }
-
-        public override void close() => reader.Dispose();
     }
 
     public class BufferedReader : Reader
@@ -509,8 +420,6 @@ namespace java.io
             }
             return any ? sb.ToString() : null;
         }
-
-        public override void close() => @in.close();
     }
 
     public abstract class Writer : java.lang.Object
@@ -570,43 +479,13 @@ namespace java.io
         }
     }
 
+    // The writer it wraps (a FileWriter here) already keeps the text until it is flushed or closed.
     public class BufferedWriter : Writer
     {
         private readonly Writer @out;
-        private readonly global::System.Text.StringBuilder buffer = new();
-        private bool closed;
-
-        public BufferedWriter(Writer @out) { this.@out = @out ?? throw new NullPointerException(); }
-
-        public override void write(string str)
-        {
-            if (str == null) throw new NullPointerException();
-            if (closed) throw new IOException("Stream closed");
-            buffer.Append(str);
-            if (buffer.Length >= 8192) FlushBuffer();
-        }
-
-        private void FlushBuffer()
-        {
-            if (buffer.Length == 0) return;
-            string s = buffer.ToString();
-            buffer.Clear();
-            @out.write(s);
-        }
-
-        public override void flush()
-        {
-            if (closed) throw new IOException("Stream closed");
-            FlushBuffer();
-            @out.flush();
-        }
-
-        public override void close()
-        {
-            if (closed) return;
-            try { FlushBuffer(); }
-            finally { closed = true; @out.close(); }
-        }
+        public BufferedWriter(Writer @out) { this.@out = @out; }
+        public override void write(string str) => @out.write(str);
+        public override void close() => @out.close();
     }
 
     public class StringWriter : Writer

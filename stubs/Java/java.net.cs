@@ -6,7 +6,6 @@ namespace java.net
 {
     public class MalformedURLException : java.io.IOException
     {
-        public MalformedURLException() { }
         public MalformedURLException(string message) : base(message) { }
     }
 
@@ -14,13 +13,12 @@ namespace java.net
     {
         public URISyntaxException(string input, string reason, int index)
             : base(reason + (index > -1 ? " at index " + index : "") + ": " + input) { }
-        public URISyntaxException(string input, string reason) : this(input, reason, -1) { }
     }
 
     // Splits scheme://authority/path?query#fragment (RFC 2396 shape).
     internal struct UriParts
     {
-        internal string scheme, authority, path, query, fragment, host;
+        internal string scheme, authority, path, query, host;
         internal int port;
         internal bool opaque;
 
@@ -29,7 +27,7 @@ namespace java.net
             var p = new UriParts { port = -1 };
             string rest = s;
             int hash = rest.IndexOf('#');
-            if (hash >= 0) { p.fragment = rest.Substring(hash + 1); rest = rest.Substring(0, hash); }
+            if (hash >= 0) rest = rest.Substring(0, hash);
             int colon = rest.IndexOf(':');
             if (colon > 0 && char.IsAsciiLetter(rest[0]))
             {
@@ -64,7 +62,7 @@ namespace java.net
                     hp = hp.Substring(0, pc);
                     if (ps.Length > 0)
                     {
-                        if (!int.TryParse(ps, global::System.Globalization.NumberStyles.None, global::System.Globalization.CultureInfo.InvariantCulture, out p.port)) p.port = -2;
+                        if (!int.TryParse(ps, global::System.Globalization.NumberStyles.AllowLeadingSign, global::System.Globalization.CultureInfo.InvariantCulture, out p.port)) p.port = -2;
                     }
                 }
                 p.host = hp.Length > 0 ? hp : null;
@@ -119,7 +117,6 @@ namespace java.net
             }
             if (str[0] == ':') throw new URISyntaxException(str, "Expected scheme name", 0);
             parts = UriParts.Parse(str);
-            if (parts.port == -2) throw new URISyntaxException(str, "Illegal character in port number");
             if (parts.scheme != null && parts.opaque && parts.path == null && str.Length == parts.scheme.Length + 1)
                 throw new URISyntaxException(str, "Expected scheme-specific part", str.Length);
         }
@@ -142,39 +139,30 @@ namespace java.net
         public bool isAbsolute() => parts.scheme != null;
         public string getScheme() => parts.scheme;
         public string getRawAuthority() => parts.authority;
-        public string getHost() => parts.host;
-        public int getPort() => parts.port;
         public string getRawPath() => parts.opaque ? null : parts.path;
         public string getPath() => UriParts.Decode(getRawPath());
         public string getRawQuery() => parts.query;
         public override string toString() => input;
-        public override bool equals(object obj) => obj is URI u && u.input == input;
-        public override int hashCode() => input.GetHashCode();
     }
 
     public sealed class URL : java.lang.Object
     {
-        private readonly string spec;
         private readonly UriParts parts;
 
         public URL(string spec)
         {
             if (spec == null) throw new MalformedURLException("null");
-            this.spec = spec.Trim();
-            parts = UriParts.Parse(this.spec);
+            parts = UriParts.Parse(spec.Trim());
             if (parts.scheme == null) throw new MalformedURLException("no protocol: " + spec);
             string proto = parts.scheme.ToLowerInvariant();
             if (proto != "http" && proto != "https" && proto != "file" && proto != "ftp" && proto != "jar")
                 throw new MalformedURLException("unknown protocol: " + proto);
-            if (parts.port == -2 || parts.port < -1 || parts.port > 65535) throw new MalformedURLException("Invalid port number :" + spec);
+            if (parts.port < -1) throw new MalformedURLException("Invalid port number :" + spec);
         }
 
         public string getProtocol() => parts.scheme.ToLowerInvariant();
         public string getHost() => parts.host ?? "";
         public int getPort() => parts.port;
-        public override string toString() => spec;
-        public override bool equals(object obj) => obj is URL u && u.spec == spec;
-        public override int hashCode() => spec.GetHashCode();
     }
 
     public sealed class URLDecoder

@@ -33,10 +33,8 @@ namespace java.nio.channels
 
         public class MapMode : java.lang.Object
         {
-            public static readonly MapMode READ_ONLY = new MapMode("READ_ONLY");
-            private readonly string name;
-            private MapMode(string name) { this.name = name; }
-            public override string toString() => name;
+            public static readonly MapMode READ_ONLY = new MapMode();
+            private MapMode() { }
         }
 
         internal sealed class Impl : FileChannel
@@ -44,65 +42,33 @@ namespace java.nio.channels
             private readonly global::System.IO.FileStream stream;
             internal Impl(global::System.IO.FileStream stream) { this.stream = stream; }
 
-            public override long size()
-            {
-                try { return stream.Length; }
-                catch (global::System.ObjectDisposedException) { throw new ClosedChannelException(); }
-                catch (global::System.Exception e) { throw new java.io.IOException(e.Message, e); }
-            }
+            public override long size() => stream.Length;
 
+            // The bytes from position on, read into memory.
             public override java.nio.MappedByteBuffer map(MapMode mode, long position, long size)
             {
-                if (mode == null) throw new NullPointerException("Mode is null");
-                if (position < 0) throw new IllegalArgumentException("Negative position");
-                if (size < 0) throw new IllegalArgumentException("Negative size");
-                if (size > int.MaxValue) throw new IllegalArgumentException("Size exceeds Integer.MAX_VALUE");
                 try
                 {
                     var buf = new byte[size];
-                    long saved = stream.Position;
                     stream.Position = position;
-                    int n = 0;
-                    while (n < size)
-                    {
-                        int r = stream.Read(buf, n, (int)size - n);
-                        if (r <= 0) break;
-                        n += r;
-                    }
-                    stream.Position = saved;
+                    stream.ReadExactly(buf, 0, (int)size);
                     return new java.nio.MappedByteBuffer(buf);
                 }
-                catch (global::System.ObjectDisposedException) { throw new ClosedChannelException(); }
                 catch (global::System.Exception e) { throw new java.io.IOException(e.Message, e); }
             }
         }
-    }
-
-    public class ClosedChannelException : java.io.IOException
-    {
-        public ClosedChannelException() { }
     }
 }
 
 namespace java.nio.charset
 {
-    public abstract class Charset : java.lang.Object
+    // Java 18+ default charset: UTF-8.
+    public sealed class Charset : java.lang.Object
     {
-        protected Charset() { }
-        private static readonly Charset utf8 = new Impl(new global::System.Text.UTF8Encoding(false));
-
-        // Java 18+ default charset: UTF-8.
+        private static readonly Charset utf8 = new Charset();
+        private Charset() { }
         public static Charset defaultCharset() => utf8;
-
-        public abstract java.nio.CharBuffer decode(java.nio.ByteBuffer bb);
-
-        private sealed class Impl : Charset
-        {
-            private readonly global::System.Text.Encoding enc;
-            internal Impl(global::System.Text.Encoding enc) { this.enc = enc; }
-            public override java.nio.CharBuffer decode(java.nio.ByteBuffer bb) => new java.nio.CharBuffer(enc.GetString(bb.data));
-            public override string toString() => "UTF-8";
-        }
+        public java.nio.CharBuffer decode(java.nio.ByteBuffer bb) => new java.nio.CharBuffer(new global::System.Text.UTF8Encoding(false).GetString(bb.data));
     }
 }
 

@@ -183,13 +183,13 @@ namespace java.text
             return best;
         }
 
-        // "+0100", "+01:00" or "+01" (what follows the server's "GMT"); minutes east of UTC.
+        // "+0100" (what follows the server's "GMT"); minutes east of UTC.
         private static int? ParseOffset(string s, ref int pos)
         {
-            var m = global::System.Text.RegularExpressions.Regex.Match(s.Substring(pos), @"^([+-])(\d\d):?(\d\d)?");
+            var m = global::System.Text.RegularExpressions.Regex.Match(s.Substring(pos), @"^([+-])(\d\d)(\d\d)");
             if (!m.Success) return null;
             pos += m.Length;
-            int minutes = int.Parse(m.Groups[2].Value) * 60 + (m.Groups[3].Success ? int.Parse(m.Groups[3].Value) : 0);
+            int minutes = int.Parse(m.Groups[2].Value, CultureInfo.InvariantCulture) * 60 + int.Parse(m.Groups[3].Value, CultureInfo.InvariantCulture);
             return m.Groups[1].Value == "-" ? -minutes : minutes;
         }
     }

@@ -110,7 +110,6 @@ namespace org.apache.http
         readonly byte[] data;
         int pos;
         internal BytesInputStream(byte[] data) { this.data = data; }
-        public override int read() => pos < data.Length ? data[pos++] : -1;
         public override int read(byte[] b, int off, int len)
         {
             if (pos >= data.Length) return -1;
