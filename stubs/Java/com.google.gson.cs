@@ -1,8 +1,6 @@
 // Stand-in for Gson (com.google.gson, com.google.gson.reflect) on System.Text.Json: only the members the connector calls.
 // TypeToken is raw here, so the list element type cannot come from generics: elements map naturally, as json-simple
 // reads them (integral number -> java.lang.Long, string -> System.String). fromJson returns null for an empty body.
-using System.Text.Json;
-
 namespace com.google.gson
 {
     public class JsonSyntaxException : java.lang.RuntimeException
@@ -16,13 +14,9 @@ namespace com.google.gson
 
         public virtual object fromJson(string json, java.lang.reflect.Type typeOfT)
         {
-            if (json == null || json.Trim().Length == 0) return null;
-            try
-            {
-                using (JsonDocument doc = JsonDocument.Parse(json))
-                    return org.json.simple.parser.JSONParser.Convert(doc.RootElement);
-            }
-            catch (JsonException e) { throw new JsonSyntaxException("com.google.gson.stream.MalformedJsonException: " + e.Message); }
+            if (json.Trim().Length == 0) return null;
+            try { return new org.json.simple.parser.JSONParser().parse(json); }
+            catch (org.json.simple.parser.ParseException e) { throw new JsonSyntaxException("com.google.gson.stream.MalformedJsonException: " + e.getMessage()); }
         }
     }
 }

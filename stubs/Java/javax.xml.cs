@@ -20,7 +20,6 @@ namespace javax.xml.parsers
         // Like the JDK's default builder: not validating, whitespace text kept, no external DTD fetched.
         public virtual org.w3c.dom.Document parse(java.io.File f)
         {
-            if (f == null) throw new java.lang.IllegalArgumentException("File cannot be null");
             var doc = new XmlDocument { PreserveWhitespace = true, XmlResolver = null };
             try
             {
@@ -37,9 +36,6 @@ namespace javax.xml.parsers
 
 namespace javax.xml.transform
 {
-    public interface Source { }
-    public interface Result { }
-
     public static class OutputKeys
     {
         public const string ENCODING = "encoding";
@@ -70,44 +66,32 @@ namespace javax.xml.transform
 
         public virtual void setOutputProperty(string name, string value)
         {
-            if (name == null) throw new java.lang.NullPointerException();
             props[name] = value;
         }
 
         string Prop(string name, string def) => props.TryGetValue(name, out string v) && v != null ? v : def;
 
-        public virtual void transform(Source source, Result result)
+        // The connector always hands in a document it built, with one root element.
+        public virtual void transform(dom.DOMSource source, stream.StreamResult result)
         {
-            XmlNode node = (source as dom.DOMSource)?.node is org.w3c.dom.DomNode n ? n.x : null;
-            java.io.File file = (result as stream.StreamResult)?.file;
-            if (node == null || file == null) throw new TransformerException("Unsupported source or result");
+            var doc = (XmlDocument)((org.w3c.dom.DomNode)source.node).x;
+            java.io.File file = result.file;
             string encName = Prop(OutputKeys.ENCODING, "UTF-8");
-            Encoding enc;
-            try { enc = Encoding.GetEncoding(encName); } catch (System.ArgumentException) { enc = Encoding.UTF8; }
-            if (enc is UTF8Encoding) enc = new UTF8Encoding(false);
+            Encoding enc = java.io.UnsupportedEncodingException.Lookup(encName);
             bool indent = Prop(OutputKeys.INDENT, "no") == "yes";
-            int amount = 0;
-            int.TryParse(Prop("{http://xml.apache.org/xslt}indent-amount", Prop("{http://xml.apache.org/xalan}indent-amount", "0")), out amount);
+            int.TryParse(Prop("{http://xml.apache.org/xslt}indent-amount", Prop("{http://xml.apache.org/xalan}indent-amount", "0")), out int amount);
             string nl = System.Environment.NewLine;
             var sb = new StringBuilder();
-            if (node is XmlDocument && Prop(OutputKeys.OMIT_XML_DECLARATION, "no") != "yes")
+            if (Prop(OutputKeys.OMIT_XML_DECLARATION, "no") != "yes")
                 sb.Append("<?xml version=\"1.0\" encoding=\"").Append(encName).Append("\" standalone=\"")
                   .Append(Prop("standalone", "no") == "yes" ? "yes" : "no").Append("\"?>");
-            bool first = true;
-            foreach (XmlNode top in node is XmlDocument ? (System.Collections.IEnumerable)node.ChildNodes : new[] { node })
-            {
-                if (top is XmlElement e)
-                {
-                    if (!first && indent) sb.Append(nl);
-                    Write(sb, e, 0, indent, amount, nl);
-                    first = false;
-                }
-            }
+            Write(sb, doc.DocumentElement, 0, indent, amount, nl);
             if (indent) sb.Append(nl);
             try { System.IO.File.WriteAllBytes(file.FsPath, enc.GetBytes(sb.ToString())); }
-            catch (System.Exception ex) when (ex is System.IO.IOException || ex is System.UnauthorizedAccessException || ex is System.ArgumentException || ex is System.NotSupportedException)
+            catch (System.Exception ex) when (ex is System.IO.IOException || ex is System.UnauthorizedAccessException)
             {
-                throw new TransformerException("java.io.FileNotFoundException: " + file.getPath() + " (" + ex.Message + ")");
+                java.io.IOException io = java.io.IOException.From(ex, file.getPath());
+                throw new TransformerException(io.GetType().FullName + ": " + io.Message);
             }
         }
 
@@ -151,7 +135,7 @@ namespace javax.xml.transform
 
 namespace javax.xml.transform.dom
 {
-    public class DOMSource : Source
+    public class DOMSource
     {
         internal readonly org.w3c.dom.Node node;
         public DOMSource(org.w3c.dom.Node n) { node = n; }
@@ -160,7 +144,7 @@ namespace javax.xml.transform.dom
 
 namespace javax.xml.transform.stream
 {
-    public class StreamResult : Result
+    public class StreamResult
     {
         internal readonly java.io.File file;
         public StreamResult(java.io.File f) { file = f; }

@@ -60,57 +60,34 @@ namespace org.w3c.dom
             return wrappers.GetValue(x, n => n is XmlDocument d ? new DomDocument(d) : n is XmlElement e ? new DomElement(e) : new DomNode(n));
         }
 
-        // DOMExceptions with the JDK's (Xerces) messages.
-        internal static DOMException Error(short code) => new DOMException(code, code switch
-        {
-            3 => "HIERARCHY_REQUEST_ERR: An attempt was made to insert a node where it is not permitted. ",
-            4 => "WRONG_DOCUMENT_ERR: A node is used in a different document than the one that created it.",
-            5 => "INVALID_CHARACTER_ERR: An invalid or illegal XML character is specified. ",
-            _ => "NOT_FOUND_ERR: An attempt is made to reference a node in a context where it does not exist."
-        });
-
-        internal static DOMException Fail(System.Exception e) => Error(e is XmlException ? (short)5 : (short)3);
-
-        XmlNode Own(Node n)
-        {
-            XmlNode c = (n as DomNode)?.x;
-            XmlDocument doc = x as XmlDocument ?? x.OwnerDocument;
-            if (c == null || (c.OwnerDocument ?? c as XmlDocument) != doc) throw Error(4);
-            return c;
-        }
-
+        // The connector only moves nodes of the document they came from; a reference node that is not a child is
+        // Xerces' NOT_FOUND_ERR.
         public Node appendChild(Node newChild)
         {
-            if (newChild == null) throw new java.lang.NullPointerException();
-            XmlNode c = Own(newChild);
-            try { x.AppendChild(c); }
-            catch (System.Exception e) when (e is System.InvalidOperationException || e is System.ArgumentException) { throw Fail(e); }
+            x.AppendChild(((DomNode)newChild).x);
             return newChild;
         }
 
         public Node insertBefore(Node newChild, Node refChild)
         {
-            if (newChild == null) throw new java.lang.NullPointerException();
-            XmlNode c = Own(newChild);
-            XmlNode r = refChild == null ? null : Own(refChild);
-            if (r != null && r.ParentNode != x) throw Error(8);
-            try { x.InsertBefore(c, r); }
-            catch (System.Exception e) when (e is System.InvalidOperationException || e is System.ArgumentException) { throw Fail(e); }
+            XmlNode r = ((DomNode)refChild)?.x;
+            if (r != null && r.ParentNode != x)
+                throw new DOMException(8, "NOT_FOUND_ERR: An attempt is made to reference a node in a context where it does not exist.");
+            x.InsertBefore(((DomNode)newChild).x, r);
             return newChild;
         }
 
         public Node getFirstChild() => Wrap(x.FirstChild);
         public Node getNextSibling() => Wrap(x.NextSibling);
         public NodeList getChildNodes() => new DomNodeList(x.ChildNodes);
+        // Children of elements: element 1, text 3, CDATA 4, processing instruction 7, comment 8.
         public short getNodeType() => x.NodeType switch
         {
-            XmlNodeType.Element => 1, XmlNodeType.Attribute => 2, XmlNodeType.Text or XmlNodeType.Whitespace or XmlNodeType.SignificantWhitespace => 3, XmlNodeType.CDATA => 4,
-            XmlNodeType.EntityReference => 5, XmlNodeType.Entity => 6,
-            XmlNodeType.ProcessingInstruction => 7, XmlNodeType.Comment => 8, XmlNodeType.Document => 9,
-            XmlNodeType.DocumentType => 10, XmlNodeType.DocumentFragment => 11, XmlNodeType.Notation => 12, _ => 0
+            XmlNodeType.Element => 1, XmlNodeType.Text or XmlNodeType.Whitespace or XmlNodeType.SignificantWhitespace => 3, XmlNodeType.CDATA => 4,
+            XmlNodeType.ProcessingInstruction => 7, XmlNodeType.Comment => 8, _ => 0
         };
-        public string getNodeValue() => x.NodeType == XmlNodeType.Element || x.NodeType == XmlNodeType.Document ? null : x.Value;
-        public NamedNodeMap getAttributes() => x.Attributes == null ? null : new DomAttributes(x.Attributes);
+        public string getNodeValue() => x.Value;
+        public NamedNodeMap getAttributes() => new DomAttributes(x.Attributes);
     }
 
     internal sealed class DomElement : DomNode, Element
@@ -121,18 +98,14 @@ namespace org.w3c.dom
         // Xerces keeps the attributes of an element sorted by name, so the serializer writes them in that order.
         public void setAttribute(string name, string value)
         {
-            try
-            {
-                XmlAttribute old = E.GetAttributeNode(name);
-                if (old != null) { old.Value = value; return; }
-                XmlAttribute a = E.OwnerDocument.CreateAttribute(name);
-                a.Value = value;
-                XmlAttribute before = null;
-                foreach (XmlAttribute other in E.Attributes)
-                    if (string.CompareOrdinal(other.Name, name) > 0) { before = other; break; }
-                if (before == null) E.Attributes.Append(a); else E.Attributes.InsertBefore(a, before);
-            }
-            catch (System.Exception e) when (e is XmlException || e is System.ArgumentException) { throw Fail(e); }
+            XmlAttribute old = E.GetAttributeNode(name);
+            if (old != null) { old.Value = value; return; }
+            XmlAttribute a = E.OwnerDocument.CreateAttribute(name);
+            a.Value = value;
+            XmlAttribute before = null;
+            foreach (XmlAttribute other in E.Attributes)
+                if (string.CompareOrdinal(other.Name, name) > 0) { before = other; break; }
+            if (before == null) E.Attributes.Append(a); else E.Attributes.InsertBefore(a, before);
         }
 
         public string getAttribute(string name) => E.GetAttribute(name);
@@ -143,12 +116,7 @@ namespace org.w3c.dom
     {
         internal DomDocument(XmlDocument d) : base(d) { }
 
-        public Element createElement(string tagName)
-        {
-            if (tagName == null) throw Error(5);
-            try { return (Element)Wrap(((XmlDocument)x).CreateElement(tagName)); }
-            catch (System.Exception e) when (e is XmlException || e is System.ArgumentException) { throw Fail(e); }
-        }
+        public Element createElement(string tagName) => (Element)Wrap(((XmlDocument)x).CreateElement(tagName));
 
         public Element getDocumentElement() => (Element)Wrap(((XmlDocument)x).DocumentElement);
         public NodeList getElementsByTagName(string tagname) => new DomNodeList(((XmlDocument)x).GetElementsByTagName(tagname));
@@ -162,7 +130,7 @@ namespace org.w3c.dom
         readonly XmlNodeList list;
         internal DomNodeList(XmlNodeList list) { this.list = list; }
         public int getLength() => list.Count;
-        public Node item(int index) => index < 0 ? null : DomNode.Wrap(list.Item(index));
+        public Node item(int index) => DomNode.Wrap(list.Item(index));
     }
 
     internal sealed class DomAttributes : NamedNodeMap
