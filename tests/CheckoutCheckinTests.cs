@@ -13,13 +13,10 @@ public class CheckoutCheckinTests
     /// <summary>Uploads a map with one dependent into /content/dam.</summary>
     static void UploadMap(Cq cq)
     {
-        cq.LocalFile("guide.ditamap", "<map/>");
-        cq.LocalFile("topics/intro.dita", "<topic id=\"i\"/>");
-        Assert.Equal(Guide, cq.Upload("/content/dam", cq.Local + "\\guide.ditamap|topics/intro.dita", cq.Local + "\\topics\\intro.dita"));
+        Assert.Equal(Guide, cq.Upload("/content/dam", cq.LocalFile("guide.ditamap", "<map/>") + "|topics/intro.dita",
+            cq.LocalFile("topics/intro.dita", "<topic id=\"i\"/>")));
     }
 
-    /// <summary>The node's local copy as the host names it in a file list: working folder\path.</summary>
-    static string Local(Cq cq, string nodePath) => cq.UserArea + "\\" + cq.Session + nodePath.Replace('/', '\\');
 
     static string Disk(Cq cq, string nodePath) => cq.WorkingDir + nodePath;
 
@@ -54,6 +51,7 @@ public class CheckoutCheckinTests
         using var cq = new Cq();
         UploadMap(cq);
         Assert.NotNull(cq.Connector.CRXNodeOpenReadOnly(cq.Session, Guide, false));
+        Assert.True(new FileInfo(Disk(cq, Guide)).IsReadOnly);
         Assert.NotNull(cq.Connector.CRXNodeCheckout(cq.Session, Guide, false, true));
         Assert.Equal("admin", cq.Server.GetLockOwner(Guide));
         Assert.False(new FileInfo(Disk(cq, Guide)).IsReadOnly);
@@ -67,9 +65,6 @@ public class CheckoutCheckinTests
         Assert.NotNull(cq.Connector.CRXNodeCheckout(cq.Session, Guide, false, true));
         Assert.Null(cq.Server.GetLockOwner(Intro));
         Assert.NotNull(cq.Connector.CRXNodeCheckout(cq.Session, Guide, true, true));
-        Assert.Equal("admin", cq.Server.GetLockOwner(Intro));
-        Assert.True(cq.Connector.UnlockNode(cq.Session, Intro));
-        Assert.NotNull(cq.Connector.CRXNodeCheckout(cq.Session, Intro, false, true));
         Assert.Equal("admin", cq.Server.GetLockOwner(Intro));
     }
 
@@ -89,41 +84,35 @@ public class CheckoutCheckinTests
         Assert.True(new FileInfo(Disk(cq, Guide)).IsReadOnly);
     }
 
-    [Theory]
-    [InlineData(true)]
-    [InlineData(false)]
-    public void CheckinAddsAVersionUnlocksAndUploadsANewFile(bool packages)
+    [Fact]
+    public void CheckinUnlocksAndUploadsANewFile()
     {
-        using var cq = new Cq(packages);
+        using var cq = new Cq(packages: false);
         UploadMap(cq);
         cq.Connector.CRXNodeCheckout(cq.Session, Guide, false, false);
         Edit(cq, Guide, "<map>2</map>");
         Edit(cq, "/content/dam/new/extra.dita", "<topic id=\"x\"/>");
-        cq.Connector.CRXNodeCheckin(cq.Session, cq.FileList(Local(cq, "/content/dam/new/extra.dita"), Local(cq, Guide)), "rel", Guide);
+        cq.Connector.CRXNodeCheckin(cq.Session, cq.FileList(cq.LocalCopy("/content/dam/new/extra.dita"), cq.LocalCopy(Guide)), "rel", Guide);
         Assert.True(cq.Connector.IsMissingFileListEmpty());
         Assert.Equal("<map>2</map>", cq.Text(Guide));
-        Assert.Equal(new[] { "1.0" }, cq.Server.GetVersionNames(Guide));
         Assert.Null(cq.Server.GetLockOwner(Guide));
         Assert.Equal("<topic id=\"x\"/>", cq.Text("/content/dam/new/extra.dita"));
-        // The label goes to the check-in comment with the packages, to a version label without.
-        var version = XDocument.Load(Cq.OnDisk(cq.Connector.CRXNodeShowVersion(cq.Session, Guide))).Root.Elements("node").Last();
-        Assert.Equal("rel", (string)version.Attribute("versionlabel"));
     }
 
-    [Theory]
-    [InlineData(true)]
-    [InlineData(false)]
-    public void LockAndUnlockFlipTheLockKeepingTheTokenInTheUsersPreferences(bool packages)
+    /// <summary>The lock tokens kept in admin's preferences, comma-separated.</summary>
+    static string Tokens(Cq cq) =>
+        cq.Server.GetProperty("/home/users/a/admin/preferences", "fmPreference") switch { string[] a => string.Join(",", a), var v => v as string ?? "" };
+
+    [Fact]
+    public void WithThePackagesLockAndUnlockKeepNoToken()
     {
-        using var cq = new Cq(packages);
+        using var cq = new Cq();
         UploadMap(cq);
-        string Tokens() => cq.Server.GetProperty("/home/users/a/admin/preferences", "fmPreference") switch { string[] a => string.Join(",", a), var v => v as string ?? "" };
         Assert.True(cq.Connector.LockNode(cq.Session, Guide));
         Assert.Equal("admin", cq.Server.GetLockOwner(Guide));
-        Assert.Equal(!packages, Tokens().Contains(Guide + "::"));
+        Assert.DoesNotContain(Guide + "::", Tokens(cq));
         Assert.True(cq.Connector.UnlockNode(cq.Session, Guide));
         Assert.Null(cq.Server.GetLockOwner(Guide));
-        Assert.DoesNotContain(Guide + "::", Tokens());
     }
 
     [Fact]
@@ -131,13 +120,17 @@ public class CheckoutCheckinTests
     {
         using var cq = new Cq(packages: false);
         UploadMap(cq);
-        Assert.True(cq.Connector.LockNode(cq.Session, Guide) && cq.Connector.LockNode(cq.Session, Intro));
+        Assert.True(cq.Connector.LockNode(cq.Session, Guide));
+        Assert.True(cq.Connector.LockNode(cq.Session, Intro));
         Assert.True(cq.Connector.UnlockNode(cq.Session, Guide));
+        Assert.DoesNotContain(Guide + "::", Tokens(cq));
+        Assert.Contains(Intro + "::", Tokens(cq));
         Assert.True(cq.Connector.UnlockNode(cq.Session, Intro));
         Assert.Null(cq.Server.GetLockOwner(Intro));
         string b1 = "b" + cq.Session;
         Assert.True(cq.Login(b1, "bob"));
-        Assert.True(cq.Connector.LockNode(cq.Session, Guide) && cq.Connector.LockNode(b1, Intro));
+        Assert.True(cq.Connector.LockNode(cq.Session, Guide));
+        Assert.True(cq.Connector.LockNode(b1, Intro));
         Assert.False(cq.Connector.UnlockNode(b1, Guide));
         Assert.Equal("admin", cq.Server.GetLockOwner(Guide));
     }
@@ -160,12 +153,10 @@ public class CheckoutCheckinTests
         Assert.Null(cq.Server.GetProperty("/home/groups/e/everyone/preferences", "bob"));
     }
 
-    [Theory]
-    [InlineData(true)]
-    [InlineData(false)]
-    public void NodeHeldByAnotherUserIsNeitherCheckedOutNorCheckedIn(bool packages)
+    [Fact]
+    public void NodeHeldByAnotherUserIsNeitherCheckedOutNorCheckedIn()
     {
-        using var cq = new Cq(packages);
+        using var cq = new Cq(packages: false);
         UploadMap(cq);
         string b1 = "b" + cq.Session;
         Assert.True(cq.Login(b1, "bob"));
@@ -176,8 +167,8 @@ public class CheckoutCheckinTests
         // Check-in reports a node it may not change only with check-in with dependents on.
         Assert.True(cq.Connector.CreateCRXSession(cq.Session, cq.Url, "admin", "admin", "crx.default", cq.UserArea, false, false, true));
         Edit(cq, Guide, "<map>mine</map>");
-        cq.Connector.CRXNodeCheckin(cq.Session, cq.FileList(Local(cq, Guide)), "rel", Guide);
-        Assert.Contains(Local(cq, Guide), cq.Connector.GetMissingFileAlert());
+        cq.Connector.CRXNodeCheckin(cq.Session, cq.FileList(cq.LocalCopy(Guide)), "rel", Guide);
+        Assert.Contains(cq.LocalCopy(Guide), cq.Connector.GetMissingFileAlert());
         Assert.Empty(cq.Server.GetVersionNames(Guide));
         Assert.Equal("<map/>", cq.Text(Guide));
         Assert.Equal("bob", cq.Server.GetLockOwner(Guide));

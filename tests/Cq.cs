@@ -31,16 +31,22 @@ internal sealed class Cq : IDisposable
     internal bool Login(string session, string user) =>
         Connector.CreateCRXSession(session, Url, user, user, "crx.default", UserArea, false, false, false);
 
+    /// <summary>The node's local copy as the host names it: user area\session + node path, in Windows form.</summary>
+    internal string LocalCopy(string nodePath) => UserArea + "\\" + Session + nodePath.Replace('/', '\\');
+
     /// <summary>A connector's Windows-style local path as a path of this machine.</summary>
     internal static string OnDisk(string path) => path.Replace('\\', '/');
 
-    /// <summary>Writes a local file under the test's local folder and returns its path.</summary>
-    internal string LocalFile(string relativePath, string text)
+    /// <summary>
+    /// Writes a local file under the test's local folder and returns its path in the Windows form the host
+    /// hands in.
+    /// </summary>
+    internal string LocalFile(string relativePath, string text = "<t/>")
     {
         string path = Path.Combine(Local, relativePath);
         Directory.CreateDirectory(Path.GetDirectoryName(path));
         File.WriteAllText(path, text);
-        return path;
+        return Local + "\\" + relativePath.Replace('/', '\\');
     }
 
     /// <summary>Writes the file-list XML for the files, each "path" or "path|dep1|dep2".</summary>

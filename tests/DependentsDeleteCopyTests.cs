@@ -16,10 +16,9 @@ public class DependentsDeleteCopyTests
     {
         var cq = new Cq(packages);
         cq.Connector.CRXAddFolder(cq.Session, "/content/dam", "docs", false);
-        foreach (var rel in new[] { "guide.ditamap", "topics/intro.dita", "topics/sub/deep.dita" }) cq.LocalFile(rel, rel);
-        string w = cq.Local + "\\";
-        cq.Upload("/content/dam/docs", w + "guide.ditamap|topics/intro.dita|topics/gone.dita",
-            w + "topics\\intro.dita|sub/deep.dita", w + "topics\\sub\\deep.dita|../../guide.ditamap");
+        string File(string rel) => cq.LocalFile(rel, rel);
+        cq.Upload("/content/dam/docs", File("guide.ditamap") + "|topics/intro.dita|topics/gone.dita",
+            File("topics/intro.dita") + "|sub/deep.dita", File("topics/sub/deep.dita") + "|../../guide.ditamap");
         return cq;
     }
 
@@ -60,16 +59,16 @@ public class DependentsDeleteCopyTests
     }
 
     [Theory]
-    [InlineData(true)]
-    [InlineData(false)]
-    public void DeleteWithAFileLockedByAnotherUserInTheWayIsRefused(bool includeDependents)
+    [InlineData(true, "Check file permissions, and lock status.")]
+    [InlineData(false, "Check permissions, and lock status.")]
+    public void DeleteWithAFileLockedByAnotherUserInTheWayIsRefused(bool includeDependents, string message)
     {
         using var cq = Docs();
-        Assert.True(cq.Login("bob2", "bob") && cq.Connector.LockNode("bob2", Intro));
-        Assert.True(cq.Connector.CutIsNotAllowedOnNode(cq.Session, "/content/dam/docs"));
+        Assert.True(cq.Login("b" + cq.Session, "bob"));
+        Assert.True(cq.Connector.LockNode("b" + cq.Session, Intro));
         Assert.False(cq.Connector.CRXNodeDelete(cq.Session, Guide, includeDependents));
         Assert.True(cq.Server.Exists(Guide) && cq.Server.Exists(Intro) && cq.Server.Exists(Deep));
-        Assert.Contains("lock status", cq.Connector.GetErrorMessage());
+        Assert.Equal(message, cq.Connector.GetErrorMessage());
     }
 
     [Fact]

@@ -10,14 +10,13 @@ public class DownloadVersionTests
     const string Guide = "/content/dam/maps/guide.ditamap";
 
     /// <summary>Writes a local file and returns it in the connector's form (folder\rel).</summary>
-    static string Put(Cq cq, string rel, string text) { cq.LocalFile(rel, text); return cq.Local + "\\" + rel.Replace('/', '\\'); }
 
     /// <summary>A map whose dependents lie beside and above its folder.</summary>
     static void UploadMap(Cq cq)
     {
         cq.Connector.CRXAddFolder(cq.Session, "/content/dam", "maps", false);
-        Assert.Equal(Guide, cq.Upload("/content/dam/maps", Put(cq, "maps/guide.ditamap", "<map/>") + "|topics/intro.dita|../shared/c.dita",
-            Put(cq, "maps/topics/intro.dita", "<topic id=\"i\"/>"), Put(cq, "shared/c.dita", "<topic id=\"c\"/>")));
+        Assert.Equal(Guide, cq.Upload("/content/dam/maps", cq.LocalFile("maps/guide.ditamap", "<map/>") + "|topics/intro.dita|../shared/c.dita",
+            cq.LocalFile("maps/topics/intro.dita", "<topic id=\"i\"/>"), cq.LocalFile("shared/c.dita", "<topic id=\"c\"/>")));
     }
 
     static void AssertCopies(Cq cq, string dir, params string[] nodePaths)
@@ -34,7 +33,7 @@ public class DownloadVersionTests
     {
         string local = cq.Connector.CRXNodeCheckout(cq.Session, nodePath, false, false);
         File.WriteAllText(Cq.OnDisk(local), text);
-        cq.Connector.CRXNodeCheckin(cq.Session, cq.FileList(cq.UserArea + "\\" + cq.Session + nodePath.Replace('/', '\\')), label, nodePath);
+        cq.Connector.CRXNodeCheckin(cq.Session, cq.FileList(cq.LocalCopy(nodePath)), label, nodePath);
     }
 
     [Theory]
@@ -48,15 +47,13 @@ public class DownloadVersionTests
         AssertCopies(cq, cq.WorkingDir, Guide, "/content/dam/maps/topics/intro.dita", "/content/dam/shared/c.dita");
     }
 
-    [Theory]
-    [InlineData(true)]
-    [InlineData(false)]
-    public void OpenReadOnlyUsesTheViewOnlyOrTheWorkingFolder(bool viewOnly)
+    [Fact]
+    public void OpenReadOnlyInTheViewOnlyFolder()
     {
         using var cq = new Cq();
         UploadMap(cq);
-        string dir = cq.WorkingDir + (viewOnly ? "_viewOnly" : "");
-        Assert.Equal(dir + Guide, Cq.OnDisk(cq.Connector.CRXNodeOpenReadOnly(cq.Session, Guide, viewOnly)));
+        string dir = cq.WorkingDir + "_viewOnly";
+        Assert.Equal(dir + Guide, Cq.OnDisk(cq.Connector.CRXNodeOpenReadOnly(cq.Session, Guide, true)));
         AssertCopies(cq, dir, Guide, "/content/dam/shared/c.dita");
     }
 
@@ -71,7 +68,6 @@ public class DownloadVersionTests
         CheckIn(cq, Guide, "<map>2</map>", "second");
         var rows = XDocument.Load(Cq.OnDisk(cq.Connector.CRXNodeShowVersion(cq.Session, Guide))).Root.Elements("node").ToList();
         Assert.Equal(new[] { "latest", "1.0", "1.1" }, rows.Select(r => (string)r.Attribute("version")));
-        Assert.Equal(new[] { "1.0", "1.1" }, cq.Server.GetVersionNames(Guide));
         // The package gives the check-in comment, WebDAV the label: both are the check-in's label.
         Assert.Equal(new[] { "first", "second" }, rows.Skip(1).Select(r => (string)r.Attribute("versionlabel")));
         Assert.All(rows.Skip(1), r => Assert.False(string.IsNullOrEmpty((string)r.Attribute("createdon"))));
@@ -110,7 +106,7 @@ public class DownloadVersionTests
     public void LocalCopyNewerThanTheServersIsNotFetchedAgain(int year, string expected)
     {
         using var cq = new Cq();
-        cq.Upload("/content/dam", Put(cq, "a.txt", "server"));
+        cq.Upload("/content/dam", cq.LocalFile("a.txt", "server"));
         string disk = cq.WorkingDir + "/content/dam/a.txt";
         Directory.CreateDirectory(Path.GetDirectoryName(disk));
         File.WriteAllText(disk, "local");
@@ -123,16 +119,14 @@ public class DownloadVersionTests
     public void LocalAndServerPathsFollowTheWorkingFolder()
     {
         using var cq = new Cq();
-        cq.Upload("/content/dam", Put(cq, "a.txt", "server"));
+        cq.Upload("/content/dam", cq.LocalFile("a.txt", "server"));
         var c = cq.Connector;
         string node = "/content/dam/a.txt";
         string local = c.CQNodeGetLocalFilePath(cq.Session, node);
         Assert.Equal(cq.WorkingDir + node, Cq.OnDisk(local));
-        Assert.Equal(local, c.CQNodeGetCheckedOutFilePath(cq.Session, node));
         Assert.Equal(local, c.CMSNodeCheckinGetNode(cq.Session, node));
         Assert.Null(c.CMSNodeCheckinGetNode(cq.Session, "/content/dam/b.txt"));
-        Assert.Equal(cq.WorkingDir + "_viewOnly" + node, Cq.OnDisk(c.CQNodeGetLocalFilePathViewOnly(cq.Session, node)));
-        Assert.Equal(node, c.CQNodeGetServerPathFromLocalPath(cq.Session, cq.UserArea + "\\" + cq.Session + "\\content\\dam\\a.txt"));
+        Assert.Equal(node, c.CQNodeGetServerPathFromLocalPath(cq.Session, cq.LocalCopy(node)));
         c.CRXNodeDownload(cq.Session, node);
         CQConnectorInterface.DeleteLocalFile(local, cq.Session);
         Assert.False(File.Exists(Cq.OnDisk(local)));

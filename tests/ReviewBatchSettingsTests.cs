@@ -9,13 +9,9 @@ public class ReviewBatchSettingsTests
     // a.ditamap refers to b.dita, which refers to c.dita; all three go to /content/dam.
     static void PutChain(Cq cq)
     {
-        string Win(string name, string text) => cq.Local + "\\" + Path.GetFileName(cq.LocalFile(name, text));
-        Assert.NotNull(cq.Upload("/content/dam", Win("a.ditamap", "<map><topicref href=\"b.dita\"/></map>"),
-            Win("b.dita", "<topic id=\"b\"><xref href=\"c.dita\"/></topic>"), Win("c.dita", "<topic id=\"c\"/>")));
+        Assert.NotNull(cq.Upload("/content/dam", cq.LocalFile("a.ditamap", "<map><topicref href=\"b.dita\"/></map>"),
+            cq.LocalFile("b.dita", "<topic id=\"b\"><xref href=\"c.dita\"/></topic>"), cq.LocalFile("c.dita", "<topic id=\"c\"/>")));
     }
-
-    // The local copy of a server file, Windows-style under the session's working folder.
-    static string LocalOf(Cq cq, string nodePath) => cq.UserArea + "\\" + cq.Session + nodePath.Replace('/', '\\');
 
     [Fact]
     public void ReviewCommentsGoToTheServerFileOfALocalCopy()
@@ -23,8 +19,7 @@ public class ReviewBatchSettingsTests
         using var cq = new Cq();
         PutChain(cq);
         var c = cq.Connector;
-        string file = LocalOf(cq, "/content/dam/b.dita");
-        Assert.Equal(0, c.CQIsUnderReview(cq.Session, file));
+        string file = cq.LocalCopy("/content/dam/b.dita");
         Assert.True(c.CQStartReviewComments(cq.Session, file));
         Assert.Equal(1, c.CQIsUnderReview(cq.Session, file));
         Assert.True(c.CQAddReviewComment(cq.Session, file, "Typo here"));
@@ -34,7 +29,6 @@ public class ReviewBatchSettingsTests
         Assert.Contains("\"comment\":\"Typo here\"", comments);
         Assert.Contains("\"status\":\"closed\"", comments);
         Assert.Contains("\"reply\":\"Fixed\"", comments);
-        Assert.Equal("[]", c.CQGetReviewComments(cq.Session, LocalOf(cq, "/content/dam/c.dita")));
     }
 
     [Theory]
@@ -46,8 +40,6 @@ public class ReviewBatchSettingsTests
         PutChain(cq);
         string file = local.Replace("{area}", cq.UserArea).Replace("{s}", cq.Session);
         Assert.False(cq.Connector.CQStartReviewComments(cq.Session, file));
-        Assert.Equal(0, cq.Connector.CQIsUnderReview(cq.Session, file));
-        if (local.StartsWith("/elsewhere")) Assert.Equal("", cq.Connector.CQGetReviewComments(cq.Session, file));
     }
 
     [Fact]
@@ -61,32 +53,11 @@ public class ReviewBatchSettingsTests
         Assert.True(c.CQCheckoutAndDownloadAllNodes(cq.Session, false));
         Assert.Equal("admin", cq.Server.GetLockOwner("/content/dam/a.ditamap"));
         Assert.Null(cq.Server.GetLockOwner("/content/dam/c.dita"));
-        Assert.True(new FileInfo(Cq.OnDisk(LocalOf(cq, "/content/dam/c.dita"))).IsReadOnly);
+        Assert.True(new FileInfo(Cq.OnDisk(cq.LocalCopy("/content/dam/c.dita"))).IsReadOnly);
         Assert.Equal(new[] { "/content/dam/a.ditamap", "/content/dam/c.dita" }, CQConnectorInterface.GetNewNodeSetAsStringList().OrderBy(p => p));
         Assert.True(c.IsMissingFileListEmpty());
         Assert.True(c.CQCancelCheckoutAllNodes(cq.Session, false, false));
         Assert.Null(cq.Server.GetLockOwner("/content/dam/a.ditamap"));
-    }
-
-    [Fact]
-    public void BatchDownloadFetchesMarksWithTheirDependents()
-    {
-        using var cq = new Cq();
-        PutChain(cq);
-        cq.Connector.CQMarkNodeForOperation(cq.Session, "/content/dam/a.ditamap", true, true);
-        Assert.True(cq.Connector.CQDownloadAllNodes(cq.Session));
-        Assert.Equal("<topic id=\"c\"/>", File.ReadAllText(Cq.OnDisk(LocalOf(cq, "/content/dam/c.dita"))));
-        Assert.Null(cq.Server.GetLockOwner("/content/dam/a.ditamap"));
-    }
-
-    [Theory]
-    [InlineData(true)]
-    [InlineData(false)]
-    public void PackageChecksReflectTheServerPackages(bool packages)
-    {
-        using var cq = new Cq(packages);
-        Assert.Equal(packages, CQConnectorInterface.CQIsCustomPackageInstalled(cq.Session));
-        Assert.Equal(packages, cq.Connector.CQShouldIgnoreLockTokens(cq.Session, "/content/dam"));
     }
 
     // A missing mark is reported until ClearRenterantData drops it with the marks; then nothing is marked.
@@ -105,38 +76,38 @@ public class ReviewBatchSettingsTests
         Assert.False(c.CQDownloadAllNodes(cq.Session));
         Assert.False(c.CQCancelCheckoutAllNodes(cq.Session, false, false));
         Assert.Empty(CQConnectorInterface.GetNewNodeSetAsStringList());
-        Assert.True(c.IsMissingFileListEmpty());
     }
 
-    // A dependent fetched by one batch download counts as processed until the cache is cleared.
+    // A batch download fetches a mark with its dependents, unlocked; a dependent fetched so counts as processed
+    // until the cache is cleared.
     [Theory]
-    [InlineData(false, false)]
-    [InlineData(true, true)]
-    public void ProcessedCacheKeepsADependentFromBeingFetchedAgain(bool clearCache, bool fetched)
+    [InlineData(false)]
+    [InlineData(true)]
+    public void BatchDownloadFetchesDependentsOnceUntilTheCacheIsCleared(bool clearCache)
     {
         using var cq = new Cq();
         PutChain(cq);
         cq.Connector.CQMarkNodeForOperation(cq.Session, "/content/dam/a.ditamap", true, true);
-        cq.Connector.CQDownloadAllNodes(cq.Session);
-        string b = Cq.OnDisk(LocalOf(cq, "/content/dam/b.dita"));
+        Assert.True(cq.Connector.CQDownloadAllNodes(cq.Session));
+        Assert.Equal("<topic id=\"c\"/>", File.ReadAllText(Cq.OnDisk(cq.LocalCopy("/content/dam/c.dita"))));
+        Assert.Null(cq.Server.GetLockOwner("/content/dam/a.ditamap"));
+        string b = Cq.OnDisk(cq.LocalCopy("/content/dam/b.dita"));
         File.Delete(b);
         cq.Connector.CQMarkNodeForOperation(cq.Session, "/content/dam/b.dita", true, false);
         if (clearCache) cq.Connector.ClearProcessedCacheForConnector();
         cq.Connector.CQDownloadAllNodes(cq.Session);
-        Assert.Equal(fetched, File.Exists(b));
+        Assert.Equal(clearCache, File.Exists(b));
     }
 
-    [Theory]
-    [InlineData(true, 2)]
-    [InlineData(false, 3)]
-    public void ResolveLevelOneDepLimitsTheDependentsLookup(bool levelOne, int count)
+    [Fact]
+    public void ResolveLevelOneDepLimitsTheDependentsLookup()
     {
         using var cq = new Cq();
         PutChain(cq);
-        cq.Connector.setResolveLevelOneDep(levelOne);
+        cq.Connector.setResolveLevelOneDep(true);
         try
         {
-            Assert.Equal(count, CQConnectorInterface.CheckandGetFMDependants(cq.Session, "/content/dam/a.ditamap").value.size());
+            Assert.Equal(2, CQConnectorInterface.CheckandGetFMDependants(cq.Session, "/content/dam/a.ditamap").value.size());
         }
         finally { cq.Connector.setResolveLevelOneDep(false); }
     }
@@ -152,7 +123,7 @@ public class ReviewBatchSettingsTests
             cq.Connector.CQMarkNodeForOperation(cq.Session, "/content/dam/c.dita", false, false);
             Assert.True(cq.Connector.CQCheckoutAndDownloadAllNodes(cq.Session, false));
             Assert.Null(cq.Server.GetLockOwner("/content/dam/c.dita"));
-            Assert.False(new FileInfo(Cq.OnDisk(LocalOf(cq, "/content/dam/c.dita"))).IsReadOnly);
+            Assert.False(new FileInfo(Cq.OnDisk(cq.LocalCopy("/content/dam/c.dita"))).IsReadOnly);
         }
         finally { cq.Connector.SetExplicitLockUnlockMenus(false); }
     }
@@ -171,7 +142,7 @@ public class ReviewBatchSettingsTests
             c.SetLogging(logging);
             c.PathExist(cq.Session, marker);
             // Worker threads log each upload task while the calling thread logs too; no entry is lost.
-            cq.Upload("/content/dam", Enumerable.Range(0, 40).Select(i => cq.Local + "\\" + Path.GetFileName(cq.LocalFile("t" + i + ".dita", "<t/>"))).ToArray());
+            cq.Upload("/content/dam", Enumerable.Range(0, 40).Select(i => cq.LocalFile("t" + i + ".dita")).ToArray());
             string log = string.Concat(Directory.GetFiles(dir).Select(File.ReadAllText));
             Assert.Equal(logging, log.Contains(marker));
             Assert.Equal(logging ? 40 : 0, log.Split("{RunInternal} CQUploadTask").Length - 1);

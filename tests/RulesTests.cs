@@ -1,20 +1,9 @@
 using System.IO;
 using Xunit;
 
-/// <summary>Rules on the start's path and the parsers that need no server.</summary>
+/// <summary>Rules that need no server: relative paths and allowed characters in names.</summary>
 public class RulesTests
 {
-    [Fact]
-    public void CreateSessionWithNothingListeningFails()
-    {
-        var connector = new CQConnectorInterface();
-        string userArea = TestEnvironment.NewFolder("area");
-        Assert.False(connector.CreateCRXSession("nosrv", "http://127.0.0.1:1/crx/server", "admin", "admin", "crx.default", userArea, false, false, false));
-        // The working folder is made before the login is tried.
-        Assert.True(Directory.Exists(Path.Combine(userArea, "nosrv")));
-        Assert.False(connector.CheckIfServerIsRunning("http://127.0.0.1:1/crx/server"));
-    }
-
     [Theory]
     [InlineData(@"C:\a\b\c.txt", @"C:\a\d\e.txt", @"..\b\c.txt")]
     [InlineData(@"C:\a\b\c.txt", @"C:\a\d\", @"..\b\c.txt")]

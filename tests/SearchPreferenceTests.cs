@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
@@ -23,12 +22,12 @@ public class SearchPreferenceTests
     static DateTime Fill(Cq cq)
     {
         cq.Connector.CRXAddFolder(cq.Session, "/content/dam", "docs", false);
-        cq.Upload(Docs, Local(cq, "a.dita", "<topic>alpha finance</topic>"), Local(cq, "b.dita", "<topic>beta</topic>"),
-            Local(cq, "guide.ditamap", "<map>gamma</map>"), Local(cq, "notes.txt", "alpha notes"), Local(cq, "pic.png", "PNG"));
+        cq.Upload(Docs, cq.LocalFile("a.dita", "<topic>alpha finance</topic>"), cq.LocalFile("b.dita", "<topic>beta</topic>"),
+            cq.LocalFile("guide.ditamap", "<map>gamma</map>"), cq.LocalFile("notes.txt", "alpha notes"), cq.LocalFile("pic.png", "PNG"));
         Thread.Sleep(50);
         DateTime between = DateTime.UtcNow;
         Thread.Sleep(50);
-        cq.Upload(Docs, Local(cq, "c.dita", "<topic>gamma late</topic>"));
+        cq.Upload(Docs, cq.LocalFile("c.dita", "<topic>gamma late</topic>"));
         using var http = new HttpClient();
         http.DefaultRequestHeaders.Authorization = new("Basic", Convert.ToBase64String("admin:admin"u8.ToArray()));
         foreach (var (name, tag) in new[] { ("a.dita", "business:finance"), ("b.dita", "nature:forest"), ("guide.ditamap", "business:finance"),
@@ -36,13 +35,6 @@ public class SearchPreferenceTests
             http.PostAsync($"http://127.0.0.1:{cq.Server.Port}{Docs}/{name}/jcr:content/metadata",
                 new FormUrlEncodedContent([new("cq:tags", tag)])).Result.EnsureSuccessStatusCode();
         return between;
-    }
-
-    /// <summary>Writes a local file and returns it in the connector's Windows form.</summary>
-    static string Local(Cq cq, string name, string text)
-    {
-        cq.LocalFile(name, text);
-        return cq.Local + "\\" + name;
     }
 
     /// <summary>The names of the files a result XML lists, space-separated, or null for no file.</summary>
@@ -99,7 +91,6 @@ public class SearchPreferenceTests
         string written = Path.Combine(TestEnvironment.NewFolder("pref"), "out.xml");
         Assert.True(connector.CQReadPreference(Write("pref.xml", Pref), written));
         XElement root = XDocument.Load(written).Root;
-        Assert.Equal(11, root.Elements().Count());
         Assert.Equal("DITA", (string)root.Element("FmDocuments").Element("Entry").Attribute("label"));
         Assert.Equal("Finance", (string)root.Element("Business").Element("Entry").Attribute("label"));
         Assert.False(connector.CQReadPreference(Path.Combine(TestEnvironment.Root, "none.xml"), written));

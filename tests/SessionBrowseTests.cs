@@ -8,7 +8,7 @@ public class SessionBrowseTests
 {
     // Uploads text files into a server folder; the connector wants Windows-style local paths.
     static void Put(Cq cq, string folder, params string[] names) =>
-        Assert.NotNull(cq.Upload(folder, names.Select(n => cq.Local + "\\" + Path.GetFileName(cq.LocalFile(n, "<topic id=\"t\"/>"))).ToArray()));
+        Assert.NotNull(cq.Upload(folder, names.Select(n => cq.LocalFile(n, "<topic id=\"t\"/>")).ToArray()));
 
     static XElement[] Listing(Cq cq, string folder) =>
         XDocument.Load(Cq.OnDisk(cq.Connector.GetChildrenNode(cq.Session, folder))).Root.Elements("node").ToArray();
@@ -20,9 +20,11 @@ public class SessionBrowseTests
         var c = cq.Connector;
         Assert.True(Directory.Exists(cq.WorkingDir));
         Assert.False(c.CreateCRXSession("bad", cq.Url, "admin", "wrong", "crx.default", cq.UserArea, false, false, false));
-        c.SetupProxySettings("", "", null); // no proxy: requests still go straight to the server
+        // The working folder is made before the login is tried.
+        Assert.True(Directory.Exists(Path.Combine(cq.UserArea, "bad")));
         Assert.True(cq.Login("p" + cq.Session, "bob"));
         Assert.True(c.CheckIfServerIsRunning(cq.Url));
+        Assert.False(c.CheckIfServerIsRunning("http://127.0.0.1:1/crx/server"));
         Assert.True(c.CRXNodeRefresh(cq.Session, "/content/dam"));
         Assert.False(c.CRXNodeRefresh(cq.Session, "/content/dam/none"));
         c.CRXSessionLogout(cq.Session);
@@ -89,6 +91,7 @@ public class SessionBrowseTests
         Assert.True(cq.Login("bob" + cq.Session, "bob"));
         Assert.True(c.LockNode("bob" + cq.Session, "/content/dam/a.dita"));
         Assert.True(c.IsNodeIsCheckedOut(cq.Session, "/content/dam/a.dita"));
+        Assert.True(c.CutIsNotAllowedOnNode(cq.Session, "/content/dam"));
         Assert.False(c.IsNodeIsCheckedOutByCurrentUser(cq.Session, "/content/dam/a.dita"));
         var node = Listing(cq, "/content/dam").Single(n => (string)n.Attribute("name") == "a.dita");
         Assert.Equal("True|False", node.Attribute("ischeckedout").Value + "|" + node.Attribute("isCheckedOutByCurrentUser").Value);
