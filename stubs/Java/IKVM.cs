@@ -14,7 +14,6 @@ namespace IKVM.Runtime
         public static T MapException<T>(global::System.Exception x, MapFlags mode) where T : global::System.Exception
         {
             if (x is T t) return t;
-            if (x == null) return null;
             global::System.Exception mapped = x switch
             {
                 global::System.NullReferenceException _ => new java.lang.NullPointerException(),

@@ -18,6 +18,5 @@ public class MapBackedSet : java.util.AbstractSet
     public override bool contains(object o) => map.containsKey(o);
     public override java.util.Iterator iterator() => map.keySet().iterator();
     public override bool add(object o) => map.put(o, java.lang.Boolean.TRUE) == null;
-    public override bool remove(object o) => map.remove(o) != null;
     public override void clear() => map.clear();
 }

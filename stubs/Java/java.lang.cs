@@ -68,19 +68,16 @@ namespace java.lang
         }
     }
 
-    public interface Runnable
+    public interface Runnable { }
+
+    public class Class : Object
     {
-        void run();
+        private Class() { }
     }
 
     public interface Iterable : global::System.Collections.IEnumerable
     {
         java.util.Iterator iterator();
-    }
-
-    public class Class : Object
-    {
-        private Class() { }
     }
 
     public sealed class StackTraceElement : Object
@@ -103,10 +100,6 @@ namespace java.lang
         public Throwable() : base(null) { }
         public Throwable(string message) : base(message) { detailMessage = message; }
         public Throwable(string message, global::System.Exception cause) : base(message, cause) { detailMessage = message; }
-        public Throwable(global::System.Exception cause) : base(cause == null ? null : JavaText.ToJavaString(cause), cause)
-        {
-            detailMessage = cause == null ? null : JavaText.ToJavaString(cause);
-        }
         protected Throwable(SerializationInfo info, StreamingContext context) : base(info, context) { detailMessage = base.Message; }
 
         public virtual string getMessage() => detailMessage;
@@ -116,7 +109,6 @@ namespace java.lang
             string m = getMessage();
             return JavaText.ClassName(GetType()) + (m != null ? ": " + m : "");
         }
-        public override string ToString() => toString();
 
         public static string instancehelper_getMessage(global::System.Exception e)
         {
@@ -155,7 +147,6 @@ namespace java.lang
         public Exception() { }
         public Exception(string message) : base(message) { }
         public Exception(string message, global::System.Exception cause) : base(message, cause) { }
-        public Exception(global::System.Exception cause) : base(cause) { }
         protected Exception(SerializationInfo info, StreamingContext context) : base(info, context) { }
     }
 
@@ -164,7 +155,6 @@ namespace java.lang
         public RuntimeException() { }
         public RuntimeException(string message) : base(message) { }
         public RuntimeException(string message, global::System.Exception cause) : base(message, cause) { }
-        public RuntimeException(global::System.Exception cause) : base(cause) { }
         protected RuntimeException(SerializationInfo info, StreamingContext context) : base(info, context) { }
     }
 
@@ -176,15 +166,12 @@ namespace java.lang
 
     public class IllegalArgumentException : RuntimeException
     {
-        public IllegalArgumentException() { }
         public IllegalArgumentException(string message) : base(message) { }
         public IllegalArgumentException(string message, global::System.Exception cause) : base(message, cause) { }
-        public IllegalArgumentException(global::System.Exception cause) : base(cause) { }
     }
 
     public class NumberFormatException : IllegalArgumentException
     {
-        public NumberFormatException() { }
         public NumberFormatException(string message) : base(message) { }
         internal static NumberFormatException forInputString(string s) =>
             new NumberFormatException(s == null ? "null" : "For input string: \"" + s + "\"");
@@ -198,13 +185,11 @@ namespace java.lang
 
     public class ClassCastException : RuntimeException
     {
-        public ClassCastException() { }
         public ClassCastException(string message) : base(message) { }
     }
 
     public class ArithmeticException : RuntimeException
     {
-        public ArithmeticException() { }
         public ArithmeticException(string message) : base(message) { }
     }
 
@@ -216,36 +201,25 @@ namespace java.lang
 
     public class IndexOutOfBoundsException : RuntimeException
     {
-        public IndexOutOfBoundsException() { }
         public IndexOutOfBoundsException(string message) : base(message) { }
     }
 
     public class ArrayIndexOutOfBoundsException : IndexOutOfBoundsException
     {
-        public ArrayIndexOutOfBoundsException() { }
         public ArrayIndexOutOfBoundsException(string message) : base(message) { }
     }
 
     public class StringIndexOutOfBoundsException : IndexOutOfBoundsException
     {
-        public StringIndexOutOfBoundsException() { }
         public StringIndexOutOfBoundsException(string message) : base(message) { }
     }
 
     public class ArrayStoreException : RuntimeException
     {
-        public ArrayStoreException() { }
         public ArrayStoreException(string message) : base(message) { }
     }
 
     // ---- boxed primitives ----
-
-    public abstract class Number : Object
-    {
-        public abstract int intValue();
-        public abstract long longValue();
-        public abstract double doubleValue();
-    }
 
     public sealed class Boolean : Object
     {
@@ -257,20 +231,17 @@ namespace java.lang
         public bool booleanValue() => value;
         public override string toString() => value ? "true" : "false";
         public override bool equals(object obj) => obj is Boolean b && b.value == value;
-        public override int hashCode() => value ? 1231 : 1237;
     }
 
-    public sealed class Long : Number
+    public sealed class Long : Object
     {
         private readonly long value;
         public Long(long value) { this.value = value; }
         public static Long valueOf(long l) => new Long(l);
-        public override int intValue() => unchecked((int)value);
-        public override long longValue() => value;
-        public override double doubleValue() => value;
+        public int intValue() => unchecked((int)value);
+        public long longValue() => value;
         public override string toString() => value.ToString(CultureInfo.InvariantCulture);
         public override bool equals(object obj) => obj is Long l && l.value == value;
-        public override int hashCode() => unchecked((int)(value ^ (long)((ulong)value >> 32)));
 
         public static long parseLong(string s, int radix)
         {
@@ -294,7 +265,7 @@ namespace java.lang
         }
     }
 
-    public sealed class Integer : Number
+    public sealed class Integer : Object
     {
         private readonly int value;
         public Integer(int value) { this.value = value; }
@@ -302,34 +273,24 @@ namespace java.lang
         public static Integer valueOf(string s) => new Integer(parseInt(s));
         public static int parseInt(string s)
         {
-            long v;
-            try { v = Long.parseLong(s, 10); }
-            catch (NumberFormatException) { throw NumberFormatException.forInputString(s); }
+            long v = Long.parseLong(s, 10);
             if (v < int.MinValue || v > int.MaxValue) throw NumberFormatException.forInputString(s);
             return (int)v;
         }
         public static int signum(int i) => i > 0 ? 1 : i < 0 ? -1 : 0;
         public static string toString(int i) => i.ToString(CultureInfo.InvariantCulture);
         public int compareTo(Integer other) => value.CompareTo(other.value);
-        public override int intValue() => value;
-        public override long longValue() => value;
-        public override double doubleValue() => value;
+        public int intValue() => value;
         public override string toString() => value.ToString(CultureInfo.InvariantCulture);
-        public override bool equals(object obj) => obj is Integer i && i.value == value;
-        public override int hashCode() => value;
     }
 
-    public sealed class Double : Number
+    public sealed class Double : Object
     {
         private readonly double value;
         public Double(double value) { this.value = value; }
         public static Double valueOf(double d) => new Double(d);
-        public override int intValue() => double.IsNaN(value) ? 0 : value >= int.MaxValue ? int.MaxValue : value <= int.MinValue ? int.MinValue : (int)value;
-        public override long longValue() => double.IsNaN(value) ? 0 : value >= long.MaxValue ? long.MaxValue : value <= long.MinValue ? long.MinValue : (long)value;
-        public override double doubleValue() => value;
         public override string toString() => toString(value);
         public override bool equals(object obj) => obj is Double d && global::System.BitConverter.DoubleToInt64Bits(d.value) == global::System.BitConverter.DoubleToInt64Bits(value);
-        public override int hashCode() { long b = global::System.BitConverter.DoubleToInt64Bits(value); return unchecked((int)(b ^ (long)((ulong)b >> 32))); }
 
         // Java's Double.toString: shortest digits; plain notation for 1e-3 <= |d| < 1e7, else d.dddE±n.
         public static string toString(double d)
@@ -537,9 +498,6 @@ namespace java.lang
         public StringBuilder() { }
         public StringBuilder append(string s) { sb.Append(s ?? "null"); return this; }
         public StringBuilder append(object o) { sb.Append(JavaText.ToJavaString(o)); return this; }
-        public StringBuilder append(int i) { sb.Append(i.ToString(CultureInfo.InvariantCulture)); return this; }
-        public StringBuilder append(long l) { sb.Append(l.ToString(CultureInfo.InvariantCulture)); return this; }
-        public StringBuilder append(bool b) { sb.Append(b ? "true" : "false"); return this; }
         public int length() => sb.Length;
         public StringBuilder deleteCharAt(int index)
         {

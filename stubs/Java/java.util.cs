@@ -43,7 +43,6 @@ namespace java.util
         void clear();
         Set keySet();
         Set entrySet();
-        Collection values();
 
         public interface Entry
         {
@@ -129,19 +128,6 @@ namespace java.util
             return r;
         }
 
-        public override string toString()
-        {
-            var sb = new global::System.Text.StringBuilder("[");
-            bool first = true;
-            foreach (var o in Snapshot())
-            {
-                if (!first) sb.Append(", ");
-                first = false;
-                sb.Append(ReferenceEquals(o, this) ? "(this Collection)" : java.lang.String.valueOf(o));
-            }
-            return sb.Append(']').ToString();
-        }
-
         public global::System.Collections.IEnumerator GetEnumerator() => new IteratorEnumerator(iterator());
     }
 
@@ -202,21 +188,6 @@ namespace java.util
             }
         }
 
-        public override bool equals(object obj)
-        {
-            if (ReferenceEquals(obj, this)) return true;
-            if (!(obj is List other) || other.size() != size()) return false;
-            Iterator a = iterator(), b = other.iterator();
-            while (a.hasNext() && b.hasNext()) if (!object.Equals(a.next(), b.next())) return false;
-            return !(a.hasNext() || b.hasNext());
-        }
-
-        public override int hashCode()
-        {
-            int h = 1;
-            foreach (var o in Snapshot()) h = unchecked(31 * h + (o == null ? 0 : o.GetHashCode()));
-            return h;
-        }
     }
 
     public class ArrayList : AbstractList
@@ -233,13 +204,6 @@ namespace java.util
             if (items.Count == 0) throw new NoSuchElementException();
             object o = items[0];
             items.RemoveAt(0);
-            return o;
-        }
-        public object removeLast()
-        {
-            if (items.Count == 0) throw new NoSuchElementException();
-            object o = items[items.Count - 1];
-            items.RemoveAt(items.Count - 1);
             return o;
         }
     }
@@ -264,19 +228,6 @@ namespace java.util
     public abstract class AbstractSet : AbstractCollection, Set
     {
         protected AbstractSet() { }
-        public override bool equals(object obj)
-        {
-            if (ReferenceEquals(obj, this)) return true;
-            if (!(obj is Set other) || other.size() != size()) return false;
-            foreach (var o in Snapshot()) if (!other.contains(o)) return false;
-            return true;
-        }
-        public override int hashCode()
-        {
-            int h = 0;
-            foreach (var o in Snapshot()) h = unchecked(h + (o == null ? 0 : o.GetHashCode()));
-            return h;
-        }
     }
 
     public class HashSet : AbstractSet
@@ -285,9 +236,6 @@ namespace java.util
         public HashSet() { }
         public override int size() => set.Count;
         public override bool add(object o) => set.Add(o);
-        public override bool remove(object o) => set.Remove(o);
-        public override bool contains(object o) => set.Contains(o);
-        public override void clear() => set.Clear();
         public override Iterator iterator()
         {
             var a = new object[set.Count];
@@ -321,65 +269,13 @@ namespace java.util
         public virtual object remove(object key) => throw new UnsupportedOperationException();
         public virtual void clear() => throw new UnsupportedOperationException();
         public virtual Set keySet() => new KeySetView(this);
-        public virtual Collection values() => new ValuesView(this);
-
-        public override string toString()
-        {
-            var sb = new global::System.Text.StringBuilder("{");
-            bool first = true;
-            for (var it = entrySet().iterator(); it.hasNext();)
-            {
-                var e = (Map.Entry)it.next();
-                if (!first) sb.Append(", ");
-                first = false;
-                sb.Append(ReferenceEquals(e.getKey(), this) ? "(this Map)" : java.lang.String.valueOf(e.getKey())).Append('=')
-                  .Append(ReferenceEquals(e.getValue(), this) ? "(this Map)" : java.lang.String.valueOf(e.getValue()));
-            }
-            return sb.Append('}').ToString();
-        }
-
-        public override bool equals(object obj)
-        {
-            if (ReferenceEquals(obj, this)) return true;
-            if (!(obj is Map m) || m.size() != size()) return false;
-            for (var it = entrySet().iterator(); it.hasNext();)
-            {
-                var e = (Map.Entry)it.next();
-                if (!m.containsKey(e.getKey()) || !object.Equals(e.getValue(), m.get(e.getKey()))) return false;
-            }
-            return true;
-        }
-
-        public override int hashCode()
-        {
-            int h = 0;
-            for (var it = entrySet().iterator(); it.hasNext();) h = unchecked(h + it.next().GetHashCode());
-            return h;
-        }
 
         private sealed class KeySetView : AbstractSet
         {
             private readonly Map map;
             internal KeySetView(Map map) { this.map = map; }
             public override int size() => map.size();
-            public override bool contains(object o) => map.containsKey(o);
-            public override bool remove(object o)
-            {
-                if (!map.containsKey(o)) return false;
-                map.remove(o);
-                return true;
-            }
-            public override void clear() => map.clear();
             public override Iterator iterator() => new MappingIterator(map.entrySet().iterator(), e => ((Map.Entry)e).getKey());
-        }
-
-        private sealed class ValuesView : AbstractCollection
-        {
-            private readonly Map map;
-            internal ValuesView(Map map) { this.map = map; }
-            public override int size() => map.size();
-            public override void clear() => map.clear();
-            public override Iterator iterator() => new MappingIterator(map.entrySet().iterator(), e => ((Map.Entry)e).getValue());
         }
 
         public class SimpleEntry : java.lang.Object, Map.Entry
@@ -390,9 +286,6 @@ namespace java.util
             public virtual object getKey() => key;
             public virtual object getValue() => value;
             public virtual object setValue(object v) { object old = value; value = v; return old; }
-            public override string toString() => java.lang.String.valueOf(key) + "=" + java.lang.String.valueOf(value);
-            public override bool equals(object obj) => obj is Map.Entry e && object.Equals(key, e.getKey()) && object.Equals(value, e.getValue());
-            public override int hashCode() => (key == null ? 0 : key.GetHashCode()) ^ (value == null ? 0 : value.GetHashCode());
         }
 
         internal sealed class EntrySetView : AbstractSet
@@ -401,7 +294,6 @@ namespace java.util
             private readonly global::System.Func<object[]> snapshot;
             internal EntrySetView(Map map, global::System.Func<object[]> snapshot) { this.map = map; this.snapshot = snapshot; }
             public override int size() => map.size();
-            public override void clear() => map.clear();
             public override Iterator iterator() => new SnapshotIterator(snapshot());
         }
     }
@@ -458,9 +350,6 @@ namespace java.util
         private sealed class FixedList : AbstractList
         {
             public override bool add(object o) => throw new UnsupportedOperationException();
-            public override object remove(int index) => throw new UnsupportedOperationException();
-            public override bool remove(object o) => throw new UnsupportedOperationException();
-            public override void clear() => throw new UnsupportedOperationException();
         }
     }
 
@@ -473,9 +362,6 @@ namespace java.util
         internal global::System.DateTimeOffset ToUtc() => global::System.DateTimeOffset.FromUnixTimeMilliseconds(fastTime);
         public string toGMTString() =>
             ToUtc().UtcDateTime.ToString("d MMM yyyy HH:mm:ss 'GMT'", CultureInfo.InvariantCulture);
-        public override string toString() => new java.text.SimpleDateFormat("EEE MMM dd HH:mm:ss zzz yyyy", Locale.ENGLISH).format(this);
-        public override bool equals(object obj) => obj is Date d && d.fastTime == fastTime;
-        public override int hashCode() => unchecked((int)fastTime ^ (int)(fastTime >> 32));
     }
 
     public abstract class Calendar : java.lang.Object
@@ -493,7 +379,6 @@ namespace java.util
 
     public sealed class Locale : java.lang.Object
     {
-        internal static readonly Locale ENGLISH = new Locale("en", "");
         private static volatile Locale defaultLocale = FromCulture(CultureInfo.CurrentCulture);
         private readonly string language, country;
 
@@ -520,15 +405,11 @@ namespace java.util
             catch (global::System.Globalization.CultureNotFoundException) { return CultureInfo.InvariantCulture; }
         }
 
-        public override string toString() => country.Length > 0 ? language + "_" + country : language;
-        public override bool equals(object obj) => obj is Locale l && l.language == language && l.country == country;
-        public override int hashCode() => toString().GetHashCode();
     }
 
     public class NoSuchElementException : RuntimeException
     {
         public NoSuchElementException() { }
-        public NoSuchElementException(string message) : base(message) { }
     }
 
     public class EmptyStackException : RuntimeException
@@ -583,12 +464,10 @@ namespace java.util.concurrent
 
     public sealed class TimeUnit : java.lang.Object
     {
-        public static readonly TimeUnit SECONDS = new TimeUnit("SECONDS", 1000L);
-        private readonly string name;
+        public static readonly TimeUnit SECONDS = new TimeUnit(1000L);
         private readonly long millis;
-        private TimeUnit(string name, long millis) { this.name = name; this.millis = millis; }
+        private TimeUnit(long millis) { this.millis = millis; }
         public long toMillis(long duration) => duration * millis;
-        public override string toString() => name;
     }
 }
 
@@ -596,26 +475,19 @@ namespace java.util.concurrent.atomic
 {
     public class AtomicBoolean : java.lang.Object
     {
-        private volatile int value;
-        public AtomicBoolean(bool initialValue) { value = initialValue ? 1 : 0; }
-        public bool get() => value != 0;
-        public void set(bool newValue) => value = newValue ? 1 : 0;
-        public override string toString() => get() ? "true" : "false";
+        private volatile bool value;
+        public AtomicBoolean(bool initialValue) { value = initialValue; }
+        public bool get() => value;
+        public void set(bool newValue) => value = newValue;
     }
 
-    public class AtomicInteger : java.lang.Number
+    public class AtomicInteger : java.lang.Object
     {
         private int value;
-        public AtomicInteger() { }
         public AtomicInteger(int initialValue) { value = initialValue; }
         public int get() => global::System.Threading.Volatile.Read(ref value);
-        public void set(int newValue) => global::System.Threading.Volatile.Write(ref value, newValue);
         public int incrementAndGet() => global::System.Threading.Interlocked.Increment(ref value);
         public int decrementAndGet() => global::System.Threading.Interlocked.Decrement(ref value);
-        public override int intValue() => get();
-        public override long longValue() => get();
-        public override double doubleValue() => get();
-        public override string toString() => get().ToString(CultureInfo.InvariantCulture);
     }
 }
 
