@@ -1,6 +1,6 @@
 // Stand-in for the CQ author server (Sling/CRX with the two server packages), for running the connector without one.
-// Answers the requests the connector sends (login, node JSON, Sling posts, WebDAV, locks, versions, queries, the packages'
-// endpoints and package list); every answer is computed from the Repo.
+// Answers the requests the connector sends (login, node JSON, Sling posts, WebDAV locks and labels, versions, queries,
+// the packages' endpoints); every answer is computed from the Repo.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
