@@ -61,7 +61,6 @@ public partial class CQConnectorInterface : java.lang.Object
             {
                 return queryString;
             }
-            m_prefix = 1;
             queryString.append("p.hitwriter=full&orderby=path&p.limit=-1&p.offset=0&");
             readNodeAttribute(doc, "Path", "path", "value", queryString);
             readNodeAttribute(doc, "Text", "fulltext", "value", queryString);
@@ -247,7 +246,7 @@ public partial class CQConnectorInterface : java.lang.Object
     /// </summary>
     private bool cancelCheckoutFiles(string cmsSession, CQNode node, string nodePath, string userId, bool revertAllFile, bool revertUnchangedFile, java.util.List tokens, bool ignoreLockTokens)
     {
-        if (!node.exists() || !node.isCheckedOutByCurrentUser())
+        if (!node.isCheckedOutByCurrentUser())
         {
             return false;
         }

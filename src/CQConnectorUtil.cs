@@ -330,7 +330,6 @@ public class CQConnectorUtil : Object
 	/// </summary>
 	public static void WriteStackToLog(Exception t)
 	{
-		// exception tracker record
 		CQConnectorUtil.WriteStackToLog(t, "");
 	}
 

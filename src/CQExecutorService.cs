@@ -95,10 +95,6 @@ public class CQExecutorService : java.lang.Object
         {
             pool = m_pool;
         }
-        if (pool == null)
-        {
-            return true;
-        }
         try
         {
             return pool.awaitTermination(unit.toMillis(timeout));
@@ -128,10 +124,7 @@ public class CQExecutorService : java.lang.Object
         lock (m_stateLock)
         {
             m_internalError = true;
-            if (nodeLocalPath != null)
-            {
-                m_internalErrorPaths.Add(nodeLocalPath);
-            }
+            m_internalErrorPaths.Add(nodeLocalPath);
         }
     }
 
@@ -163,7 +156,7 @@ public class CQExecutorService : java.lang.Object
     {
         lock (m_stateLock)
         {
-            return localFilePath != null && m_internalErrorPaths.Contains(localFilePath);
+            return m_internalErrorPaths.Contains(localFilePath);
         }
     }
 
@@ -422,7 +415,7 @@ public class CQExecutorService : java.lang.Object
             {
                 snapshot = workers.ToArray();
             }
-            DateTime deadline = DateTime.UtcNow.AddMilliseconds(Math.Max(0, millis));
+            DateTime deadline = DateTime.UtcNow.AddMilliseconds(millis);
             foreach (Thread worker in snapshot)
             {
                 TimeSpan left = deadline - DateTime.UtcNow;

@@ -9,8 +9,6 @@ public class DownloadVersionTests
 {
     const string Guide = "/content/dam/maps/guide.ditamap";
 
-    /// <summary>Writes a local file and returns it in the connector's form (folder\rel).</summary>
-
     /// <summary>A map whose dependents lie beside and above its folder.</summary>
     static void UploadMap(Cq cq)
     {

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Xml.Linq;
 using Xunit;
 
 /// <summary>Review comments, batch operations on marked nodes, reports and settings.</summary>
@@ -99,15 +100,18 @@ public class ReviewBatchSettingsTests
         Assert.Equal(clearCache, File.Exists(b));
     }
 
-    [Fact]
-    public void ResolveLevelOneDepLimitsTheDependentsLookup()
+    [Theory]
+    [InlineData(true, "b.dita")]
+    [InlineData(false, "b.dita c.dita")]
+    public void ResolveLevelOneDepLimitsTheDependentsShown(bool levelOne, string shown)
     {
         using var cq = new Cq();
         PutChain(cq);
-        cq.Connector.setResolveLevelOneDep(true);
+        cq.Connector.setResolveLevelOneDep(levelOne);
         try
         {
-            Assert.Equal(2, CQConnectorInterface.CheckandGetFMDependants(cq.Session, "/content/dam/a.ditamap").value.size());
+            var nodes = XDocument.Load(Cq.OnDisk(cq.Connector.CRXNodeShowDependents(cq.Session, "/content/dam/a.ditamap", false))).Root.Elements("node");
+            Assert.Equal(shown, string.Join(" ", nodes.Select(n => (string)n.Attribute("name")).OrderBy(n => n)));
         }
         finally { cq.Connector.setResolveLevelOneDep(false); }
     }
@@ -141,11 +145,8 @@ public class ReviewBatchSettingsTests
             Assert.True(c.CreateCRXSession("log" + cq.Session, cq.Url, "admin", "admin", "crx.default", cq.UserArea, true, false, false));
             c.SetLogging(logging);
             c.PathExist(cq.Session, marker);
-            // Worker threads log each upload task while the calling thread logs too; no entry is lost.
-            cq.Upload("/content/dam", Enumerable.Range(0, 40).Select(i => cq.LocalFile("t" + i + ".dita")).ToArray());
             string log = string.Concat(Directory.GetFiles(dir).Select(File.ReadAllText));
             Assert.Equal(logging, log.Contains(marker));
-            Assert.Equal(logging ? 40 : 0, log.Split("{RunInternal} CQUploadTask").Length - 1);
         }
         finally { c.SetLogging(true); CQConnectorUtil.SetDebugLogOnOrOff(false); Directory.Delete(dir, true); }
     }

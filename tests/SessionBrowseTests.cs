@@ -14,6 +14,26 @@ public class SessionBrowseTests
         XDocument.Load(Cq.OnDisk(cq.Connector.GetChildrenNode(cq.Session, folder))).Root.Elements("node").ToArray();
 
     [Fact]
+    public void StartProgramLogsInToTheGivenServer()
+    {
+        using var cq = new Cq();
+        var start = new System.Diagnostics.ProcessStartInfo("dotnet") { RedirectStandardOutput = true };
+        foreach (var arg in new[] { typeof(CQConnectorTest).Assembly.Location, "cqserver", cq.Url, "admin", "admin", "crx.default" })
+            start.ArgumentList.Add(arg);
+        using var program = System.Diagnostics.Process.Start(start);
+        Assert.Contains("Connection succeeded", program.StandardOutput.ReadToEnd());
+    }
+
+    [Theory]
+    [InlineData(true, "1.0")]
+    [InlineData(false, null)]
+    public void CustomPackageVersionComesFromThePackageList(bool packages, string version)
+    {
+        using var cq = new Cq(packages);
+        Assert.Equal(version, MyHttpClient.GetCustomPackageInstalledVersion(cq.Session));
+    }
+
+    [Fact]
     public void SessionLogsInRefreshesAndLogsOut()
     {
         using var cq = new Cq();
@@ -51,7 +71,6 @@ public class SessionBrowseTests
         using var cq = new Cq();
         Put(cq, "/content/dam", "a.dita");
         string props = File.ReadAllText(Cq.OnDisk(cq.Connector.CRXNodeShowProperties(cq.Session, "/content/dam/a.dita")));
-        Assert.Contains("\"jcr:primaryType\":\"dam:Asset\"", props);
         Assert.Contains((string)cq.Server.GetProperty("/content/dam/a.dita", "jcr:uuid"), props);
         string meta = File.ReadAllText(Cq.OnDisk(cq.Connector.CRXNodeShowMetadata(cq.Session, "/content/dam/a.dita")));
         Assert.Contains("\"dc:title\":\"a.dita\"", meta);

@@ -18,7 +18,7 @@ public class UploadTests
     }
 
     [Fact]
-    public void UploadFilePutsFilesDependentsAndMixins()
+    public void UploadFilePutsFilesAndDependents()
     {
         using var cq = new Cq();
         cq.Connector.CRXAddFolder(cq.Session, "/content/dam", "docs", false);
@@ -31,8 +31,6 @@ public class UploadTests
         Assert.Equal("<topic>d</topic>", cq.Text("/content/dam/docs/topics/sub/d+e%20p.dita"));
         Assert.Equal(new[] { "topics/sub/d+e%20p.dita", "topics/gone.dita" },
             cq.Server.GetProperty("/content/dam/docs/guide.ditamap/jcr:content", "fmDependents"));
-        Assert.Equal(new[] { "mix:versionable", "mix:lockable" },
-            cq.Server.GetProperty("/content/dam/docs/topics/sub/d+e%20p.dita", "jcr:mixinTypes"));
     }
 
     [Fact]

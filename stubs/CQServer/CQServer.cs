@@ -1,6 +1,6 @@
 // Stand-in for the CQ author server (Sling/CRX with the two server packages), for running the connector without one.
 // Answers the requests the connector sends (login, node JSON, Sling posts, WebDAV locks and labels, versions, queries,
-// the packages' endpoints); every answer is computed from the Repo.
+// the packages' endpoints and the package list); every answer is computed from the Repo.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -30,7 +30,7 @@ public sealed class CQServer : IDisposable
     public int Port => host.Port;
 
     /// <param name="users">user id -> password (default admin/admin)</param>
-    /// <param name="packages">false: /bin/publishlistener, /bin/referencelistener and /bin/fmdita/versioncontrol answer 404</param>
+    /// <param name="packages">false: /bin/publishlistener, /bin/referencelistener and /bin/fmdita/versioncontrol answer 404 and the package list is empty</param>
     public CQServer(int port = 4502, IDictionary<string, string> users = null, bool packages = true)
     {
         this.users = new(users is { Count: > 0 } ? users : new Dictionary<string, string> { ["admin"] = "admin" });
@@ -104,6 +104,8 @@ public sealed class CQServer : IDisposable
             case "/bin/referencelistener": return m == "POST" ? CheckIn(r) : R(405);
             case "/bin/fmdita/versioncontrol": return VersionControl(r);
             case "/bin/querybuilder.json": return Query(r);
+            case "/crx/packmgr/service.jsp": return new(200, packages ? "<packages><package><name>fmdita-publishlistener</name><version>1.0</version><lastUnpacked>"
+                + Ecma(DateTime.UtcNow) + "</lastUnpacked></package></packages>" : "<packages/>", "text/xml");
         }
         return m switch
         {

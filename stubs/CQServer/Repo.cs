@@ -85,8 +85,7 @@ internal sealed class Repo
     static readonly Dictionary<string, string> Mimes = new()
     {
         ["dita"] = "application/xml", ["ditamap"] = "application/xml", ["bookmap"] = "application/xml", ["ditaval"] = "application/xml",
-        ["xml"] = "application/xml", ["fm"] = "application/vnd.framemaker", ["book"] = "application/vnd.framemaker",
-        ["mif"] = "application/vnd.mif", ["pdf"] = "application/pdf", ["png"] = "image/png", ["jpg"] = "image/jpeg",
+        ["xml"] = "application/xml", ["pdf"] = "application/pdf", ["png"] = "image/png", ["jpg"] = "image/jpeg",
         ["jpeg"] = "image/jpeg", ["gif"] = "image/gif", ["svg"] = "image/svg+xml", ["txt"] = "text/plain", ["html"] = "text/html"
     };
 
