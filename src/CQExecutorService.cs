@@ -64,15 +64,11 @@ public class CQExecutorService : java.lang.Object
         {
             pool = m_pool;
         }
-        if (pool != null)
-        {
-            pool.shutdown();
-        }
+        pool.shutdown();
     }
 
     /// <summary>
-    /// True once shutdown was called and every worker has ended (also true when no pool was
-    /// ever started).
+    /// True once shutdown was called and every worker has ended.
     /// </summary>
     public virtual bool isTerminated()
     {
@@ -81,7 +77,7 @@ public class CQExecutorService : java.lang.Object
         {
             pool = m_pool;
         }
-        return pool == null || pool.isTerminated();
+        return pool.isTerminated();
     }
 
     /// <summary>
