@@ -365,8 +365,8 @@ public partial class CQConnectorInterface : java.lang.Object
                     global::CQConnectorUtil.WriteStringToLog("  {getDependencyData} Add Elems", childPath, true);
                     // A path already in the y() map has its count raised by one and is not walked
                     // again, which keeps shared dependents from being expanded more than once. The
-                    // get, add and put are separate calls, so two tasks on the same path can read
-                    // the same count.
+                    // get, add and put are separate calls, but w() above lets one task per path
+                    // through, so no two tasks count the same path.
                     if (CQConnectorInterface.y().containsKey((object)childPath))
                     {
                         global::CQConnectorUtil
@@ -394,6 +394,7 @@ public partial class CQConnectorInterface : java.lang.Object
             {
                 exception = ByteCodeHelper.MapException<java.lang.Exception>(ex, ByteCodeHelper.MapFlags.None);
                 if ((object)exception == null) throw;
+                global::CQConnectorUtil.WriteStackToLog(CQConnectorInterface.getStackTrace(exception));
             }
         }
     }

@@ -474,10 +474,8 @@ public partial class CQConnectorInterface : java.lang.Object
 							{
 								CQConnectorUtil.WriteStackToLog(ex, absoluteChildPath);
 							}
-							if (inodeNow != null && IsnodeIsSeen(inodeNow.getPath()) == false && inodeNow.exists())
+							if (inodeNow != null && IsnodeIsSeen(inodeNow.getPath()) == false)
 							{
-								// This branch is unreachable, because exists() was already
-								// required to be true on the line above.
 								if (inodeNow.exists() == false)
 								{
 									CQConnectorUtil.WriteStringToLog("{downloadNodeAndDependents}missing child node" + absoluteChildPath);
@@ -504,9 +502,8 @@ public partial class CQConnectorInterface : java.lang.Object
 							}
 							else
 							{
-								// Only a failed CQNode construction is recorded as missing. A node
-								// that does not exist, or has already been seen, is skipped
-								// silently.
+								// A failed CQNode construction is recorded as missing; a node that
+								// has already been seen is skipped.
 								if (inodeNow == null)
 								{
 									CQConnectorUtil.WriteStringToLog("{downloadNodeAndDependents}missing child node" + absoluteChildPath);

@@ -90,10 +90,10 @@ public partial class CQConnectorInterface : java.lang.Object
 				return ;
 			}
 			java.util.List tempLockTokenInfoList = getLockTokenInfo(cmsSession, userId);
-			// When nothing can be read, the method starts from an empty list. Writing back then
-			// saves only the current tokens.
+			// If the stored list cannot be read, nothing is written back, so the stored tokens
+			// stay as they are.
 			if (tempLockTokenInfoList == null)
-				tempLockTokenInfoList = new java.util.ArrayList();
+				return ;
 			java.util.Iterator it = nodeTokenList.iterator();
 			while (it.hasNext())
 			{
@@ -424,20 +424,24 @@ public partial class CQConnectorInterface : java.lang.Object
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	private string readJsonFile(string fileName)
 	{
+		java.io.FileInputStream fis = null;
 		try
 		{
-			java.io.FileInputStream fis = new java.io.FileInputStream(fileName);
+			fis = new java.io.FileInputStream(fileName);
 			java.io.InputStreamReader streamReader = new java.io.InputStreamReader(fis, "UTF-8");
 			java.io.StringWriter sbStringWriter = new java.io.StringWriter();
 			org.apache.commons.io.IOUtils.copy(streamReader, sbStringWriter);
-			// The stream is closed only on success. If the copy throws, the stream stays open and
-			// null is returned.
-			fis.close();
 			return sbStringWriter.toString();
 		}
 		catch (java.lang.Exception ex)
 		{
 			CQConnectorUtil.WriteStackToLog(getStackTrace(ex));
+		}
+		finally
+		{
+			// The stream is closed whether or not the copy succeeds; a failed copy gives null.
+			if (fis != null)
+				fis.close();
 		}
 		return null;
 	}

@@ -184,7 +184,7 @@ public partial class CQConnectorInterface : java.lang.Object
         {
             try
             {
-                CQConnectorUtil.WriteStringToLog(("setFMDependentProperty  node" + node.getPath() + " newNodesPath " + newNodesPath + " dependency" + dependency.ToString()));
+                CQConnectorUtil.WriteStringToLog(("setFMDependentProperty  node" + (node == null ? null : node.getPath()) + " newNodesPath " + newNodesPath + " dependency" + dependency));
                 if ((node == null) || (!node.exists()))
                     return;
                 string propKey = newNodesPath + "/" + JCR_CONTENT + "/" + FM_DEPENDENTS;

@@ -79,9 +79,15 @@ public partial class CQConnectorInterface : java.lang.Object
 			}
 			CQConnectorUtil.WriteStringToLog("{NodeDownload} Download file", nodePath);
 			initExecutor();
-			CQConnectorUtil.WriteStringToLog("{CRXNodeDownload} downloadContent2 ");
-			text = downloadContent2(cmsSession, cqRootNode, nodePath, true, false);
-			exitExecutor();
+			try
+			{
+				CQConnectorUtil.WriteStringToLog("{CRXNodeDownload} downloadContent2 ");
+				text = downloadContent2(cmsSession, cqRootNode, nodePath, true, false);
+			}
+			finally
+			{
+				exitExecutor();
+			}
 			CQConnectorUtil.WriteStringToLog("{NodeDownload} Download file returnnode", text);
 			CQConnectorUtil.WriteStringToLog("{NodeDownload} Download file", nodePath, true);
 		}

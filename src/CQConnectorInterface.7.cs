@@ -209,12 +209,16 @@ public partial class CQConnectorInterface {
 			doc.appendChild(rootElement);
 			CQConnectorUtil.WriteStringToLog("{ShowDependents} Get Dependency Data", nodePath);
 			ConcurrentHashSet dependantsSet = new ConcurrentHashSet();
-			// The executor is started before the traversal and shut down after it. The cycle map
-			// is cleared so that the next call does not treat nodes already seen here as cycles.
+			// The executor is started before the traversal and shut down after it, also when it
+			// throws. The cycle map is cleared so that the next call does not treat nodes already
+			// seen here as cycles.
 			initExecutor();
-			getDependencyData(serverNode, cmsSession, doc, allDependents, dependantsSet);
-			exitExecutor();
-			ClearCyclicDependancyMapDep();
+			try {
+				getDependencyData(serverNode, cmsSession, doc, allDependents, dependantsSet);
+			} finally {
+				exitExecutor();
+				ClearCyclicDependancyMapDep();
+			}
 			// Elements are attached to the root only after the traversal returns. Their order
 			// follows the set's iteration, not the traversal order.
 			Iterator itr = dependantsSet.iterator();

@@ -290,7 +290,7 @@ public partial class CQConnectorInterface : java.lang.Object
                         CQConnectorUtil.WriteStringToLog("{parseJson} inside loop ownerStatus fileUser" + fileUser + " strCheckedOut " + strCheckedOut + " values[0] " + values[0] + " values[1] " + values[1]);
                     }
 
-                    CQConnectorUtil.WriteStringToLog("{parseJson} outside loop ownerStatus fileUser" + fileUser + " strCheckedOut " + strCheckedOut + " values[0] " + values[0] + " values[1] " + values[1]);
+                    CQConnectorUtil.WriteStringToLog("{parseJson} outside loop ownerStatus fileUser" + fileUser + " strCheckedOut " + strCheckedOut + " values[0] " + values[0] + " values[1] " + (values.Length > 1 ? values[1] : null));
 
                 }
 

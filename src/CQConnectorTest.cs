@@ -56,7 +56,7 @@ public class CQConnectorTest
 		}
 		catch (System.Exception ex)
 		{
-			java.lang.System.@out.println(java.lang.Throwable.instancehelper_getStackTrace(ex));
+			java.lang.System.@out.println(CQConnectorInterface.getStackTrace(ex));
 		}
 	}
 }

@@ -41,7 +41,7 @@ public class CheckinOrUploadTask : CQTask
         try
         {
             // Escapes '%' before '+' so the '%' of "%2b" is not escaped again; "a+b%c" becomes
-            // "a%2bb%25c", which URLDecoder.decode turns back before check-in.
+            // "a%2bb%25c", which URLDecoder.decode turns back before upload or check-in.
             localFilePath = this.fileNode.getFile().Replace("%","%25").Replace("+","%2b");
             CQConnectorUtil.WriteStringToLog("localFilePath: " + localFilePath);
             relativeFilePath = CQConnectorUtil.getRelativePath(localFilePath, this.curDirPath, "\\");
@@ -54,8 +54,9 @@ public class CheckinOrUploadTask : CQTask
                 CQConnectorInterface.AddToMissingFile("Checkin failed (Cannot resolve node): " + localFilePath);
                 return;
             }
-            // Repository paths use '/', while the relative path was built with '\\'.
-            relativeFilePath = relativeFilePath.Replace('\\', '/');
+            // Repository paths use '/', while the relative path was built with '\\', and name
+            // the file as it is, so the escapes are turned back.
+            relativeFilePath = URLDecoder.decode(relativeFilePath, "UTF-8").Replace('\\', '/');
             CQNode checkinNode = new CQNode(cmsSession, null, relativeFilePath, this.userId);
             CQConnectorUtil.WriteStringToLog("CHECKIN got cq node: ");
             if (checkinNode.exists() == false)
@@ -74,6 +75,7 @@ public class CheckinOrUploadTask : CQTask
                     // "docs/a/report.pdf" gives the file name "report.pdf" and the parent
                     // "docs/a".
                     String fileName = relativeFilePath.Substring(relativeFilePath.LastIndexOf('/') + 1);
+                    localFilePath = URLDecoder.decode(localFilePath, "UTF-8");
                     CQConnectorUtil.WriteStringToLog("  {uploadAllNodesContent} upload single file", localFilePath);
                     CQConnectorInterface.uploadSingleNode(this.cmsSession, parentNode, localFilePath, fileName, null, this.userId, false, null);
                     CQConnectorUtil.WriteStringToLog("  {uploadAllNodesContent} upload single file", localFilePath, true);
@@ -91,14 +93,15 @@ public class CheckinOrUploadTask : CQTask
                     String[] selectedDependentNodeNames = (string[])fileNode.getDependents().toArray(new string[fileNode.getDependents().size()]);
                     localFilePath = URLDecoder.decode(localFilePath, "UTF-8");
                     CQConnectorUtil.WriteStringToLog("  {uploadAllNodesContent} Upload Content", relativeFilePath);
-                    // A failed check-in is only logged, so the task still writes the closing log
-                    // entry and sets no error message.
+                    // A failed check-in is logged and its message set, and the task still writes
+                    // the closing log entry.
                     try
                     {
                         CQConnectorInterface.updateContentOfNode(this.cmsSession, checkinNode, localFilePath, checkinNode.getPath(), this.versionLabel, selectedDependentNodeNames, this.lockTokenInfos, this.ignoreLockTokens);
                     }catch(Exception checkinEx)
                     {
                         CQConnectorUtil.WriteStackToLog(checkinEx);
+                        CQConnectorInterface.SetErrorMessage(checkinEx.Message);
                     }
                     CQConnectorUtil.WriteStringToLog("  {uploadAllNodesContent} Upload Content", relativeFilePath, true);
                 }

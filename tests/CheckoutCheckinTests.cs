@@ -92,11 +92,14 @@ public class CheckoutCheckinTests
         cq.Connector.CRXNodeCheckout(cq.Session, Guide, false, false);
         Edit(cq, Guide, "<map>2</map>");
         Edit(cq, "/content/dam/new/extra.dita", "<topic id=\"x\"/>");
-        cq.Connector.CRXNodeCheckin(cq.Session, cq.FileList(cq.LocalCopy("/content/dam/new/extra.dita"), cq.LocalCopy(Guide)), "rel", Guide);
+        Edit(cq, "/content/dam/new/a+b%.dita", "<topic id=\"ab\"/>");
+        cq.Connector.CRXNodeCheckin(cq.Session, cq.FileList(cq.LocalCopy("/content/dam/new/extra.dita"), cq.LocalCopy("/content/dam/new/a+b%.dita"),
+            cq.LocalCopy(Guide)), "rel", Guide);
         Assert.True(cq.Connector.IsMissingFileListEmpty());
         Assert.Equal("<map>2</map>", cq.Text(Guide));
         Assert.Null(cq.Server.GetLockOwner(Guide));
         Assert.Equal("<topic id=\"x\"/>", cq.Text("/content/dam/new/extra.dita"));
+        Assert.Equal("<topic id=\"ab\"/>", cq.Text("/content/dam/new/a+b%.dita"));
     }
 
     /// <summary>The lock tokens kept in admin's preferences, comma-separated.</summary>

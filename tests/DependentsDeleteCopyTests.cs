@@ -49,6 +49,21 @@ public class DependentsDeleteCopyTests
     }
 
     [Fact]
+    public void ANodeListsEachDependentOnceHoweverOftenItIsAskedOrReloaded()
+    {
+        using var cq = Docs();
+        Assert.True(cq.Connector.LockNode(cq.Session, Guide));
+        var node = new CQNode(cq.Session, null, Guide, "admin");
+        Assert.True(node.isCheckedOutByCurrentUser());
+        int count = node.getFmDependents().size();
+        Assert.Equal(count, node.getFmDependents().size());
+        Assert.True(cq.Connector.UnlockNode(cq.Session, Guide));
+        node.forceInit();
+        Assert.False(node.isCheckedOutByCurrentUser());
+        Assert.Equal(count, node.getFmDependents().size());
+    }
+
+    [Fact]
     public void DeleteWithDependentsRemovesThemAll()
     {
         using var cq = Docs();

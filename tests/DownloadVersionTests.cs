@@ -43,6 +43,18 @@ public class DownloadVersionTests
         UploadMap(cq);
         Assert.Equal(cq.WorkingDir + Guide, Cq.OnDisk(cq.Connector.CRXNodeDownloadDependents(cq.Session, Guide)));
         AssertCopies(cq, cq.WorkingDir, Guide, "/content/dam/maps/topics/intro.dita", "/content/dam/shared/c.dita");
+        Assert.True(cq.Connector.IsMissingFileListEmpty());
+    }
+
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public void DownloadReportsADependentThatIsNotOnTheServer(bool packages)
+    {
+        using var cq = new Cq(packages);
+        cq.Upload("/content/dam", cq.LocalFile("a.ditamap", "<map/>") + "|gone.dita");
+        Assert.NotNull(cq.Connector.CRXNodeDownloadDependents(cq.Session, "/content/dam/a.ditamap"));
+        Assert.Contains("/content/dam/gone.dita", cq.Connector.GetMissingFileAlert());
     }
 
     [Fact]

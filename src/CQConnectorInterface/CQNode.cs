@@ -99,8 +99,8 @@ using org.json.simple.parser;
 		}
 
 		/// <summary>
-		/// This queries dependents again on every call and appends them to the list filled during
-		/// loading, so repeated calls can hold duplicate entries.
+		/// This queries dependents again on every call; when the call reports success, its list
+		/// replaces the one filled during loading.
 		/// </summary>
 		public virtual List getFmDependents()
 		{
@@ -110,6 +110,7 @@ using org.json.simple.parser;
 			if (isFMDepandantsWithCQAction.key)
 			{
 				usedApiForDependats = true;
+				fmDependents.clear();
 				for (int num = 0; num < value.size(); num++)
 				{
 					fmDependents.add(value.get(num));
@@ -242,8 +243,8 @@ using org.json.simple.parser;
 		public virtual Date getLastModified()
 		{
 			ensureInit();
-			// Day and month names are parsed with the default locale, so a non-English default can
-			// reject dates in English.
+			// Day and month names are parsed with the default locale, which the connector's
+			// constructor sets to English (en-US) for the whole process.
 			DateFormat format = new SimpleDateFormat("EEE MMM dd yyyy HH:mm:ss 'GMT'z", Locale.getDefault());
 			try
 			{
@@ -567,12 +568,19 @@ using org.json.simple.parser;
 		}
 
 		/// <summary>
-		/// This reloads without clearing earlier results; children, dependents and preferences are
-		/// appended to, and true flags such as lockable or versionable stay set.
+		/// Reloads the item: children, dependents and preferences are read afresh, and the flags that
+		/// loading only ever sets start from false again.
 		/// </summary>
 		public virtual void forceInit()
 		{
+			children.clear();
+			fmDependents.clear();
+			fmPreference.clear();
+			checkedOutByCurrentUser = false;
+			setLockable(false);
+			versionable = false;
 			getNodeInfo();
+			init = true;
 		}
 
 		public virtual Node getNode()

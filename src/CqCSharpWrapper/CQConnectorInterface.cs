@@ -266,10 +266,10 @@ using System.Threading;
         parts = resource2.TrimEnd('/').Split('/');                
         resource2 = "";
 
-        // The first two segments after the user area are dropped. For example, with the user area
-        // "C:\cq" the file "C:\cq\\x\y\content\a.fm" becomes "/\x/\y/content/a.fm" after the
-        // replace and split, giving the segments "", "x", "y", "content", "a.fm", and the result
-        // "/content/a.fm".
+        // The first two segments after the user area, the empty one before the leading separator
+        // and the session's working folder, are dropped. For example, with the user area "C:\cq"
+        // the file "C:\cq\s1\content\a.fm" becomes "/s1/content/a.fm" after the replace, giving
+        // the segments "", "s1", "content", "a.fm", and the result "/content/a.fm".
         for (int i=2 ; i < parts.Length; ++i)
         {                  
           resource2 = resource2 + "/";                                  
@@ -341,8 +341,8 @@ using System.Threading;
         CQConnectorUtil.AlwaysWriteStringToLog("{CreateSession} : createCRXApplicationDir " + userArea + " " + name.ToLower());
 
         java.net.URL url = new java.net.URL(server);
-        // getPort returns -1 when the URL has no explicit port, which would give a server string
-        // ending in ":-1".
+        // getPort returns -1 when the URL has no explicit port, which gives a server string ending
+        // in ":-1"; InitHttpClient reads that back as port -1, the scheme's default port.
         int port = url.getPort();
 
         // Keeps only the protocol, host and port; any path or query in the given server URL is
