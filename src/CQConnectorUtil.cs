@@ -247,6 +247,11 @@ public class CQConnectorUtil : Object
 
 	private static File logFile = new File(CQConnectorUtil.filenameToUse);
 
+	/// <summary>
+	/// Guards the log writes; logFile itself is replaced before each write.
+	/// </summary>
+	private static readonly Object logLock = new Object();
+
 	public static string FILELOCKEDSTRING;
 
 	public static string FILEUNLOCKEDSTRING;
@@ -335,7 +340,7 @@ public class CQConnectorUtil : Object
 
 	public static void WriteStackToLog(string message)
 	{
-		CQConnectorUtil.WriteStringToLogStack(message, CQConnectorUtil.filenameToUse);
+		CQConnectorUtil.WriteStringToLogStack(message, "");
 	}
 
 	public static void WriteStackToLog(Exception t, string nodePath)
@@ -348,7 +353,8 @@ public class CQConnectorUtil : Object
 	/// Returns the path of targetPath as seen from basePath, using "/" or "\" only. Returns null
 	/// for any other separator, when the first path parts differ, or on any exception. Example with
 	/// "\": target C:\a\b\c.txt and base C:\a\d\e.txt share C:\a\; the base is a file, so one "..\"
-	/// is added, giving ..\b\c.txt.
+	/// is added, giving ..\b\c.txt. A base that holds the target keeps the separator after it:
+	/// base C:\w gives \content\a.dita for C:\w\content\a.dita, which check-in takes as the node path.
 	/// </summary>
 	public static string getRelativePath(string targetPath, string basePath, string pathSeparator)
 	{
@@ -624,9 +630,15 @@ public class CQConnectorUtil : Object
 			}
 			FileWriter fw = new FileWriter(file.getAbsoluteFile(), true);
 			BufferedWriter bw = new BufferedWriter(fw);
-			bw.write(data);
-			bw.close();
-			fw.close();
+			try
+			{
+				bw.write(data);
+			}
+			finally
+			{
+				bw.close();
+				fw.close();
+			}
 		}
 		catch (Exception)
 		{
@@ -642,7 +654,7 @@ public class CQConnectorUtil : Object
 		CQConnectorUtil.SetCurrentDateandDate();
 		try
 		{
-			lock (CQConnectorUtil.logFile)
+			lock (CQConnectorUtil.logLock)
 			{
 				if (!CQConnectorUtil.logFile.exists())
 				{
@@ -650,9 +662,15 @@ public class CQConnectorUtil : Object
 				}
 				FileWriter fw = new FileWriter(CQConnectorUtil.logFile.getAbsoluteFile(), true);
 				BufferedWriter bw = new BufferedWriter(fw);
-				bw.write(data);
-				bw.close();
-				fw.close();
+				try
+				{
+					bw.write(data);
+				}
+				finally
+				{
+					bw.close();
+					fw.close();
+				}
 			}
 		}
 		catch (Exception)

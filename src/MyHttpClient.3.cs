@@ -279,9 +279,8 @@ public partial class MyHttpClient : java.lang.Object
 			string text = URIUtil.encodeQuery(string.Concat(targetHost.toURI(), nodeName));
 			CQConnectorUtil.WriteStringToLog("{SetNodeVersionLabelWebdav} HttpPost uri " + text);
 			LabelMethod labelMethod = new LabelMethod(java.net.URI.create(text));
-			// The label is concatenated into the XML body without escaping, so a label containing
-			// '<' or '&' yields a malformed DAV:label request.
-			string text2 = "<?xml version=\"1.0\" encoding=\"utf-8\" ?><D:label xmlns:D='DAV:'><D:set><D:label-name>" + label + "</D:label-name></D:set></D:label>";
+			// The label is XML-escaped, so a label containing '<' or '&' stays the text of label-name.
+			string text2 = "<?xml version=\"1.0\" encoding=\"utf-8\" ?><D:label xmlns:D='DAV:'><D:set><D:label-name>" + System.Security.SecurityElement.Escape(label) + "</D:label-name></D:set></D:label>";
 			CQConnectorUtil.WriteStringToLog("{SetNodeVersionLabelWebdav} HttpPost requestBody" + text2);
 			StringEntity stringEntity = new StringEntity(text2, "UTF-8");
 			stringEntity.setContentType("application/xml");

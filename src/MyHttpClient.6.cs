@@ -228,16 +228,26 @@ public partial class MyHttpClient
 
             // FileOutputStream truncates, so the output never holds old bytes.
             javaio.FileOutputStream outstream = new javaio.FileOutputStream(outStreamFile);
-            IOUtils.copyLarge(instream, outstream);
-            // The caller's stream is closed here after a successful copy.
-            instream.close();
-            outstream.flush();
-            outstream.close();
+            try
+            {
+                IOUtils.copyLarge(instream, outstream);
+                outstream.flush();
+            }
+            finally
+            {
+                outstream.close();
+            }
         }
         catch (System.Exception e)
         {
-            // Errors go only to the console. The caller gets no signal that the write failed.
+            // The error goes to the console and on to the caller, which reports the write failed.
             System.Console.WriteLine(e.Message);
+            throw;
+        }
+        finally
+        {
+            // The caller's stream is closed on every path.
+            instream.close();
         }
     }
 

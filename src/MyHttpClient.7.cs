@@ -207,10 +207,10 @@ public partial class MyHttpClient : global::java.lang.Object
             // The server reads these form fields, "comment", "operation", "createrev", "path" and
             // "file", by name. "path" is the target node given by uri. The request itself always
             // goes to /bin/referencelistener, not to uri.
-            multipartEntity.addPart("comment", (global::org.apache.http.entity.mime.content.ContentBody)new global::org.apache.http.entity.mime.content.StringBody(comment));
+            multipartEntity.addPart("comment", (global::org.apache.http.entity.mime.content.ContentBody)new global::org.apache.http.entity.mime.content.StringBody(comment, global::java.nio.charset.Charset.forName("UTF-8")));
             multipartEntity.addPart("operation", (global::org.apache.http.entity.mime.content.ContentBody)new global::org.apache.http.entity.mime.content.StringBody("postdita"));
             multipartEntity.addPart("createrev", (global::org.apache.http.entity.mime.content.ContentBody)new global::org.apache.http.entity.mime.content.StringBody("true"));
-            multipartEntity.addPart("path", (global::org.apache.http.entity.mime.content.ContentBody)new global::org.apache.http.entity.mime.content.StringBody(uri));
+            multipartEntity.addPart("path", (global::org.apache.http.entity.mime.content.ContentBody)new global::org.apache.http.entity.mime.content.StringBody(uri, global::java.nio.charset.Charset.forName("UTF-8")));
             multipartEntity.addPart("file", (global::org.apache.http.entity.mime.content.ContentBody)filebody);
             ((global::org.apache.http.client.methods.HttpEntityEnclosingRequestBase)httpPost).setEntity((global::org.apache.http.HttpEntity)multipartEntity);
             global::CQConnectorUtil.WriteStringToLog(new global::java.lang.StringBuilder().append("{PutNodeContentAEM} HttpPost enitty comment operation createrev path file ").append(comment).append("postdita true ").append(uri).append(filebody.getFilename()).toString());

@@ -238,8 +238,9 @@ public partial class MyHttpClient : java.lang.Object
     }
 
     /// <summary>
-    /// lockToken is sent without the angle brackets that LockNodeWebdav removes. Returns true only
-    /// for a status from 200 to 399, and false on any exception.
+    /// lockToken comes without the angle brackets that LockNodeWebdav removes, and is sent inside
+    /// them, as WebDAV requires. Returns true only for a status from 200 to 399, and false on any
+    /// exception.
     /// </summary>
     public static bool UnlockNodeWebdav(string cmsSession, string remoteURI, string lockToken)
     {
@@ -250,7 +251,7 @@ public partial class MyHttpClient : java.lang.Object
             string encodedUri = org.apache.commons.httpclient.util.URIUtil.encodeQuery(targetHost.toURI() + getServerRootPath(cmsSession) + remoteURI);
             CQConnectorUtil.WriteStringToLog("HTTP UNLOCK TOKEN ", encodedUri);
             MyHttpClient.UnlockMethod unlockMethod = new MyHttpClient.UnlockMethod(java.net.URI.create(encodedUri));
-            ((org.apache.http.message.AbstractHttpMessage)unlockMethod).addHeader(LOCK_TOKEN_HEADER, lockToken);
+            ((org.apache.http.message.AbstractHttpMessage)unlockMethod).addHeader(LOCK_TOKEN_HEADER, "<" + lockToken + ">");
             org.apache.http.client.config.RequestConfig requestConfig = ((MyHttpClient.HttpRequestInfo)m_SessionHttpClientMap.get(cmsSession)).getRequestConfig();
             if (requestConfig != null)
             {

@@ -86,6 +86,30 @@ public class DownloadVersionTests
     }
 
     [Fact]
+    public void CheckinKeepsANameAndLabelOutsideAscii()
+    {
+        using var cq = new Cq();
+        const string Cafe = "/content/dam/café.dita";
+        cq.Upload("/content/dam", cq.LocalFile("café.dita"));
+        CheckIn(cq, Cafe, "<t>2</t>", "première");
+        Assert.Equal("<t>2</t>", cq.Text(Cafe));
+        var rows = XDocument.Load(Cq.OnDisk(cq.Connector.CRXNodeShowVersion(cq.Session, Cafe))).Root.Elements("node");
+        Assert.Equal("première", (string)rows.Last().Attribute("versionlabel"));
+    }
+
+    [Fact]
+    public void DependentThatCannotBeWrittenIsReported()
+    {
+        using var cq = new Cq();
+        UploadMap(cq);
+        // A file stands where the dependent's local folder belongs.
+        Directory.CreateDirectory(cq.WorkingDir + "/content/dam/maps");
+        File.WriteAllText(cq.WorkingDir + "/content/dam/maps/topics", "");
+        Assert.Equal(cq.WorkingDir + Guide, Cq.OnDisk(cq.Connector.CRXNodeDownloadDependents(cq.Session, Guide)));
+        Assert.Contains("Download failed: /content/dam/maps/topics/intro.dita", cq.Connector.GetMissingFileAlert());
+    }
+
+    [Fact]
     public void NodeThatDoesNotExistGivesNullAndWritesNothing()
     {
         using var cq = new Cq();

@@ -286,7 +286,10 @@ public sealed class CQServer : IDisposable
         var n = repo.Find(path);
         if (n == null) return R(404);
         if (n.Lock == null) return R(409, "not locked");
-        if ((r.Headers.GetValueOrDefault("Lock-Token") ?? "").Trim().Trim('<', '>') != n.Lock) return R(412, "lock token mismatch");
+        // RFC 4918: the Lock-Token header is a Coded-URL, the token inside angle brackets.
+        var token = (r.Headers.GetValueOrDefault("Lock-Token") ?? "").Trim();
+        if (!token.StartsWith('<') || !token.EndsWith('>')) return R(400, "Lock-Token must be a Coded-URL");
+        if (token[1..^1] != n.Lock) return R(412, "lock token mismatch");
         Repo.Unlock(n);
         return new Resp(204);
     }

@@ -1,5 +1,5 @@
 // Stand-in for IKVM's java.nio, java.nio.channels, java.nio.charset and java.nio.file (OpenJDK class library) on .NET:
-// only the members the connector calls (map a whole file and decode it with the default charset).
+// only the members the connector calls (map a whole file and decode it with the default charset; a charset by name).
 using java.lang;
 
 namespace java.nio
@@ -65,10 +65,19 @@ namespace java.nio.charset
     // Java 18+ default charset: UTF-8.
     public sealed class Charset : java.lang.Object
     {
-        private static readonly Charset utf8 = new Charset();
-        private Charset() { }
+        private static readonly Charset utf8 = new Charset(new global::System.Text.UTF8Encoding(false));
+        internal readonly global::System.Text.Encoding encoding;
+        private Charset(global::System.Text.Encoding encoding) { this.encoding = encoding; }
         public static Charset defaultCharset() => utf8;
-        public java.nio.CharBuffer decode(java.nio.ByteBuffer bb) => new java.nio.CharBuffer(new global::System.Text.UTF8Encoding(false).GetString(bb.data));
+
+        public static Charset forName(string charsetName)
+        {
+            try { return new Charset(global::System.Text.Encoding.GetEncoding(charsetName)); }
+            catch (global::System.ArgumentException) { throw new IllegalArgumentException(charsetName); }
+        }
+
+        public string name() => encoding.WebName.ToUpperInvariant();
+        public java.nio.CharBuffer decode(java.nio.ByteBuffer bb) => new java.nio.CharBuffer(encoding.GetString(bb.data));
     }
 }
 

@@ -421,11 +421,20 @@ namespace org.apache.http.entity.mime.content
     public class StringBody : java.lang.Object, ContentBody
     {
         internal readonly byte[] content;
+        internal readonly string charset;
 
         // httpmime 4.x: text/plain in US-ASCII (other characters become '?').
         public StringBody(string text)
         {
             content = Encoding.ASCII.GetBytes(text);
+            charset = "US-ASCII";
+        }
+
+        // text/plain in the given charset.
+        public StringBody(string text, java.nio.charset.Charset charset)
+        {
+            content = charset.encoding.GetBytes(text);
+            this.charset = charset.name();
         }
     }
 }
@@ -479,7 +488,7 @@ namespace org.apache.http.entity.mime
                 else
                 {
                     head.Append("Content-Disposition: form-data; name=\"").Append(p.Key).Append("\"\r\n")
-                        .Append("Content-Type: text/plain; charset=US-ASCII\r\nContent-Transfer-Encoding: 8bit\r\n\r\n");
+                        .Append("Content-Type: text/plain; charset=").Append(((StringBody)p.Value).charset).Append("\r\nContent-Transfer-Encoding: 8bit\r\n\r\n");
                     segments.Add(Encoding.ASCII.GetBytes(head.ToString()));
                     segments.Add(((StringBody)p.Value).content);
                 }
