@@ -76,7 +76,6 @@ namespace java.nio.charset
             catch (global::System.ArgumentException) { throw new IllegalArgumentException(charsetName); }
         }
 
-        public string name() => encoding.WebName.ToUpperInvariant();
         public java.nio.CharBuffer decode(java.nio.ByteBuffer bb) => new java.nio.CharBuffer(encoding.GetString(bb.data));
     }
 }

@@ -434,7 +434,7 @@ namespace org.apache.http.entity.mime.content
         public StringBody(string text, java.nio.charset.Charset charset)
         {
             content = charset.encoding.GetBytes(text);
-            this.charset = charset.name();
+            this.charset = charset.encoding.WebName.ToUpperInvariant();
         }
     }
 }
