@@ -126,10 +126,10 @@ public partial class CQConnectorInterface
 				CQConnectorUtil.WriteStringToLog("  {UploadAllNodes} Upload file", localFilePath);
 				int pushSuccess = CQConnectorInterface.uploadSingleNode(session, parentNode, localFilePath, fileName, dependents, userId, isMainNode, baseFilePath) ? 1 : 0;
 				CQConnectorUtil.WriteStringToLog("  {UploadAllNodes} Upload file", localFilePath, true);
-				// Only a successful upload of the main file passes its repository path on to r.
+				// Only a successful upload of the main file records its repository path as m_uploadMainNodePath.
 				if (pushSuccess != 0 && isMainNode)
 				{
-					CQConnectorInterface.r(currentNode.getPath());
+					m_uploadMainNodePath = currentNode.getPath();
 				}
 			}
 			catch (System.Exception ex3)
@@ -143,7 +143,7 @@ public partial class CQConnectorInterface
 
 		static FileUploadWrapperTask()
 		{
-			CQTask.bx();
+			CQTask.EnsureInitialized();
 		}
 	}
 
@@ -212,16 +212,16 @@ public partial class CQConnectorInterface
 
 
 			// The task status is set only on success; a failure leaves it untouched.
-			int success = (CQConnectorInterface.q(this.connector, cmsSession, rootNode, nodePath, userId, revertAllFile, revertUnchangedFile, tokens, ignoreLockTokens) ? 1 : 0);
+			int success = (this.connector.cancelCheckoutFiles(cmsSession, rootNode, nodePath, userId, revertAllFile, revertUnchangedFile, tokens, ignoreLockTokens) ? 1 : 0);
 			if (success == 1)
 			{
-				CQConnectorInterface.p().SetTaskStatus(true);
+				m_executor.SetTaskStatus(true);
 			}
 		}
 
 		static CancelCheckoutInit()
 		{
-			CQTask.bx();
+			CQTask.EnsureInitialized();
 		}
 	}
 
@@ -297,13 +297,13 @@ public partial class CQConnectorInterface
 				else
 				{
 					CQConnectorUtil.WriteStringToLog("{NodeCheckout} Download file(s)", nodePath);
-					string returnnode = CQConnectorInterface.n(connector, cmsSession, rootNode, nodePath, this.curDirIsViewOnly, userId, this.checkoutWithDependents, this.ignoreLockTokens, true);
+					string returnnode = connector.checkoutFiles(cmsSession, rootNode, nodePath, this.curDirIsViewOnly, userId, this.checkoutWithDependents, this.ignoreLockTokens, true);
 					CQConnectorUtil.WriteStringToLog(new java.lang.StringBuilder().append("{RunInternal} checkoutFiles returnnode").append(returnnode).toString());
 					// Only a non-empty returned node marks the task as successful.
 					if (!(returnnode == null || java.lang.String.instancehelper_isEmpty(returnnode)))
 					{
 						CQConnectorUtil.WriteStringToLog(new java.lang.StringBuilder().append("{RunInternal} returnnode1=null and return node is emoty =false SetTaskStatus=true").append(returnnode).toString());
-						CQConnectorInterface.p().SetTaskStatus(true);
+						m_executor.SetTaskStatus(true);
 					}
 					CQConnectorUtil.WriteStringToLog("{NodeCheckout} Download file(s)", nodePath, true);
 				}
@@ -317,7 +317,7 @@ public partial class CQConnectorInterface
 
 		static CheckoutInitTask()
 		{
-			CQTask.bx();
+			CQTask.EnsureInitialized();
 		}
 	}
 
@@ -393,7 +393,7 @@ public partial class CQConnectorInterface
 						return;
 					}
 					// A failed checkout stops here, so dependents are left untouched.
-					if (!CQConnectorInterface.aa(connector, cmsSession, node, curNodePath, isNodeDamAsset, node.getUserID(), filePath, ignoreLockTokens))
+					if (!connector.checkoutSingleNode(cmsSession, node, curNodePath, isNodeDamAsset, node.getUserID(), filePath, ignoreLockTokens))
 					{
 						return;
 					}
@@ -429,7 +429,7 @@ public partial class CQConnectorInterface
 						else
 						{
 							CQNode dependentCQNode = new CQNode(cmsSession, null, dependentPath, userId);
-							CQConnectorInterface.n(connector, cmsSession, dependentCQNode, dependentPath, curDirIsViewOnly, userId, checkoutWithDependents, ignoreLockTokens, true);
+							connector.checkoutFiles(cmsSession, dependentCQNode, dependentPath, curDirIsViewOnly, userId, checkoutWithDependents, ignoreLockTokens, true);
 						}
 					}
 				}
@@ -446,7 +446,7 @@ public partial class CQConnectorInterface
 
 		static CQCheckoutTask()
 		{
-			CQTask.bx();
+			CQTask.EnsureInitialized();
 		}
 	}
 
@@ -489,7 +489,7 @@ public partial class CQConnectorInterface
 			if (MyHttpClient.GetNodeContent(cmsSession, nodePath, filePath))
 			{
 				java.io.File downloadFile2 = new java.io.File(filePath);
-				CQConnectorInterface.p().SetTaskStatus(true);
+				m_executor.SetTaskStatus(true);
 				// Read-only is applied only after a successful download, so a failed download
 				// never changes an existing file.
 				if (readOnly)
@@ -508,7 +508,7 @@ public partial class CQConnectorInterface
 
 		static CQDownloadTask()
 		{
-			CQTask.bx();
+			CQTask.EnsureInitialized();
 		}
 	}
 }

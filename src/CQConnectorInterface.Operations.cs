@@ -1,9 +1,8 @@
 using System;
 
 /// <summary>
-/// Members that the other parts call but that no part held: the one-argument forms of the state
-/// and error helpers, the operations that the public methods and the tasks hand their work to, and
-/// the accessors that the nested tasks reach them through.
+/// The one-argument forms of the state and error helpers, and the operations that the public
+/// methods and the tasks hand their work to.
 /// </summary>
 public partial class CQConnectorInterface : java.lang.Object
 {
@@ -321,65 +320,5 @@ public partial class CQConnectorInterface : java.lang.Object
         {
             addVersionLabelWebdav(cmsSession, nodePath, versionLabel);
         }
-    }
-
-    internal static string n(CQConnectorInterface connector, string cmsSession, CQNode node, string nodePath, bool curDirIsViewOnly, string userId, bool checkoutWithDependents, bool ignoreLockTokens, bool downloadContent)
-    {
-        return connector.checkoutFiles(cmsSession, node, nodePath, curDirIsViewOnly, userId, checkoutWithDependents, ignoreLockTokens, downloadContent);
-    }
-
-    internal static CQExecutorService p()
-    {
-        return m_executor;
-    }
-
-    internal static bool q(CQConnectorInterface connector, string cmsSession, CQNode node, string nodePath, string userId, bool revertAllFile, bool revertUnchangedFile, java.util.List tokens, bool ignoreLockTokens)
-    {
-        return connector.cancelCheckoutFiles(cmsSession, node, nodePath, userId, revertAllFile, revertUnchangedFile, tokens, ignoreLockTokens);
-    }
-
-    internal static void r(string mainNodePath)
-    {
-        m_uploadMainNodePath = mainNodePath;
-    }
-
-    internal static void s(string session, CQNode parentNode, string nodePath, string nodeName, string localFilePath, string[] dependency, bool isMainNode, string baseFilePath)
-    {
-        uploadNode(session, parentNode, nodePath, nodeName, localFilePath, dependency, isMainNode, baseFilePath);
-    }
-
-    internal static void u(CQConnectorInterface owner, string session, CQNode node, bool deleteDependents, java.util.concurrent.atomic.AtomicBoolean success)
-    {
-        owner.removeFilesFromCQ(session, node, deleteDependents, success);
-    }
-
-    internal static string v(string parentFolder, string dependent)
-    {
-        return relativizeNodePath(parentFolder, dependent);
-    }
-
-    internal static bool w(CQConnectorInterface owner, string childPath)
-    {
-        return owner.fileAlreadyProcessed(childPath);
-    }
-
-    internal static string x()
-    {
-        return m_missingFileMessage;
-    }
-
-    internal static java.util.Map y()
-    {
-        return m_nodePathMapCheckCylicDependancyDep;
-    }
-
-    internal static void z(CQConnectorInterface owner, CQNode node, string session, org.w3c.dom.Document doc, bool recursive, ConcurrentHashSet elements)
-    {
-        owner.getDependencyData(node, session, doc, recursive, elements);
-    }
-
-    internal static bool aa(CQConnectorInterface connector, string cmsSession, CQNode node, string nodePath, bool isNodeDamAsset, string userId, string filePath, bool ignoreLockTokens)
-    {
-        return connector.checkoutSingleNode(cmsSession, node, nodePath, isNodeDamAsset, userId, filePath, ignoreLockTokens);
     }
 }

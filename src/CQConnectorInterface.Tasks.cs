@@ -145,9 +145,9 @@ public partial class CQConnectorInterface : java.lang.Object
             // The dependent node is created under the parent's user ID, so it is read as the same
             // user.
             CQNode node = new CQNode(this.session, null, this.dependent, this.parentNode.getUserID());
-            // u receives the same success flag, so every dependent deleted through it reports into
-            // one shared result.
-            CQConnectorInterface.u(this.owner, this.session, node, this.deleteDependents, this.success);
+            // removeFilesFromCQ receives the same success flag, so every dependent deleted through
+            // it reports into one shared result.
+            this.owner.removeFilesFromCQ(this.session, node, this.deleteDependents, this.success);
         }
     }
 
@@ -221,7 +221,7 @@ public partial class CQConnectorInterface : java.lang.Object
                 global::CQConnectorUtil.WriteStringToLog("  {RunInternal} CQUploadTask");
                 // The server path is built as parent path + "/" + nodeName. A parent path ending
                 // in '/' would give a double slash.
-                CQConnectorInterface.s(this.session, this.parentNode, string.Concat(new string[]
+                uploadNode(this.session, this.parentNode, string.Concat(new string[]
                 {
                     this.parentNode.getPath(),
                     "/",
@@ -279,14 +279,14 @@ public partial class CQConnectorInterface : java.lang.Object
                 // including the last '/' of parentPath. For parentPath "/content/a/b.xml" the base
                 // is "/content/a/"; a path with no '/' gives an empty base because LastIndexOf
                 // returns -1 and the substring length becomes 0.
-                childPath = CQConnectorInterface.v(
+                childPath = relativizeNodePath(
                         this.parentPath.Substring(0,
                                 this.parentPath.LastIndexOf("/") + 1), this.dependent);
                 global::CQConnectorUtil.WriteStringToLog("  {getDependencyData} Get Child Path", childPath);
 
-                // Work is done only when w returns false for the resolved path; otherwise no
-                // element is added and no recursion happens.
-                if (!CQConnectorInterface.w(this.owner, childPath)){
+                // Work is done only when fileAlreadyProcessed returns false for the resolved path;
+                // otherwise no element is added and no recursion happens.
+                if (!this.owner.fileAlreadyProcessed(childPath)){
                     childNode = new CQNode(this.session, null, childPath,
                         this.parentNode.getUserID());
                     element = this.document.createElement("node");
@@ -308,7 +308,7 @@ public partial class CQConnectorInterface : java.lang.Object
                     }
                     else
                     {
-                        element.setAttribute("serverpath", CQConnectorInterface.x());
+                        element.setAttribute("serverpath", m_missingFileMessage);
                     }
 
                     if (childNode.isVersionable())
@@ -363,27 +363,28 @@ public partial class CQConnectorInterface : java.lang.Object
                     // even if the recursive walk throws.
                     this.elements.add((object)element);
                     global::CQConnectorUtil.WriteStringToLog("  {getDependencyData} Add Elems", childPath, true);
-                    // A path already in the y() map has its count raised by one and is not walked
-                    // again, which keeps shared dependents from being expanded more than once. The
-                    // get, add and put are separate calls, but w() above lets one task per path
-                    // through, so no two tasks count the same path.
-                    if (CQConnectorInterface.y().containsKey((object)childPath))
+                    // A path already in m_nodePathMapCheckCylicDependancyDep has its count raised by
+                    // one and is not walked again, which keeps shared dependents from being expanded
+                    // more than once. The get, add and put are separate calls, but
+                    // fileAlreadyProcessed above lets one task per path through, so no two tasks
+                    // count the same path.
+                    if (m_nodePathMapCheckCylicDependancyDep.containsKey((object)childPath))
                     {
                         global::CQConnectorUtil
                                 .WriteStringToLog(new java.lang.StringBuilder()
                                         .append("{downloadNodeAndDependents}keyy is already present in the map").append(childPath)
                                         .toString());
-                        CQConnectorInterface.y().put((object)childPath, (object)java.lang.Integer.valueOf(
-                                ((java.lang.Integer)CQConnectorInterface.y().@get((object)childPath)).intValue() + 1));
+                        m_nodePathMapCheckCylicDependancyDep.put((object)childPath, (object)java.lang.Integer.valueOf(
+                                ((java.lang.Integer)m_nodePathMapCheckCylicDependancyDep.@get((object)childPath)).intValue() + 1));
                         global::CQConnectorUtil
                                 .WriteStringToLog(new java.lang.StringBuilder()
                                         .append("{downloadNodeAndDependents}")
-                                        .append((object)CQConnectorInterface.y().@get((object)childPath))
+                                        .append((object)m_nodePathMapCheckCylicDependancyDep.@get((object)childPath))
                                         .toString());
                     }
                     else if (this.recursive)
                     {
-                        CQConnectorInterface.z(this.owner, childNode,
+                        this.owner.getDependencyData(childNode,
                                 this.session, this.document,
                                 this.recursive, this.elements);
                     }

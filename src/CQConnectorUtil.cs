@@ -21,7 +21,7 @@ public class CQConnectorUtil : Object
     /// <summary>
     /// Empty body; calling it only forces the static constructor to run.
     /// </summary>
-    public static void bs() { }
+    public static void EnsureInitialized() { }
 
 	public static bool GetDebugLogOnOrOff()
 	{

@@ -64,7 +64,7 @@ public abstract class CQTask : java.lang.Object, java.lang.Runnable
     /// class's static initialiser); the counter is set up by its field initialiser, so there is
     /// nothing else to do.
     /// </summary>
-    public static void bx()
+    public static void EnsureInitialized()
     {
     }
 }
