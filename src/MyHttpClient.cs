@@ -131,8 +131,7 @@ public partial class MyHttpClient : Object
 
             // A null response, such as a failed request, makes the parse throw. It is logged, and
             // the method falls through to return null.
-            var obj = parser.parse(response);
-            var jsonObject = (JSONObject)obj;
+            var jsonObject = (JSONObject)parser.parse(response);
 
                 // Returns the home of the first entry that has principal, type and home. Entries
                 // are not matched against the username, so with several filter hits the server's
@@ -277,7 +276,7 @@ public partial class MyHttpClient : Object
                     CQConnectorUtil.WriteStringToLog("HTTP getFileLockStatusAndOwner response is GOOD for path= ", path);
 
 
-                    HttpEntity entity2 = response.getEntity();
+                    HttpEntity responseEntity = response.getEntity();
 
                     string jsonResponseString = EntityUtils.toString(response.getEntity(), "UTF-8");
                     CQConnectorUtil.WriteStringToLog("response", jsonResponseString);
@@ -298,11 +297,11 @@ public partial class MyHttpClient : Object
                         jsonResponseString = String.instancehelper_substring(jsonResponseString, index1, index2 + 1);
                         JSONParser parser = new JSONParser();
                         JSONObject jsonObject = (JSONObject)parser.parse(jsonResponseString);
-                        string status1 = CQConnectorUtil.EMPTYSTRING;
+                        string lockStatus = CQConnectorUtil.EMPTYSTRING;
                         string currentUser = CQConnectorUtil.NULLSTRING;
                         string isOwner = "no";
                         string strowner = CQConnectorUtil.NULLSTRING;
-                        status1 = (string)jsonObject.get("status");
+                        lockStatus = (string)jsonObject.get("status");
                         currentUser = (string)jsonObject.get("currentuser");
                         isOwner = (string)jsonObject.get("isOwner");
                         strowner = (string)jsonObject.get("owner");
@@ -312,26 +311,26 @@ public partial class MyHttpClient : Object
                         // the status.
                         if (!String.instancehelper_equals(strowner, CQConnectorUtil.EMPTYSTRING))
                         {
-                            retVal = strowner + CQConnectorUtil.OWNERSTATUSSEPARATOR + status1;
+                            retVal = strowner + CQConnectorUtil.OWNERSTATUSSEPARATOR + lockStatus;
                         }
-                        else if (String.instancehelper_equals(status1, CQConnectorUtil.FILEUNLOCKEDSTRING) && String.instancehelper_equals(strowner, CQConnectorUtil.EMPTYSTRING))
+                        else if (String.instancehelper_equals(lockStatus, CQConnectorUtil.FILEUNLOCKEDSTRING) && String.instancehelper_equals(strowner, CQConnectorUtil.EMPTYSTRING))
                         {
-                            retVal = currentUser + CQConnectorUtil.OWNERSTATUSSEPARATOR + status1;
+                            retVal = currentUser + CQConnectorUtil.OWNERSTATUSSEPARATOR + lockStatus;
                         }
 
                         CQConnectorUtil.WriteStringToLog("fileInfo current user is  ", currentUser);
                         CQConnectorUtil.WriteStringToLog("HTTP getFileLockStatusAndOwner response is = " + jsonResponseString, uri);
                         // Must consume the entity here to get internal connection to be free
-                        if (entity2 != null)
+                        if (responseEntity != null)
                         {
-                            EntityUtils.consume(entity2);
+                            EntityUtils.consume(responseEntity);
                         }
                     }
                     else
                     {
-                        if (entity2 != null)
+                        if (responseEntity != null)
                         {
-                            EntityUtils.consume(entity2);
+                            EntityUtils.consume(responseEntity);
                         }
                         CQConnectorUtil.WriteStringToLog("response", jsonResponseString);
                         CQConnectorUtil.WriteStringToLog("response has status error");
@@ -391,8 +390,7 @@ public partial class MyHttpClient : Object
             string response = GetMetaDataInfoAsString(cmsSession, nodePath + ".version.json");
 
             JSONParser parser = new JSONParser();
-            var obj = parser.parse(response);
-            var jsonObject = (JSONObject)obj;
+            var jsonObject = (JSONObject)parser.parse(response);
             var versionInfo = jsonObject.get("versions");
             if (versionInfo is JSONArray)
             {
