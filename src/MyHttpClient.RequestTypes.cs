@@ -50,12 +50,12 @@ using java.net;
                 // A null RequestConfig leaves the client's own defaults in place.
                 if (requestConfig != null)
                 {
-                    ((HttpRequestBase)httpGet).setConfig(requestConfig);
+                    httpGet.setConfig(requestConfig);
                 }
 
                 // The context from getContext is built fresh for each call, so preemptive Basic
                 // credentials are sent with this request.
-                response = closeableHttpClient.execute(targetHost, (HttpRequest)httpGet, (org.apache.http.protocol.HttpContext)((MyHttpClient.HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.@get(cmsSession)).getContext());
+                response = closeableHttpClient.execute(targetHost, httpGet, ((MyHttpClient.HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.@get(cmsSession)).getContext());
 
                 // Logging has its own catch so a failure while writing the log does not discard a
                 // response that was already received.
@@ -76,26 +76,25 @@ using java.net;
 
             try
             {
-                int num = response.getStatusLine().getStatusCode();
+                int statusCode = response.getStatusLine().getStatusCode();
                 // Redirect statuses (3xx) are treated as success along with 2xx.
-                if ((num >= 200) && (num < 400))
+                if ((statusCode >= 200) && (statusCode < 400))
                 {
-                    CQConnectorUtil.WriteStringToLog("HTTP GetCustomPackageInstalledVersion response is GOOD = " + num, uri);
+                    CQConnectorUtil.WriteStringToLog("HTTP GetCustomPackageInstalledVersion response is GOOD = " + statusCode, uri);
                     HttpEntity entity = response.getEntity();
                     // A success status with no entity falls through to the null return at the end.
                     if (entity != null)
                     {
                         // The body is decoded as UTF-8 and then consumed, releasing the connection
                         // back to the shared client for this session.
-                        String @string = EntityUtils.toString(entity, "UTF-8");
+                        String responseBody = EntityUtils.toString(entity, "UTF-8");
                         EntityUtils.consume(entity);
-                        String versionFromCQPackageList = CQXmlParser.GetVersionFromCQPackageList(@string);
-                        return versionFromCQPackageList;
+                        return CQXmlParser.GetVersionFromCQPackageList(responseBody);
                     }
                 }
                 else
                 {
-                    CQConnectorUtil.WriteStringToLog("HTTP GetCustomPackageInstalledVersion response is BAD = " + num, uri);
+                    CQConnectorUtil.WriteStringToLog("HTTP GetCustomPackageInstalledVersion response is BAD = " + statusCode, uri);
                     // The entity of a failed response is still consumed so the pooled connection
                     // is not left holding unread content.
                     EntityUtils.consume(response.getEntity());
@@ -176,14 +175,13 @@ using java.net;
             public virtual HttpClientContext getContext()
             {
                 BasicCredentialsProvider basicCredentialsProvider = new BasicCredentialsProvider();
-                BasicCredentialsProvider val = basicCredentialsProvider;
-                ((CredentialsProvider)val).setCredentials(new AuthScope(targetHost.getHostName(), targetHost.getPort()), (Credentials)credentials);
+                basicCredentialsProvider.setCredentials(new AuthScope(targetHost.getHostName(), targetHost.getPort()), credentials);
                 BasicAuthCache basicAuthCache = new BasicAuthCache();
                 BasicScheme basicScheme = new BasicScheme();
-                ((AuthCache)basicAuthCache).put(targetHost, (AuthScheme)basicScheme);
+                basicAuthCache.put(targetHost, basicScheme);
                 HttpClientContext httpClientContext = HttpClientContext.create();
-                httpClientContext.setCredentialsProvider((CredentialsProvider)basicCredentialsProvider);
-                httpClientContext.setAuthCache((AuthCache)basicAuthCache);
+                httpClientContext.setCredentialsProvider(basicCredentialsProvider);
+                httpClientContext.setAuthCache(basicAuthCache);
                 return httpClientContext;
             }
 
@@ -202,13 +200,13 @@ using java.net;
             public LabelMethod(URI uri)
             {
                 base.setURI(uri);
-                ((AbstractHttpMessage)this).addHeader("Accept-Encoding", "gzip,deflate,sdch");
-                ((AbstractHttpMessage)this).addHeader("Accept-Language", "en");
-                ((AbstractHttpMessage)this).addHeader("Content-Type", "application/xml");
-                ((AbstractHttpMessage)this).addHeader("Accept", "*/*");
-                ((AbstractHttpMessage)this).addHeader("Connection", "keep-alive");
-                ((AbstractHttpMessage)this).addHeader("Depth", "0");
-                ((AbstractHttpMessage)this).addHeader("Timeout", "Infinite");
+                addHeader("Accept-Encoding", "gzip,deflate,sdch");
+                addHeader("Accept-Language", "en");
+                addHeader("Content-Type", "application/xml");
+                addHeader("Accept", "*/*");
+                addHeader("Connection", "keep-alive");
+                addHeader("Depth", "0");
+                addHeader("Timeout", "Infinite");
             }
 
             public override String getMethod()
@@ -226,13 +224,13 @@ using java.net;
             public LockMethod(URI uri)
             {
                 base.setURI(uri);
-                ((AbstractHttpMessage)this).addHeader("Accept-Encoding", "gzip,deflate,sdch");
-                ((AbstractHttpMessage)this).addHeader("Accept-Language", "en");
-                ((AbstractHttpMessage)this).addHeader("Content-Type", "application/xml");
-                ((AbstractHttpMessage)this).addHeader("Accept", "*/*");
-                ((AbstractHttpMessage)this).addHeader("Connection", "keep-alive");
-                ((AbstractHttpMessage)this).addHeader("Depth", "0");
-                ((AbstractHttpMessage)this).addHeader("Timeout", "Infinite");
+                addHeader("Accept-Encoding", "gzip,deflate,sdch");
+                addHeader("Accept-Language", "en");
+                addHeader("Content-Type", "application/xml");
+                addHeader("Accept", "*/*");
+                addHeader("Connection", "keep-alive");
+                addHeader("Depth", "0");
+                addHeader("Timeout", "Infinite");
             }
 
             public override String getMethod()
