@@ -147,8 +147,7 @@ public partial class MyHttpClient : java.lang.Object
             string versionJson = GetMetaDataInfoAsString(cmsSession, nodePath + ".version.json");
             CQConnectorUtil.WriteStringToLog("VersionJson:" + versionJson);
             JSONParser parser = new JSONParser();
-            object nregObject = parser.parse(versionJson);
-            JSONObject jsonObject = (JSONObject)nregObject;
+            JSONObject jsonObject = (JSONObject)parser.parse(versionJson);
 
             object versions = jsonObject.get("versions");
             if (versions is JSONArray)
@@ -188,8 +187,7 @@ public partial class MyHttpClient : java.lang.Object
             string versionJson = GetMetaDataInfoAsString(cmsSession, nodePath + ".version.json");
             CQConnectorUtil.WriteStringToLog("VersionJson:" + versionJson);
             JSONParser parser = new JSONParser();
-            object nregObject = parser.parse(versionJson);
-            JSONObject jsonObject = (JSONObject)nregObject;
+            JSONObject jsonObject = (JSONObject)parser.parse(versionJson);
 
             object versions = jsonObject.get("versions");
             // Created after a successful parse, so a parse failure returns null. A parsed reply
@@ -276,8 +274,7 @@ public partial class MyHttpClient : java.lang.Object
                     EntityUtils.consume(entity);
 
                     JSONParser parser = new JSONParser();
-                    object nregObject = parser.parse(result);
-                    JSONObject jsonObject = (JSONObject)nregObject;
+                    JSONObject jsonObject = (JSONObject)parser.parse(result);
                     object pathJson = jsonObject.get("paths");
                     if (pathJson is JSONArray)
                     {
