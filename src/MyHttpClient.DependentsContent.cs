@@ -30,52 +30,51 @@ public partial class MyHttpClient : java.lang.Object
 		ArrayList list = new ArrayList();
 		try
 		{
-			string text = URIUtil.encodeQuery(string.Concat(targetHost.toURI(), "/bin/publishlistener"));
-			ArrayList arrayList = new ArrayList();
-			arrayList.add(new BasicNameValuePair("operation", "visit"));
-			arrayList.add(new BasicNameValuePair("traverse", "bfs"));
-			arrayList.add(new BasicNameValuePair("root", path));
-			arrayList.add(new BasicNameValuePair("visitor", "path"));
-			text = text + "?" + URLEncodedUtils.format(arrayList, "utf-8");
-			HttpGet httpGet = new HttpGet(text);
+			string url = URIUtil.encodeQuery(string.Concat(targetHost.toURI(), "/bin/publishlistener"));
+			ArrayList nvps = new ArrayList();
+			nvps.add(new BasicNameValuePair("operation", "visit"));
+			nvps.add(new BasicNameValuePair("traverse", "bfs"));
+			nvps.add(new BasicNameValuePair("root", path));
+			nvps.add(new BasicNameValuePair("visitor", "path"));
+			url = url + "?" + URLEncodedUtils.format(nvps, "utf-8");
+			HttpGet httpGet = new HttpGet(url);
 			RequestConfig requestConfig = ((HttpRequestInfo)m_SessionHttpClientMap.get(cmsSession)).getRequestConfig();
 			if (requestConfig != null)
 			{
 				httpGet.setConfig(requestConfig);
 			}
-			HttpResponse value = client.execute(targetHost, httpGet, ((HttpRequestInfo)m_SessionHttpClientMap.get(cmsSession)).getContext());
+			HttpResponse response = client.execute(targetHost, httpGet, ((HttpRequestInfo)m_SessionHttpClientMap.get(cmsSession)).getContext());
 			try
 			{
-				CQConnectorUtil.WriteStringToLog(string.Concat("is version api package installed :: response ", value.getStatusLine().getReasonPhrase()));
+				CQConnectorUtil.WriteStringToLog(string.Concat("is version api package installed :: response ", response.getStatusLine().getReasonPhrase()));
 			}
 			catch (Exception ex)
 			{
 				CQConnectorUtil.WriteStackToLog(ex);
 			}
-			int num = value.getStatusLine().getStatusCode();
+			int statusCode = response.getStatusLine().getStatusCode();
 			// Statuses 200 to 399 count as success across this class, so redirects that the client
 			// did not follow are treated as good responses.
-			if (num >= 200 && num < 400)
+			if (statusCode >= 200 && statusCode < 400)
 			{
-				CQConnectorUtil.WriteStringToLog("HTTP GetAllDependantsByBFS response is GOOD = " + num, text);
-				HttpEntity entity = value.getEntity();
+				CQConnectorUtil.WriteStringToLog("HTTP GetAllDependantsByBFS response is GOOD = " + statusCode, url);
+				HttpEntity entity = response.getEntity();
 				if (entity != null)
 				{
-					string text2 = EntityUtils.toString(entity, "UTF-8");
-					CQConnectorUtil.WriteStringToLog("HTTP GetAllDependantsByBFS response =" + text2);
-					CQConnectorUtil.WriteStringToLog("HTTP GetAllDependantsByBFS Response = " + text2);
+					string responseBody = EntityUtils.toString(entity, "UTF-8");
+					CQConnectorUtil.WriteStringToLog("HTTP GetAllDependantsByBFS response =" + responseBody);
+					CQConnectorUtil.WriteStringToLog("HTTP GetAllDependantsByBFS Response = " + responseBody);
 					// The body is fully read before consume, which then only releases the
 					// connection back to the pool.
 					EntityUtils.consume(entity);
-					JSONParser jSONParser = new JSONParser();
-					object obj = jSONParser.parse(text2);
-					JSONObject jSONObject = (JSONObject)obj;
-					object obj2 = jSONObject.get("paths");
+					JSONParser parser = new JSONParser();
+					JSONObject jsonObject = (JSONObject)parser.parse(responseBody);
+					object pathJson = jsonObject.get("paths");
 					// Non-array values and non-string elements are skipped silently, so a reply
 					// lacking "paths" still yields the "missing" list.
-					if (obj2 is JSONArray)
+					if (pathJson is JSONArray)
 					{
-						JSONArray pathArray = (JSONArray)obj2;
+						JSONArray pathArray = (JSONArray)pathJson;
 						for (int i = 0; i < pathArray.size(); i++)
 						{
 							if (pathArray.get(i) is string)
@@ -84,15 +83,15 @@ public partial class MyHttpClient : java.lang.Object
 							}
 						}
 					}
-					obj2 = jSONObject.get("missing");
-					if (obj2 is JSONArray)
+					pathJson = jsonObject.get("missing");
+					if (pathJson is JSONArray)
 					{
-						JSONArray jSONArray = (JSONArray)obj2;
-						for (int j = 0; j < jSONArray.size(); j++)
+						JSONArray missingArray = (JSONArray)pathJson;
+						for (int j = 0; j < missingArray.size(); j++)
 						{
-							if (jSONArray.get(j) is string)
+							if (missingArray.get(j) is string)
 							{
-								list.add(jSONArray.get(j).ToString());
+								list.add(missingArray.get(j).ToString());
 							}
 						}
 					}
@@ -101,8 +100,8 @@ public partial class MyHttpClient : java.lang.Object
 			}
 			else
 			{
-				CQConnectorUtil.WriteStringToLog("HTTP CommentStatusChange response is BAD = " + num, text);
-				EntityUtils.consume(value.getEntity());
+				CQConnectorUtil.WriteStringToLog("HTTP CommentStatusChange response is BAD = " + statusCode, url);
+				EntityUtils.consume(response.getEntity());
 			}
 		}
 		catch (Exception ex)
@@ -124,45 +123,45 @@ public partial class MyHttpClient : java.lang.Object
 			CQConnectorUtil.WriteStringToLog("Trying to get metadata", nodeuri);
 			CloseableHttpClient client = ((HttpRequestInfo)m_SessionHttpClientMap.get(cmsSession)).getClient();
 			HttpHost targetHost = ((HttpRequestInfo)m_SessionHttpClientMap.get(cmsSession)).getTargetHost();
-			string text = URIUtil.encodeQuery(string.Concat(targetHost.toURI(), nodeuri));
+			string uri = URIUtil.encodeQuery(string.Concat(targetHost.toURI(), nodeuri));
 			// encodeQuery leaves '+' as is, and a server may read a literal '+' in a query as a
 			// space; rewriting it to %2b keeps the plus sign in the node path.
-			HttpGet httpGet = new HttpGet(text.Replace("+", "%2b"));
-			CQConnectorUtil.WriteStringToLog("HttpGet GetMetaDataInfo :: uri " + text);
+			HttpGet httpGet = new HttpGet(uri.Replace("+", "%2b"));
+			CQConnectorUtil.WriteStringToLog("HttpGet GetMetaDataInfo :: uri " + uri);
 			RequestConfig requestConfig = ((HttpRequestInfo)m_SessionHttpClientMap.get(cmsSession)).getRequestConfig();
 			if (requestConfig != null)
 			{
 				httpGet.setConfig(requestConfig);
 			}
-			HttpResponse value = client.execute(targetHost, httpGet, ((HttpRequestInfo)m_SessionHttpClientMap.get(cmsSession)).getContext());
+			HttpResponse response = client.execute(targetHost, httpGet, ((HttpRequestInfo)m_SessionHttpClientMap.get(cmsSession)).getContext());
 			try
 			{
-				CQConnectorUtil.WriteStringToLog("GetMetadataInfo:: response " + value.getStatusLine().getReasonPhrase());
+				CQConnectorUtil.WriteStringToLog("GetMetadataInfo:: response " + response.getStatusLine().getReasonPhrase());
 			}
 			catch (Exception ex)
 			{
 				CQConnectorUtil.WriteStackToLog(ex, nodeuri);
 			}
-			int statusCode = value.getStatusLine().getStatusCode();
+			int statusCode = response.getStatusLine().getStatusCode();
 			CQConnectorUtil.WriteStringToLog("Response status is: " + statusCode, nodeuri);
 			if (statusCode >= 200 && statusCode < 400)
 			{
-				HttpEntity entity = value.getEntity();
+				HttpEntity entity = response.getEntity();
 				if (entity != null)
 				{
 					// The file lands in the TEMP environment directory under the caller's name, so
 					// a second call with the same fileName overwrites the earlier download; the
 					// caller owns the returned path.
-					string text2 = java.lang.System.getenv("TEMP") + "\\" + fileName;
-					WriteToFile(entity.getContent(), text2);
+					string filePath = java.lang.System.getenv("TEMP") + "\\" + fileName;
+					WriteToFile(entity.getContent(), filePath);
 					EntityUtils.consume(entity);
 					CQConnectorUtil.WriteStringToLog("Response is OK", nodeuri);
-					return text2;
+					return filePath;
 				}
 			}
 			// Runs for error statuses and for a good status without an entity, so the connection
 			// is released on every path that did not return.
-			EntityUtils.consume(value.getEntity());
+			EntityUtils.consume(response.getEntity());
 		}
 		catch (Exception ex)
 		{
@@ -174,8 +173,8 @@ public partial class MyHttpClient : java.lang.Object
 
 	public static bool CreateFolder(string session, string parent, string folder, bool isDAM)
 	{
-		// The trailing true is passed as the fifth argument of the five-parameter overload; the
-		// meaning of that flag is not shown here.
+		// The trailing true is the retry flag of the five-parameter overload, so a failed lookup
+		// is retried once.
 		return CreateFolder(session, parent, folder, isDAM, true);
 	}
 
@@ -221,9 +220,9 @@ public partial class MyHttpClient : java.lang.Object
 		{
 			CloseableHttpClient client = ((HttpRequestInfo)m_SessionHttpClientMap.get(cmsSession)).getClient();
 			HttpHost targetHost = ((HttpRequestInfo)m_SessionHttpClientMap.get(cmsSession)).getTargetHost();
-			string text = URIUtil.encodeQuery(string.Concat(targetHost.toURI(), "/bin/fmdita/versioncontrol"));
-			HttpPost httpPost = new HttpPost(text);
-			CQConnectorUtil.WriteStringToLog("{SetNodeVersionLabelHttp} HttpPost uri " + text);
+			string uri = URIUtil.encodeQuery(string.Concat(targetHost.toURI(), "/bin/fmdita/versioncontrol"));
+			HttpPost httpPost = new HttpPost(uri);
+			CQConnectorUtil.WriteStringToLog("{SetNodeVersionLabelHttp} HttpPost uri " + uri);
 			ArrayList arrayList = new ArrayList();
 			arrayList.add(new BasicNameValuePair("_charset_", "utf-8"));
 			arrayList.add(new BasicNameValuePair("filePath", nodeName));
@@ -237,26 +236,26 @@ public partial class MyHttpClient : java.lang.Object
 			{
 				httpPost.setConfig(requestConfig);
 			}
-			HttpResponse value = client.execute(targetHost, httpPost, ((HttpRequestInfo)m_SessionHttpClientMap.get(cmsSession)).getContext());
+			HttpResponse response = client.execute(targetHost, httpPost, ((HttpRequestInfo)m_SessionHttpClientMap.get(cmsSession)).getContext());
 			try
 			{
-				CQConnectorUtil.WriteStringToLog("setnodeversionlabelhttp :: response " + value.getStatusLine().getReasonPhrase());
+				CQConnectorUtil.WriteStringToLog("setnodeversionlabelhttp :: response " + response.getStatusLine().getReasonPhrase());
 			}
 			catch (Exception ex)
 			{
 				CQConnectorUtil.WriteStackToLog(ex);
 			}
-			int statusCode = value.getStatusLine().getStatusCode();
+			int statusCode = response.getStatusLine().getStatusCode();
 			// Consuming the entity before the status check releases the connection on both
 			// branches; the second consume in the failure branch finds nothing left to read.
-			EntityUtils.consume(value.getEntity());
+			EntityUtils.consume(response.getEntity());
 			if (statusCode >= 200 && statusCode < 400)
 			{
-				CQConnectorUtil.WriteStringToLog("HTTP SET VERSION LABEL response is GOOD = " + statusCode, text);
+				CQConnectorUtil.WriteStringToLog("HTTP SET VERSION LABEL response is GOOD = " + statusCode, uri);
 				return true;
 			}
-			CQConnectorUtil.WriteStringToLog("HTTP SET VERSION LABEL response is BAD = " + statusCode, text);
-			EntityUtils.consume(value.getEntity());
+			CQConnectorUtil.WriteStringToLog("HTTP SET VERSION LABEL response is BAD = " + statusCode, uri);
+			EntityUtils.consume(response.getEntity());
 		}
 		catch (Exception ex)
 		{
@@ -276,13 +275,13 @@ public partial class MyHttpClient : java.lang.Object
 		{
 			CloseableHttpClient client = ((HttpRequestInfo)m_SessionHttpClientMap.get(cmsSession)).getClient();
 			HttpHost targetHost = ((HttpRequestInfo)m_SessionHttpClientMap.get(cmsSession)).getTargetHost();
-			string text = URIUtil.encodeQuery(string.Concat(targetHost.toURI(), nodeName));
-			CQConnectorUtil.WriteStringToLog("{SetNodeVersionLabelWebdav} HttpPost uri " + text);
-			LabelMethod labelMethod = new LabelMethod(java.net.URI.create(text));
+			string uri = URIUtil.encodeQuery(string.Concat(targetHost.toURI(), nodeName));
+			CQConnectorUtil.WriteStringToLog("{SetNodeVersionLabelWebdav} HttpPost uri " + uri);
+			LabelMethod labelMethod = new LabelMethod(java.net.URI.create(uri));
 			// The label is XML-escaped, so a label containing '<' or '&' stays the text of label-name.
-			string text2 = "<?xml version=\"1.0\" encoding=\"utf-8\" ?><D:label xmlns:D='DAV:'><D:set><D:label-name>" + System.Security.SecurityElement.Escape(label) + "</D:label-name></D:set></D:label>";
-			CQConnectorUtil.WriteStringToLog("{SetNodeVersionLabelWebdav} HttpPost requestBody" + text2);
-			StringEntity stringEntity = new StringEntity(text2, "UTF-8");
+			string requestBody = "<?xml version=\"1.0\" encoding=\"utf-8\" ?><D:label xmlns:D='DAV:'><D:set><D:label-name>" + System.Security.SecurityElement.Escape(label) + "</D:label-name></D:set></D:label>";
+			CQConnectorUtil.WriteStringToLog("{SetNodeVersionLabelWebdav} HttpPost requestBody" + requestBody);
+			StringEntity stringEntity = new StringEntity(requestBody, "UTF-8");
 			stringEntity.setContentType("application/xml");
 			labelMethod.setEntity(stringEntity);
 			RequestConfig requestConfig = ((HttpRequestInfo)m_SessionHttpClientMap.get(cmsSession)).getRequestConfig();
@@ -290,24 +289,24 @@ public partial class MyHttpClient : java.lang.Object
 			{
 				labelMethod.setConfig(requestConfig);
 			}
-			HttpResponse value = client.execute(targetHost, labelMethod, ((HttpRequestInfo)m_SessionHttpClientMap.get(cmsSession)).getContext());
+			HttpResponse response = client.execute(targetHost, labelMethod, ((HttpRequestInfo)m_SessionHttpClientMap.get(cmsSession)).getContext());
 			try
 			{
-				CQConnectorUtil.WriteStringToLog("setnodeversionlabelwebdav :: response " + value.getStatusLine().getReasonPhrase());
+				CQConnectorUtil.WriteStringToLog("setnodeversionlabelwebdav :: response " + response.getStatusLine().getReasonPhrase());
 			}
 			catch (Exception ex)
 			{
 				CQConnectorUtil.WriteStackToLog(ex);
 			}
-			int statusCode = value.getStatusLine().getStatusCode();
-			EntityUtils.consume(value.getEntity());
+			int statusCode = response.getStatusLine().getStatusCode();
+			EntityUtils.consume(response.getEntity());
 			if (statusCode >= 200 && statusCode < 400)
 			{
 				CQConnectorUtil.WriteStringToLog("HTTP SET VERSION LABEL response is GOOD, code = " + statusCode, nodeName);
 				// Success depends on the response carrying LOCK_TOKEN_HEADER; if it is absent,
 				// getFirstHeader returns null and the exception is caught below, so the method
 				// returns null even after a 2xx or 3xx status.
-				return value.getFirstHeader(LOCK_TOKEN_HEADER).getValue().Replace("<", "").Replace(">", "");
+				return response.getFirstHeader(LOCK_TOKEN_HEADER).getValue().Replace("<", "").Replace(">", "");
 			}
 			CQConnectorUtil.WriteStringToLog("HTTP SET VERSION LABEL response is BAD, code = " + statusCode, nodeName);
 		}
