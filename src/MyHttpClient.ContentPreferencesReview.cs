@@ -77,8 +77,8 @@ public partial class MyHttpClient
                 // A file that exists but cannot be renamed onto itself is taken as not writable,
                 // typically because another process holds it open. A file that does not exist yet
                 // counts as writable, so a fresh download path is accepted.
-                int bFileWritable = ((file.exists() && !file.renameTo(file)) ? 1 : 0);
-                if (bFileWritable != 0)
+                bool fileNotWritable = file.exists() && !file.renameTo(file);
+                if (fileNotWritable)
                 {
                     // The body is drained even when the file is skipped, so the pooled connection
                     // can be reused for the next request on this session.
@@ -128,8 +128,7 @@ public partial class MyHttpClient
         {
             string sJSMetaDataFolderProperty = GetMetaDataInfoAsString(cmsSession, nodePath);
             JSONParser parser = new JSONParser();
-            object obj = parser.parse(sJSMetaDataFolderProperty);
-            JSONObject jsonObject = (JSONObject)obj;
+            JSONObject jsonObject = (JSONObject)parser.parse(sJSMetaDataFolderProperty);
 
             //If it's groupPreference, then need to find the user id
             if (jsonObject.containsKey(userId))
