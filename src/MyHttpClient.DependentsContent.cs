@@ -223,13 +223,13 @@ public partial class MyHttpClient : java.lang.Object
 			string uri = URIUtil.encodeQuery(string.Concat(targetHost.toURI(), "/bin/fmdita/versioncontrol"));
 			HttpPost httpPost = new HttpPost(uri);
 			CQConnectorUtil.WriteStringToLog("{SetNodeVersionLabelHttp} HttpPost uri " + uri);
-			ArrayList arrayList = new ArrayList();
-			arrayList.add(new BasicNameValuePair("_charset_", "utf-8"));
-			arrayList.add(new BasicNameValuePair("filePath", nodeName));
-			arrayList.add(new BasicNameValuePair("operation", "setVersionLabel"));
-			arrayList.add(new BasicNameValuePair("label", label));
+			ArrayList nvps = new ArrayList();
+			nvps.add(new BasicNameValuePair("_charset_", "utf-8"));
+			nvps.add(new BasicNameValuePair("filePath", nodeName));
+			nvps.add(new BasicNameValuePair("operation", "setVersionLabel"));
+			nvps.add(new BasicNameValuePair("label", label));
 			CQConnectorUtil.WriteStringToLog("{SetNodeVersionLabelHttp} HttpPost basic name value pair _charset_ utf-8  filePath operation setVersionLabel label" + nodeName + label);
-			UrlEncodedFormEntity urlEncodedFormEntity = new UrlEncodedFormEntity(arrayList, "UTF-8");
+			UrlEncodedFormEntity urlEncodedFormEntity = new UrlEncodedFormEntity(nvps, "UTF-8");
 			httpPost.setEntity(urlEncodedFormEntity);
 			RequestConfig requestConfig = ((HttpRequestInfo)m_SessionHttpClientMap.get(cmsSession)).getRequestConfig();
 			if (requestConfig != null)
