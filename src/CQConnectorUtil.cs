@@ -66,17 +66,15 @@ public class CQConnectorUtil : Object
     /// </summary>
     public static void WriteStringToLogImpl(string message, string nodePath, bool end, bool always)
 	{
-		bool debug = !end;
 		// Entries marked always are written even when m_enableLogging is off. The WriteStringToLog
 		// overloads add a separate check on DEBUGLOGGING before they get here.
 		if (CQConnectorUtil.m_enableLogging || always)
 		{
 			try
 			{
-				SimpleDateFormat dateFormat = new SimpleDateFormat("HH:mm:ss");
 				SimpleDateFormat dateFormatFull = new SimpleDateFormat("dd/MM/yyyy HH:mm:ss");
 				java.util.Date date = new java.util.Date();
-				string dateUsed = dateFormatFull.format((Date)date);
+				string dateUsed = dateFormatFull.format(date);
 				java.util.Date localTime = CQConnectorUtil.GetLocalTime();
 				string path = "";
 				string msg = "[AEM]";
@@ -88,7 +86,7 @@ public class CQConnectorUtil : Object
 				// Each entry is preceded by a separator line, so a start or end entry takes two
 				// appends to the file.
 				CQConnectorUtil.writeStringToFile(CQConnectorUtil.filenameToUse, "=======================================================================================================================================================================================================\n");
-				if (debug)
+				if (!end)
 				{
 					CQConnectorUtil.writeStringToFile(CQConnectorUtil.filenameToUse, msg + path + message + " start = (" + dateUsed + ") \n");
 					CQConnectorUtil.dateStack.push(localTime);
@@ -97,10 +95,10 @@ public class CQConnectorUtil : Object
 				{
 					// An end with no matching start pops an empty stack. The resulting exception
 					// is swallowed below, so the end line is skipped and nothing else is written.
-					Date val = (Date)CQConnectorUtil.dateStack.pop();
+					Date startTime = (Date)CQConnectorUtil.dateStack.pop();
 					// Duration is the current time minus the popped start time. For example, a
 					// start at 10:00:00.250 and an end at 10:00:01.000 log "duration = (750 ms))".
-					CQConnectorUtil.writeStringToFile(CQConnectorUtil.filenameToUse, msg + path + message + " end = (" + dateUsed + "), duration = (" + (localTime.getTime() - val.getTime()) + " ms)) \n");
+					CQConnectorUtil.writeStringToFile(CQConnectorUtil.filenameToUse, msg + path + message + " end = (" + dateUsed + "), duration = (" + (localTime.getTime() - startTime.getTime()) + " ms)) \n");
 				}
 			}
 			catch (Exception)
@@ -147,8 +145,7 @@ public class CQConnectorUtil : Object
 	public static File getWorkingApplicationDir(string cmsSession)
 	{
 		string appDataDir = ((string)CQConnectorUtil.m_sessionUserAreaList.get(cmsSession)) + "\\" + ((string)CQConnectorUtil.m_sessionConnNameMap.get(cmsSession));
-		File applicationDir = new File(appDataDir);
-		return applicationDir;
+		return new File(appDataDir);
 	}
 
 	/// <summary>
@@ -158,8 +155,7 @@ public class CQConnectorUtil : Object
 	public static File getViewOnlyApplicationDir(string cmsSession)
 	{
 		string appDataDir = ((string)CQConnectorUtil.m_sessionUserAreaList.get(cmsSession)) + "\\" + ((string)CQConnectorUtil.m_sessionConnNameMap.get(cmsSession)) + "_viewOnly";
-		File applicationDir = new File(appDataDir);
-		return applicationDir;
+		return new File(appDataDir);
 	}
 
 	/// <summary>
@@ -277,7 +273,7 @@ public class CQConnectorUtil : Object
         {
         }
 
-        protected NoCommonPathFoundException(System.Runtime.Serialization.SerializationInfo b, System.Runtime.Serialization.StreamingContext c) : base(b, c)
+        protected NoCommonPathFoundException(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context) : base(info, context)
         {
         }
     }
@@ -497,8 +493,8 @@ public class CQConnectorUtil : Object
 			Iterator iterator = @in.iterator();
 			while (iterator.hasNext())
 			{
-				CQFileNode line = (CQFileNode)iterator.next();
-				stringBuffer.append(line.getFile());
+				CQFileNode node = (CQFileNode)iterator.next();
+				stringBuffer.append(node.getFile());
 				stringBuffer.append("\t");
 			}
 			result = stringBuffer.toString();
@@ -528,8 +524,7 @@ public class CQConnectorUtil : Object
 	public static void SetCurrentDateandDate()
 	{
 		SimpleDateFormat dateFormatFull = new SimpleDateFormat("yyyy-MM-dd");
-		string format = ((DateFormat)dateFormatFull).format(Calendar.getInstance().getTime());
-		CQConnectorUtil.m_CurrentDate = format;
+		CQConnectorUtil.m_CurrentDate = dateFormatFull.format(Calendar.getInstance().getTime());
 		if (!String.instancehelper_equals(CQConnectorUtil.fileNameOld, CQConnectorUtil.fileNameNew))
 		{
 			CQConnectorUtil.fileNameNew = System.Environment.GetEnvironmentVariable("APPDATA") + "\\Adobe\\FrameMaker\\CQ\\cqconnectorj_" + CQConnectorUtil.m_CurrentDate + ".log";
