@@ -24,7 +24,7 @@ public partial class MyHttpClient : java.lang.Object
             // and returning false. The same holds in every method here.
             CloseableHttpClient httpClient = ((MyHttpClient.HttpRequestInfo) MyHttpClient.m_SessionHttpClientMap.get(cmsSession)).getClient();
             HttpHost httpTarget = ((MyHttpClient.HttpRequestInfo) MyHttpClient.m_SessionHttpClientMap.get(cmsSession)).getTargetHost();
-            java.lang.Boolean flagSuccess = java.lang.Boolean.valueOf(false);
+            bool flagSuccess = false;
             try
             {
                 string uri = org.apache.commons.httpclient.util.URIUtil.encodeQuery(httpTarget.toURI() + "/bin/publishlistener");
@@ -43,13 +43,13 @@ public partial class MyHttpClient : java.lang.Object
                 // With no per-session config, the client's defaults apply to this request.
                 if (requestConfig != null)
                     httpPost.setConfig(requestConfig);
-                HttpResponse httpresponse = httpClient.execute(httpTarget, httpPost, (HttpContext) ((MyHttpClient.HttpRequestInfo) MyHttpClient.m_SessionHttpClientMap.get(cmsSession)).getContext());
+                HttpResponse httpresponse = httpClient.execute(httpTarget, httpPost, ((MyHttpClient.HttpRequestInfo) MyHttpClient.m_SessionHttpClientMap.get(cmsSession)).getContext());
                 int statusCode = httpresponse.getStatusLine().getStatusCode();
                 // Any 2xx or 3xx status counts as success. A 4xx or 5xx status returns false.
                 if (statusCode >= 200 && statusCode < 400)
                 {
                     CQConnectorUtil.WriteStringToLog("HTTP AddReviewComment response is GOOD = " + statusCode, uri);
-                    flagSuccess = java.lang.Boolean.valueOf(true);
+                    flagSuccess = true;
                     HttpEntity entityresponse = httpresponse.getEntity();
                     // The entity is consumed on both branches so the session's client can reuse
                     // the connection.
@@ -71,7 +71,7 @@ public partial class MyHttpClient : java.lang.Object
                     throw;
                 CQConnectorUtil.WriteStackToLog(e);
             }
-            return flagSuccess.booleanValue();
+            return flagSuccess;
         }
 
         /// <summary>
@@ -82,7 +82,7 @@ public partial class MyHttpClient : java.lang.Object
         {
             CloseableHttpClient httpClient = ((MyHttpClient.HttpRequestInfo) MyHttpClient.m_SessionHttpClientMap.get(cmsSession)).getClient();
             HttpHost httpTarget = ((MyHttpClient.HttpRequestInfo) MyHttpClient.m_SessionHttpClientMap.get(cmsSession)).getTargetHost();
-            java.lang.Boolean flagSuccess = java.lang.Boolean.valueOf(false);
+            bool flagSuccess = false;
             try
             {
                 string uri = org.apache.commons.httpclient.util.URIUtil.encodeQuery(httpTarget.toURI() + "/bin/publishlistener");
@@ -96,12 +96,12 @@ public partial class MyHttpClient : java.lang.Object
                 RequestConfig requestConfig = ((MyHttpClient.HttpRequestInfo) MyHttpClient.m_SessionHttpClientMap.get(cmsSession)).getRequestConfig();
                 if (requestConfig != null)
                     httpPost.setConfig(requestConfig);
-                HttpResponse httpresponse = httpClient.execute(httpTarget, httpPost, (HttpContext) ((MyHttpClient.HttpRequestInfo) MyHttpClient.m_SessionHttpClientMap.get(cmsSession)).getContext());
+                HttpResponse httpresponse = httpClient.execute(httpTarget, httpPost, ((MyHttpClient.HttpRequestInfo) MyHttpClient.m_SessionHttpClientMap.get(cmsSession)).getContext());
                 int statusCode = httpresponse.getStatusLine().getStatusCode();
                 if (statusCode >= 200 && statusCode < 400)
                 {
                     CQConnectorUtil.WriteStringToLog("HTTP AddReviewReply response is GOOD = " + statusCode, uri);
-                    flagSuccess = java.lang.Boolean.valueOf(true);
+                    flagSuccess = true;
                     HttpEntity entityresponse = httpresponse.getEntity();
                     if (entityresponse != null)
                         EntityUtils.consume(entityresponse);
@@ -119,7 +119,7 @@ public partial class MyHttpClient : java.lang.Object
                     throw;
                 CQConnectorUtil.WriteStackToLog(e);
             }
-            return flagSuccess.booleanValue();
+            return flagSuccess;
         }
 
         /// <summary>
@@ -143,9 +143,9 @@ public partial class MyHttpClient : java.lang.Object
                     // split takes a regular expression, but "FM_SEP" has no special characters.
                     // "titleFM_SEPguide" becomes attrname "title" and attrvalue "guide". Parts
                     // after a second separator are dropped.
-                    string[] strarr = java.lang.String.instancehelper_split(query, "FM_SEP");
-                    nameValuePairs.add(new BasicNameValuePair("attrname", strarr[0]));
-                    nameValuePairs.add(new BasicNameValuePair("attrvalue", strarr[1]));
+                    string[] nameAndValue = java.lang.String.instancehelper_split(query, "FM_SEP");
+                    nameValuePairs.add(new BasicNameValuePair("attrname", nameAndValue[0]));
+                    nameValuePairs.add(new BasicNameValuePair("attrvalue", nameAndValue[1]));
                 }
                 else
                     nameValuePairs.add(new BasicNameValuePair("text", query));
@@ -155,7 +155,7 @@ public partial class MyHttpClient : java.lang.Object
                 RequestConfig requestConfig = ((MyHttpClient.HttpRequestInfo) MyHttpClient.m_SessionHttpClientMap.get(cmsSession)).getRequestConfig();
                 if (requestConfig != null)
                     httpGet.setConfig(requestConfig);
-                HttpResponse httpresponse = httpClient.execute(httpTarget, httpGet, (HttpContext) ((MyHttpClient.HttpRequestInfo) MyHttpClient.m_SessionHttpClientMap.get(cmsSession)).getContext());
+                HttpResponse httpresponse = httpClient.execute(httpTarget, httpGet, ((MyHttpClient.HttpRequestInfo) MyHttpClient.m_SessionHttpClientMap.get(cmsSession)).getContext());
                 int statusCode = httpresponse.getStatusLine().getStatusCode();
                 if (statusCode >= 200 && statusCode < 400)
                 {
@@ -199,7 +199,7 @@ public partial class MyHttpClient : java.lang.Object
         {
             CloseableHttpClient httpClient = ((MyHttpClient.HttpRequestInfo) MyHttpClient.m_SessionHttpClientMap.get(cmsSession)).getClient();
             HttpHost httpTarget = ((MyHttpClient.HttpRequestInfo) MyHttpClient.m_SessionHttpClientMap.get(cmsSession)).getTargetHost();
-            int number = 0;
+            int reviewStatus = 0;
             List results = new ArrayList();
             try
             {
@@ -214,7 +214,7 @@ public partial class MyHttpClient : java.lang.Object
                 RequestConfig requestConfig = ((MyHttpClient.HttpRequestInfo) MyHttpClient.m_SessionHttpClientMap.get(cmsSession)).getRequestConfig();
                 if (requestConfig != null)
                     httpGet.setConfig(requestConfig);
-                HttpResponse httpresponse = httpClient.execute(httpTarget, httpGet, (HttpContext) ((MyHttpClient.HttpRequestInfo) MyHttpClient.m_SessionHttpClientMap.get(cmsSession)).getContext());
+                HttpResponse httpresponse = httpClient.execute(httpTarget, httpGet, ((MyHttpClient.HttpRequestInfo) MyHttpClient.m_SessionHttpClientMap.get(cmsSession)).getContext());
                 int statusCode = httpresponse.getStatusLine().getStatusCode();
                 if (statusCode >= 200 && statusCode < 400)
                 {
@@ -229,7 +229,7 @@ public partial class MyHttpClient : java.lang.Object
                         // Only the first element is read, narrowed from long to int. An empty
                         // array makes get(0) throw; that is logged and leaves 0 as the result. A
                         // bad status or a missing entity also returns 0.
-                        number = ((Long) results.get(0)).intValue();
+                        reviewStatus = ((Long) results.get(0)).intValue();
                         EntityUtils.consume(entityresponse);
                     }
                 }
@@ -246,7 +246,7 @@ public partial class MyHttpClient : java.lang.Object
                     throw;
                 CQConnectorUtil.WriteStackToLog(e);
             }
-            return number;
+            return reviewStatus;
         }
 
         /// <summary>
@@ -256,7 +256,7 @@ public partial class MyHttpClient : java.lang.Object
         {
             CloseableHttpClient httpClient = ((MyHttpClient.HttpRequestInfo) MyHttpClient.m_SessionHttpClientMap.get(cmsSession)).getClient();
             HttpHost httpTarget = ((MyHttpClient.HttpRequestInfo) MyHttpClient.m_SessionHttpClientMap.get(cmsSession)).getTargetHost();
-            java.lang.Boolean flagSuccess = java.lang.Boolean.valueOf(false);
+            bool flagSuccess = false;
             try
             {
                 string uri = org.apache.commons.httpclient.util.URIUtil.encodeQuery(httpTarget.toURI() + "/bin/publishlistener");
@@ -270,12 +270,12 @@ public partial class MyHttpClient : java.lang.Object
                 RequestConfig requestConfig = ((MyHttpClient.HttpRequestInfo) MyHttpClient.m_SessionHttpClientMap.get(cmsSession)).getRequestConfig();
                 if (requestConfig != null)
                     httpPost.setConfig(requestConfig);
-                HttpResponse httpresponse = httpClient.execute(httpTarget, httpPost, (HttpContext) ((MyHttpClient.HttpRequestInfo) MyHttpClient.m_SessionHttpClientMap.get(cmsSession)).getContext());
+                HttpResponse httpresponse = httpClient.execute(httpTarget, httpPost, ((MyHttpClient.HttpRequestInfo) MyHttpClient.m_SessionHttpClientMap.get(cmsSession)).getContext());
                 int statusCode = httpresponse.getStatusLine().getStatusCode();
                 if (statusCode >= 200 && statusCode < 400)
                 {
                     CQConnectorUtil.WriteStringToLog("HTTP CommentStatusChange response is GOOD = " + statusCode, uri);
-                    flagSuccess = java.lang.Boolean.valueOf(true);
+                    flagSuccess = true;
                     HttpEntity entityresponse = httpresponse.getEntity();
                     if (entityresponse != null)
                         EntityUtils.consume(entityresponse);
@@ -293,7 +293,7 @@ public partial class MyHttpClient : java.lang.Object
                     throw;
                 CQConnectorUtil.WriteStackToLog(e);
             }
-            return flagSuccess.booleanValue();
+            return flagSuccess;
         }
 
         public static string GetServerURL(string cmsSession)
@@ -307,18 +307,18 @@ public partial class MyHttpClient : java.lang.Object
         {
             CloseableHttpClient httpClient = ((MyHttpClient.HttpRequestInfo) MyHttpClient.m_SessionHttpClientMap.get(cmsSession)).getClient();
             HttpHost httpTarget = ((MyHttpClient.HttpRequestInfo) MyHttpClient.m_SessionHttpClientMap.get(cmsSession)).getTargetHost();
-            int number = 0;
+            bool installed = false;
             try
             {
                 // This is a plain GET to the endpoint with no parameters. The package counts as
                 // installed when the endpoint answers with 2xx or 3xx.
-                string str = org.apache.commons.httpclient.util.URIUtil.encodeQuery(httpTarget.toURI() + "/bin/publishlistener");
-                HttpGet httpGet = new HttpGet(str);
-                CQConnectorUtil.WriteStringToLog("IsCustomPackageInstalled :: uri " + str);
+                string uri = org.apache.commons.httpclient.util.URIUtil.encodeQuery(httpTarget.toURI() + "/bin/publishlistener");
+                HttpGet httpGet = new HttpGet(uri);
+                CQConnectorUtil.WriteStringToLog("IsCustomPackageInstalled :: uri " + uri);
                 RequestConfig requestConfig = ((MyHttpClient.HttpRequestInfo) MyHttpClient.m_SessionHttpClientMap.get(cmsSession)).getRequestConfig();
                 if (requestConfig != null)
                     httpGet.setConfig(requestConfig);
-                HttpResponse httpresponse = httpClient.execute(httpTarget, httpGet, (HttpContext) ((MyHttpClient.HttpRequestInfo) MyHttpClient.m_SessionHttpClientMap.get(cmsSession)).getContext());
+                HttpResponse httpresponse = httpClient.execute(httpTarget, httpGet, ((MyHttpClient.HttpRequestInfo) MyHttpClient.m_SessionHttpClientMap.get(cmsSession)).getContext());
                 // This inner try stops a failure while logging the reason phrase from skipping the
                 // status check below.
                 try
@@ -335,16 +335,15 @@ public partial class MyHttpClient : java.lang.Object
                 int statusCode = httpresponse.getStatusLine().getStatusCode();
                 if (statusCode >= 200 && statusCode < 400)
                 {
-                    CQConnectorUtil.WriteStringToLog("HTTP IsCustomPackageInstalled response is GOOD = " + statusCode, str);
-                    // number is only a flag: 1 after a good status, 0 otherwise.
-                    number = 1;
+                    CQConnectorUtil.WriteStringToLog("HTTP IsCustomPackageInstalled response is GOOD = " + statusCode, uri);
+                    installed = true;
                     HttpEntity entityresponse = httpresponse.getEntity();
                     if (entityresponse != null)
                         EntityUtils.consume(entityresponse);
                 }
                 else
                 {
-                    CQConnectorUtil.WriteStringToLog("HTTP IsCustomPackageInstalled response is BAD = " + statusCode, str);
+                    CQConnectorUtil.WriteStringToLog("HTTP IsCustomPackageInstalled response is BAD = " + statusCode, uri);
                     EntityUtils.consume(httpresponse.getEntity());
                 }
             }
@@ -355,6 +354,6 @@ public partial class MyHttpClient : java.lang.Object
                     throw;
                 CQConnectorUtil.WriteStackToLog(e2);
             }
-            return number > 0;
+            return installed;
         }
 }
