@@ -22,7 +22,7 @@ public partial class MyHttpClient
         // instead of returning false.
         CloseableHttpClient httpclient = ((HttpRequestInfo)m_SessionHttpClientMap.get(cmsSession)).getClient();
         HttpHost targetHost = ((HttpRequestInfo)m_SessionHttpClientMap.get(cmsSession)).getTargetHost();
-        int iResult = 0;
+        bool installed = false;
         try
         {
             // The versioncontrol path is fixed. Only the host comes from the session.
@@ -65,7 +65,7 @@ public partial class MyHttpClient
             if (statusCode >= 200 && statusCode < 400)
             {
                 CQConnectorUtil.WriteStringToLog("HTTP IsVersionAPIPackageInstalled response is GOOD = " + statusCode, uri);
-                iResult = 1;
+                installed = true;
                 HttpEntity entity = response.getEntity();
                 if (null != entity)
                 {
@@ -87,7 +87,7 @@ public partial class MyHttpClient
         }
 
         // True only when the success branch ran. Errors and non-2xx/3xx statuses give false.
-        return iResult == 1 ? true : false;
+        return installed;
     }
 
     // #HttpClient.4.5.4
@@ -254,7 +254,6 @@ public partial class MyHttpClient
     public static String GetMetaDataInfoAsString(String cmsSession, String nodeuri, Boolean retry)
     {
         // Only one retry can happen, because the retry call passes false.
-        int iRetry = retry ? 1 : 0;
         try
         {
             CQConnectorUtil.WriteStringToLog("{GetMetaDataInfoAsString}");
@@ -316,7 +315,7 @@ public partial class MyHttpClient
         catch (java.util.NoSuchElementException e)
         {
             CQConnectorUtil.WriteStackToLog(e, nodeuri);
-            if (iRetry == 1)
+            if (retry)
             {
                 CQConnectorUtil.WriteStringToLog("Retry getting metadata [info as string]: ", nodeuri);
                 return GetMetaDataInfoAsString(cmsSession, nodeuri,false);
@@ -335,7 +334,6 @@ public partial class MyHttpClient
     public static Boolean SetFMDependencyProperty(String session, String path, String[] dependents, Boolean retry)
     {
         // As with metadata reads, at most one retry follows a NoSuchElementException.
-        int iRetry = retry ? 1 : 0;
         try
         {
             var httpclient = ((HttpRequestInfo)m_SessionHttpClientMap.get(session)).getClient();
@@ -407,7 +405,7 @@ public partial class MyHttpClient
         catch (java.util.NoSuchElementException e)
         {
             CQConnectorUtil.WriteStackToLog(e, path);
-            if (iRetry == 1)
+            if (retry)
             {
                 CQConnectorUtil.WriteStringToLog("Retry Set FMDependency Property: ", path);
                 // The retry sends the same dependents unchanged.
