@@ -10,27 +10,25 @@ public partial class MyHttpClient : global::java.lang.Object
             global::org.apache.http.impl.client.CloseableHttpClient client = ((HttpRequestInfo)m_SessionHttpClientMap.get(session)).getClient();
             global::org.apache.http.HttpHost targetHost = ((HttpRequestInfo)m_SessionHttpClientMap.get(session)).getTargetHost();
             string requestUri = global::org.apache.commons.httpclient.util.URIUtil.encodeQuery(new global::java.lang.StringBuilder().append(targetHost.toURI()).append(path).toString());
-            global::org.apache.http.client.methods.HttpPost method = new global::org.apache.http.client.methods.HttpPost(requestUri);
+            global::org.apache.http.client.methods.HttpPost httpPost = new global::org.apache.http.client.methods.HttpPost(requestUri);
             global::java.util.ArrayList formparams = new global::java.util.ArrayList();
             // Both pairs use the same name "./jcr:mixinTypes". The server reads them as one
             // multi-valued property, so the node gets both lockable and versionable. Sending only
             // one pair would set only that mixin.
-            global::org.apache.http.message.BasicNameValuePair basicNameValuePair = new global::org.apache.http.message.BasicNameValuePair("./jcr:mixinTypes", "mix:lockable");
-            formparams.add(basicNameValuePair);
-            global::org.apache.http.message.BasicNameValuePair basicNameValuePair2 = new global::org.apache.http.message.BasicNameValuePair("./jcr:mixinTypes", "mix:versionable");
-            formparams.add(basicNameValuePair2);
-            global::org.apache.http.client.entity.UrlEncodedFormEntity entity = new global::org.apache.http.client.entity.UrlEncodedFormEntity((global::java.util.List)formparams);
-            ((global::org.apache.http.client.methods.HttpEntityEnclosingRequestBase)method).setEntity((global::org.apache.http.HttpEntity)entity);
+            formparams.add(new global::org.apache.http.message.BasicNameValuePair("./jcr:mixinTypes", "mix:lockable"));
+            formparams.add(new global::org.apache.http.message.BasicNameValuePair("./jcr:mixinTypes", "mix:versionable"));
+            global::org.apache.http.client.entity.UrlEncodedFormEntity entity = new global::org.apache.http.client.entity.UrlEncodedFormEntity(formparams);
+            httpPost.setEntity(entity);
             global::CQConnectorUtil.WriteStringToLog(new global::java.lang.StringBuilder().append("{UpdateMixinProperties} HttpPost uri ").append(requestUri).toString());
             global::CQConnectorUtil.WriteStringToLog("{UpdateMixinProperties} HttpPost BasicNameValuePair ./jcr:mixinTypes mix:lockable./jcr:mixinTypes mix:versionable");
             global::org.apache.http.client.config.RequestConfig requestConfig = ((HttpRequestInfo)m_SessionHttpClientMap.get(session)).getRequestConfig();
             // Without a stored config, the request keeps the client's defaults for timeouts and
             // similar settings.
             if (requestConfig != null)
-                ((global::org.apache.http.client.methods.HttpRequestBase)method).setConfig(requestConfig);
+                httpPost.setConfig(requestConfig);
             // Passing the session's own context keeps cookies and authentication state across
             // calls in the same session.
-            global::org.apache.http.HttpResponse response = ((global::org.apache.http.client.HttpClient)client).execute(targetHost, (global::org.apache.http.HttpRequest)method, (global::org.apache.http.protocol.HttpContext)((HttpRequestInfo)m_SessionHttpClientMap.get(session)).getContext());
+            global::org.apache.http.HttpResponse response = client.execute(targetHost, httpPost, ((HttpRequestInfo)m_SessionHttpClientMap.get(session)).getContext());
             // Only the log line is guarded. A failure while reading the reason phrase does not
             // skip the status check.
             try
@@ -44,11 +42,11 @@ public partial class MyHttpClient : global::java.lang.Object
                     throw;
                 global::CQConnectorUtil.WriteStackToLog(ex1);
             }
-            int num = response.getStatusLine().getStatusCode();
-            global::CQConnectorUtil.WriteStringToLog(new global::java.lang.StringBuilder().append("Update Mixin Properties: Response status is: ").append(num).toString(), path);
+            int statusCode = response.getStatusLine().getStatusCode();
+            global::CQConnectorUtil.WriteStringToLog(new global::java.lang.StringBuilder().append("Update Mixin Properties: Response status is: ").append(statusCode).toString(), path);
             // A status from 200 up to 399 counts as success, for example 201 on create or 302 on
             // redirect. 400 and above falls through to the failure path.
-            if (num >= 200 && num < 400)
+            if (statusCode >= 200 && statusCode < 400)
             {
                 // The body is consumed on both outcomes so the pooled connection is freed. Without
                 // this the client could run out of connections.
@@ -88,7 +86,7 @@ public partial class MyHttpClient : global::java.lang.Object
     {
         try
         {
-            global::org.apache.http.impl.client.CloseableHttpClient httpShareClient = ((HttpRequestInfo)m_SessionHttpClientMap.get(session)).getClient();
+            global::org.apache.http.impl.client.CloseableHttpClient client = ((HttpRequestInfo)m_SessionHttpClientMap.get(session)).getClient();
             global::org.apache.http.HttpHost targetHost = ((HttpRequestInfo)m_SessionHttpClientMap.get(session)).getTargetHost();
             // The folder URI is parent + "/" + folder, for example "/content/dam" and "x" give
             // "/content/dam/x". parent should not end with a slash, or the path gets a double
@@ -98,32 +96,28 @@ public partial class MyHttpClient : global::java.lang.Object
             global::java.util.ArrayList formparams = new global::java.util.ArrayList();
             // "_charset_" tells the server to decode the form values as UTF-8, so non-ASCII folder
             // names arrive intact.
-            global::org.apache.http.message.BasicNameValuePair basicNameValuePair = new global::org.apache.http.message.BasicNameValuePair("_charset_", "utf-8");
-            formparams.add(basicNameValuePair);
+            formparams.add(new global::org.apache.http.message.BasicNameValuePair("_charset_", "utf-8"));
             // A DAM folder is created as an ordered folder with an unstructured jcr:content child.
             // Any other folder is a plain nt:folder with no child node.
             if (isDAM)
             {
-                global::org.apache.http.message.BasicNameValuePair basicNameValuePair2 = new global::org.apache.http.message.BasicNameValuePair("./jcr:primaryType", CQConnectorInterface.SLING_ORDERED_FOLDER);
-                formparams.add(basicNameValuePair2);
-                global::org.apache.http.message.BasicNameValuePair basicNameValuePair3 = new global::org.apache.http.message.BasicNameValuePair("./jcr:content/jcr:primaryType", CQConnectorInterface.NT_UNSTRUCTURED);
-                formparams.add(basicNameValuePair3);
+                formparams.add(new global::org.apache.http.message.BasicNameValuePair("./jcr:primaryType", CQConnectorInterface.SLING_ORDERED_FOLDER));
+                formparams.add(new global::org.apache.http.message.BasicNameValuePair("./jcr:content/jcr:primaryType", CQConnectorInterface.NT_UNSTRUCTURED));
             }
             else
             {
-                global::org.apache.http.message.BasicNameValuePair basicNameValuePair4 = new global::org.apache.http.message.BasicNameValuePair("./jcr:primaryType", CQConnectorInterface.NT_FOLDER);
-                formparams.add(basicNameValuePair4);
+                formparams.add(new global::org.apache.http.message.BasicNameValuePair("./jcr:primaryType", CQConnectorInterface.NT_FOLDER));
             }
-            global::org.apache.http.client.entity.UrlEncodedFormEntity httpEntity = new global::org.apache.http.client.entity.UrlEncodedFormEntity((global::java.util.List)formparams);
-            ((global::org.apache.http.client.methods.HttpEntityEnclosingRequestBase)httpPost).setEntity((global::org.apache.http.HttpEntity)httpEntity);
+            global::org.apache.http.client.entity.UrlEncodedFormEntity httpEntity = new global::org.apache.http.client.entity.UrlEncodedFormEntity(formparams);
+            httpPost.setEntity(httpEntity);
             global::CQConnectorUtil.WriteStringToLog(new global::java.lang.StringBuilder().append("{CreateFolder} HttpPost uri ").append(uriStr).toString());
             global::CQConnectorUtil.WriteStringToLog(new global::java.lang.StringBuilder().append("{CreateFolder} HttpPost BasicNameValuePair ./jcr:primaryType ").append(CQConnectorInterface.SLING_ORDERED_FOLDER).toString());
             global::CQConnectorUtil.WriteStringToLog(new global::java.lang.StringBuilder().append("{CreateFolder} HttpPost BasicNameValuePair ./jcr:content/jcr:primaryType").append(CQConnectorInterface.NT_UNSTRUCTURED).toString());
             global::CQConnectorUtil.WriteStringToLog(new global::java.lang.StringBuilder().append("{CreateFolder} HttpPost if not dam BasicNameValuePair ./jcr:primaryType").append(CQConnectorInterface.NT_FOLDER).toString());
             global::org.apache.http.client.config.RequestConfig requestConfig = ((HttpRequestInfo)m_SessionHttpClientMap.get(session)).getRequestConfig();
             if (requestConfig != null)
-                ((global::org.apache.http.client.methods.HttpRequestBase)httpPost).setConfig(requestConfig);
-            global::org.apache.http.HttpResponse resp = ((global::org.apache.http.client.HttpClient)httpShareClient).execute(targetHost, (global::org.apache.http.HttpRequest)httpPost, (global::org.apache.http.protocol.HttpContext)((HttpRequestInfo)m_SessionHttpClientMap.get(session)).getContext());
+                httpPost.setConfig(requestConfig);
+            global::org.apache.http.HttpResponse resp = client.execute(targetHost, httpPost, ((HttpRequestInfo)m_SessionHttpClientMap.get(session)).getContext());
             try
             {
                 global::CQConnectorUtil.WriteStringToLog(new global::java.lang.StringBuilder().append("createfolder :: response ").append(resp.getStatusLine().getReasonPhrase()).toString());
@@ -135,11 +129,11 @@ public partial class MyHttpClient : global::java.lang.Object
                     throw;
                 global::CQConnectorUtil.WriteStackToLog(ex1);
             }
-            int num = resp.getStatusLine().getStatusCode();
-            global::CQConnectorUtil.WriteStringToLog(new global::java.lang.StringBuilder().append("Create Folder: Response status is: ").append(num).toString(), new global::java.lang.StringBuilder().append(parent).append("/").append(folder).toString());
+            int statusCode = resp.getStatusLine().getStatusCode();
+            global::CQConnectorUtil.WriteStringToLog(new global::java.lang.StringBuilder().append("Create Folder: Response status is: ").append(statusCode).toString(), new global::java.lang.StringBuilder().append(parent).append("/").append(folder).toString());
             // As with the other requests, 2xx and 3xx are taken as success and everything else as
             // failure.
-            if (num >= 200 && num < 400)
+            if (statusCode >= 200 && statusCode < 400)
             {
                 global::org.apache.http.util.EntityUtils.consume(resp.getEntity());
                 global::CQConnectorUtil.WriteStringToLog("Create Folder: Response is OK", new global::java.lang.StringBuilder().append(parent).append("/").append(folder).toString());
@@ -180,7 +174,7 @@ public partial class MyHttpClient : global::java.lang.Object
         {
             // Client, host, config and context all come from the same session entry. The session
             // must already be registered in m_SessionHttpClientMap.
-            global::org.apache.http.impl.client.CloseableHttpClient httpShareClient = ((HttpRequestInfo)m_SessionHttpClientMap.get(cmsSession)).getClient();
+            global::org.apache.http.impl.client.CloseableHttpClient client = ((HttpRequestInfo)m_SessionHttpClientMap.get(cmsSession)).getClient();
             global::org.apache.http.HttpHost targetHost = ((HttpRequestInfo)m_SessionHttpClientMap.get(cmsSession)).getTargetHost();
             string boundaryString = new global::java.lang.StringBuilder().append("===").append(global::java.lang.System.currentTimeMillis()).append("===").toString();
             string requestUri = global::org.apache.commons.httpclient.util.URIUtil.encodeQuery(new global::java.lang.StringBuilder().append(targetHost.toURI()).append("/bin/referencelistener").toString(), "utf-8");
@@ -203,21 +197,20 @@ public partial class MyHttpClient : global::java.lang.Object
             global::CQConnectorUtil.WriteStringToLog(new global::java.lang.StringBuilder().append("[AEM] uri: ").append(requestUri).toString());
             global::org.apache.http.entity.mime.content.FileBody filebody = new global::org.apache.http.entity.mime.content.FileBody(f);
             global::org.apache.http.entity.mime.MultipartEntity multipartEntity = new global::org.apache.http.entity.mime.MultipartEntity();
-            global::org.apache.http.entity.FileEntity httpEntity = new global::org.apache.http.entity.FileEntity(f);
             // The server reads these form fields, "comment", "operation", "createrev", "path" and
             // "file", by name. "path" is the target node given by uri. The request itself always
             // goes to /bin/referencelistener, not to uri.
-            multipartEntity.addPart("comment", (global::org.apache.http.entity.mime.content.ContentBody)new global::org.apache.http.entity.mime.content.StringBody(comment, global::java.nio.charset.Charset.forName("UTF-8")));
-            multipartEntity.addPart("operation", (global::org.apache.http.entity.mime.content.ContentBody)new global::org.apache.http.entity.mime.content.StringBody("postdita"));
-            multipartEntity.addPart("createrev", (global::org.apache.http.entity.mime.content.ContentBody)new global::org.apache.http.entity.mime.content.StringBody("true"));
-            multipartEntity.addPart("path", (global::org.apache.http.entity.mime.content.ContentBody)new global::org.apache.http.entity.mime.content.StringBody(uri, global::java.nio.charset.Charset.forName("UTF-8")));
-            multipartEntity.addPart("file", (global::org.apache.http.entity.mime.content.ContentBody)filebody);
-            ((global::org.apache.http.client.methods.HttpEntityEnclosingRequestBase)httpPost).setEntity((global::org.apache.http.HttpEntity)multipartEntity);
+            multipartEntity.addPart("comment", new global::org.apache.http.entity.mime.content.StringBody(comment, global::java.nio.charset.Charset.forName("UTF-8")));
+            multipartEntity.addPart("operation", new global::org.apache.http.entity.mime.content.StringBody("postdita"));
+            multipartEntity.addPart("createrev", new global::org.apache.http.entity.mime.content.StringBody("true"));
+            multipartEntity.addPart("path", new global::org.apache.http.entity.mime.content.StringBody(uri, global::java.nio.charset.Charset.forName("UTF-8")));
+            multipartEntity.addPart("file", filebody);
+            httpPost.setEntity(multipartEntity);
             global::CQConnectorUtil.WriteStringToLog(new global::java.lang.StringBuilder().append("{PutNodeContentAEM} HttpPost enitty comment operation createrev path file ").append(comment).append("postdita true ").append(uri).append(filebody.getFilename()).toString());
             global::org.apache.http.client.config.RequestConfig requestConfig = ((HttpRequestInfo)m_SessionHttpClientMap.get(cmsSession)).getRequestConfig();
             if (requestConfig != null)
-                ((global::org.apache.http.client.methods.HttpRequestBase)httpPost).setConfig(requestConfig);
-            global::org.apache.http.HttpResponse resp = ((global::org.apache.http.client.HttpClient)httpShareClient).execute(targetHost, (global::org.apache.http.HttpRequest)httpPost, (global::org.apache.http.protocol.HttpContext)((HttpRequestInfo)m_SessionHttpClientMap.get(cmsSession)).getContext());
+                httpPost.setConfig(requestConfig);
+            global::org.apache.http.HttpResponse resp = client.execute(targetHost, httpPost, ((HttpRequestInfo)m_SessionHttpClientMap.get(cmsSession)).getContext());
             // Reading the reason phrase is wrapped on its own, so a failure there is only logged
             // and the status check below still runs.
             try
@@ -231,12 +224,12 @@ public partial class MyHttpClient : global::java.lang.Object
                     throw;
                 global::CQConnectorUtil.WriteStackToLog(ex1);
             }
-            global::CQConnectorUtil.WriteStringToLog(new global::java.lang.StringBuilder().append("[AEM] Response status is: ").append((object)resp).toString());
-            int num = resp.getStatusLine().getStatusCode();
-            global::CQConnectorUtil.WriteStringToLog(new global::java.lang.StringBuilder().append("[AEM]Put Content response = ").append(num).toString(), uri);
+            global::CQConnectorUtil.WriteStringToLog(new global::java.lang.StringBuilder().append("[AEM] Response status is: ").append(resp).toString());
+            int statusCode = resp.getStatusLine().getStatusCode();
+            global::CQConnectorUtil.WriteStringToLog(new global::java.lang.StringBuilder().append("[AEM]Put Content response = ").append(statusCode).toString(), uri);
             // Any 2xx or 3xx status counts as success. Redirects are therefore not followed up or
             // checked here.
-            if (num >= 200 && num < 400)
+            if (statusCode >= 200 && statusCode < 400)
             {
                 global::org.apache.http.HttpEntity entity = resp.getEntity();
                 if (entity != null)
@@ -248,8 +241,8 @@ public partial class MyHttpClient : global::java.lang.Object
                 }
                 else
                 {
-                    global::java.lang.System.@out.println((object)resp);
-                    ((global::org.apache.http.client.methods.HttpEntityEnclosingRequestBase)httpPost).expectContinue();
+                    global::java.lang.System.@out.println(resp);
+                    httpPost.expectContinue();
                 }
                 global::CQConnectorUtil.WriteStringToLog("[AEM]Put Content Success", uri);
                 return true;
