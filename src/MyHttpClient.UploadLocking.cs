@@ -28,11 +28,11 @@ public partial class MyHttpClient : java.lang.Object
             org.apache.http.client.config.RequestConfig requestConfig = ((MyHttpClient.HttpRequestInfo)m_SessionHttpClientMap.get(cmsSession)).getRequestConfig();
             if (requestConfig != null)
             {
-                ((org.apache.http.client.methods.HttpRequestBase)httpPut).setConfig(requestConfig);
+                httpPut.setConfig(requestConfig);
             }
             // Each request runs with the session's stored HttpContext. State that the context
             // carries across calls is then shared by every request in the same session.
-            org.apache.http.HttpResponse httpResponse = ((org.apache.http.client.HttpClient)client).execute(targetHost, (org.apache.http.HttpRequest)httpPut, (org.apache.http.protocol.HttpContext)((MyHttpClient.HttpRequestInfo)m_SessionHttpClientMap.get(cmsSession)).getContext());
+            org.apache.http.HttpResponse httpResponse = client.execute(targetHost, httpPut, ((MyHttpClient.HttpRequestInfo)m_SessionHttpClientMap.get(cmsSession)).getContext());
             // Only the reason-phrase log is guarded. If the status line can't be read here, the
             // status read below still runs.
             try
@@ -59,7 +59,7 @@ public partial class MyHttpClient : java.lang.Object
                 }
                 else
                 {
-                    java.lang.System.@out.println((object)httpResponse);
+                    java.lang.System.@out.println(httpResponse);
                     httpPut.expectContinue();
                 }
                 CQConnectorUtil.WriteStringToLog("Put Content Success", uri);
@@ -122,8 +122,7 @@ public partial class MyHttpClient : java.lang.Object
     /// </summary>
     private static string getServerRootPath(string cmsSession)
     {
-        object obj = m_SessionHttpClientMap.get(cmsSession);
-        return "/crx/server/" + ((MyHttpClient.HttpRequestInfo)obj).getWorkspace() + "/jcr:root";
+        return "/crx/server/" + ((MyHttpClient.HttpRequestInfo)m_SessionHttpClientMap.get(cmsSession)).getWorkspace() + "/jcr:root";
     }
 
     /// <summary>
@@ -145,14 +144,14 @@ public partial class MyHttpClient : java.lang.Object
             string body = "<?xml version=\"1.0\" encoding=\"utf-8\" ?>" + "<D:lockinfo xmlns:D='DAV:'>" + "<D:lockscope><D:exclusive/></D:lockscope>" + "<D:locktype><D:write/></D:locktype>" + "<D:owner>" + owner + "</D:owner>" + "</D:lockinfo>";
             CQConnectorUtil.WriteStringToLog("{LockNodeWebdav} HttpPost bosy " + body);
             org.apache.http.entity.StringEntity stringEntity = new org.apache.http.entity.StringEntity(body, "UTF-8");
-            ((org.apache.http.entity.AbstractHttpEntity)stringEntity).setContentType("application/xml");
+            stringEntity.setContentType("application/xml");
             lockMethod.setEntity(stringEntity);
             org.apache.http.client.config.RequestConfig requestConfig = ((MyHttpClient.HttpRequestInfo)m_SessionHttpClientMap.get(cmsSession)).getRequestConfig();
             if (requestConfig != null)
             {
-                ((org.apache.http.client.methods.HttpRequestBase)lockMethod).setConfig(requestConfig);
+                lockMethod.setConfig(requestConfig);
             }
-            org.apache.http.HttpResponse httpResponse = ((org.apache.http.client.HttpClient)client).execute(targetHost, (org.apache.http.HttpRequest)lockMethod, (org.apache.http.protocol.HttpContext)((MyHttpClient.HttpRequestInfo)m_SessionHttpClientMap.get(cmsSession)).getContext());
+            org.apache.http.HttpResponse httpResponse = client.execute(targetHost, lockMethod, ((MyHttpClient.HttpRequestInfo)m_SessionHttpClientMap.get(cmsSession)).getContext());
             try
             {
                 CQConnectorUtil.WriteStringToLog("locknodewebdav :: response " + httpResponse.getStatusLine().getReasonPhrase());
@@ -171,7 +170,7 @@ public partial class MyHttpClient : java.lang.Object
                 // If the lock-token header is missing, firstHeader is null. The dereference then
                 // throws, the catch logs it, and the method returns null, the same as a failed
                 // lock.
-                org.apache.http.Header firstHeader = ((org.apache.http.HttpMessage)httpResponse).getFirstHeader(LOCK_TOKEN_HEADER);
+                org.apache.http.Header firstHeader = httpResponse.getFirstHeader(LOCK_TOKEN_HEADER);
                 string value = firstHeader.getValue();
                 return value.Replace("<", "").Replace(">", "");
             }
@@ -198,21 +197,21 @@ public partial class MyHttpClient : java.lang.Object
             string encodedUri = org.apache.commons.httpclient.util.URIUtil.encodeQuery(targetHost.toURI() + "/bin/fmdita/versioncontrol");
             org.apache.http.client.methods.HttpPost httpPost = new org.apache.http.client.methods.HttpPost(encodedUri);
             CQConnectorUtil.WriteStringToLog("{LockNodeHttp} HttpPost uri " + encodedUri);
-            java.util.ArrayList arrayList = new java.util.ArrayList();
+            java.util.ArrayList nameValuePairs = new java.util.ArrayList();
             // _charset_ tells the server how the form fields are encoded, and it matches the UTF-8
             // encoding of the form entity below.
-            arrayList.add(new org.apache.http.message.BasicNameValuePair("_charset_", "utf-8"));
-            arrayList.add(new org.apache.http.message.BasicNameValuePair("filePath", nodeName));
-            arrayList.add(new org.apache.http.message.BasicNameValuePair("operation", "lockfile"));
+            nameValuePairs.add(new org.apache.http.message.BasicNameValuePair("_charset_", "utf-8"));
+            nameValuePairs.add(new org.apache.http.message.BasicNameValuePair("filePath", nodeName));
+            nameValuePairs.add(new org.apache.http.message.BasicNameValuePair("operation", "lockfile"));
             CQConnectorUtil.WriteStringToLog("{LockNodeHttp} HttpPost basic name valie pair _charset_ utf-8 filePath operation lockfile" + nodeName);
-            org.apache.http.client.entity.UrlEncodedFormEntity urlEncodedFormEntity = new org.apache.http.client.entity.UrlEncodedFormEntity(arrayList, "UTF-8");
+            org.apache.http.client.entity.UrlEncodedFormEntity urlEncodedFormEntity = new org.apache.http.client.entity.UrlEncodedFormEntity(nameValuePairs, "UTF-8");
             httpPost.setEntity(urlEncodedFormEntity);
             org.apache.http.client.config.RequestConfig requestConfig = ((MyHttpClient.HttpRequestInfo)m_SessionHttpClientMap.get(cmsSession)).getRequestConfig();
             if (requestConfig != null)
             {
-                ((org.apache.http.client.methods.HttpRequestBase)httpPost).setConfig(requestConfig);
+                httpPost.setConfig(requestConfig);
             }
-            org.apache.http.HttpResponse httpResponse = ((org.apache.http.client.HttpClient)client).execute(targetHost, (org.apache.http.HttpRequest)httpPost, (org.apache.http.protocol.HttpContext)((MyHttpClient.HttpRequestInfo)m_SessionHttpClientMap.get(cmsSession)).getContext());
+            org.apache.http.HttpResponse httpResponse = client.execute(targetHost, httpPost, ((MyHttpClient.HttpRequestInfo)m_SessionHttpClientMap.get(cmsSession)).getContext());
             try
             {
                 CQConnectorUtil.WriteStringToLog("locknodehttp :: response " + httpResponse.getStatusLine().getReasonPhrase());
@@ -251,13 +250,13 @@ public partial class MyHttpClient : java.lang.Object
             string encodedUri = org.apache.commons.httpclient.util.URIUtil.encodeQuery(targetHost.toURI() + getServerRootPath(cmsSession) + remoteURI);
             CQConnectorUtil.WriteStringToLog("HTTP UNLOCK TOKEN ", encodedUri);
             MyHttpClient.UnlockMethod unlockMethod = new MyHttpClient.UnlockMethod(java.net.URI.create(encodedUri));
-            ((org.apache.http.message.AbstractHttpMessage)unlockMethod).addHeader(LOCK_TOKEN_HEADER, "<" + lockToken + ">");
+            unlockMethod.addHeader(LOCK_TOKEN_HEADER, "<" + lockToken + ">");
             org.apache.http.client.config.RequestConfig requestConfig = ((MyHttpClient.HttpRequestInfo)m_SessionHttpClientMap.get(cmsSession)).getRequestConfig();
             if (requestConfig != null)
             {
-                ((org.apache.http.client.methods.HttpRequestBase)unlockMethod).setConfig(requestConfig);
+                unlockMethod.setConfig(requestConfig);
             }
-            org.apache.http.HttpResponse httpResponse = ((org.apache.http.client.HttpClient)client).execute(targetHost, (org.apache.http.HttpRequest)unlockMethod, (org.apache.http.protocol.HttpContext)((MyHttpClient.HttpRequestInfo)m_SessionHttpClientMap.get(cmsSession)).getContext());
+            org.apache.http.HttpResponse httpResponse = client.execute(targetHost, unlockMethod, ((MyHttpClient.HttpRequestInfo)m_SessionHttpClientMap.get(cmsSession)).getContext());
             try
             {
                 CQConnectorUtil.WriteStringToLog("unlock node http :: response " + httpResponse.getStatusLine().getReasonPhrase());
