@@ -91,12 +91,12 @@ public partial class MyHttpClient
 			org.apache.http.HttpHost targetHost = ((MyHttpClient.HttpRequestInfo)m_SessionHttpClientMap.get(cmsSession)).getTargetHost();
 			// The charset is given explicitly so non-ASCII characters in uri are percent-encoded
 			// as UTF-8.
-			string srcuri = org.apache.commons.httpclient.util.URIUtil.encodeQuery(new java.lang.StringBuilder().append(targetHost.toURI()).append(uri).toString(), "utf-8");
+			string encodedUri = org.apache.commons.httpclient.util.URIUtil.encodeQuery(new java.lang.StringBuilder().append(targetHost.toURI()).append(uri).toString(), "utf-8");
 			// encodeQuery leaves '+' as it is, and a server may read that as a space in the query.
 			// For example, "a+b" becomes "a%2bb" so the plus survives. The logged uri is the
 			// unencoded input.
-			string dsturi = java.lang.String.instancehelper_replaceAll(srcuri, "\\+", "%2b");
-			org.apache.http.client.methods.HttpPost httpPost = new org.apache.http.client.methods.HttpPost(dsturi);
+			string escapedUri = java.lang.String.instancehelper_replaceAll(encodedUri, "\\+", "%2b");
+			org.apache.http.client.methods.HttpPost httpPost = new org.apache.http.client.methods.HttpPost(escapedUri);
 			CQConnectorUtil.WriteStringToLog(new java.lang.StringBuilder().append("{SetNodeVersionLabels} HttpPost uri ").append(uri).toString());
 			CQConnectorUtil.WriteStringToLog(new java.lang.StringBuilder().append("{SetNodeVersionLabels} HttpPost sEntity ").append(versionLabels).toString());
 			org.apache.http.entity.StringEntity entity = new org.apache.http.entity.StringEntity(versionLabels, "UTF-8");
@@ -126,12 +126,12 @@ public partial class MyHttpClient
 			CQConnectorUtil.WriteStringToLog(new java.lang.StringBuilder().append("Put Content response = ").append(code).toString(), uri);
 			if (code >= 200 && code < 400)
 			{
-				org.apache.http.HttpEntity entity1 = response.getEntity();
+				org.apache.http.HttpEntity responseEntity = response.getEntity();
 				// A response may carry no entity, so the null check keeps the success path from
 				// failing after a good status.
-				if (entity1 != null)
+				if (responseEntity != null)
 				{
-					org.apache.http.util.EntityUtils.consume(entity1);
+					org.apache.http.util.EntityUtils.consume(responseEntity);
 				}
 				CQConnectorUtil.WriteStringToLog("Put Content Success", uri);
 				return true;
@@ -249,8 +249,8 @@ public partial class MyHttpClient
 			string uri = org.apache.commons.httpclient.util.URIUtil.encodeQuery(new java.lang.StringBuilder().append(targetHost.toURI()).append(nodeName).toString());
 			// '+' is rewritten to "%2b" for the same reason as in the string-body overload. The
 			// log line below still shows the value before that rewrite.
-			string iuri = java.lang.String.instancehelper_replaceAll(uri, "\\+", "%2b");
-			org.apache.http.client.methods.HttpPut httpPut = new org.apache.http.client.methods.HttpPut(iuri);
+			string escapedUri = java.lang.String.instancehelper_replaceAll(uri, "\\+", "%2b");
+			org.apache.http.client.methods.HttpPut httpPut = new org.apache.http.client.methods.HttpPut(escapedUri);
 			java.io.File file = new java.io.File(jsonFileName);
 			// No content type is set on this entity, so the request carries no explicit media type
 			// for the JSON file.
@@ -282,10 +282,10 @@ public partial class MyHttpClient
 			int code = response.getStatusLine().getStatusCode();
 			if (code >= 200 && code < 400)
 			{
-				org.apache.http.HttpEntity entity1 = response.getEntity();
-				if (entity1 != null)
+				org.apache.http.HttpEntity responseEntity = response.getEntity();
+				if (responseEntity != null)
 				{
-					org.apache.http.util.EntityUtils.consume(entity1);
+					org.apache.http.util.EntityUtils.consume(responseEntity);
 				}
 				else
 				{
