@@ -180,15 +180,15 @@ using System.Threading;
     {
       try
       {        
-        CQNode comNode1 = userPrefNode(cmsSession, userId);
+        CQNode userNode = userPrefNode(cmsSession, userId);
 
         CQConnectorUtil.WriteStringToLog("Set Lock TOKEN preference");
         // With a user-specific file the tokens are written there; otherwise they go to the common
         // file under the everyone folder, keyed by userId so one user's entry does not overwrite
         // another's.
-        if (comNode1 != null && comNode1.exists())
+        if (userNode != null && userNode.exists())
         {
-          MyHttpClient.SetUserFMPreferneceInfo(cmsSession, comNode1.getPath(), lockTokenList);
+          MyHttpClient.SetUserFMPreferneceInfo(cmsSession, userNode.getPath(), lockTokenList);
         }
         else
         {
@@ -214,11 +214,10 @@ using System.Threading;
     {
       // When lock tokens are ignored, a non-null but empty token still counts as success;
       // otherwise an empty token is treated as failure and returned as null.
-      int iIgnoreLockTokens = ignoreLockTokens? 1: 0;
       CQConnectorUtil.WriteStringToLog("lockNode : Trying to lock node" , nodePath);
-      String token = MyHttpClient.LockNode(cmsSession, nodePath, userId, iIgnoreLockTokens != 0);
+      String token = MyHttpClient.LockNode(cmsSession, nodePath, userId, ignoreLockTokens);
       CQConnectorUtil.WriteStringToLog("lockNode :: " + token);
-      if (iIgnoreLockTokens == 0)
+      if (!ignoreLockTokens)
       {
         if (token != null && !String.IsNullOrEmpty(token))
         {
@@ -258,13 +257,13 @@ using System.Threading;
       // rather than a repository path.
       if (filePath.StartsWith((String) CQConnectorUtil.m_sessionUserAreaList.get(cmsSession), StringComparison.Ordinal))
       {                
-        String resource2 = filePath.Substring(((String) CQConnectorUtil.m_sessionUserAreaList.get(cmsSession)).Length);
-        resource2 = resource2.Replace('\\', '/');
+        String cmsPath = filePath.Substring(((String) CQConnectorUtil.m_sessionUserAreaList.get(cmsSession)).Length);
+        cmsPath = cmsPath.Replace('\\', '/');
 
         string[] parts = null;
         // A trailing separator is trimmed so it does not produce an empty last segment.
-        parts = resource2.TrimEnd('/').Split('/');                
-        resource2 = "";
+        parts = cmsPath.TrimEnd('/').Split('/');                
+        cmsPath = "";
 
         // The first two segments after the user area, the empty one before the leading separator
         // and the session's working folder, are dropped. For example, with the user area "C:\cq"
@@ -272,11 +271,11 @@ using System.Threading;
         // the segments "", "s1", "content", "a.fm", and the result "/content/a.fm".
         for (int i=2 ; i < parts.Length; ++i)
         {                  
-          resource2 = resource2 + "/";                                  
-          resource2 = resource2 + parts[i];                  
+          cmsPath = cmsPath + "/";                                  
+          cmsPath = cmsPath + parts[i];                  
         }
 
-        return resource2;                
+        return cmsPath;                
       }
       return "";
     }
@@ -316,19 +315,15 @@ using System.Threading;
       Boolean isDebugLogOn, Boolean isResolveOneLevelDepOn,
       Boolean isCheckinWithDep)
     {      
-      int iDebugLogOn = isDebugLogOn? 1 : 0;
-      int iResolveOneLevelDepOn = isResolveOneLevelDepOn ? 1 : 0;
-      int iCheckinWithDep = isCheckinWithDep? 1 : 0;
-
       CQConnectorUtil.AlwaysWriteStringToLog("{CreateCRXSession} :");
       // Clears any error left over from an earlier operation so a failure here reports its own
       // message.
       ClearOperationState();
       try
       {            
-        CQConnectorUtil.SetDebugLogOnOrOff(iDebugLogOn != 0);
-        CQConnectorUtil.SetResolveOneLevelDepOnOrOf(iResolveOneLevelDepOn != 0);        
-        CQConnectorUtil.SetCheckInWithDep(iCheckinWithDep != 0);
+        CQConnectorUtil.SetDebugLogOnOrOff(isDebugLogOn);
+        CQConnectorUtil.SetResolveOneLevelDepOnOrOf(isResolveOneLevelDepOn);        
+        CQConnectorUtil.SetCheckInWithDep(isCheckinWithDep);
 
         CQConnectorUtil.WriteStringToLog("{CreateSession} Login");
         String cmsSessionName = name;
@@ -439,8 +434,7 @@ using System.Threading;
 
     public virtual void setResolveLevelOneDep(Boolean newval)
     {
-      int iResolveLevelOneDep = newval ? 1 : 0;
-      CQConnectorUtil.SetResolveOneLevelDepOnOrOf(iResolveLevelOneDep != 0);
+      CQConnectorUtil.SetResolveOneLevelDepOnOrOf(newval);
     }
 
     public virtual Boolean CRXIsNode(String cmsSession, String nodePath)
@@ -469,9 +463,9 @@ using System.Threading;
         m_element = null;
 
         CQConnectorUtil.WriteStringToLog("{Read Preference}" + appDataPrefFile + " " + prefFileName);
-        int iReadPreference = readPreference(prefFileName, appDataPrefFile) ? 1 : 0;
+        bool preferenceRead = readPreference(prefFileName, appDataPrefFile);
         CQConnectorUtil.WriteStringToLog("{Read Preference}", true);
-        return iReadPreference != 0 ;                
+        return preferenceRead;                
       }
       catch (java.lang.Exception e)
       {
