@@ -165,18 +165,18 @@ public partial class CQConnectorInterface : java.lang.Object
 
                 Set keys = jsonObject.keySet();
  
-                foreach (Object obj in keys)
+                foreach (Object key in keys)
                 {
 
-                    if (jsonObject.get(obj) is JSONArray)
+                    if (jsonObject.get(key) is JSONArray)
                     {
-                        getArray(cmsSession, obj.ToString(), jsonObject.get(obj), root, document, parentNodePath, userId, nodeType, isFile);
+                        getArray(cmsSession, key.ToString(), jsonObject.get(key), root, document, parentNodePath, userId, nodeType, isFile);
 
                     }
-                    else if (jsonObject.get(obj) is JSONObject)
+                    else if (jsonObject.get(key) is JSONObject)
                     {
 
-                        string objStr = obj.ToString();
+                        string objStr = key.ToString();
                         if (objStr.Equals(JCR_CONTENT))
                         {
                             continue;
@@ -195,7 +195,7 @@ public partial class CQConnectorInterface : java.lang.Object
 
                         propNode.setAttribute("name", objStr);
                         propNode.setAttribute("serverpath", nodePath);
-                        JSONObject json = (JSONObject)jsonObject.get(obj);
+                        JSONObject json = (JSONObject)jsonObject.get(key);
 
                         if (json.isEmpty())
                         {
@@ -237,27 +237,27 @@ public partial class CQConnectorInterface : java.lang.Object
                         continue;
                     }
 
-                    if (obj.ToString().Equals("jcr:primaryType"))
+                    if (key.ToString().Equals("jcr:primaryType"))
                     {
 
-                        nodeType = jsonObject.get(obj).ToString();
+                        nodeType = jsonObject.get(key).ToString();
 
 
                     }
-                    else if (obj.ToString().Equals("jcr:isCheckedOut"))
+                    else if (key.ToString().Equals("jcr:isCheckedOut"))
                     {
 
-                        String isOut = jsonObject.get(obj).ToString();
+                        String isOut = jsonObject.get(key).ToString();
 
                         if (isOut.Equals("true"))
                         {
                             checkedOut = 1;
                         }
                     }
-                    else if (obj.ToString().Equals("jcr:lockOwner"))
+                    else if (key.ToString().Equals("jcr:lockOwner"))
                     {
 
-                        lockOwner = jsonObject.get(obj).ToString();
+                        lockOwner = jsonObject.get(key).ToString();
 
                     }
 
@@ -411,12 +411,12 @@ public partial class CQConnectorInterface : java.lang.Object
             return true;
         }
     
-        private void getArray(String cmsSession, String propName, Object object2, Element element, Document document, String parentNodePath, String userId, String nodeType, bool isFile)
+        private void getArray(String cmsSession, String propName, Object value, Element element, Document document, String parentNodePath, String userId, String nodeType, bool isFile)
         {
             try
             {
 
-                JSONArray arr = (JSONArray)object2;
+                JSONArray arr = (JSONArray)value;
 
                 for (int i = 0; i < arr.size(); i++)
                 {
@@ -426,7 +426,7 @@ public partial class CQConnectorInterface : java.lang.Object
                     }
                     else
                     {
-                        if ((propName.Equals("jcr:mixinTypes")) && (((String)arr.get(i).ToString()).Equals(MIX_VERSIONABLE)))
+                        if ((propName.Equals("jcr:mixinTypes")) && (arr.get(i).ToString().Equals(MIX_VERSIONABLE)))
                         {
 
                             element.setAttribute("version", "Latest");
@@ -455,9 +455,9 @@ public partial class CQConnectorInterface : java.lang.Object
 
 
                 NodeList children = root.getElementsByTagName("node");
-                for (int node = 0; node < children.getLength(); node++)
+                for (int i = 0; i < children.getLength(); i++)
                 {
-                    Element child = (Element)children.item(node);
+                    Element child = (Element)children.item(i);
                     String childName = child.getAttributes().getNamedItem("name").getNodeValue();
                     if (String.Compare(childName, name, StringComparison.OrdinalIgnoreCase) > 0)
                         return child;
