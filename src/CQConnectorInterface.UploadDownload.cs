@@ -53,9 +53,9 @@ public partial class CQConnectorInterface : java.lang.Object
 
 	private String generateUniqueXmlFileName(String directory)
 	{
-		int flag = 0;
+		bool isUnique = false;
 		String result = "";
-		while (flag == 0)
+		while (!isUnique)
 		{
 			long timestamp = java.lang.System.currentTimeMillis();
 			String date = new java.util.Date().toGMTString();
@@ -68,7 +68,7 @@ public partial class CQConnectorInterface : java.lang.Object
 			CQConnectorUtil.WriteStringToLog(result);
 			if (new java.io.File(result).exists() == false)
 			{
-				flag = 1;
+				isUnique = true;
 			}
 		}
 		return result;
@@ -76,14 +76,14 @@ public partial class CQConnectorInterface : java.lang.Object
 	
 	private static bool checkIfNodeNameIsValid(String name, bool updateFileName)
 	{
-		String nn = name;
+		String nameToCheck = name;
 		if (updateFileName == true)
 		{
 			// Only the text before the last dot is checked, so the extension may hold characters
 			// that would otherwise be rejected.
 			if (name.Contains("."))
 			{
-				nn = name.Substring(0, name.LastIndexOf("."));
+				nameToCheck = name.Substring(0, name.LastIndexOf("."));
 			}
 		}
 
@@ -99,27 +99,27 @@ public partial class CQConnectorInterface : java.lang.Object
 		}
 		if ((m_iAllowedChar & 2) == 2)
 		{
-			for (int i = 0; i < nn.Length; i++)
+			for (int i = 0; i < nameToCheck.Length; i++)
 			{
-				int c = (int) nn[i];
+				int c = nameToCheck[i];
 				// ASCII letters and digits are always allowed; any other character must appear in
 				// m_allowedChars, and an empty or null list rejects it.
-				if (((c >= 97 && c <= 122) || (c >= 65 && c <= 90)) || (c >= 48 && c <= 57))
+				if (((c >= 'a' && c <= 'z') || (c >= 'A' && c <= 'Z')) || (c >= '0' && c <= '9'))
 				{
 					continue;
 				}
 				if ((m_allowedChars != null && (m_allowedChars.Length != 0)))
 				{
-					int flag = 0;
+					bool isAllowed = false;
 					for (int j = 0; j < m_allowedChars.Length; j++)
 					{
 						if (c == m_allowedChars[j])
 						{
-							flag = 1;
+							isAllowed = true;
 							break;
 						}
 					}
-					if (flag == 0)
+					if (!isAllowed)
 					{
 						return false;
 					}
@@ -242,20 +242,20 @@ public partial class CQConnectorInterface : java.lang.Object
 		while (iter.hasNext())
 		{
 			CQFileNode file = (CQFileNode) iter.next();
-			String os = file.getFile();
-			if ((new java.io.File(os)).exists() == false )
+			String filePath = file.getFile();
+			if ((new java.io.File(filePath)).exists() == false )
 			{
-				CQConnectorUtil.WriteStringToLog("  {UploadAllNodes} File doesn't exists: ", os);
+				CQConnectorUtil.WriteStringToLog("  {UploadAllNodes} File doesn't exists: ", filePath);
 
 				// Missing files are recorded relative to baseFilePath when one is given, and the
 				// upload goes on with the rest.
 				if (baseFilePath != null && (baseFilePath.Length != 0))
 				{
-					AddToMissingFile(os, baseFilePath);
+					AddToMissingFile(filePath, baseFilePath);
 				}
 				else
 				{
-					AddToMissingFile(os);
+					AddToMissingFile(filePath);
 				}
 
 			}
@@ -322,9 +322,9 @@ public partial class CQConnectorInterface : java.lang.Object
 				java.util.Iterator iter = currentMap.entrySet().iterator();
 				while (iter.hasNext())
 				{
-					java.util.Map.Entry propsMap = (java.util.Map.Entry) iter.next();
-					String key = (String) propsMap.getKey();
-					java.util.ArrayList values = (java.util.ArrayList) propsMap.getValue();
+					java.util.Map.Entry entry = (java.util.Map.Entry) iter.next();
+					String key = (String) entry.getKey();
+					java.util.ArrayList values = (java.util.ArrayList) entry.getValue();
 
 					CQConnectorUtil.WriteStringToLog("printStringPropertyMap: key" + key + " ");
 					if (values != null && values.size() > 0)
@@ -358,9 +358,9 @@ public partial class CQConnectorInterface : java.lang.Object
 				{
 					for (int i = 0; i < currentMap.size(); i++)
 					{
-						java.util.Map.Entry propsMap = (java.util.Map.Entry) currentMap.get(i);
-						String key = (String) propsMap.getKey();
-						java.util.ArrayList values = (java.util.ArrayList) propsMap.getValue();
+						java.util.Map.Entry entry = (java.util.Map.Entry) currentMap.get(i);
+						String key = (String) entry.getKey();
+						java.util.ArrayList values = (java.util.ArrayList) entry.getValue();
 
 						CQConnectorUtil.WriteStringToLog("printStringOfFolderDependency: key" + key + " ");
 						if (values != null && values.size() > 0)
@@ -388,11 +388,11 @@ public partial class CQConnectorInterface : java.lang.Object
 		try
 		{
 
-			CQNode inodeNow = null;
+			CQNode childNode = null;
 
 			string userId = MyHttpClient.GetUserID(cmsSession);
 
-			int rootAlreadySet = 0;
+			bool rootAlreadySet = false;
 
 			int currentPos = 0;
 
@@ -420,9 +420,9 @@ public partial class CQConnectorInterface : java.lang.Object
 
 				// Only the root's download result is returned; dependents are downloaded for their
 				// side effects.
-				if (rootAlreadySet == 0)
+				if (!rootAlreadySet)
 				{
-					rootAlreadySet = 1;
+					rootAlreadySet = true;
 					returnPath = resultPath;
 				}
 				
@@ -431,9 +431,9 @@ public partial class CQConnectorInterface : java.lang.Object
 					try
 					{
 						CQConnectorUtil.WriteStringToLog("{downloadNodeAndDependents}All DEPS-- ");
-						for (int indexS = 0; indexS < dependents.size(); indexS++)
+						for (int i = 0; i < dependents.size(); i++)
 						{
-							CQConnectorUtil.WriteStringToLog("{downloadNodeAndDependents}list of dependants " + (String)dependents.get(indexS));
+							CQConnectorUtil.WriteStringToLog("{downloadNodeAndDependents}list of dependants " + (String)dependents.get(i));
 						}
 					}
 					catch (Exception)
@@ -465,37 +465,37 @@ public partial class CQConnectorInterface : java.lang.Object
 							}
 							
 							CQConnectorUtil.WriteStringToLog("{downloadNodeAndDependents}current dep path " + absoluteChildPath);
-							inodeNow = null;
+							childNode = null;
 							try
 							{
-								inodeNow = new CQNode(cmsSession, null, absoluteChildPath, userId);
+								childNode = new CQNode(cmsSession, null, absoluteChildPath, userId);
 							}
 							catch (Exception ex)
 							{
 								CQConnectorUtil.WriteStackToLog(ex, absoluteChildPath);
 							}
-							if (inodeNow != null && IsnodeIsSeen(inodeNow.getPath()) == false)
+							if (childNode != null && IsnodeIsSeen(childNode.getPath()) == false)
 							{
-								if (inodeNow.exists() == false)
+								if (childNode.exists() == false)
 								{
 									CQConnectorUtil.WriteStringToLog("{downloadNodeAndDependents}missing child node" + absoluteChildPath);
 									AddToMissingFile(absoluteChildPath);
 								}
 								else
 								{
-									nodeIsSeen(inodeNow.getPath());
+									nodeIsSeen(childNode.getPath());
 									// currentPos counts nodes dequeued so far, so with level-one
 									// resolution only the root's dependents are queued (currentPos
 									// is 0 only then); otherwise every level is followed.
 									if (currentPos < 1 && getResolveLevelOneDep() == true)
 									{
-										queue.add(inodeNow);
+										queue.add(childNode);
 									}
 									else
 									{
 										if (getResolveLevelOneDep() == false)
 										{
-											queue.add(inodeNow);
+											queue.add(childNode);
 										}
 									}
 								}
@@ -504,7 +504,7 @@ public partial class CQConnectorInterface : java.lang.Object
 							{
 								// A failed CQNode construction is recorded as missing; a node that
 								// has already been seen is skipped.
-								if (inodeNow == null)
+								if (childNode == null)
 								{
 									CQConnectorUtil.WriteStringToLog("{downloadNodeAndDependents}missing child node" + absoluteChildPath);
 									AddToMissingFile(absoluteChildPath);
