@@ -68,15 +68,15 @@ public partial class CQConnectorInterface : java.lang.Object
 			// found in hash map
 			return ((java.lang.Boolean) ignoreLockTokenMap.get(cmsSession)).booleanValue();
 		}
-		int i = MyHttpClient.IsVersionAPIPackageInstalled(cmsSession, path)?(1):(0);
+		bool isInstalled = MyHttpClient.IsVersionAPIPackageInstalled(cmsSession, path);
 		// Only a positive answer is cached. A false result asks the server again on every call for
 		// that session, so a session whose package is installed later will still be picked up.
-		if (i == 1)
+		if (isInstalled)
 		{
 			// add session to hash map for future faster lookups for this session
-			ignoreLockTokenMap.put(cmsSession, java.lang.Boolean.valueOf(i == 1));
+			ignoreLockTokenMap.put(cmsSession, java.lang.Boolean.valueOf(isInstalled));
 		}
-		return (i == 1);
+		return isInstalled;
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
@@ -139,9 +139,6 @@ public partial class CQConnectorInterface : java.lang.Object
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	private string downloadContent2(string cmsSession, CQNode cmsObjectNode, string nodePath, bool isReadOnly, bool curDirIsViewOnly)
 	{
-		int curDirIsViewOnlyInt = curDirIsViewOnly?(1):(0);
-		int isReadOnlyInt = isReadOnly?(1):(0);
-
 		// The server path is appended to the current directory and every "/" becomes "\" to form a
 		// Windows path. For example "/content/a.doc" becomes "<dir>\content\a.doc".
 		string newFilePath = (java.lang.String.valueOf(m_currentDir) + nodePath).Replace('/', '\\');
@@ -153,13 +150,13 @@ public partial class CQConnectorInterface : java.lang.Object
 		{
 			return null;
 		}
-		int isReadOnlyFlag = 0;
+		bool makeReadOnly = false;
 		// View-only mode always forces read-only. In read-only mode a file checked out by the
 		// current user stays writable, because it is the user's working copy.
-		if ((curDirIsViewOnlyInt == 1) || ((isReadOnlyInt == 1) && !(cmsObjectNode.isCheckedOutByCurrentUser())))
+		if (curDirIsViewOnly || (isReadOnly && !(cmsObjectNode.isCheckedOutByCurrentUser())))
 		{
 			CQConnectorUtil.WriteStringToLog(" downloadContent2 curDirIsViewOnly isReadOnly == true");
-			isReadOnlyFlag = 1;
+			makeReadOnly = true;
 		}
 		if (file.exists())
 		{
@@ -168,14 +165,14 @@ public partial class CQConnectorInterface : java.lang.Object
 			// copy are not overwritten by the server content.
 			if (cmsObjectNode.isCheckedOutByCurrentUser())
 			{
-				file.setWritable(isReadOnlyFlag == 0?(true):(false));
-				CQConnectorUtil.WriteStringToLog(" downloadContent2 file.setWritable " + ((isReadOnlyFlag == 0)?("true"):("false")));
+				file.setWritable(!makeReadOnly);
+				CQConnectorUtil.WriteStringToLog(" downloadContent2 file.setWritable " + (!makeReadOnly ? "true" : "false"));
 				return newFilePath;
 			}
 			else if (cmsObjectNode.getLastModified().getTime() <= file.lastModified())
 			{
-				CQConnectorUtil.WriteStringToLog(" downloadContent2 file.setWritable " + cmsObjectNode.getLastModified().getTime() + file.lastModified() + " " + ((isReadOnlyFlag == 0)?("true"):("false")) );
-				file.setWritable(isReadOnlyFlag == 0?(true):(false));
+				CQConnectorUtil.WriteStringToLog(" downloadContent2 file.setWritable " + cmsObjectNode.getLastModified().getTime() + file.lastModified() + " " + (!makeReadOnly ? "true" : "false") );
+				file.setWritable(!makeReadOnly);
 				return newFilePath;
 			}
 		}
@@ -185,7 +182,7 @@ public partial class CQConnectorInterface : java.lang.Object
 
 		// The download runs when the file is missing locally or the server copy is newer. The path
 		// returned below is the intended target and does not confirm the task has finished.
-		ExecuteTask(new CQDownloadTask(cmsSession, nodePath, newFilePath, isReadOnlyFlag == 1));
+		ExecuteTask(new CQDownloadTask(cmsSession, nodePath, newFilePath, makeReadOnly));
 
 		CQConnectorUtil.WriteStringToLog("  {downloadContent} Get content", nodePath, true);
 
@@ -249,7 +246,7 @@ public partial class CQConnectorInterface : java.lang.Object
 				return ;
 			}
 			
-			java.util.List lockTokenInfoList = (java.util.List) (getLockTokenInfo(cmsSession, userId));
+			java.util.List lockTokenInfoList = getLockTokenInfo(cmsSession, userId);
 			if (lockTokenInfoList == null)
 			{
 				// If the stored list cannot be read, nothing is written back, so the stored tokens
@@ -266,9 +263,9 @@ public partial class CQConnectorInterface : java.lang.Object
 					// before the first "::" is the node path. An entry with no "::" makes indexOf
 					// return -1, and the substring call throws; the catch below then logs the
 					// exception and nothing is written back.
-					string nodePath1 = java.lang.String.instancehelper_substring((string) lockTokenInfoList.get(i), 0, java.lang.String.instancehelper_indexOf((string) lockTokenInfoList.get(i), "::"));
+					string storedPath = java.lang.String.instancehelper_substring((string) lockTokenInfoList.get(i), 0, java.lang.String.instancehelper_indexOf((string) lockTokenInfoList.get(i), "::"));
 					string lockToken = nodeToken.getLockToken();
-					if (java.lang.String.instancehelper_equals(nodePath1, nodeToken.getNodePath()))
+					if (java.lang.String.instancehelper_equals(storedPath, nodeToken.getNodePath()))
 					{
 						string lockTokenInfo = (string) lockTokenInfoList.get(i);
 						int separatorIndex = java.lang.String.instancehelper_indexOf(lockTokenInfo, "::");
@@ -312,14 +309,14 @@ public partial class CQConnectorInterface : java.lang.Object
 		try
 		{
 			CQConnectorUtil.WriteStringToLog("CQNodeGetServerPathFromLocalPath: " + cmsSession + " " + localpath);
-			string s = CQConnectorUtil.getWorkingApplicationDir(cmsSession).getAbsolutePath();
-			CQConnectorUtil.WriteStringToLog("CQNodeGetServerPathFromLocalPath: " + s);
+			string workingDir = CQConnectorUtil.getWorkingApplicationDir(cmsSession).getAbsolutePath();
+			CQConnectorUtil.WriteStringToLog("CQNodeGetServerPathFromLocalPath: " + workingDir);
 			// The working directory prefix is stripped only when the local path is strictly longer
 			// and starts with it. A path equal to the directory is returned unchanged apart from
 			// the slash conversion.
-			if (java.lang.String.instancehelper_length(localpath) > java.lang.String.instancehelper_length(s))
+			if (java.lang.String.instancehelper_length(localpath) > java.lang.String.instancehelper_length(workingDir))
 			{
-				localpath = !java.lang.String.instancehelper_startsWith(localpath, s)?localpath:java.lang.String.instancehelper_substring(localpath, java.lang.String.instancehelper_length(s));
+				localpath = !java.lang.String.instancehelper_startsWith(localpath, workingDir)?localpath:java.lang.String.instancehelper_substring(localpath, java.lang.String.instancehelper_length(workingDir));
 			}
 			CQConnectorUtil.WriteStringToLog("CQNodeGetServerPathFromLocalPath: Got local path " + localpath);
 			// Server paths use "/" separators. For example "\content\a.doc" becomes
@@ -345,7 +342,6 @@ public partial class CQConnectorInterface : java.lang.Object
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	private void  addVersionLabelOnAllNodes(string cmsSession, string versionLabel, bool ignoreLockTokens)
 	{
-		int ignoreLockTokensInt = ignoreLockTokens?(1):(0);
 		// Each new node path gets its own task. The executor is set up before they are queued and
 		// shut down after all of them have been submitted.
 		initExecutor();
@@ -353,7 +349,7 @@ public partial class CQConnectorInterface : java.lang.Object
 		while (it.hasNext())
 		{
 			string nodePath = (string) it.next();
-			ExecuteTask(new AddVersionLabelTask(this, nodePath, cmsSession, versionLabel, ignoreLockTokensInt == 1));
+			ExecuteTask(new AddVersionLabelTask(this, nodePath, cmsSession, versionLabel, ignoreLockTokens));
 		}
 		exitExecutor();
 	}
@@ -461,7 +457,7 @@ public partial class CQConnectorInterface : java.lang.Object
 
 			org.json.simple.JSONObject searchResultJsonObject = (org.json.simple.JSONObject) (jsonParser.parse(readJsonFile(jsonName)));
 			// If "total" is missing, this throws. The exception is logged and null is returned.
-			long totalResultsCount = ((java.lang.Long) ((java.util.HashMap) searchResultJsonObject).get("total")).longValue();
+			long totalResultsCount = ((java.lang.Long) searchResultJsonObject.get("total")).longValue();
 
 			if (totalResultsCount <= 0)
 			{
@@ -469,15 +465,14 @@ public partial class CQConnectorInterface : java.lang.Object
 			}
 
 			string userId = MyHttpClient.GetUserID(cmsSession);
-			org.json.simple.JSONArray hitsJsonArray = (org.json.simple.JSONArray) ((java.util.HashMap) searchResultJsonObject).get("hits");
-			java.util.Iterator it = ((java.util.ArrayList) hitsJsonArray).iterator();
+			org.json.simple.JSONArray hitsJsonArray = (org.json.simple.JSONArray) searchResultJsonObject.get("hits");
+			java.util.Iterator it = hitsJsonArray.iterator();
 			// The first hit whose node still exists on the server is returned, so the order of the
 			// hits decides the match.
 			while (it.hasNext())
 			{
-				object oneHit = it.next();
-				org.json.simple.JSONObject oneHitJsonObject = (org.json.simple.JSONObject)oneHit;
-				string jcrPath = (string) ((java.util.HashMap) oneHitJsonObject).get("jcr:path");
+				org.json.simple.JSONObject oneHitJsonObject = (org.json.simple.JSONObject) it.next();
+				string jcrPath = (string) oneHitJsonObject.get("jcr:path");
 				CQNode node = new CQNode(cmsSession, null, jcrPath, userId);
 				if (node.exists())
 				{
@@ -523,9 +518,9 @@ public partial class CQConnectorInterface : java.lang.Object
 			}
 			java.util.ArrayList versionMap = new java.util.ArrayList();
 
-			foreach (string node in topLevel)
+			foreach (string fragment in topLevel)
 			{
-				string [] nodePair = java.lang.String.instancehelper_split(node, "\":\"");
+				string [] nodePair = java.lang.String.instancehelper_split(fragment, "\":\"");
 				// A fragment without a name/value separator is skipped rather than failing the
 				// whole list.
 				if (nodePair.Length < 2)
@@ -534,7 +529,7 @@ public partial class CQConnectorInterface : java.lang.Object
 				}
 				nodePair[0] = java.lang.String.instancehelper_trim(java.lang.String.instancehelper_replace(nodePair[0], '"', ' '));
 				nodePair[1] = java.lang.String.instancehelper_trim(java.lang.String.instancehelper_replace(nodePair[1], '"', ' '));
-				((java.util.List) versionMap).add(new BasicNameValuePair(nodePair[0], nodePair[1]));
+				versionMap.add(new BasicNameValuePair(nodePair[0], nodePair[1]));
 			}
 
 			return versionMap;
