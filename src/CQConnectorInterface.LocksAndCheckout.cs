@@ -22,7 +22,7 @@ public partial class CQConnectorInterface : java.lang.Object
             java.lang.StringBuilder sb = new java.lang.StringBuilder();
             for (Iterator iter = versionLabels.iterator(); iter.hasNext();)
             {
-                NameValuePair pair = (NameValuePair)(object)iter.next();
+                NameValuePair pair = (NameValuePair)iter.next();
                 if (pair.getValue().Equals(versionNode))
                 {
                     sb.append(pair.getName() + ",");
@@ -122,7 +122,7 @@ public partial class CQConnectorInterface : java.lang.Object
                     string childName = (string)iter.next();
                     // Children are built from the path alone, with no Node object, and carry the
                     // parent's user ID.
-                    CQNode childNode = new CQNode(cmsSession, (Node)null, (node.getPath() + "/" + childName), node.getUserID());
+                    CQNode childNode = new CQNode(cmsSession, null, (node.getPath() + "/" + childName), node.getUserID());
                     getCheckoutFiles(cmsSession, childNode, document, root);
                 }
             }
@@ -268,8 +268,7 @@ public partial class CQConnectorInterface : java.lang.Object
                     }
                     else
                     {
-                        string retval = tockenItem.Substring(0, idEnd);
-                        return retval;
+                        return tockenItem.Substring(0, idEnd);
                     }
                 }
             }
@@ -352,8 +351,8 @@ public partial class CQConnectorInterface : java.lang.Object
         {
             try
             {
-                int bodyRevert = 0;
-                int bDisableLockMenu = 0;
+                bool localFileChanged = false;
+                bool unlocked = false;
                 string localFilePath = m_currentDir + cmsNodePath;
 
                 string token = null;
@@ -379,30 +378,30 @@ public partial class CQConnectorInterface : java.lang.Object
                 }
 
                 // A local file modified after the token's recorded time counts as changed. Then
-                // bodyRevert is set and the whole cancel is skipped, leaving both the lock and the
+                // localFileChanged is set and the whole cancel is skipped, leaving both the lock and the
                 // file as they are. A missing local file counts as time 0, so it never blocks the
                 // cancel when the token time is zero or positive.
                 if (revertUnchangedFiles)
                 {
                     File file = new File(localFilePath);
                     long tokenTime = this.getCreationTimeInfo(cmsSession, cmsNodePath, tokens);
-                    long serverLastModifiedTime;
+                    long localModifiedTime;
                     if (!file.exists())
                     {
-                        serverLastModifiedTime = 0;
+                        localModifiedTime = 0;
                     }
                     else
                     {
-                        serverLastModifiedTime = file.lastModified();
+                        localModifiedTime = file.lastModified();
                     }
 
-                    if (tokenTime < serverLastModifiedTime)
+                    if (tokenTime < localModifiedTime)
                     {
-                        bodyRevert = 1;
+                        localFileChanged = true;
                     }
                 }
 
-                if (bodyRevert == 0)
+                if (!localFileChanged)
                 {
                     CQConnectorUtil.WriteStringToLog("  {executeCancelCheckout} Is checked out by current user?", cmsNodePath);
                     if (cmsNode.isCheckedOutByCurrentUser())
@@ -419,13 +418,13 @@ public partial class CQConnectorInterface : java.lang.Object
                                 // In ignore mode token stays null.
                                 CQNodeToken.GetNodeTokenList().add(new CQNodeToken(cmsNodePath, token, userId, 0L));
                             }
-                            bDisableLockMenu = 1;
+                            unlocked = true;
 
                         }
                     }
 
 
-                    if (bDisableLockMenu == 1)
+                    if (unlocked)
                     {
                         CQConnectorUtil.WriteStringToLog("  {executeCancelCheckout} Delete local file", cmsNodePath);
                         CQConnectorUtil.deleteLocalFile(this.m_currentDir + cmsNodePath);
@@ -556,11 +555,10 @@ public partial class CQConnectorInterface : java.lang.Object
                     if ((currentMap != null) && (currentMap.size() > 0))
                     {
                         copyOfCurrentPaths = (string[])currentMap.toArray(new string[currentMap.size()]);
-                        string[] arrayOfString1;
-                        int j = (arrayOfString1 = copyOfCurrentPaths).Length;
+                        int j = copyOfCurrentPaths.Length;
                         for (int i = 0; i < j; i++)
                         {
-                            CQConnectorUtil.WriteStringToLog("printStringMap: " + arrayOfString1[i] + " ");
+                            CQConnectorUtil.WriteStringToLog("printStringMap: " + copyOfCurrentPaths[i] + " ");
                         }
                     }
                 }
