@@ -37,7 +37,7 @@ public partial class CQConnectorInterface : Object
             // Mapped exceptions are swallowed silently, so a failure here leaves the count
             // unchanged.
             Exception mapped = global::IKVM.Runtime.ByteCodeHelper.MapException<Exception>(ex, global::IKVM.Runtime.ByteCodeHelper.MapFlags.None);
-            if ((object)mapped == null)
+            if (mapped == null)
             {
                 throw;
             }
@@ -50,28 +50,26 @@ public partial class CQConnectorInterface : Object
     /// </summary>
     private string downloadNodeAndDependentsImpl(string cmsSession, CQNode node, string objectNodePath, bool curDirIsViewOnly)
     {
-        bool viewOnly = curDirIsViewOnly;
         // A node that was already processed is not downloaded again. Its expected local path is
         // rebuilt under m_currentDir, with '/' turned into '\'.
         if (fileAlreadyProcessed(node.getPath()))
             return String.instancehelper_replace(this.m_currentDir.ToString() + objectNodePath, '/', '\\');
-        string downloadedFilePath = (string)null;
         try
         {
             CQConnectorUtil.WriteStringToLog("{downloadNodeAndDependentsImpl}downloading file" + objectNodePath);
             CQConnectorUtil.WriteStringToLog("{downloadNodeAndDependentsImpl}downloading file" + objectNodePath);
-            downloadedFilePath = downloadContent2(cmsSession, node, objectNodePath, true, viewOnly);
+            string downloadedFilePath = downloadContent2(cmsSession, node, objectNodePath, true, curDirIsViewOnly);
             CQConnectorUtil.WriteStringToLog("{downloadNodeAndDependentsImpl}nodeDownloadedFilePath" + downloadedFilePath);
             return downloadedFilePath;
         }
         catch (System.Exception ex)
         {
             Exception mapped = global::IKVM.Runtime.ByteCodeHelper.MapException<Exception>(ex, global::IKVM.Runtime.ByteCodeHelper.MapFlags.None);
-            if ((object)mapped == null)
+            if (mapped == null)
                 throw;
             CQConnectorUtil.WriteStackToLog(mapped, node.getPath());
             SetErrorMessage(mapped.getMessage());
-            return (string)null;
+            return null;
         }
     }
 
@@ -92,13 +90,12 @@ public partial class CQConnectorInterface : Object
     /// </summary>
     internal static bool updateContentOfNode(string cmsSession, CQNode cmsObjectNode, string localFilePath, string nodePath, string versionLabel, string[] dependency, List lockTokenInfos, bool ignoreLockTokens)
     {
-        // When ignoreTokens is true, token lookup is skipped and lockToken stays null.
-        bool ignoreTokens = ignoreLockTokens;
+        // When ignoreLockTokens is true, token lookup is skipped and lockToken stays null.
         try
         {
             string userId = cmsObjectNode.getUserID();
-            string lockToken = (string)null;
-            if (!ignoreTokens)
+            string lockToken = null;
+            if (!ignoreLockTokens)
             {
                 CQConnectorUtil.WriteStringToLog("  {updateContentOfNode} Get Token Info", nodePath);
                 lockToken = CQConnectorInterface.getTokenInfoFromList(cmsSession, nodePath, lockTokenInfos);
@@ -124,12 +121,12 @@ public partial class CQConnectorInterface : Object
             // when the lock/unlock menu is disabled. After a successful unlock with tokens in use,
             // the token is recorded in the global CQNodeToken list together with the user and the
             // local file path.
-            if (!CQConnectorInterface.unlockNode(cmsSession, nodePath, lockToken, ignoreTokens))
+            if (!CQConnectorInterface.unlockNode(cmsSession, nodePath, lockToken, ignoreLockTokens))
             {
                 if (!CQConnectorUtil.IsLockUnLockMenuDisabled())
                     return false;
             }
-            else if (!ignoreTokens)
+            else if (!ignoreLockTokens)
                 CQNodeToken.GetNodeTokenList().add((object)new CQNodeToken(nodePath, lockToken, userId, localFilePath));
             // The node path is added to m_newNodePathSet only after check-in succeeds. A failed
             // upload returns false and leaves the set unchanged.
@@ -253,7 +250,7 @@ public partial class CQConnectorInterface : Object
             else
                 throw;
         }
-        return (string)null;
+        return null;
     }
 
     /// <summary>
@@ -288,7 +285,6 @@ public partial class CQConnectorInterface : Object
 
     private bool checkSearchResultHasCheckedOutNodes(string cmsSession, string jsonName)
     {
-        bool folder = true;
         try
         {
             JSONParser jsonParser = new JSONParser();
@@ -307,9 +303,9 @@ public partial class CQConnectorInterface : Object
                 JSONObject hit = (JSONObject)iterator.next();
                 string path = (string)((HashMap)hit).get((object)"jcr:path");
                 CQNode cqNode = new CQNode(cmsSession, null, path, userId);
-                // Because folder is true, this check matches only hits that are not folders,
+                // This check matches only hits that are not folders,
                 // exist, and are checked out. The first such hit ends the scan.
-                if (cqNode.exists() && nodeIsFolder(cmsSession, cqNode) != folder && cqNode.isCheckedOut())
+                if (cqNode.exists() && !nodeIsFolder(cmsSession, cqNode) && cqNode.isCheckedOut())
                     return true;
             }
         }
