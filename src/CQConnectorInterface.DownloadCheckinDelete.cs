@@ -66,7 +66,7 @@ public partial class CQConnectorInterface : java.lang.Object
 		ClearOperationState();
 		m_currentDir = CQConnectorUtil.getWorkingApplicationDir(cmsSession);
 		CQConnectorUtil.WriteStringToLog(new java.lang.StringBuilder().append("{NodeDownload} appdir").append(m_currentDir).toString());
-		string text = null;
+		string downloadedFilePath = null;
 		try
 		{
 			string userID = MyHttpClient.GetUserID(cmsSession);
@@ -82,13 +82,13 @@ public partial class CQConnectorInterface : java.lang.Object
 			try
 			{
 				CQConnectorUtil.WriteStringToLog("{CRXNodeDownload} downloadContent2 ");
-				text = downloadContent2(cmsSession, cqRootNode, nodePath, true, false);
+				downloadedFilePath = downloadContent2(cmsSession, cqRootNode, nodePath, true, false);
 			}
 			finally
 			{
 				exitExecutor();
 			}
-			CQConnectorUtil.WriteStringToLog("{NodeDownload} Download file returnnode", text);
+			CQConnectorUtil.WriteStringToLog("{NodeDownload} Download file returnnode", downloadedFilePath);
 			CQConnectorUtil.WriteStringToLog("{NodeDownload} Download file", nodePath, true);
 		}
 		catch (System.Exception ex)
@@ -96,7 +96,7 @@ public partial class CQConnectorInterface : java.lang.Object
 			CQConnectorUtil.WriteStackToLog(ex, nodePath);
 			SetErrorMessage(java.lang.Throwable.instancehelper_getMessage(ex));
 		}
-		return text;
+		return downloadedFilePath;
 	}
 
 	public virtual string CRXNodeDownloadVersion(string cmsSession, string nodePath, string version)
@@ -105,7 +105,7 @@ public partial class CQConnectorInterface : java.lang.Object
 		ClearOperationState();
 		m_currentDir = CQConnectorUtil.getWorkingApplicationDir(cmsSession);
 		CQConnectorUtil.WriteStringToLog(new java.lang.StringBuilder().append("{CRXNodeDownloadVersion} appdir").append(m_currentDir).toString());
-		string text = null;
+		string localFilePath = null;
 		try
 		{
 			string userID = MyHttpClient.GetUserID(cmsSession);
@@ -118,43 +118,41 @@ public partial class CQConnectorInterface : java.lang.Object
 				// '\'. For example, node "/content/dam/a.pdf" at version "1.1" becomes
 				// "<dir>\content\dam\a.pdf_1.1". This path is built before the version is
 				// resolved, so it is returned even for "latest".
-				text = java.lang.String.instancehelper_replace(new java.lang.StringBuilder().append(m_currentDir).append(nodePath).append("_").append(version).toString(), '/', '\\');
-				CQConnectorUtil.WriteStringToLog("{CRXNodeDownloadVersion} Download file returnnode", text);
-				string text2 = null;
-				string text3;
+				localFilePath = java.lang.String.instancehelper_replace(new java.lang.StringBuilder().append(m_currentDir).append(nodePath).append("_").append(version).toString(), '/', '\\');
+				CQConnectorUtil.WriteStringToLog("{CRXNodeDownloadVersion} Download file returnnode", localFilePath);
+				string sourceNodePath;
 				// "latest" is a literal keyword: the live node is downloaded and no version lookup
 				// is made.
 				if (java.lang.String.instancehelper_equals(version, "latest"))
 				{
-					text3 = nodePath;
+					sourceNodePath = nodePath;
 				}
 				else
 				{
-					text2 = MyHttpClient.GetVersionNodePath(cmsSession, nodePath, version);
+					string versionNodePath = MyHttpClient.GetVersionNodePath(cmsSession, nodePath, version);
 					// An unknown version returns null before the executor is started, so there is
 					// nothing to tear down.
-					if (text2 == null || java.lang.String.instancehelper_isEmpty(text2))
+					if (versionNodePath == null || java.lang.String.instancehelper_isEmpty(versionNodePath))
 					{
-						string result = null;
-						return result;
+						return null;
 					}
 					// The file content lives under the "original" child of the version node.
-					text3 = text2 + "/original";
-					CQConnectorUtil.WriteStringToLog(new java.lang.StringBuilder().append("{CRXNodeDownloadVersion} renditionPath ").append(text2).append("versionNodePath ").append(text3).toString());
+					sourceNodePath = versionNodePath + "/original";
+					CQConnectorUtil.WriteStringToLog(new java.lang.StringBuilder().append("{CRXNodeDownloadVersion} renditionPath ").append(versionNodePath).append("versionNodePath ").append(sourceNodePath).toString());
 				}
-				CQConnectorUtil.WriteStringToLog("{NodeDownloadVersion} Download file version", text);
+				CQConnectorUtil.WriteStringToLog("{NodeDownloadVersion} Download file version", localFilePath);
 				initExecutor();
-				CQDownloadTask task = new CQDownloadTask(cmsSession, text3, text, false);
+				CQDownloadTask task = new CQDownloadTask(cmsSession, sourceNodePath, localFilePath, false);
 				ExecuteTask(task);
-				java.io.File file = new java.io.File(text);
+				java.io.File file = new java.io.File(localFilePath);
 				exitExecutor();
 				// Existence is checked after exitExecutor. A missing file turns the result into
 				// null, and that null is what gets logged.
 				if (!file.exists())
 				{
-					text = null;
+					localFilePath = null;
 				}
-				CQConnectorUtil.WriteStringToLog("{NodeDownloadVersion} Download file version", text, true);
+				CQConnectorUtil.WriteStringToLog("{NodeDownloadVersion} Download file version", localFilePath, true);
 			}
 		}
 		catch (System.Exception ex)
@@ -162,31 +160,25 @@ public partial class CQConnectorInterface : java.lang.Object
 			CQConnectorUtil.WriteStackToLog(ex, new java.lang.StringBuilder().append(nodePath).append("_").append(version).toString());
 			SetErrorMessage(java.lang.Throwable.instancehelper_getMessage(ex));
 		}
-		return text;
+		return localFilePath;
 	}
 
 	public virtual bool CRXNodeCancelCheckout(string cmsSession, string nodePath, bool revertAllFile, bool revertUnchangedFiles)
 	{
-		// Flags are held as 0/1 and turned back into bools when used.
-		int num = revertAllFile ? 1 : 0;
-		int num2 = revertUnchangedFiles ? 1 : 0;
-		CQConnectorUtil.WriteStringToLog(new java.lang.StringBuilder().append("{CRXNodeCancelCheckout} nodePath ").append(nodePath).append("revertAllFile ").append(num != 0).append(" revertUnchangedFiles").append(num2 != 0).toString());
+		CQConnectorUtil.WriteStringToLog(new java.lang.StringBuilder().append("{CRXNodeCancelCheckout} nodePath ").append(nodePath).append("revertAllFile ").append(revertAllFile).append(" revertUnchangedFiles").append(revertUnchangedFiles).toString());
 		ClearOperationState();
-		int num3 = 0;
 		m_currentDir = CQConnectorUtil.getWorkingApplicationDir(cmsSession);
 		CQConnectorUtil.WriteStringToLog(new java.lang.StringBuilder().append("{CRXNodeCancelCheckout} appdir").append(m_currentDir).toString());
-		bool result;
 		try
 		{
 			string userID = MyHttpClient.GetUserID(cmsSession);
 			CQConnectorUtil.WriteStringToLog(new java.lang.StringBuilder().append("{CRXNodeCancelCheckout} userid").append(userID).toString());
-			bool flag = CQShouldIgnoreLockTokens(cmsSession, nodePath);
+			bool ignoreLockTokens = CQShouldIgnoreLockTokens(cmsSession, nodePath);
 			CQNode cQNode = new CQNode(cmsSession, null, nodePath, userID);
 			if (!cQNode.exists())
 			{
-				// A node that does not exist reports false, because num3 is always 0 here.
-				result = (num3 != 0);
-				return result;
+				// A node that does not exist reports false.
+				return false;
 			}
 			// Clears the shared node token list before the cancel task adds to it.
 			CQNodeToken.ClearNodeTokenList();
@@ -195,11 +187,11 @@ public partial class CQConnectorInterface : java.lang.Object
 			// When lock tokens are ignored, an empty list is passed and the stored token is kept
 			// (see RemoveToken below). Otherwise the user's tokens are fetched for the task and
 			// removed afterwards.
-			object lockTokens = flag ? new ArrayList() : getLockTokenInfo(cmsSession, userID);
-			ExecuteTask(new CancelCheckoutInit(this, cmsSession, nodePath, num != 0, num2 != 0, userID, (List)lockTokens, flag));
+			List lockTokens = ignoreLockTokens ? new ArrayList() : getLockTokenInfo(cmsSession, userID);
+			ExecuteTask(new CancelCheckoutInit(this, cmsSession, nodePath, revertAllFile, revertUnchangedFiles, userID, lockTokens, ignoreLockTokens));
 			exitExecutor();
 			CQConnectorUtil.WriteStringToLog("{NodeCancelCheckout} Cancel Checkout File", true);
-			if (!flag)
+			if (!ignoreLockTokens)
 			{
 				RemoveToken(cmsSession, userID);
 			}
@@ -211,8 +203,7 @@ public partial class CQConnectorInterface : java.lang.Object
 		}
 		// The outcome comes from the executor's task status, even after an exception was logged.
 		// It is not derived from the exists check above.
-		result = m_executor.GetTaskStatus();
-		return result;
+		return m_executor.GetTaskStatus();
 	}
 
 	public virtual string CQNodeGetCheckedOutFilePath(string cmsSession, string nodePath)
@@ -220,9 +211,9 @@ public partial class CQConnectorInterface : java.lang.Object
 		CQConnectorUtil.WriteStringToLog(new java.lang.StringBuilder().append("{CQNodeGetCheckedOutFilePath} nodePath").append(nodePath).toString());
 		// The working dir is joined directly to the node path, so nodePath is expected to start
 		// with '/'. Example: "/content/a.doc" becomes "<dir>\content\a.doc".
-		string text = new java.lang.StringBuilder().append(CQConnectorUtil.getWorkingApplicationDir(cmsSession)).append(nodePath).toString();
-		CQConnectorUtil.WriteStringToLog(new java.lang.StringBuilder().append("{CQNodeGetCheckedOutFilePath} filePath ").append(text).toString());
-		return java.lang.String.instancehelper_replace(text, '/', '\\');
+		string filePath = new java.lang.StringBuilder().append(CQConnectorUtil.getWorkingApplicationDir(cmsSession)).append(nodePath).toString();
+		CQConnectorUtil.WriteStringToLog(new java.lang.StringBuilder().append("{CQNodeGetCheckedOutFilePath} filePath ").append(filePath).toString());
+		return java.lang.String.instancehelper_replace(filePath, '/', '\\');
 	}
 
 	/// <summary>
@@ -275,8 +266,8 @@ public partial class CQConnectorInterface : java.lang.Object
 			CQConnectorUtil.WriteStringToLog(new java.lang.StringBuilder().append("{CRXNodeCheckin} files ").append(CQConnectorUtil.ArrayListToStringNode(arrayList)).toString());
 			CQConnectorUtil.WriteStringToLog("{NodeCheckin} Checkin file(s)");
 			initExecutor();
-			int num = 0;
-			string text = null;
+			bool isDamAsset = false;
+			string firstNodePath = null;
 			string userID = MyHttpClient.GetUserID(cmsSession);
 			string path = m_currentDir.getPath();
 			CQConnectorUtil.WriteStringToLog(new java.lang.StringBuilder().append("{CRXNodeCheckin} curDirPath ").append(path).toString());
@@ -286,26 +277,25 @@ public partial class CQConnectorInterface : java.lang.Object
 				// tokens are ignored for the whole batch. A relative path that is empty or starts
 				// with ".." lies outside the working dir. It is recorded as missing, but
 				// processing still goes on.
-				text = CQConnectorUtil.getRelativePath(((CQFileNode)arrayList.@get(0)).getFile(), path, "\\");
-				CQConnectorUtil.WriteStringToLog(new java.lang.StringBuilder().append("{CRXNodeCheckin} filenodepath ").append(text).toString());
-				if (text == null || java.lang.String.instancehelper_isEmpty(text) || java.lang.String.instancehelper_startsWith(text, ".."))
+				firstNodePath = CQConnectorUtil.getRelativePath(((CQFileNode)arrayList.@get(0)).getFile(), path, "\\");
+				CQConnectorUtil.WriteStringToLog(new java.lang.StringBuilder().append("{CRXNodeCheckin} filenodepath ").append(firstNodePath).toString());
+				if (firstNodePath == null || java.lang.String.instancehelper_isEmpty(firstNodePath) || java.lang.String.instancehelper_startsWith(firstNodePath, ".."))
 				{
-					CQConnectorUtil.WriteStringToLog(new java.lang.StringBuilder().append("{CRXNodeCheckin} AddToMissingFile ").append(text).toString());
-					AddToMissingFile(new java.lang.StringBuilder().append("Checkin failed (Cannot resolve node): ").append(text).toString());
+					CQConnectorUtil.WriteStringToLog(new java.lang.StringBuilder().append("{CRXNodeCheckin} AddToMissingFile ").append(firstNodePath).toString());
+					AddToMissingFile(new java.lang.StringBuilder().append("Checkin failed (Cannot resolve node): ").append(firstNodePath).toString());
 				}
 				// Server paths use '/', while getRelativePath was asked for '\' separators.
-				text = java.lang.String.instancehelper_replace(text, '\\', '/');
-				CQNode cQNode = new CQNode(cmsSession, null, text, userID);
-				num = (cQNode.isDamAsset() ? 1 : 0);
+				firstNodePath = java.lang.String.instancehelper_replace(firstNodePath, '\\', '/');
+				CQNode cQNode = new CQNode(cmsSession, null, firstNodePath, userID);
+				isDamAsset = cQNode.isDamAsset();
 			}
-			bool flag = CQShouldIgnoreLockTokens(cmsSession, text);
-			object obj = flag ? new ArrayList() : getLockTokenInfo(cmsSession, userID);
-			CQConnectorUtil.WriteStringToLog(new java.lang.StringBuilder().append("{CRXNodeCheckin} getLockTokenInfo ").append(CQConnectorUtil.ListToString((List)obj)).toString());
+			bool ignoreLockTokens = CQShouldIgnoreLockTokens(cmsSession, firstNodePath);
+			List lockTokens = ignoreLockTokens ? new ArrayList() : getLockTokenInfo(cmsSession, userID);
+			CQConnectorUtil.WriteStringToLog(new java.lang.StringBuilder().append("{CRXNodeCheckin} getLockTokenInfo ").append(CQConnectorUtil.ListToString(lockTokens)).toString());
 			Iterator iterator = arrayList.iterator();
 			while (iterator.hasNext())
 			{
-				object obj2 = iterator.next();
-				CQFileNode cQFileNode = (CQFileNode)obj2;
+				CQFileNode cQFileNode = (CQFileNode)iterator.next();
 				// A file already handled in this operation is skipped, so a file listed twice is
 				// submitted only once.
 				if (fileAlreadyProcessed(cQFileNode.getFile()))
@@ -315,14 +305,14 @@ public partial class CQConnectorInterface : java.lang.Object
 				else
 				{
 					CQConnectorUtil.WriteStringToLog(new java.lang.StringBuilder().append("CHECKIN: Now processing: ").append(cQFileNode.getFile()).toString());
-					ExecuteTask(new CheckinOrUploadTask(cmsSession, cQFileNode, versionLabel, userID, path, num != 0, (List)obj, flag));
+					ExecuteTask(new CheckinOrUploadTask(cmsSession, cQFileNode, versionLabel, userID, path, isDamAsset, lockTokens, ignoreLockTokens));
 					// When check-in without dependents is set, the loop stops right after the file
 					// that maps to originalnodepath is submitted; the match ignores case. Files
 					// listed after it are not checked in.
 					if (!CQConnectorUtil.GetCheckInWithDep())
 					{
-						string text2 = CQNodeGetServerPathFromLocalPath(cmsSession, cQFileNode.getFile());
-						if (java.lang.String.instancehelper_equalsIgnoreCase(originalnodepath, text2))
+						string serverPath = CQNodeGetServerPathFromLocalPath(cmsSession, cQFileNode.getFile());
+						if (java.lang.String.instancehelper_equalsIgnoreCase(originalnodepath, serverPath))
 						{
 							break;
 						}
@@ -333,8 +323,8 @@ public partial class CQConnectorInterface : java.lang.Object
 			CQConnectorUtil.WriteStringToLog("CHECKIN: Update Properties");
 			// Properties are updated only after exitExecutor, and only against the first file's
 			// node path.
-			updateProperties(cmsSession, text, m_propertyMap);
-			if (!flag)
+			updateProperties(cmsSession, firstNodePath, m_propertyMap);
+			if (!ignoreLockTokens)
 			{
 				CQConnectorUtil.WriteStringToLog("CHECKIN: Removing tokens");
 				RemoveToken(cmsSession, userID);
@@ -343,7 +333,7 @@ public partial class CQConnectorInterface : java.lang.Object
 			// Version labels are added here only when the custom package is absent.
 			if (!CQIsCustomPackageInstalled(cmsSession))
 			{
-				addVersionLabelOnAllNodes(cmsSession, versionLabel, flag);
+				addVersionLabelOnAllNodes(cmsSession, versionLabel, ignoreLockTokens);
 			}
 		}
 		catch (System.Exception ex)
@@ -355,15 +345,13 @@ public partial class CQConnectorInterface : java.lang.Object
 
 	public virtual bool CRXNodeDelete(string cmsSession, string cmsNodePath, bool includeDependents)
 	{
-		int num = includeDependents ? 1 : 0;
 		// Clears data kept from earlier calls so this delete starts from an empty node path map.
 		ClearRenterantData();
-		CQConnectorUtil.WriteStringToLog(new java.lang.StringBuilder().append("{CRXNodeDelete} cmsSession ").append(cmsSession).append(" cmsNodePath ").append(cmsNodePath).append(" includeDependents").append(num != 0).toString());
+		CQConnectorUtil.WriteStringToLog(new java.lang.StringBuilder().append("{CRXNodeDelete} cmsSession ").append(cmsSession).append(" cmsNodePath ").append(cmsNodePath).append(" includeDependents").append(includeDependents).toString());
 		ClearOperationState();
 		AtomicBoolean atomicBoolean = new AtomicBoolean(true);
 		m_currentDir = CQConnectorUtil.getWorkingApplicationDir(cmsSession);
 		CQConnectorUtil.WriteStringToLog(new java.lang.StringBuilder().append("{CRXNodeDelete} working dir ").append(m_currentDir).toString());
-		bool result;
 		try
 		{
 			string userID = MyHttpClient.GetUserID(cmsSession);
@@ -372,14 +360,13 @@ public partial class CQConnectorInterface : java.lang.Object
 			if (!cQNode.exists())
 			{
 				// Deleting a node that does not exist counts as success and returns true.
-				result = atomicBoolean.@get();
-				return result;
+				return atomicBoolean.@get();
 			}
 			CQConnectorUtil.WriteStringToLog("{NodeDelete} Delete file(s)", cmsNodePath);
 			initExecutor();
 			// Without dependents, any locked node under the target aborts the delete before
 			// anything is removed.
-			if (num == 0 && folderHasLockedNodes(cmsSession, cQNode))
+			if (!includeDependents && folderHasLockedNodes(cmsSession, cQNode))
 			{
 				atomicBoolean.@set(false);
 				SetErrorMessage("Check permissions, and lock status.");
@@ -387,7 +374,7 @@ public partial class CQConnectorInterface : java.lang.Object
 			}
 			else
 			{
-				removeFilesFromCQ(cmsSession, cQNode, num != 0, atomicBoolean);
+				removeFilesFromCQ(cmsSession, cQNode, includeDependents, atomicBoolean);
 				// The dependents are checked by tasks, so the flag is read once they have ended.
 				exitExecutor();
 				if (!atomicBoolean.@get())
@@ -418,11 +405,9 @@ public partial class CQConnectorInterface : java.lang.Object
 			CQConnectorUtil.WriteStackToLog(ex, cmsNodePath);
 			SetErrorMessage(java.lang.Throwable.instancehelper_getMessage(ex));
 			// An exception always reports false, whatever the flag held.
-			bool result2 = false;
-			return result2;
+			return false;
 		}
-		result = atomicBoolean.@get();
-		return result;
+		return atomicBoolean.@get();
 	}
 
 	private CQNode getVersionHistoryNode(string cmsSession, string versionHistory)
