@@ -9,7 +9,7 @@ public partial class CQConnectorInterface : java.lang.Object
     /// </summary>
     public virtual bool GetNodeInternalErrorStatus()
     {
-        return m_executor.GetInternalError() ? false : true;
+        return !m_executor.GetInternalError();
     }
 
     /// <summary>
@@ -17,7 +17,7 @@ public partial class CQConnectorInterface : java.lang.Object
     /// </summary>
     public virtual bool GetNodeInternalErrorStatus(string localFilePath)
     {
-        return m_executor.GetInternalError(localFilePath) ? false : true;
+        return !m_executor.GetInternalError(localFilePath);
     }
 
     public virtual void SetNodeIsLockedMsg(string msg)
@@ -27,8 +27,7 @@ public partial class CQConnectorInterface : java.lang.Object
 
     public virtual void SetLogging(bool value)
     {
-        bool flag = value;
-        CQConnectorUtil.m_enableLogging = flag;
+        CQConnectorUtil.m_enableLogging = value;
     }
 
     public virtual void SetMaxThreads(int value)
@@ -76,13 +75,12 @@ public partial class CQConnectorInterface : java.lang.Object
         }
         catch (Exception t)
         {
-            var x = ByteCodeHelper.MapException<java.lang.Exception>(t, ByteCodeHelper.MapFlags.None);
-            if (x == null)
+            var ex = ByteCodeHelper.MapException<java.lang.Exception>(t, ByteCodeHelper.MapFlags.None);
+            if (ex == null)
             {
                 throw;
             }
 
-            var ex = x;
             CQConnectorUtil.WriteStackToLog(ex);
             SetErrorMessage(ex.getMessage());
             return result;
@@ -105,13 +103,13 @@ public partial class CQConnectorInterface : java.lang.Object
         java.util.Iterator it = cqnode.getFmDependents().iterator();
         while (it.hasNext())
         {
-            string text = (string)it.next();
-            if (text.Contains(depNodeName))
+            string dependent = (string)it.next();
+            if (dependent.Contains(depNodeName))
             {
                 // The dependent path is resolved against the parent folder of nodePath, including
                 // the trailing slash. Example: "/content/dam/doc/a.xml" gives "/content/dam/doc/".
                 string relativizeNodePath = CQConnectorInterface.relativizeNodePath(nodePath.Substring(0,
-                    nodePath.LastIndexOf('/') + 1), text);
+                    nodePath.LastIndexOf('/') + 1), dependent);
                 if (!MyHttpClient.PathExists(cmsSession, relativizeNodePath))
                 {
                     return relativizeNodePath;
@@ -154,8 +152,7 @@ public partial class CQConnectorInterface : java.lang.Object
 
     public virtual void SetExplicitLockUnlockMenus(bool value)
     {
-        bool flag = value;
-        CQConnectorUtil.m_enableExplicitLockUnlockMenus = flag;
+        CQConnectorUtil.m_enableExplicitLockUnlockMenus = value;
     }
 
     public virtual bool LockNode(string cmsSession, string nodePath)
@@ -166,20 +163,20 @@ public partial class CQConnectorInterface : java.lang.Object
                 .append(cmsSession).append(" ").append(nodePath).toString());
             string userId = MyHttpClient.GetUserID(cmsSession);
             bool ignoreLockToken = CQShouldIgnoreLockTokens(cmsSession, nodePath);
-            string text = CQConnectorInterface.lockNode(cmsSession, nodePath, userId, ignoreLockToken);
+            string lockToken = CQConnectorInterface.lockNode(cmsSession, nodePath, userId, ignoreLockToken);
             CQConnectorUtil.WriteStringToLog(new java.lang.StringBuilder().append("LockNode :: lockToken ")
-                .append(text).toString());
+                .append(lockToken).toString());
             // A null token means the lock was not obtained, so the method returns false. When
             // tokens are ignored, a non-null result still counts as success, but nothing is
             // stored.
-            if (text != null)
+            if (lockToken != null)
             {
                 if (!ignoreLockToken)
                 {
                     // The token is kept and written out for this user so that UnlockNode can find
                     // it again through getLockTokenInfo.
                     CQNodeToken.ClearNodeTokenList();
-                    appendLockToken(nodePath, text, userId, nodePath);
+                    appendLockToken(nodePath, lockToken, userId, nodePath);
                     WriteTokenInfo(cmsSession, userId);
                 }
 
@@ -190,13 +187,12 @@ public partial class CQConnectorInterface : java.lang.Object
         {
             // Only Java exceptions are logged and turned into an error message with a false
             // result. Any other CLR exception is rethrown unchanged.
-            var x = ByteCodeHelper.MapException<java.lang.Exception>(t, ByteCodeHelper.MapFlags.None);
-            if (x == null)
+            var ex = ByteCodeHelper.MapException<java.lang.Exception>(t, ByteCodeHelper.MapFlags.None);
+            if (ex == null)
             {
                 throw;
             }
 
-            var ex = x;
             CQConnectorUtil.WriteStackToLog(ex, nodePath);
             SetErrorMessage(ex.getMessage());
         }
@@ -211,29 +207,29 @@ public partial class CQConnectorInterface : java.lang.Object
             CQConnectorUtil.WriteStringToLog(new java.lang.StringBuilder().append("UnlockNode :: nodePath ")
                 .append(nodePath).toString());
             string userId = MyHttpClient.GetUserID(cmsSession);
-            bool flag = CQShouldIgnoreLockTokens(cmsSession, nodePath);
+            bool ignoreLockTokens = CQShouldIgnoreLockTokens(cmsSession, nodePath);
             // When lock tokens are ignored, an empty list stands in for the stored tokens. This
             // keeps the logging call below from dealing with a missing list.
-            object obj = flag ? new java.util.ArrayList() : CQConnectorInterface.getLockTokenInfo(cmsSession, userId);
+            java.util.List tokens = ignoreLockTokens ? new java.util.ArrayList() : CQConnectorInterface.getLockTokenInfo(cmsSession, userId);
             CQConnectorUtil.WriteStringToLog(new java.lang.StringBuilder().append("UnlockNode :: tokens ")
-                .append(CQConnectorUtil.ListToString((java.util.List)obj)).toString());
-            string text = null;
+                .append(CQConnectorUtil.ListToString(tokens)).toString());
+            string lockToken = null;
             // Token path: the node is unlocked only if a stored token matches this node. If no
             // token is found, or the unlock call fails, the method falls through and returns
             // false.
-            if (!flag)
+            if (!ignoreLockTokens)
             {
-                text = CQConnectorInterface.getTokenInfoFromList(cmsSession, nodePath, (java.util.List)obj);
+                lockToken = CQConnectorInterface.getTokenInfoFromList(cmsSession, nodePath, tokens);
                 CQConnectorUtil.WriteStringToLog(new java.lang.StringBuilder()
                     .append("UnlockNode :: getTokenInfoFromList ")
-                    .append(text).toString());
-                if (text != null && CQConnectorInterface.unlockNode(cmsSession, nodePath, text, flag))
+                    .append(lockToken).toString());
+                if (lockToken != null && CQConnectorInterface.unlockNode(cmsSession, nodePath, lockToken, ignoreLockTokens))
                 {
                     // The token is recorded with 0 as its last value only after a successful
                     // unlock. Then the local copy is made read-only, and the stored token is
                     // removed for this user.
                     CQNodeToken.ClearNodeTokenList();
-                    CQNodeToken.GetNodeTokenList().add(new CQNodeToken(nodePath, text, userId, 0L));
+                    CQNodeToken.GetNodeTokenList().add(new CQNodeToken(nodePath, lockToken, userId, 0L));
                     CQConnectorUtil.makeLocalFileReadOnly(new java.lang.StringBuilder().append(m_currentDir)
                         .append(nodePath).toString());
                     CQConnectorUtil.WriteStringToLog(new java.lang.StringBuilder()
@@ -243,7 +239,7 @@ public partial class CQConnectorInterface : java.lang.Object
                     return true;
                 }
             }
-            else if (CQConnectorInterface.unlockNode(cmsSession, nodePath, null, flag))
+            else if (CQConnectorInterface.unlockNode(cmsSession, nodePath, null, ignoreLockTokens))
             {
                 CQConnectorUtil.WriteStringToLog(new java.lang.StringBuilder()
                     .append("UnlockNode :: makeLocalFileReadOnly ")
@@ -255,13 +251,12 @@ public partial class CQConnectorInterface : java.lang.Object
         }
         catch (Exception t)
         {
-            var x = ByteCodeHelper.MapException<java.lang.Exception>(t, ByteCodeHelper.MapFlags.None);
-            if (x == null)
+            var ex = ByteCodeHelper.MapException<java.lang.Exception>(t, ByteCodeHelper.MapFlags.None);
+            if (ex == null)
             {
                 throw;
             }
 
-            var ex = x;
             CQConnectorUtil.WriteStackToLog(ex, nodePath);
             SetErrorMessage(ex.getMessage());
         }
@@ -442,13 +437,12 @@ public partial class CQConnectorInterface : java.lang.Object
         {
             // Java exceptions are only logged here, and no error message is set. This is unlike
             // the lock methods, so a proxy setup failure gives no signal to the caller.
-            var x = ByteCodeHelper.MapException<java.lang.Exception>(t, ByteCodeHelper.MapFlags.None);
-            if (x == null)
+            var ex = ByteCodeHelper.MapException<java.lang.Exception>(t, ByteCodeHelper.MapFlags.None);
+            if (ex == null)
             {
                 throw;
             }
 
-            var ex = x;
             CQConnectorUtil.WriteStackToLog(ex);
         }
     }
