@@ -61,15 +61,15 @@ public partial class CQConnectorInterface {
 			}
 
 			rootElement.appendChild(child);
-			string temp = MyHttpClient.GetAnyVersionNodePath(cmsSession, nodePath);
+			string anyVersionNodePath = MyHttpClient.GetAnyVersionNodePath(cmsSession, nodePath);
 			List Comments = null;
 
 			if (CQIsCustomPackageInstalled(cmsSession)) {
 				Comments = MyHttpClient.GetAnyVersionCommentsNodePath(cmsSession, nodePath);
 			}
 
-			if (temp != null) {
-				CQNode tempNode = new CQNode(cmsSession, null, temp, userID);
+			if (anyVersionNodePath != null) {
+				CQNode tempNode = new CQNode(cmsSession, null, anyVersionNodePath, userID);
 				// Climbs one path segment at a time until it reaches a node of type
 				// NT_VERSIONHISTORY. It stops early at the first path that does not exist, and
 				// then no versions are listed.
