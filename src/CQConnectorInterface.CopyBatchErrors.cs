@@ -250,7 +250,7 @@ public partial class CQConnectorInterface
 		CQConnectorUtil.WriteStringToLog("{CQCancelCheckoutAllNodes} getWorkingApplicationDir " + m_currentDir);
 		try
 		{
-			string userIDs = MyHttpClient.GetUserID(cmsSession);
+			string userID = MyHttpClient.GetUserID(cmsSession);
 			bool lockTokensChecked = false;
 			bool ignoreLockTokens = false;
 			initExecutor();
@@ -274,14 +274,14 @@ public partial class CQConnectorInterface
 					}
 					else
 					{
-						tokens = getLockTokenInfo(cmsSession, userIDs);
+						tokens = getLockTokenInfo(cmsSession, userID);
 					}
 					lockTokensChecked = true;
 				}
 				// Dependents are reverted only when the node was marked with dependents and the
 				// caller asked to revert all files.
 				bool cheackWithDependents = ((CQFileCache)entry.getValue()).withDeps() && revertAllFile;
-				ExecuteTask(new CancelCheckoutInit(this, cmsSession, (string)entry.getKey(), cheackWithDependents, revertUnchangedFile, userIDs, tokens, ignoreLockTokens));
+				ExecuteTask(new CancelCheckoutInit(this, cmsSession, (string)entry.getKey(), cheackWithDependents, revertUnchangedFile, userID, tokens, ignoreLockTokens));
 			}
 			CQConnectorUtil.WriteStringToLog("{CQCancelCheckoutAllNodes} Cancel Checkout File");
 			exitExecutor();
@@ -289,7 +289,7 @@ public partial class CQConnectorInterface
 			{
 				// Stored tokens are removed only after all cancel tasks have been handed to the
 				// executor and it has been exited.
-				RemoveToken(cmsSession, userIDs);
+				RemoveToken(cmsSession, userID);
 			}
 		}
 		catch (System.Exception ex)
