@@ -204,7 +204,7 @@ public partial class CQConnectorInterface : java.lang.Object
             // shows its identity rather than its contents, or "null" for the upload of a check-in.
             global::CQConnectorUtil.WriteStringToLog
                 (new java.lang.StringBuilder().append("  {CQUploadTask} parentNode  nodeName localFilePath dependency baseFilePath ")
-                                .append((object)parentNode).append(nodeName).append(localFilePath).append((object)dependency).append(baseFilePath).toString());
+                                .append(parentNode).append(nodeName).append(localFilePath).append(dependency).append(baseFilePath).toString());
             this.session = session;
             this.parentNode = parentNode;
             this.nodeName = nodeName;
@@ -233,7 +233,7 @@ public partial class CQConnectorInterface : java.lang.Object
                 // Only exceptions that map to java.lang.Exception are logged and swallowed, so one
                 // failed upload does not end the pool's other work. Anything else is rethrown.
                 java.lang.Exception exception = ByteCodeHelper.MapException<java.lang.Exception>(ex, ByteCodeHelper.MapFlags.None);
-                if ((object)exception == null) throw;
+                if (exception == null) throw;
                 global::CQConnectorUtil.WriteStackToLog(CQConnectorInterface.getStackTrace(exception));
             }
         }
@@ -361,25 +361,25 @@ public partial class CQConnectorInterface : java.lang.Object
                     global::CQConnectorUtil.WriteStringToLog("  {getDependencyData} Add Elems", childPath);
                     // The element is added to the shared set before recursing, so it is present
                     // even if the recursive walk throws.
-                    this.elements.add((object)element);
+                    this.elements.add(element);
                     global::CQConnectorUtil.WriteStringToLog("  {getDependencyData} Add Elems", childPath, true);
                     // A path already in m_nodePathMapCheckCylicDependancyDep has its count raised by
                     // one and is not walked again, which keeps shared dependents from being expanded
                     // more than once. The get, add and put are separate calls, but
                     // fileAlreadyProcessed above lets one task per path through, so no two tasks
                     // count the same path.
-                    if (m_nodePathMapCheckCylicDependancyDep.containsKey((object)childPath))
+                    if (m_nodePathMapCheckCylicDependancyDep.containsKey(childPath))
                     {
                         global::CQConnectorUtil
                                 .WriteStringToLog(new java.lang.StringBuilder()
                                         .append("{downloadNodeAndDependents}keyy is already present in the map").append(childPath)
                                         .toString());
-                        m_nodePathMapCheckCylicDependancyDep.put((object)childPath, (object)java.lang.Integer.valueOf(
-                                ((java.lang.Integer)m_nodePathMapCheckCylicDependancyDep.@get((object)childPath)).intValue() + 1));
+                        m_nodePathMapCheckCylicDependancyDep.put(childPath, java.lang.Integer.valueOf(
+                                ((java.lang.Integer)m_nodePathMapCheckCylicDependancyDep.@get(childPath)).intValue() + 1));
                         global::CQConnectorUtil
                                 .WriteStringToLog(new java.lang.StringBuilder()
                                         .append("{downloadNodeAndDependents}")
-                                        .append((object)m_nodePathMapCheckCylicDependancyDep.@get((object)childPath))
+                                        .append(m_nodePathMapCheckCylicDependancyDep.@get(childPath))
                                         .toString());
                     }
                     else if (this.recursive)
@@ -394,7 +394,7 @@ public partial class CQConnectorInterface : java.lang.Object
             catch (global::System.Exception ex)
             {
                 exception = ByteCodeHelper.MapException<java.lang.Exception>(ex, ByteCodeHelper.MapFlags.None);
-                if ((object)exception == null) throw;
+                if (exception == null) throw;
                 global::CQConnectorUtil.WriteStackToLog(CQConnectorInterface.getStackTrace(exception));
             }
         }
@@ -431,7 +431,7 @@ public partial class CQConnectorInterface : java.lang.Object
         {
             // The two-argument overload is used only when basePath is non-null and non-empty;
             // otherwise the file is recorded by local path alone.
-            if ((object)basePath != null && !java.lang.String.instancehelper_isEmpty(basePath))
+            if (basePath != null && !java.lang.String.instancehelper_isEmpty(basePath))
             {
                 global::CQConnectorUtil
                         .WriteStringToLog(
