@@ -63,7 +63,7 @@ public partial class CQConnectorInterface
 					// "/a/b/c" with "../../x.doc" becomes "/a" with "x.doc".
 					while (relNodePath.Contains(relPath) && curParentNodePath.Contains("/"))
 					{
-						curParentNodePath = java.lang.String.instancehelper_substring(curParentNodePath, 0, java.lang.String.instancehelper_lastIndexOf(curParentNodePath, 47));
+						curParentNodePath = java.lang.String.instancehelper_substring(curParentNodePath, 0, java.lang.String.instancehelper_lastIndexOf(curParentNodePath, '/'));
 						relNodePath = java.lang.String.instancehelper_substring(relNodePath, java.lang.String.instancehelper_indexOf(relNodePath, relPath) + java.lang.String.instancehelper_length(relPath));
 					}
 					// More "../" than parent segments means the file lies outside the repository
@@ -76,7 +76,7 @@ public partial class CQConnectorInterface
 					{
 						string allNodePath = curParentNodePath + "/" + relNodePath;
 						// Strips the file name, keeping the folder; "/a/sub/x.doc" gives "/a/sub".
-						curParentNodePath = java.lang.String.instancehelper_substring(allNodePath, 0, java.lang.String.instancehelper_lastIndexOf(allNodePath, 47));
+						curParentNodePath = java.lang.String.instancehelper_substring(allNodePath, 0, java.lang.String.instancehelper_lastIndexOf(allNodePath, '/'));
 						CQConnectorUtil.WriteStringToLog("CHECKING: " + curParentNodePath);
 						// uploadedPaths caches folders already ensured, so each folder is created or checked
 						// at most once per set.
@@ -102,9 +102,9 @@ public partial class CQConnectorInterface
 				// Reuses the existing parent node when the folder did not change instead of
 				// building a new one.
 				CQNode parentNode = java.lang.String.instancehelper_equals(curParentNodePath, parentPath) ? this.parentNode : new CQNode(session, null, curParentNodePath, userId);
-				// File name is everything after the last "\" (character 92).
-				string fileName = java.lang.String.instancehelper_substring(localFilePath, java.lang.String.instancehelper_lastIndexOf(localFilePath, 92) + 1);
-				string[] dependents = (string[])(global::System.Object[])fileNode.getDependents().toArray(new string[fileNode.getDependents().size()]);
+				// File name is everything after the last "\".
+				string fileName = java.lang.String.instancehelper_substring(localFilePath, java.lang.String.instancehelper_lastIndexOf(localFilePath, '\\') + 1);
+				string[] dependents = (string[])fileNode.getDependents().toArray(new string[fileNode.getDependents().size()]);
 				
 				if (CQConnectorUtil.DEBUGLOGGING)
 				{
@@ -124,17 +124,16 @@ public partial class CQConnectorInterface
 				}
 				
 				CQConnectorUtil.WriteStringToLog("  {UploadAllNodes} Upload file", localFilePath);
-				int pushSuccess = CQConnectorInterface.uploadSingleNode(session, parentNode, localFilePath, fileName, dependents, userId, isMainNode, baseFilePath) ? 1 : 0;
+				bool pushSuccess = CQConnectorInterface.uploadSingleNode(session, parentNode, localFilePath, fileName, dependents, userId, isMainNode, baseFilePath);
 				CQConnectorUtil.WriteStringToLog("  {UploadAllNodes} Upload file", localFilePath, true);
 				// Only a successful upload of the main file records its repository path as m_uploadMainNodePath.
-				if (pushSuccess != 0 && isMainNode)
+				if (pushSuccess && isMainNode)
 				{
 					m_uploadMainNodePath = currentNode.getPath();
 				}
 			}
-			catch (System.Exception ex3)
+			catch (System.Exception ex)
 			{
-				System.Exception ex = ex3;
 				// Any failure is logged against the local file, and the task ends without
 				// rethrowing.
 				CQConnectorUtil.WriteStackToLog(ex, this.fileNode.getFile());
@@ -186,21 +185,17 @@ public partial class CQConnectorInterface
 		[Signature("(Ljava/lang/String;Ljava/lang/String;ZZLjava/lang/String;Ljava/util/List<Ljava/lang/String;>;Z)V")]
 		[LineNumberTable(new byte[] { 157, 59, 129, 74, 104, 110, 127, 32, 104, 104,
 			104, 104, 105, 105, 104 })]
-		public CancelCheckoutInit(CQConnectorInterface b, string cmsSession, string nodePath, bool revertAllFile, bool revertUnchangedFile, string userId, List tokens, bool ignoreLockTokens) : base("Cancel Checkout Initiator")
+		public CancelCheckoutInit(CQConnectorInterface connector, string cmsSession, string nodePath, bool revertAllFile, bool revertUnchangedFile, string userId, List tokens, bool ignoreLockTokens) : base("Cancel Checkout Initiator")
 		{
-			// Flags are copied to ints and back to bools; the values are unchanged.
-			int revertAllFile2 = (revertAllFile ? 1 : 0);
-			int revertUnchangedFile2 = (revertUnchangedFile ? 1 : 0);
-			int ignoreLockTokens2 = (ignoreLockTokens ? 1 : 0);
-			this.connector = b;
-			CQConnectorUtil.WriteStringToLog("{CancelCheckoutInit} cmsSession nodePath userId revertAllFile revertUnchangedFile ignoreLockTokens" + cmsSession + nodePath + userId + (revertAllFile2 != 0 ? "true" : "false") + (revertUnchangedFile2 != 0 ? "true" : "false") + (ignoreLockTokens2 != 0 ? "true" : "false"));
+			this.connector = connector;
+			CQConnectorUtil.WriteStringToLog("{CancelCheckoutInit} cmsSession nodePath userId revertAllFile revertUnchangedFile ignoreLockTokens" + cmsSession + nodePath + userId + (revertAllFile ? "true" : "false") + (revertUnchangedFile ? "true" : "false") + (ignoreLockTokens ? "true" : "false"));
 			this.cmsSession = cmsSession;
-			this.revertAllFile = (revertAllFile2 != 0);
-			this.revertUnchangedFile = (revertUnchangedFile2 != 0);
+			this.revertAllFile = revertAllFile;
+			this.revertUnchangedFile = revertUnchangedFile;
 			this.nodePath = nodePath;
 			this.userId = userId;
 			this.tokens = tokens;
-			this.ignoreLockTokens = (ignoreLockTokens2 != 0);
+			this.ignoreLockTokens = ignoreLockTokens;
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -212,8 +207,7 @@ public partial class CQConnectorInterface
 
 
 			// The task status is set only on success; a failure leaves it untouched.
-			int success = (this.connector.cancelCheckoutFiles(cmsSession, rootNode, nodePath, userId, revertAllFile, revertUnchangedFile, tokens, ignoreLockTokens) ? 1 : 0);
-			if (success == 1)
+			if (this.connector.cancelCheckoutFiles(cmsSession, rootNode, nodePath, userId, revertAllFile, revertUnchangedFile, tokens, ignoreLockTokens))
 			{
 				m_executor.SetTaskStatus(true);
 			}
@@ -259,20 +253,17 @@ public partial class CQConnectorInterface
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		[LineNumberTable(new byte[] { 157, 88, 129, 74, 104, 110, 127, 32, 105, 104,
 			104, 104, 104, 104 })]
-		public CheckoutInitTask(CQConnectorInterface b, string cmsSession, string nodePath, string userId, bool curDirIsViewOnly, bool checkoutWithDependents, bool ignoreLockTokens) : base("Checkout Initiator")
+		public CheckoutInitTask(CQConnectorInterface connector, string cmsSession, string nodePath, string userId, bool curDirIsViewOnly, bool checkoutWithDependents, bool ignoreLockTokens) : base("Checkout Initiator")
 		{
-			this.connector = b;
-			int ignoreLockTokens2 = (ignoreLockTokens ? 1 : 0);
-			int checkoutWithDependents2 = (checkoutWithDependents ? 1 : 0);
-			int currentDirectoryIsViewOnly = (curDirIsViewOnly ? 1 : 0);
-			CQConnectorUtil.WriteStringToLog("{CheckoutInitTask} cmsSession nodePath userId curDirIsViewOnly checkoutWithDependents ignoreLockTokens" + cmsSession + nodePath + userId + (currentDirectoryIsViewOnly != 0 ? "true" : "false") + (checkoutWithDependents2 != 0 ? "true" : "false") + (ignoreLockTokens2 != 0 ? "true" : "false"));
+			this.connector = connector;
+			CQConnectorUtil.WriteStringToLog("{CheckoutInitTask} cmsSession nodePath userId curDirIsViewOnly checkoutWithDependents ignoreLockTokens" + cmsSession + nodePath + userId + (curDirIsViewOnly ? "true" : "false") + (checkoutWithDependents ? "true" : "false") + (ignoreLockTokens ? "true" : "false"));
 
 			this.userId = userId;
 			this.cmsSession = cmsSession;
-			this.curDirIsViewOnly = (currentDirectoryIsViewOnly != 0);
-			this.checkoutWithDependents = (checkoutWithDependents2 != 0);
+			this.curDirIsViewOnly = curDirIsViewOnly;
+			this.checkoutWithDependents = checkoutWithDependents;
 			this.nodePath = nodePath;
-			this.ignoreLockTokens = (ignoreLockTokens2 != 0);
+			this.ignoreLockTokens = ignoreLockTokens;
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -308,9 +299,8 @@ public partial class CQConnectorInterface
 					CQConnectorUtil.WriteStringToLog("{NodeCheckout} Download file(s)", nodePath, true);
 				}
 			}
-			catch (System.Exception ex3)
+			catch (System.Exception ex)
 			{
-				System.Exception ex = ex3;
 				CQConnectorUtil.WriteStackToLog(CQConnectorInterface.getStackTrace(ex));
 			}
 		}
@@ -357,21 +347,17 @@ public partial class CQConnectorInterface
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		[LineNumberTable(new byte[] { 154, 56, 65, 77, 104, 111, 104, 104, 104, 105,
 			104, 104, 104 })]
-		internal CQCheckoutTask(CQConnectorInterface cqci, string cmsSession, CQNode node, bool isNodeDamAsset, string filePath, bool curDirIsViewOnly, bool downloadSuccess, bool checkoutWithDependents, bool ignoreLockTokens) : base("Checkout")
+		internal CQCheckoutTask(CQConnectorInterface connector, string cmsSession, CQNode node, bool isNodeDamAsset, string filePath, bool curDirIsViewOnly, bool downloadContent, bool checkoutWithDependents, bool ignoreLockTokens) : base("Checkout")
 		{
-			this.connector = cqci;
-			int isNodeDamAsset2 = (isNodeDamAsset ? 1 : 0);
-			int currentDirectoryIsViewOnly = (curDirIsViewOnly ? 1 : 0);
-			int checkoutWithDependents2 = (checkoutWithDependents ? 1 : 0);
-			int ignoreLockTokens2 = (ignoreLockTokens ? 1 : 0);
+			this.connector = connector;
 
 			this.cmsSession = cmsSession;
 			this.node = node;
-			this.isNodeDamAsset = (isNodeDamAsset2 != 0);
+			this.isNodeDamAsset = isNodeDamAsset;
 			this.filePath = filePath;
-			this.curDirIsViewOnly = (currentDirectoryIsViewOnly != 0);
-			this.checkoutWithDependents = (checkoutWithDependents2 != 0);
-			this.ignoreLockTokens = (ignoreLockTokens2 != 0);
+			this.curDirIsViewOnly = curDirIsViewOnly;
+			this.checkoutWithDependents = checkoutWithDependents;
+			this.ignoreLockTokens = ignoreLockTokens;
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -434,9 +420,8 @@ public partial class CQConnectorInterface
 					}
 				}
 			}
-			catch (System.Exception ex3)
+			catch (System.Exception e)
 			{
-				System.Exception e = ex3;
 				CQConnectorUtil.WriteStackToLog(CQConnectorInterface.getStackTrace(e));
 				// Besides logging, the message is stored so the caller can show why checkout
 				// failed.
@@ -475,11 +460,10 @@ public partial class CQConnectorInterface
 		[LineNumberTable(new byte[] { 154, 41, 161, 68, 110, 104, 104, 104, 104 })]
 		internal CQDownloadTask(string cmsSession, string nodePath, string filePath, bool readOnly) : base("Download")
 		{
-			int readOnly2 = (readOnly ? 1 : 0);
 			this.nodePath = nodePath;
 			this.filePath = filePath;
 			this.cmsSession = cmsSession;
-			this.readOnly = (readOnly2 != 0);
+			this.readOnly = readOnly;
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -488,13 +472,13 @@ public partial class CQConnectorInterface
 		{
 			if (MyHttpClient.GetNodeContent(cmsSession, nodePath, filePath))
 			{
-				java.io.File downloadFile2 = new java.io.File(filePath);
+				java.io.File downloadFile = new java.io.File(filePath);
 				m_executor.SetTaskStatus(true);
 				// Read-only is applied only after a successful download, so a failed download
 				// never changes an existing file.
 				if (readOnly)
 				{
-					downloadFile2.setReadOnly();
+					downloadFile.setReadOnly();
 					return;
 				}
 				return;
