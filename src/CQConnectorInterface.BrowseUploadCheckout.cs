@@ -35,10 +35,10 @@ using org.w3c.dom;
                 doc.setStrictErrorChecking(false);
                 String userID = MyHttpClient.GetUserID(cmsSession);
                 JSONParser parser = new JSONParser();
-                Object obj = result == null ? null : parser.parse(result);
-                if (obj != null)
+                Object parsed = result == null ? null : parser.parse(result);
+                if (parsed != null)
                 {
-                    JSONObject jsonObject = (JSONObject) obj;
+                    JSONObject jsonObject = (JSONObject) parsed;
                     // Fills the root element from the JSON tree; the XML is only written once this
                     // has finished.
                     parseJson(cmsSession, jsonObject, rootElement, doc, parentNodePath, userID, null, false, false);
@@ -308,7 +308,7 @@ using org.w3c.dom;
             ClearOperationState();
             m_currentDir = viewOnlyDir ? CQConnectorUtil.getViewOnlyApplicationDir(cmsSession) :
                 CQConnectorUtil.getWorkingApplicationDir(cmsSession);
-            String lastNodeVersion = null;
+            String localFilePath = null;
             try
             {
                 // The repository addresses items with forward slashes, so Windows-style separators
@@ -320,7 +320,7 @@ using org.w3c.dom;
                 {
                     CQConnectorUtil.WriteStringToLog("{OpenReadOnly} Download file(s)", nodePath);
                     initExecutor();
-                    lastNodeVersion = downloadNodeAndDependents(cmsSession, rootNode, nodePath, viewOnlyDir);
+                    localFilePath = downloadNodeAndDependents(cmsSession, rootNode, nodePath, viewOnlyDir);
                     // The cyclic dependency map is cleared after each download, so the next open
                     // starts with no visited nodes.
                     ClearCyclicDependancyMap();
@@ -337,11 +337,11 @@ using org.w3c.dom;
                 CQConnectorUtil.WriteStackToLog(ex,nodePath);
                 SetErrorMessage(java.lang.Throwable.instancehelper_getMessage(ex));
             }
-            // The version is only returned if the file really landed on disk, so a failed or
+            // The path is only returned if the file really landed on disk, so a failed or
             // partial download yields null even without an exception.
-            if (lastNodeVersion != null && new File(lastNodeVersion).exists())
+            if (localFilePath != null && new File(localFilePath).exists())
             {
-                return lastNodeVersion;
+                return localFilePath;
             }
             return null;
         }
