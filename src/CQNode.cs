@@ -105,15 +105,15 @@ using org.json.simple.parser;
 		public virtual List getFmDependents()
 		{
 			ensureInit();
-			CustomPair isFMDepandantsWithCQAction = CQConnectorInterface.CheckandGetFMDependants(cmsSession, nodePath);
-			List value = isFMDepandantsWithCQAction.value;
-			if (isFMDepandantsWithCQAction.key)
+			CustomPair dependentsFromApi = CQConnectorInterface.CheckandGetFMDependants(cmsSession, nodePath);
+			List value = dependentsFromApi.value;
+			if (dependentsFromApi.key)
 			{
 				usedApiForDependats = true;
 				fmDependents.clear();
-				for (int num = 0; num < value.size(); num++)
+				for (int i = 0; i < value.size(); i++)
 				{
-					fmDependents.add(value.get(num));
+					fmDependents.add(value.get(i));
 				}
 			}
 			return fmDependents;
@@ -335,7 +335,7 @@ using org.json.simple.parser;
 			init = true;
 		}
 
-		private void parseJson(JSONObject jsonObject, string parentNodePath)
+		private void parseJson(JSONObject jsonObject, string path)
 		{
 			lockOwner = getStringProperty(jsonObject, "jcr:lockOwner");
 			string primaryType = getStringProperty(jsonObject, "jcr:primaryType");
@@ -367,32 +367,32 @@ using org.json.simple.parser;
 			}
 			if (jsonObject.containsKey("jcr:mixinTypes"))
 			{
-				CQConnectorUtil.WriteStringToLog("Found MIXIN", parentNodePath);
+				CQConnectorUtil.WriteStringToLog("Found MIXIN", path);
 				// This cast assumes jcr:mixinTypes is always a JSON array; any other shape throws,
 				// and getNodeInfo then marks the item as not existing.
 				JSONArray mixinTypes = (JSONArray)jsonObject.get("jcr:mixinTypes");
 				if (mixinTypes.contains(CQConnectorInterface.MIX_LOCKABLE))
 				{
-					CQConnectorUtil.WriteStringToLog("Node is lockable", parentNodePath);
+					CQConnectorUtil.WriteStringToLog("Node is lockable", path);
 					setLockable(true);
 				}
 				else
 				{
-					CQConnectorUtil.WriteStringToLog("Node is NOT lockable", parentNodePath);
+					CQConnectorUtil.WriteStringToLog("Node is NOT lockable", path);
 				}
 				if (mixinTypes.contains(CQConnectorInterface.MIX_VERSIONABLE))
 				{
-					CQConnectorUtil.WriteStringToLog("Node is versionable", parentNodePath);
+					CQConnectorUtil.WriteStringToLog("Node is versionable", path);
 					versionable = true;
 				}
 				else
 				{
-					CQConnectorUtil.WriteStringToLog("Node is NOT versionable", parentNodePath);
+					CQConnectorUtil.WriteStringToLog("Node is NOT versionable", path);
 				}
 			}
 			else
 			{
-				CQConnectorUtil.WriteStringToLog("Did NOT find MIXIN", parentNodePath);
+				CQConnectorUtil.WriteStringToLog("Did NOT find MIXIN", path);
 			}
 			if (jsonObject.containsKey("jcr:content"))
 			{
@@ -400,14 +400,14 @@ using org.json.simple.parser;
 				// When the dependents call reports success, its list replaces the fmDependents
 				// stored in jcr:content; that stored value is read only when the call reports
 				// failure.
-				CustomPair isFMDepandantsWithCQAction = CQConnectorInterface.CheckandGetFMDependants(cmsSession, parentNodePath);
-				List value = isFMDepandantsWithCQAction.value;
-				if (isFMDepandantsWithCQAction.key)
+				CustomPair dependentsFromApi = CQConnectorInterface.CheckandGetFMDependants(cmsSession, path);
+				List value = dependentsFromApi.value;
+				if (dependentsFromApi.key)
 				{
 					usedApiForDependats = true;
-					for (int num = 0; num < value.size(); num++)
+					for (int i = 0; i < value.size(); i++)
 					{
-						fmDependents.add(value.get(num));
+						fmDependents.add(value.get(i));
 					}
 				}
 				else
@@ -436,15 +436,15 @@ using org.json.simple.parser;
 			string owner = CQConnectorUtil.EMPTYSTRING;
 			if (CQConnectorInterface.CQIsCustomPackageInstalled(cmsSession))
 			{
-				string ownerAndFileStatus = MyHttpClient.GetOwnerAndFileStatus(cmsSession, parentNodePath);
-				string[] array = String.instancehelper_split(ownerAndFileStatus, CQConnectorUtil.OWNERSTATUSSEPARATOR);
+				string ownerAndFileStatus = MyHttpClient.GetOwnerAndFileStatus(cmsSession, path);
+				string[] parts = String.instancehelper_split(ownerAndFileStatus, CQConnectorUtil.OWNERSTATUSSEPARATOR);
 				// The owner and status are used only when the reply splits into exactly two parts
 				// and neither part is the null marker; the owner must also be non-empty, while an
 				// empty status is accepted but never matches the locked marker.
-				if (array != null && array.Length == 2 && !String.instancehelper_equals(array[0], CQConnectorUtil.NULLSTRING) && !String.instancehelper_equals(array[1], CQConnectorUtil.NULLSTRING) && !String.instancehelper_equals(array[0], CQConnectorUtil.EMPTYSTRING) && array[0] != null && array[1] != null)
+				if (parts != null && parts.Length == 2 && !String.instancehelper_equals(parts[0], CQConnectorUtil.NULLSTRING) && !String.instancehelper_equals(parts[1], CQConnectorUtil.NULLSTRING) && !String.instancehelper_equals(parts[0], CQConnectorUtil.EMPTYSTRING) && parts[0] != null && parts[1] != null)
 				{
-					owner = array[0];
-					fileStatus = array[1];
+					owner = parts[0];
+					fileStatus = parts[1];
 					if (String.instancehelper_equals(fileStatus, CQConnectorUtil.FILELOCKEDSTRING))
 					{
 						checkedOut = true;
@@ -496,15 +496,14 @@ using org.json.simple.parser;
 		{
 			try
 			{
-				string text = MyHttpClient.GetMetaDataInfoAsString(cmsSession, nodePath + ".1.json");
-				if (text == null || String.instancehelper_isEmpty(text))
+				string json = MyHttpClient.GetMetaDataInfoAsString(cmsSession, nodePath + ".1.json");
+				if (json == null || String.instancehelper_isEmpty(json))
 				{
 					exist = false;
 					return;
 				}
 				exist = true;
-				JSONParser jSONParser = new JSONParser();
-				JSONObject jsonObject = (JSONObject)jSONParser.parse(text);
+				JSONObject jsonObject = (JSONObject)new JSONParser().parse(json);
 				parseJson(jsonObject, nodePath);
 			}
 			catch (System.Exception x)
@@ -544,9 +543,9 @@ using org.json.simple.parser;
 		/// <summary>
 		/// Type names are compared without regard to case; a null string matches none of them.
 		/// </summary>
-		private bool isStringDamType(string str)
+		private bool isStringDamType(string typeName)
 		{
-			if (!String.instancehelper_equalsIgnoreCase(str, CQConnectorInterface.DAM_ASSET) && !String.instancehelper_equalsIgnoreCase(str, CQConnectorInterface.SLING_ORDERED_FOLDER) && !String.instancehelper_equalsIgnoreCase(str, CQConnectorInterface.SLING_FOLDER) && !String.instancehelper_equalsIgnoreCase(str, CQConnectorInterface.NT_FOLDER))
+			if (!String.instancehelper_equalsIgnoreCase(typeName, CQConnectorInterface.DAM_ASSET) && !String.instancehelper_equalsIgnoreCase(typeName, CQConnectorInterface.SLING_ORDERED_FOLDER) && !String.instancehelper_equalsIgnoreCase(typeName, CQConnectorInterface.SLING_FOLDER) && !String.instancehelper_equalsIgnoreCase(typeName, CQConnectorInterface.NT_FOLDER))
 			{
 				return false;
 			}
@@ -599,8 +598,8 @@ using org.json.simple.parser;
 			Iterator iterator = getChildren().iterator();
 			while (iterator.hasNext())
 			{
-				string text = (string)iterator.next();
-				if (String.instancehelper_equals(text, folderName))
+				string childName = (string)iterator.next();
+				if (String.instancehelper_equals(childName, folderName))
 				{
 					return true;
 				}
