@@ -19,8 +19,8 @@ public class ConcurrentHashSet : MapBackedSet
     {
         // putIfAbsent checks and inserts as one step, so of concurrent adds of one element exactly
         // one returns true.
-        java.lang.Boolean v = (java.lang.Boolean)((java.util.concurrent.ConcurrentMap)this.map).putIfAbsent(o, java.lang.Boolean.TRUE);
-        // v is null means previously no such pair exist.
-        return v == null;
+        java.lang.Boolean previous = (java.lang.Boolean)((java.util.concurrent.ConcurrentMap)this.map).putIfAbsent(o, java.lang.Boolean.TRUE);
+        // previous is null means previously no such pair exist.
+        return previous == null;
     }
 }
