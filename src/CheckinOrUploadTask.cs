@@ -16,7 +16,7 @@ public class CheckinOrUploadTask : CQTask
     bool ignoreLockTokens;
     java.util.List lockTokenInfos; 
     public CheckinOrUploadTask(string cmsSession,
-                CQFileNode file,
+                CQFileNode fileNode,
                 string versionLabel,
                 string userId,
                 string curDirPath,
@@ -25,7 +25,7 @@ public class CheckinOrUploadTask : CQTask
                 bool ignoreLockTokens) : base("CheckinOrUploadTask")
     {
         this.cmsSession = cmsSession;
-        this.fileNode = file;
+        this.fileNode = fileNode;
         this.versionLabel = versionLabel;
         this.userId = userId;
         this.curDirPath = curDirPath;
