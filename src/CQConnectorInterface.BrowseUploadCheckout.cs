@@ -351,7 +351,7 @@ using org.w3c.dom;
         /// </summary>
         public virtual void ClearProcessedCacheForConnector()
         {
-            m_nodePathMap.clear();
+            m_nodePathSet.clear();
         }
 
         /// <summary>

@@ -18,7 +18,7 @@ public partial class CQConnectorInterface : Object
     /// Counts how many times each path has been visited, for cyclic-dependency checks. The first
     /// visit stores 1, and every later visit adds 1.
     /// </summary>
-    private void nodeIsSeen(string path)
+    private void markNodeSeen(string path)
     {
         try
         {
@@ -102,7 +102,7 @@ public partial class CQConnectorInterface : Object
                 CQConnectorUtil.WriteStringToLog("  {updateContentOfNode} Get Token Info", nodePath, true);
                 // A missing token aborts the update only when the lock/unlock menu is enabled.
                 // With the menu disabled, the code continues with a null token.
-                if (lockToken == null && !CQConnectorUtil.IsLockUnLockMenuDisabled())
+                if (lockToken == null && !CQConnectorUtil.IsLockUnLockMenuEnabled())
                 {
                     CQConnectorUtil.AlwaysWriteStringToLog("!!! Could not acquire token !!!", nodePath);
                     return false;
@@ -123,7 +123,7 @@ public partial class CQConnectorInterface : Object
             // local file path.
             if (!CQConnectorInterface.unlockNode(cmsSession, nodePath, lockToken, ignoreLockTokens))
             {
-                if (!CQConnectorUtil.IsLockUnLockMenuDisabled())
+                if (!CQConnectorUtil.IsLockUnLockMenuEnabled())
                     return false;
             }
             else if (!ignoreLockTokens)
@@ -395,15 +395,15 @@ public partial class CQConnectorInterface : Object
                             for (int index2 = 0; index2 < mimeTypes.Length; ++index2)
                             {
                                 string mimeType = mimeTypes[index2];
-                                // Every property entry takes the next value of the shared m_prefix
+                                // Every property entry takes the next value of the shared m_propertyIndex
                                 // counter, and readOtherSection draws from the same counter. The
                                 // counter is never reset here, so indices keep rising across
-                                // sections and calls. For example, with m_prefix at 3 and mime
+                                // sections and calls. For example, with m_propertyIndex at 3 and mime
                                 // types "a, b" under group 2, the output is
                                 // "2_group.property.3_value=a&2_group.property.4_value=b&". Each
                                 // value is trimmed, but an empty piece from a trailing comma is
                                 // still appended as an empty value.
-                                queryString.append(new StringBuilder().append(group_prefix).append("_group.property.").append(CQConnectorInterface.m_prefix++).append("_value=").append(String.instancehelper_trim(mimeType)).append("&").toString());
+                                queryString.append(new StringBuilder().append(group_prefix).append("_group.property.").append(CQConnectorInterface.m_propertyIndex++).append("_value=").append(String.instancehelper_trim(mimeType)).append("&").toString());
                             }
                         }
                     }
@@ -439,7 +439,7 @@ public partial class CQConnectorInterface : Object
                     for (int index2 = 0; index2 < mimeTypes.Length; ++index2)
                     {
                         string mimeType = mimeTypes[index2];
-                        queryString.append(new StringBuilder().append(group_prefix).append("_group.property.").append(CQConnectorInterface.m_prefix++).append("_value=").append(String.instancehelper_trim(mimeType)).append("&").toString());
+                        queryString.append(new StringBuilder().append(group_prefix).append("_group.property.").append(CQConnectorInterface.m_propertyIndex++).append("_value=").append(String.instancehelper_trim(mimeType)).append("&").toString());
                     }
                 }
             }

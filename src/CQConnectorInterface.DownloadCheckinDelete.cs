@@ -387,7 +387,7 @@ public partial class CQConnectorInterface : java.lang.Object
 			if (atomicBoolean.@get())
 			{
 				initExecutor();
-				Iterator iterator = m_nodePathMap.iterator();
+				Iterator iterator = m_nodePathSet.iterator();
 				while (iterator.hasNext())
 				{
 					string strNodePath = (string)iterator.next();

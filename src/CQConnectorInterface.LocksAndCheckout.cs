@@ -365,7 +365,7 @@ public partial class CQConnectorInterface : java.lang.Object
                     if (token == null)
                     {
                         CQConnectorUtil.WriteStringToLog("  {executeCancelCheckout} !!! No Lock Token Supplied !!! ", cmsNodePath);
-                        if (CQConnectorUtil.IsLockUnLockMenuDisabled())
+                        if (CQConnectorUtil.IsLockUnLockMenuEnabled())
                         {
                             CQConnectorUtil.WriteStringToLog("  {executeCancelCheckout} Delete local file", cmsNodePath);
                             CQConnectorUtil.deleteLocalFile(this.m_currentDir + cmsNodePath);
@@ -574,7 +574,7 @@ public partial class CQConnectorInterface : java.lang.Object
         /// Any exception from the lookup is treated as "not seen".
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private bool IsnodeIsSeen(string path)
+        private bool isNodeSeen(string path)
         {
             try
             {

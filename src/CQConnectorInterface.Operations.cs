@@ -26,7 +26,7 @@ public partial class CQConnectorInterface : java.lang.Object
     /// </summary>
     private bool fileAlreadyProcessed(string path)
     {
-        return !m_nodePathMap.add(path);
+        return !m_nodePathSet.add(path);
     }
 
     /// <summary>
@@ -222,7 +222,7 @@ public partial class CQConnectorInterface : java.lang.Object
     /// </summary>
     private bool checkoutSingleNode(string cmsSession, CQNode node, string nodePath, bool isNodeDamAsset, string userId, string filePath, bool ignoreLockTokens)
     {
-        bool lockMenuEnabled = CQConnectorUtil.IsLockUnLockMenuDisabled();
+        bool lockMenuEnabled = CQConnectorUtil.IsLockUnLockMenuEnabled();
         string token = lockNode(cmsSession, nodePath, userId, lockMenuEnabled, ignoreLockTokens);
         if (token == null && !lockMenuEnabled)
         {
@@ -265,7 +265,7 @@ public partial class CQConnectorInterface : java.lang.Object
     }
 
     /// <summary>
-    /// Collects the node (and its dependents when asked) into m_nodePathMap for deletion. A node
+    /// Collects the node (and its dependents when asked) into m_nodePathSet for deletion. A node
     /// that is checked out stops the delete.
     /// </summary>
     private void removeFilesFromCQ(string cmsSession, CQNode node, bool includeDependents, java.util.concurrent.atomic.AtomicBoolean success)

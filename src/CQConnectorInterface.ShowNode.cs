@@ -65,7 +65,7 @@ public partial class CQConnectorInterface {
 			List Comments = null;
 
 			if (CQIsCustomPackageInstalled(cmsSession)) {
-				Comments = MyHttpClient.GetAnyVersionCommentsNodePath(cmsSession, nodePath);
+				Comments = MyHttpClient.GetAnyVersionComments(cmsSession, nodePath);
 			}
 
 			if (anyVersionNodePath != null) {

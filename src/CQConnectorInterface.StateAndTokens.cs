@@ -36,9 +36,9 @@ public partial class CQConnectorInterface : java.lang.Object
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
-	private void  clearCountMap()
+	private void  clearTaskStatus()
 	{
-		m_executor.ClearCountMap();
+		m_executor.ClearTaskStatus();
 	}
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	public virtual void  ClearRenterantData()
@@ -46,7 +46,7 @@ public partial class CQConnectorInterface : java.lang.Object
 		CQConnectorUtil.WriteStringToLog("CLEARED REENTRANT DATA");
 		// Clears the path maps, the missing-file list and the task message between operations. The
 		// cyclic-dependency map is not cleared here.
-		m_nodePathMap.clear();
+		m_nodePathSet.clear();
 		m_markNodePathMap.clear();
 		ClearMissingFile();
 		ResetErrorMessage();

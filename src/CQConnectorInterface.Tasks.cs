@@ -15,7 +15,7 @@ public partial class CQConnectorInterface : java.lang.Object
         JCR_LASTMODIFIED, JCR_PRIMARY_TYPE, COMMON_EVERYONE_FOLDER, USER_AREA_FOLDER, COMMON_PREFERENCE_FILE,
         SLING_REOURCE_TYPE, JCR_VERSION_STORAGE, JCR_VERSION_HISTORY, JCR_BASE_VERSION, JCR_VERSION_LABELS,
         JCR_VERSION_ROOT, JCR_UUID;
-    internal static int m_prefix;
+    internal static int m_propertyIndex;
     internal static java.util.HashMap m_SearchFileTypeFmDocumentsMap, m_SearchFileTypeImagesMap, m_SearchFileTypeMultimediaMap,
         m_SearchFileTypeDocumentsMap, m_SearchFileTypeOthersMap, m_SearchTagBusinessMap, m_SearchTagIndustryMap,
         m_SearchTagLifeStyleMap, m_SearchTagNatureMap, m_SearchTagVectorsMap, m_SearchTagOtherMap;
@@ -24,7 +24,7 @@ public partial class CQConnectorInterface : java.lang.Object
     internal static int MYTHREADS;
     internal static CQExecutorService m_executor;
     internal static string m_uploadMainNodePath;
-    internal static ConcurrentHashSet m_nodePathMap, m_newNodePathSet;
+    internal static ConcurrentHashSet m_nodePathSet, m_newNodePathSet;
     internal static bool m_RepositoryIsCQ;
     internal static int m_iAllowedChar;
     internal static string m_allowedChars;
@@ -65,7 +65,7 @@ public partial class CQConnectorInterface : java.lang.Object
         JCR_VERSION_LABELS = "jcr:versionLabels";
         JCR_VERSION_ROOT = "jcr:rootVersion";
         JCR_UUID = "jcr:uuid";
-        m_prefix = 1;
+        m_propertyIndex = 1;
         m_SearchFileTypeFmDocumentsMap = new java.util.HashMap();
         m_SearchFileTypeImagesMap = new java.util.HashMap();
         m_SearchFileTypeMultimediaMap = new java.util.HashMap();
@@ -86,7 +86,7 @@ public partial class CQConnectorInterface : java.lang.Object
         m_uploadMainNodePath = null;
         // These path sets and maps are static and concurrent because many tasks on the pool read
         // and write them at the same time.
-        m_nodePathMap = new ConcurrentHashSet();
+        m_nodePathSet = new ConcurrentHashSet();
         m_newNodePathSet = new ConcurrentHashSet();
         m_markNodePathMap = new java.util.concurrent.ConcurrentHashMap();
         m_propertyMap = new java.util.concurrent.ConcurrentHashMap();

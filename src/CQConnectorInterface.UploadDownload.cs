@@ -197,7 +197,7 @@ public partial class CQConnectorInterface : java.lang.Object
 	{
 		CQConnectorUtil.WriteStringToLog("CLEARED DATA");
 		setInternalError(0);
-		clearCountMap();
+		clearTaskStatus();
 
 		m_newNodePathSet.clear();
 
@@ -399,11 +399,11 @@ public partial class CQConnectorInterface : java.lang.Object
 			java.util.LinkedList queue = new java.util.LinkedList();
 			// A root that is null, already seen, or absent returns null, and nothing is
 			// downloaded.
-			if (node != null && IsnodeIsSeen(node.getPath()) == false && node.exists())
+			if (node != null && isNodeSeen(node.getPath()) == false && node.exists())
 			{
 				queue.add(node);
 				currentPos = 0;
-				nodeIsSeen(node.getPath());
+				markNodeSeen(node.getPath());
 				CQConnectorUtil.WriteStringToLog("{downloadNodeAndDependents}Adding root to queue " + node.getPath());
 			}
 			else
@@ -474,7 +474,7 @@ public partial class CQConnectorInterface : java.lang.Object
 							{
 								CQConnectorUtil.WriteStackToLog(ex, absoluteChildPath);
 							}
-							if (childNode != null && IsnodeIsSeen(childNode.getPath()) == false)
+							if (childNode != null && isNodeSeen(childNode.getPath()) == false)
 							{
 								if (childNode.exists() == false)
 								{
@@ -483,7 +483,7 @@ public partial class CQConnectorInterface : java.lang.Object
 								}
 								else
 								{
-									nodeIsSeen(childNode.getPath());
+									markNodeSeen(childNode.getPath());
 									// currentPos counts nodes dequeued so far, so with level-one
 									// resolution only the root's dependents are queued (currentPos
 									// is 0 only then); otherwise every level is followed.

@@ -54,7 +54,7 @@ using System.Threading;
         ++index;
         // Switched before the tag sections are read, so tag conditions are numbered with a
         // different prefix from the file-type ones read above.
-        m_prefix = 1;
+        m_propertyIndex = 1;
 
         readSection (doc, "Business", m_SearchTagBusinessMap, queryString, index);
         readSection (doc, "Industry", m_SearchTagIndustryMap, queryString, index);
@@ -255,9 +255,9 @@ using System.Threading;
     {                        
       // The path must begin with this session's user area; any other path maps to an empty string
       // rather than a repository path.
-      if (filePath.StartsWith((String) CQConnectorUtil.m_sessionUserAreaList.get(cmsSession), StringComparison.Ordinal))
+      if (filePath.StartsWith((String) CQConnectorUtil.m_sessionUserAreaMap.get(cmsSession), StringComparison.Ordinal))
       {                
-        String cmsPath = filePath.Substring(((String) CQConnectorUtil.m_sessionUserAreaList.get(cmsSession)).Length);
+        String cmsPath = filePath.Substring(((String) CQConnectorUtil.m_sessionUserAreaMap.get(cmsSession)).Length);
         cmsPath = cmsPath.Replace('\\', '/');
 
         string[] parts = null;

@@ -53,7 +53,7 @@ public class CQConnectorUtil : Object
 		return CQConnectorUtil.userAreaDir;
 	}
 
-	public static bool IsLockUnLockMenuDisabled()
+	public static bool IsLockUnLockMenuEnabled()
 	{
 		return CQConnectorUtil.m_enableExplicitLockUnlockMenus;
 	}
@@ -131,7 +131,7 @@ public class CQConnectorUtil : Object
 		string appDataDir = localUserArea + "\\" + Name;
 		File applicationDir = new File(appDataDir);
 		CQConnectorUtil.m_sessionConnNameMap.put(cmsSession, Name);
-		CQConnectorUtil.m_sessionUserAreaList.put(cmsSession, localUserArea);
+		CQConnectorUtil.m_sessionUserAreaMap.put(cmsSession, localUserArea);
 		if (!applicationDir.exists())
 		{
 			applicationDir.mkdirs();
@@ -144,7 +144,7 @@ public class CQConnectorUtil : Object
 	/// </summary>
 	public static File getWorkingApplicationDir(string cmsSession)
 	{
-		string appDataDir = ((string)CQConnectorUtil.m_sessionUserAreaList.get(cmsSession)) + "\\" + ((string)CQConnectorUtil.m_sessionConnNameMap.get(cmsSession));
+		string appDataDir = ((string)CQConnectorUtil.m_sessionUserAreaMap.get(cmsSession)) + "\\" + ((string)CQConnectorUtil.m_sessionConnNameMap.get(cmsSession));
 		return new File(appDataDir);
 	}
 
@@ -154,7 +154,7 @@ public class CQConnectorUtil : Object
 	/// </summary>
 	public static File getViewOnlyApplicationDir(string cmsSession)
 	{
-		string appDataDir = ((string)CQConnectorUtil.m_sessionUserAreaList.get(cmsSession)) + "\\" + ((string)CQConnectorUtil.m_sessionConnNameMap.get(cmsSession)) + "_viewOnly";
+		string appDataDir = ((string)CQConnectorUtil.m_sessionUserAreaMap.get(cmsSession)) + "\\" + ((string)CQConnectorUtil.m_sessionConnNameMap.get(cmsSession)) + "_viewOnly";
 		return new File(appDataDir);
 	}
 
@@ -164,7 +164,7 @@ public class CQConnectorUtil : Object
 	/// </summary>
 	public static void cleanUp(string cmsSession)
 	{
-		string viewOnlyFolder = ((string)CQConnectorUtil.m_sessionUserAreaList.get(cmsSession)) + "\\" + ((string)CQConnectorUtil.m_sessionConnNameMap.get(cmsSession)) + "_viewOnly";
+		string viewOnlyFolder = ((string)CQConnectorUtil.m_sessionUserAreaMap.get(cmsSession)) + "\\" + ((string)CQConnectorUtil.m_sessionConnNameMap.get(cmsSession)) + "_viewOnly";
 		File f = new File(viewOnlyFolder);
 		if (f.exists())
 		{
@@ -181,7 +181,7 @@ public class CQConnectorUtil : Object
 		CQConnectorUtil.m_enableLogging = true;
 		CQConnectorUtil.m_enableExplicitLockUnlockMenus = false;
 		CQConnectorUtil.m_sessionConnNameMap = new HashMap();
-		CQConnectorUtil.m_sessionUserAreaList = new HashMap();
+		CQConnectorUtil.m_sessionUserAreaMap = new HashMap();
 		CQConnectorUtil.m_sessionCustomPackageInstalledMap = new HashMap();
 		CQConnectorUtil.m_sessionIgnoreLockTokensMap = new HashMap();
 		CQConnectorUtil.FILELOCKEDSTRING = "locked";
@@ -216,7 +216,7 @@ public class CQConnectorUtil : Object
 
 	internal static HashMap m_sessionConnNameMap;
 
-	internal static HashMap m_sessionUserAreaList;
+	internal static HashMap m_sessionUserAreaMap;
 
 	internal static HashMap m_sessionCustomPackageInstalledMap;
 
@@ -229,7 +229,7 @@ public class CQConnectorUtil : Object
 	private static string m_CurrentDate;
 
 	/// <summary>
-	/// Built before any date is known, so the date part is empty until SetCurrentDateandDate
+	/// Built before any date is known, so the date part is empty until SetCurrentDateAndLogFile
 	/// rebuilds this name.
 	/// </summary>
 	private static string fileNameNew = System.Environment.GetEnvironmentVariable("APPDATA") + "\\Adobe\\FrameMaker\\CQ\\cqconnectorj_" + CQConnectorUtil.m_CurrentDate + ".log";
@@ -521,7 +521,7 @@ public class CQConnectorUtil : Object
 	/// Called before every log write, so the dated log name follows the current day in yyyy-MM-dd
 	/// form. The two names always differ, so each call rebuilds the name and the File object.
 	/// </summary>
-	public static void SetCurrentDateandDate()
+	public static void SetCurrentDateAndLogFile()
 	{
 		SimpleDateFormat dateFormatFull = new SimpleDateFormat("yyyy-MM-dd");
 		CQConnectorUtil.m_CurrentDate = dateFormatFull.format(Calendar.getInstance().getTime());
@@ -646,7 +646,7 @@ public class CQConnectorUtil : Object
 	/// </summary>
 	private static void writeStringToFile(string fileName, string data)
 	{
-		CQConnectorUtil.SetCurrentDateandDate();
+		CQConnectorUtil.SetCurrentDateAndLogFile();
 		try
 		{
 			lock (CQConnectorUtil.logLock)

@@ -186,7 +186,7 @@ public class CQExecutorService : java.lang.Object
     /// before its tasks run (even before initExecutor) then reports false, not the status of the
     /// previous operation.
     /// </summary>
-    public virtual void ClearCountMap()
+    public virtual void ClearTaskStatus()
     {
         m_taskStatus = false;
     }
@@ -294,7 +294,7 @@ public class CQExecutorService : java.lang.Object
     }
 
     /// <summary>
-    /// True when at least one task of the operation reported success (see ClearCountMap).
+    /// True when at least one task of the operation reported success (see ClearTaskStatus).
     /// </summary>
     public virtual bool GetTaskStatus()
     {

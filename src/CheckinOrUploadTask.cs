@@ -86,7 +86,7 @@ public class CheckinOrUploadTask : CQTask
                 CQConnectorUtil.WriteStringToLog("CHECKIN got cq node: this is checkin");
                 // With the lock menu disabled, check-in goes ahead regardless of who holds the
                 // checkout.
-                if (checkinNode.isCheckedOutByCurrentUser() || CQConnectorUtil.IsLockUnLockMenuDisabled())
+                if (checkinNode.isCheckedOutByCurrentUser() || CQConnectorUtil.IsLockUnLockMenuEnabled())
                 {
                     // Dependents are copied into a string array sized from the current dependent
                     // count.

@@ -178,7 +178,7 @@ public partial class MyHttpClient : java.lang.Object
         return versionRenditionPath;
     }
 
-    public static java.util.List GetAnyVersionCommentsNodePath(string cmsSession, string nodePath)
+    public static java.util.List GetAnyVersionComments(string cmsSession, string nodePath)
     {
         string comment = null;
         ArrayList commentList = null;
