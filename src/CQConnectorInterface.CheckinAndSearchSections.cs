@@ -112,7 +112,7 @@ public partial class CQConnectorInterface : Object
             // FM_DEPENDENTS is written only for nodes whose lower-cased extension is absent from
             // TraverserExtension. Nodes with a listed extension skip this step and go straight to
             // unlock and check-in.
-            if (!CQConnectorUtil.TraverserExtension.contains((object)String.instancehelper_toLowerCase(FilenameUtils.getExtension(nodePath))))
+            if (!CQConnectorUtil.TraverserExtension.contains(String.instancehelper_toLowerCase(FilenameUtils.getExtension(nodePath))))
             {
                 CQConnectorInterface.setFMDependentProperty(cmsSession, cmsObjectNode, nodePath, dependency, cmsObjectNode.isDamAsset());
             }
@@ -127,12 +127,12 @@ public partial class CQConnectorInterface : Object
                     return false;
             }
             else if (!ignoreLockTokens)
-                CQNodeToken.GetNodeTokenList().add((object)new CQNodeToken(nodePath, lockToken, userId, localFilePath));
+                CQNodeToken.GetNodeTokenList().add(new CQNodeToken(nodePath, lockToken, userId, localFilePath));
             // The node path is added to m_newNodePathSet only after check-in succeeds. A failed
             // upload returns false and leaves the set unchanged.
             if (!CQConnectorInterface.checkinSingleNode(cmsSession, cmsObjectNode, nodePath, localFilePath, versionLabel))
                 return false;
-            CQConnectorInterface.m_newNodePathSet.add((object)nodePath);
+            CQConnectorInterface.m_newNodePathSet.add(nodePath);
             return true;
         }
         catch (System.Exception ex)
@@ -292,16 +292,16 @@ public partial class CQConnectorInterface : Object
             JSONObject searchResult = (JSONObject)jsonParser.parse(jsonStr);
             // A missing or non-integer "total" throws here, is logged, and the method reports
             // false. Any total of zero or less returns false without making any node requests.
-            long total = ((Long)((HashMap)searchResult).get((object)"total")).longValue();
+            long total = ((Long)searchResult.get("total")).longValue();
             if (total <= 0L)
                 return false;
             string userId = MyHttpClient.GetUserID(cmsSession);
-            JSONArray hits = (JSONArray)((HashMap)searchResult).get((object)"hits");
+            JSONArray hits = (JSONArray)searchResult.get("hits");
             Iterator iterator = hits.iterator();
             while (iterator.hasNext())
             {
                 JSONObject hit = (JSONObject)iterator.next();
-                string path = (string)((HashMap)hit).get((object)"jcr:path");
+                string path = (string)hit.get("jcr:path");
                 CQNode cqNode = new CQNode(cmsSession, null, path, userId);
                 // This check matches only hits that are not folders,
                 // exist, and are checked out. The first such hit ends the scan.
@@ -336,7 +336,7 @@ public partial class CQConnectorInterface : Object
             org.w3c.dom.Element sectionElement = CQConnectorInterface.m_document.createElement(section);
             // The section element is appended before any entries are added, so an empty section
             // still appears in the output.
-            CQConnectorInterface.m_element.appendChild((org.w3c.dom.Node)sectionElement);
+            CQConnectorInterface.m_element.appendChild(sectionElement);
             for (int index = 0; index < elementsByTagName.getLength(); ++index)
             {
                 org.w3c.dom.Node node = elementsByTagName.item(index);
@@ -352,8 +352,8 @@ public partial class CQConnectorInterface : Object
                             org.w3c.dom.Element entry = CQConnectorInterface.m_document.createElement("Entry");
                             entry.setAttribute("label", label);
                             entry.setAttribute("include", "false");
-                            sectionElement.appendChild((org.w3c.dom.Node)entry);
-                            map.put((object)label, (object)mimeTypes);
+                            sectionElement.appendChild(entry);
+                            map.put(label, mimeTypes);
                         }
                     }
                 }
@@ -389,9 +389,9 @@ public partial class CQConnectorInterface : Object
                         string label = childElement.getAttribute("label");
                         // Only labels already collected in map by the other readSection overload
                         // contribute to the query. The map must therefore be filled first.
-                        if (!String.instancehelper_isEmpty(label) && map.containsKey((object)label))
+                        if (!String.instancehelper_isEmpty(label) && map.containsKey(label))
                         {
-                            string[] mimeTypes = String.instancehelper_split((string)map.get((object)label), ",");
+                            string[] mimeTypes = String.instancehelper_split((string)map.get(label), ",");
                             for (int index2 = 0; index2 < mimeTypes.Length; ++index2)
                             {
                                 string mimeType = mimeTypes[index2];
