@@ -135,7 +135,7 @@ public partial class CQConnectorInterface
 		// The local file path is the working directory plus the repository path, with forward
 		// slashes turned into backslashes. For example, "C:\work" and "/content/dam/x.png" give
 		// "C:\work\content\dam\x.png".
-		string path = new StringBuilder().append((object)CQConnectorUtil.getWorkingApplicationDir(cmsSession)).append(nodePath).toString();
+		string path = new StringBuilder().append(CQConnectorUtil.getWorkingApplicationDir(cmsSession)).append(nodePath).toString();
 		CQConnectorUtil.WriteStringToLog(new StringBuilder().append("{CQMarkNodeForOperation} newFilePath ").append(path).toString());
 		path = path.Replace('/', '\\');
 		CQConnectorUtil.WriteStringToLog(new StringBuilder().append("{CQMarkNodeForOperation} newFilePath ").append(path).toString());
@@ -316,8 +316,8 @@ public partial class CQConnectorInterface
 		CQConnectorUtil.WriteStringToLog("{CQDownloadAllNodes} getWorkingApplicationDir " + m_currentDir);
 		try
 		{
-			string cMSUserID = MyHttpClient.GetUserID(cmsSession);
-			CQConnectorUtil.WriteStringToLog(new StringBuilder().append("{CQDownloadAllNodes} userId ").append(cMSUserID).toString());
+			string userID = MyHttpClient.GetUserID(cmsSession);
+			CQConnectorUtil.WriteStringToLog(new StringBuilder().append("{CQDownloadAllNodes} userId ").append(userID).toString());
 			initExecutor();
 			CQConnectorUtil.WriteStringToLog("MARKED ENTRIES: Loop start...");
 			lock (m_markNodePathMap)
@@ -340,7 +340,7 @@ public partial class CQConnectorInterface
 					CQConnectorUtil.WriteStringToLog(new StringBuilder().append("UNMARKED ENTRIES: new size is: ").append(m_newNodePathSet.size()).toString(), (string)entry.getKey());
 					// Keys may hold backslashes, so they are converted back to forward slashes to
 					// form the repository path.
-					CQNode node = new CQNode(cmsSession, null, ((string)entry.getKey()).Replace('\\', '/'), cMSUserID);
+					CQNode node = new CQNode(cmsSession, null, ((string)entry.getKey()).Replace('\\', '/'), userID);
 					CQConnectorUtil.WriteStringToLog(new StringBuilder().append("{CQDownloadAllNodes} downloadNodeAndDependents entry.getKey()").append((string)entry.getKey()).append(" node ")
 						.append(node.getPath())
 						.toString());

@@ -110,9 +110,9 @@ public partial class CQConnectorInterface : java.lang.Object
 		{
 			string userID = MyHttpClient.GetUserID(cmsSession);
 			CQConnectorUtil.WriteStringToLog(new java.lang.StringBuilder().append("{CRXNodeDownloadVersion} userid").append(userID).toString());
-			CQNode cQNode = new CQNode(cmsSession, null, nodePath, userID);
-			CQConnectorUtil.WriteStringToLog(new java.lang.StringBuilder().append("{CRXNodeDownloadVersion} cqRootNode").append(cQNode.getPath()).toString());
-			if (cQNode.exists())
+			CQNode node = new CQNode(cmsSession, null, nodePath, userID);
+			CQConnectorUtil.WriteStringToLog(new java.lang.StringBuilder().append("{CRXNodeDownloadVersion} cqRootNode").append(node.getPath()).toString());
+			if (node.exists())
 			{
 				// Local target is working dir + node path + "_" + version, with '/' turned into
 				// '\'. For example, node "/content/dam/a.pdf" at version "1.1" becomes
@@ -174,8 +174,8 @@ public partial class CQConnectorInterface : java.lang.Object
 			string userID = MyHttpClient.GetUserID(cmsSession);
 			CQConnectorUtil.WriteStringToLog(new java.lang.StringBuilder().append("{CRXNodeCancelCheckout} userid").append(userID).toString());
 			bool ignoreLockTokens = CQShouldIgnoreLockTokens(cmsSession, nodePath);
-			CQNode cQNode = new CQNode(cmsSession, null, nodePath, userID);
-			if (!cQNode.exists())
+			CQNode node = new CQNode(cmsSession, null, nodePath, userID);
+			if (!node.exists())
 			{
 				// A node that does not exist reports false.
 				return false;
@@ -226,28 +226,25 @@ public partial class CQConnectorInterface : java.lang.Object
 		CQConnectorUtil.WriteStringToLog(new java.lang.StringBuilder().append("{CMSNodeCheckinGetNode} nodePath ").append(nodePath).toString());
 		m_currentDir = CQConnectorUtil.getWorkingApplicationDir(cmsSession);
 		CQConnectorUtil.WriteStringToLog(new java.lang.StringBuilder().append("{CMSNodeCheckinGetNode} working dir ").append(m_currentDir).toString());
-		string text = null;
-		string result;
+		string localFilePath = null;
 		try
 		{
 			CQConnectorUtil.WriteStringToLog("{NodeGetPath} Get Node", nodePath);
-			CQNode cQNode = new CQNode(cmsSession, null, nodePath, MyHttpClient.GetUserID(cmsSession));
+			CQNode node = new CQNode(cmsSession, null, nodePath, MyHttpClient.GetUserID(cmsSession));
 			CQConnectorUtil.WriteStringToLog("{NodeGetPath} Get Node", nodePath, true);
-			CQConnectorUtil.WriteStringToLog(new java.lang.StringBuilder().append("{CMSNodeCheckinGetNode} rootnode ").append(cQNode.getPath()).toString());
-			if (cQNode.exists())
+			CQConnectorUtil.WriteStringToLog(new java.lang.StringBuilder().append("{CMSNodeCheckinGetNode} rootnode ").append(node.getPath()).toString());
+			if (node.exists())
 			{
-				text = java.lang.String.instancehelper_replace(new java.lang.StringBuilder().append(m_currentDir).append(cQNode.getPath()).toString(), '/', '\\');
-				CQConnectorUtil.WriteStringToLog(new java.lang.StringBuilder().append("{CMSNodeCheckinGetNode} returnnode ").append(text).toString());
-				result = text;
-				return result;
+				localFilePath = java.lang.String.instancehelper_replace(new java.lang.StringBuilder().append(m_currentDir).append(node.getPath()).toString(), '/', '\\');
+				CQConnectorUtil.WriteStringToLog(new java.lang.StringBuilder().append("{CMSNodeCheckinGetNode} returnnode ").append(localFilePath).toString());
+				return localFilePath;
 			}
 		}
 		catch (System.Exception ex)
 		{
 			CQConnectorUtil.WriteStackToLog(ex, nodePath);
 		}
-		result = text;
-		return result;
+		return localFilePath;
 	}
 
 	/// <summary>
@@ -286,8 +283,8 @@ public partial class CQConnectorInterface : java.lang.Object
 				}
 				// Server paths use '/', while getRelativePath was asked for '\' separators.
 				firstNodePath = java.lang.String.instancehelper_replace(firstNodePath, '\\', '/');
-				CQNode cQNode = new CQNode(cmsSession, null, firstNodePath, userID);
-				isDamAsset = cQNode.isDamAsset();
+				CQNode firstNode = new CQNode(cmsSession, null, firstNodePath, userID);
+				isDamAsset = firstNode.isDamAsset();
 			}
 			bool ignoreLockTokens = CQShouldIgnoreLockTokens(cmsSession, firstNodePath);
 			List lockTokens = ignoreLockTokens ? new ArrayList() : getLockTokenInfo(cmsSession, userID);
@@ -295,23 +292,23 @@ public partial class CQConnectorInterface : java.lang.Object
 			Iterator iterator = arrayList.iterator();
 			while (iterator.hasNext())
 			{
-				CQFileNode cQFileNode = (CQFileNode)iterator.next();
+				CQFileNode fileNode = (CQFileNode)iterator.next();
 				// A file already handled in this operation is skipped, so a file listed twice is
 				// submitted only once.
-				if (fileAlreadyProcessed(cQFileNode.getFile()))
+				if (fileAlreadyProcessed(fileNode.getFile()))
 				{
-					CQConnectorUtil.WriteStringToLog(new java.lang.StringBuilder().append("CHECKIN: Already processed: ").append(cQFileNode.getFile()).toString());
+					CQConnectorUtil.WriteStringToLog(new java.lang.StringBuilder().append("CHECKIN: Already processed: ").append(fileNode.getFile()).toString());
 				}
 				else
 				{
-					CQConnectorUtil.WriteStringToLog(new java.lang.StringBuilder().append("CHECKIN: Now processing: ").append(cQFileNode.getFile()).toString());
-					ExecuteTask(new CheckinOrUploadTask(cmsSession, cQFileNode, versionLabel, userID, path, isDamAsset, lockTokens, ignoreLockTokens));
+					CQConnectorUtil.WriteStringToLog(new java.lang.StringBuilder().append("CHECKIN: Now processing: ").append(fileNode.getFile()).toString());
+					ExecuteTask(new CheckinOrUploadTask(cmsSession, fileNode, versionLabel, userID, path, isDamAsset, lockTokens, ignoreLockTokens));
 					// When check-in without dependents is set, the loop stops right after the file
 					// that maps to originalnodepath is submitted; the match ignores case. Files
 					// listed after it are not checked in.
 					if (!CQConnectorUtil.GetCheckInWithDep())
 					{
-						string serverPath = CQNodeGetServerPathFromLocalPath(cmsSession, cQFileNode.getFile());
+						string serverPath = CQNodeGetServerPathFromLocalPath(cmsSession, fileNode.getFile());
 						if (java.lang.String.instancehelper_equalsIgnoreCase(originalnodepath, serverPath))
 						{
 							break;
@@ -349,49 +346,49 @@ public partial class CQConnectorInterface : java.lang.Object
 		ClearRenterantData();
 		CQConnectorUtil.WriteStringToLog(new java.lang.StringBuilder().append("{CRXNodeDelete} cmsSession ").append(cmsSession).append(" cmsNodePath ").append(cmsNodePath).append(" includeDependents").append(includeDependents).toString());
 		ClearOperationState();
-		AtomicBoolean atomicBoolean = new AtomicBoolean(true);
+		AtomicBoolean deleteSucceeded = new AtomicBoolean(true);
 		m_currentDir = CQConnectorUtil.getWorkingApplicationDir(cmsSession);
 		CQConnectorUtil.WriteStringToLog(new java.lang.StringBuilder().append("{CRXNodeDelete} working dir ").append(m_currentDir).toString());
 		try
 		{
 			string userID = MyHttpClient.GetUserID(cmsSession);
-			CQNode cQNode = new CQNode(cmsSession, null, cmsNodePath, userID);
-			CQConnectorUtil.WriteStringToLog(new java.lang.StringBuilder().append("{CRXNodeDelete} cqRootNode ").append(cQNode.getPath()).toString());
-			if (!cQNode.exists())
+			CQNode rootNode = new CQNode(cmsSession, null, cmsNodePath, userID);
+			CQConnectorUtil.WriteStringToLog(new java.lang.StringBuilder().append("{CRXNodeDelete} cqRootNode ").append(rootNode.getPath()).toString());
+			if (!rootNode.exists())
 			{
 				// Deleting a node that does not exist counts as success and returns true.
-				return atomicBoolean.@get();
+				return deleteSucceeded.@get();
 			}
 			CQConnectorUtil.WriteStringToLog("{NodeDelete} Delete file(s)", cmsNodePath);
 			initExecutor();
 			// Without dependents, any locked node under the target aborts the delete before
 			// anything is removed.
-			if (!includeDependents && folderHasLockedNodes(cmsSession, cQNode))
+			if (!includeDependents && folderHasLockedNodes(cmsSession, rootNode))
 			{
-				atomicBoolean.@set(false);
+				deleteSucceeded.@set(false);
 				SetErrorMessage("Check permissions, and lock status.");
 				exitExecutor();
 			}
 			else
 			{
-				removeFilesFromCQ(cmsSession, cQNode, includeDependents, atomicBoolean);
+				removeFilesFromCQ(cmsSession, rootNode, includeDependents, deleteSucceeded);
 				// The dependents are checked by tasks, so the flag is read once they have ended.
 				exitExecutor();
-				if (!atomicBoolean.@get())
+				if (!deleteSucceeded.@get())
 				{
 					SetErrorMessage("Check file permissions, and lock status.");
 				}
 			}
 			// The collected node paths are deleted in a second executor pass, and only if the
 			// first pass left the flag true. Each task can still set it to false.
-			if (atomicBoolean.@get())
+			if (deleteSucceeded.@get())
 			{
 				initExecutor();
 				Iterator iterator = m_nodePathMap.iterator();
 				while (iterator.hasNext())
 				{
 					string strNodePath = (string)iterator.next();
-					ExecuteTask(new DeleteNodeTask(this, strNodePath, cmsSession, cmsNodePath, atomicBoolean));
+					ExecuteTask(new DeleteNodeTask(this, strNodePath, cmsSession, cmsNodePath, deleteSucceeded));
 				}
 				exitExecutor();
 			}
@@ -407,7 +404,7 @@ public partial class CQConnectorInterface : java.lang.Object
 			// An exception always reports false, whatever the flag held.
 			return false;
 		}
-		return atomicBoolean.@get();
+		return deleteSucceeded.@get();
 	}
 
 	private CQNode getVersionHistoryNode(string cmsSession, string versionHistory)
@@ -424,13 +421,12 @@ public partial class CQConnectorInterface : java.lang.Object
 			stringBuilder.append(new java.lang.StringBuilder().append("fulltext=").append(versionHistory).append("&").toString());
 			stringBuilder.append("p.limit=-1&");
 			stringBuilder.append("p.offset=0");
-			string text = executeQuery(cmsSession, stringBuilder);
+			string response = executeQuery(cmsSession, stringBuilder);
 			// An empty response or any exception yields null; the caller must handle a missing
 			// history node.
-			if (!java.lang.String.instancehelper_isEmpty(text))
+			if (!java.lang.String.instancehelper_isEmpty(response))
 			{
-				CQNode result = matchVersionHistoryNode(cmsSession, text);
-				return result;
+				return matchVersionHistoryNode(cmsSession, response);
 			}
 		}
 		catch (System.Exception ex)

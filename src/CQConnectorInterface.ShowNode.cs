@@ -69,14 +69,13 @@ public partial class CQConnectorInterface {
 			}
 
 			if (anyVersionNodePath != null) {
-				CQNode tempNode = new CQNode(cmsSession, null, anyVersionNodePath, userID);
+				CQNode node = new CQNode(cmsSession, null, anyVersionNodePath, userID);
 				// Climbs one path segment at a time until it reaches a node of type
 				// NT_VERSIONHISTORY. It stops early at the first path that does not exist, and
 				// then no versions are listed.
-				while (tempNode.exists() && !(tempNode.getNodeType() == CQConnectorInterface.NT_VERSIONHISTORY)) {
-					tempNode = new CQNode(cmsSession, null, tempNode.getPath().Substring(0, tempNode.getPath().LastIndexOf('/')), userID);
+				while (node.exists() && !(node.getNodeType() == CQConnectorInterface.NT_VERSIONHISTORY)) {
+					node = new CQNode(cmsSession, null, node.getPath().Substring(0, node.getPath().LastIndexOf('/')), userID);
 				}
-				CQNode node = tempNode;
 				if (node.exists() && !node.getChildren().isEmpty()) {
 					// Labels come from the custom package when it is installed. Otherwise they are
 					// read from the version history node itself, and only when that node has
