@@ -62,13 +62,10 @@ public partial class CQConnectorInterface : java.lang.Object
         {
             result = (string[])CQConnectorInterface.m_newNodePathSet.toArray(new string[CQConnectorInterface
                 .m_newNodePathSet.size()]);
-            string[] array = result;
-            int num = array.Length;
-            for (int i = 0; i < num; i++)
+            foreach (string nodePath in result)
             {
-                string text = array[i];
                 CQConnectorUtil.WriteStringToLog(new java.lang.StringBuilder()
-                    .append("GetNewNodeSetAsStringList: ").append(text).append(" ").toString());
+                    .append("GetNewNodeSetAsStringList: ").append(nodePath).append(" ").toString());
             }
 
             return result;
@@ -354,30 +351,30 @@ public partial class CQConnectorInterface : java.lang.Object
 
     private static int versionCompare(string str1, string str2)
     {
-        string[] array = java.lang.String.instancehelper_split(str1, "\\.");
-        string[] array2 = java.lang.String.instancehelper_split(str2, "\\.");
-        int num = 0;
+        string[] parts1 = java.lang.String.instancehelper_split(str1, "\\.");
+        string[] parts2 = java.lang.String.instancehelper_split(str2, "\\.");
+        int index = 0;
         // Walks the shared leading segments with plain string equality, so "1.02" and "1.2" are
         // treated as different at that segment and decided by the numeric compare below. Example:
         // "1.2.10" against "1.2.9" stops at index 2 and compares 10 with 9, giving 1.
-        while (num < array.Length && num < array2.Length &&
-               string.Equals(array[num], array2[num]))
+        while (index < parts1.Length && index < parts2.Length &&
+               string.Equals(parts1[index], parts2[index]))
         {
-            num++;
+            index++;
         }
 
         // Both versions still have a segment here, so the first differing pair decides.
         // Integer.valueOf throws NumberFormatException if that segment is not numeric; nothing in
         // this method catches it.
-        if (num < array.Length && num < array2.Length)
+        if (index < parts1.Length && index < parts2.Length)
         {
-            int num2 = java.lang.Integer.valueOf(array[num]).compareTo(java.lang.Integer.valueOf(array2[num]));
-            return java.lang.Integer.signum(num2);
+            int comparison = java.lang.Integer.valueOf(parts1[index]).compareTo(java.lang.Integer.valueOf(parts2[index]));
+            return java.lang.Integer.signum(comparison);
         }
 
         // One version is a prefix of the other, so the longer one ranks higher. Example: "1.2"
         // against "1.2.0" gives signum(2 - 3) = -1, and equal versions give 0.
-        return java.lang.Integer.signum(array.Length - array2.Length);
+        return java.lang.Integer.signum(parts1.Length - parts2.Length);
     }
 
     public virtual string GetCQApplicationDataDir()
