@@ -39,10 +39,10 @@ public partial class MyHttpClient
             HttpGet httpget = new HttpGet(uri);
 
             // Set the new configuration on the request object
-            RequestConfig @params = ((HttpRequestInfo)m_SessionHttpClientMap.get(cmsSession)).getRequestConfig();
-            if (@params != null)
+            RequestConfig requestConfig = ((HttpRequestInfo)m_SessionHttpClientMap.get(cmsSession)).getRequestConfig();
+            if (requestConfig != null)
             {
-                httpget.setConfig(@params);
+                httpget.setConfig(requestConfig);
             }
 
             // The per-session context goes with every request, so state kept in it (such as
@@ -122,10 +122,10 @@ public partial class MyHttpClient
             CQConnectorUtil.WriteStringToLog("{Delete} HttpDelete uri " + uri);
 
             // Set the new configuration on the request object
-            RequestConfig @params = ((HttpRequestInfo)m_SessionHttpClientMap.get(cmsSession)).getRequestConfig();
-            if (@params != null)
+            RequestConfig requestConfig = ((HttpRequestInfo)m_SessionHttpClientMap.get(cmsSession)).getRequestConfig();
+            if (requestConfig != null)
             {
-                httpDelete.setConfig(@params);
+                httpDelete.setConfig(requestConfig);
             }
 
             // Execute the request and capture the result
@@ -185,10 +185,10 @@ public partial class MyHttpClient
             httpPost.setEntity(new UrlEncodedFormEntity(nvps, "UTF-8"));
             CQConnectorUtil.WriteStringToLog("{CopyNode} HttpPost uri " + uri + " :dest " + destPath);
 
-            RequestConfig @params = ((HttpRequestInfo)m_SessionHttpClientMap.get(cmsSession)).getRequestConfig();
-            if (@params != null)
+            RequestConfig requestConfig = ((HttpRequestInfo)m_SessionHttpClientMap.get(cmsSession)).getRequestConfig();
+            if (requestConfig != null)
             {
-                httpPost.setConfig(@params);
+                httpPost.setConfig(requestConfig);
             }
 
             HttpResponse response = httpclient.execute(targetHost, httpPost, ((HttpRequestInfo)m_SessionHttpClientMap.get(cmsSession)).getContext());
@@ -269,10 +269,10 @@ public partial class MyHttpClient
             CQConnectorUtil.WriteStringToLog("GetMetaDataInfoAsString HttpGet uri " + uri);
 
             // Set the new configuration on the request object
-            RequestConfig @params = ((HttpRequestInfo)m_SessionHttpClientMap.get(cmsSession)).getRequestConfig();
-            if (@params != null)
+            RequestConfig requestConfig = ((HttpRequestInfo)m_SessionHttpClientMap.get(cmsSession)).getRequestConfig();
+            if (requestConfig != null)
             {
-                httpget.setConfig(@params);
+                httpget.setConfig(requestConfig);
             }
 
             // Execute the request and capture the result
@@ -371,10 +371,10 @@ public partial class MyHttpClient
             httpPost.setEntity(urlEncodedFormEntity);
 
             // Set the new configuration on the request object
-            RequestConfig @params = ((HttpRequestInfo)m_SessionHttpClientMap.get(session)).getRequestConfig();
-            if (@params != null)
+            RequestConfig requestConfig = ((HttpRequestInfo)m_SessionHttpClientMap.get(session)).getRequestConfig();
+            if (requestConfig != null)
             {
-                httpPost.setConfig(@params);
+                httpPost.setConfig(requestConfig);
             }
 
             // Execute the request and capture the result

@@ -150,8 +150,6 @@ public partial class MyHttpClient : Object
 
                                 if (((JSONObject)jsonResObj).containsKey("principal") && ((JSONObject)jsonResObj).containsKey("type") && ((JSONObject)jsonResObj).containsKey("home"))
                                 {
-                                    object principal = ((JSONObject)jsonResObj).get("principal");
-                                    object type = ((JSONObject)jsonResObj).get("type");
                                     object home = ((JSONObject)jsonResObj).get("home");
                                     nodePath = Object.instancehelper_toString(home);
                                     return nodePath;
