@@ -69,12 +69,12 @@ public partial class MyHttpClient : java.lang.Object
 					EntityUtils.consume(entity);
 					JSONParser parser = new JSONParser();
 					JSONObject jsonObject = (JSONObject)parser.parse(responseBody);
-					object pathJson = jsonObject.get("paths");
+					object jsonValue = jsonObject.get("paths");
 					// Non-array values and non-string elements are skipped silently, so a reply
 					// lacking "paths" still yields the "missing" list.
-					if (pathJson is JSONArray)
+					if (jsonValue is JSONArray)
 					{
-						JSONArray pathArray = (JSONArray)pathJson;
+						JSONArray pathArray = (JSONArray)jsonValue;
 						for (int i = 0; i < pathArray.size(); i++)
 						{
 							if (pathArray.get(i) is string)
@@ -83,10 +83,10 @@ public partial class MyHttpClient : java.lang.Object
 							}
 						}
 					}
-					pathJson = jsonObject.get("missing");
-					if (pathJson is JSONArray)
+					jsonValue = jsonObject.get("missing");
+					if (jsonValue is JSONArray)
 					{
-						JSONArray missingArray = (JSONArray)pathJson;
+						JSONArray missingArray = (JSONArray)jsonValue;
 						for (int j = 0; j < missingArray.size(); j++)
 						{
 							if (missingArray.get(j) is string)
